@@ -1,0 +1,6 @@
+using UnityEngine;
+using Drasania;
+
+public class Awards : Menu
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PitsItem : MonoBehaviour
+{
+	public Pits pits;
+	public string id;
+}

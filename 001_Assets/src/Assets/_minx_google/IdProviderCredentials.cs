@@ -1,0 +1,19 @@
+namespace Drasania.Net
+{
+	public abstract class IdProviderCredentials : Credentials
+	{
+		public string playerId { get; set; }
+		public string alias { get; set; }
+
+        public abstract string providerName
+        {
+            get;
+        }
+
+		public IdProviderCredentials(string playerId, string name)
+		{
+            this.playerId = playerId;
+            this.alias = name;
+		}
+	}
+}

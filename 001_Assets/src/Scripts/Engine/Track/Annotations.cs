@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using System.IO;
+
+public class Annotations : MonoBehaviour
+{
+	public enum AnnotationType
+	{
+		Green = 1,
+		Blue,
+		Red
+	}
+
+	public class TrackAnnotation
+	{
+		public TrackAnnotation(AnnotationType signType, Vector3 position)
+		{
+			this.signType = signType;
+			this.position = position;
+		}
+
+		public AnnotationType signType { get; private set; }
+
+		public Vector3 position { get; private set; }
+
+		public static Annotations.TrackAnnotation Create(MutableDictionary dict)
+		{
+			AnnotationType signType = (AnnotationType)((int)Enum.Parse(typeof(AnnotationType), (string)dict["signType"]));
+			float x = (float)dict["x"];
+			float y = (float)dict["y"];
+			Vector3 position = new Vector3(x, y);
+			return new Annotations.TrackAnnotation(signType, position);
+		}
+
+		public static explicit operator MutableDictionary(Annotations.TrackAnnotation annotation)
+		{
+			MutableDictionary mutableDictionary = new MutableDictionary();
+			mutableDictionary["signType"] = annotation.signType.ToString();
+			mutableDictionary["x"] = annotation.position.x;
+			mutableDictionary["y"] = annotation.position.y;
+			return mutableDictionary;
+		}
+	}
+
+	[SerializeField]
+	private UIAtlas signAtlas;
+
+	private List<Annotations.TrackAnnotation> annotations = new List<Annotations.TrackAnnotation>();
+
+	private string pathSaveDirectory
+	{
+		get
+		{
+			string text = Path.Combine(Paths.DocumentsPath, "Annotations");
+			Directory.CreateDirectory(text);
+			return text;
+		}
+	}
+
+	private void Start()
+	{
+		if (MonoSingleton<GameSystem>.hasInstance)
+		{
+			this.LoadAnnotations(MonoSingleton<GameSystem>.instance.currentTrackDescriptor, null);
+			UIPanel component = base.GetComponent<UIPanel>();
+			if (component != null)
+			{
+				component.widgetsAreStatic = true;
+			}
+		}
+	}
+
+	public GameObject AddAnnotation(AnnotationType signType, Vector3 position, Func<AnnotationSign, bool> onPress = null, Func<AnnotationSign, bool> onClick = null)
+	{
+		return this.AddAnnotation(new Annotations.TrackAnnotation(signType, position), onPress, onClick);
+	}
+
+	private GameObject AddAnnotation(Annotations.TrackAnnotation annotation, Func<AnnotationSign, bool> onPress = null, Func<AnnotationSign, bool> onClick = null)
+	{
+		GameObject gameObject = null;
+		string spriteName = null;
+		switch (annotation.signType)
+		{
+		case AnnotationType.Green:
+			spriteName = "green";
+			break;
+		case AnnotationType.Blue:
+			spriteName = "blue";
+			break;
+		case AnnotationType.Red:
+			spriteName = "red";
+			break;
+		}
+		if (spriteName != null)
+		{
+			UISprite uISprite = NGUITools.AddSprite(base.gameObject, this.signAtlas, spriteName);
+			gameObject = uISprite.gameObject;
+			GameObjectTools.AddChild(base.transform, gameObject.transform);
+			gameObject.transform.position = annotation.position;
+		}
+		this.annotations.Add(annotation);
+		if (onPress != null || onClick != null)
+		{
+			NGUITools.AddWidgetCollider(gameObject);
+			AnnotationSign annotationSign = gameObject.AddComponent<AnnotationSign>();
+			if (onPress != null)
+			{
+				annotationSign.onPress += delegate(AnnotationSign o)
+				{
+					if (onPress(o))
+					{
+						this.annotations.Remove(annotation);
+					}
+				};
+			}
+			if (onClick != null)
+			{
+				annotationSign.onClick += delegate(AnnotationSign o)
+				{
+					if (onClick(o))
+					{
+						this.annotations.Remove(annotation);
+					}
+				};
+			}
+		}
+		return gameObject;
+	}
+
+	private void AddAnnotations(List<Annotations.TrackAnnotation> annotations, Func<AnnotationSign, bool> onPress)
+	{
+		foreach (Annotations.TrackAnnotation current in annotations)
+		{
+			this.AddAnnotation(current, onPress, null);
+		}
+	}
+
+	private string GetFilename(TrackDescriptor trackDesc)
+	{
+		if (trackDesc.boardId.id == null)
+		{
+			return null;
+		}
+		return Path.Combine(this.pathSaveDirectory, Paths.RemoveInvalidCharacters(trackDesc.boardId.id) + ".json");
+	}
+
+	public void LoadAnnotations(TrackDescriptor trackDesc, Func<AnnotationSign, bool> onPress = null)
+	{
+		List<Annotations.TrackAnnotation> list = new List<Annotations.TrackAnnotation>();
+		if (trackDesc.boardId.id == null)
+		{
+			return;
+		}
+		try
+		{
+			string filename = this.GetFilename(trackDesc);
+			if (string.IsNullOrEmpty(filename) || !File.Exists(filename))
+			{
+				return;
+			}
+			MutableDictionary mutableDictionary = new MutableDictionary(filename);
+			MutableDictionary.Array array = (MutableDictionary.Array)mutableDictionary["annotations"];
+			for (int i = 0; i < array.Count; i++)
+			{
+				try
+				{
+					MutableDictionary dict = (MutableDictionary)array[i];
+					list.Add(Annotations.TrackAnnotation.Create(dict));
+				}
+				catch (Exception exception)
+				{
+					Debug.LogException(exception);
+				}
+			}
+		}
+		catch (Exception exception2)
+		{
+			Debug.LogException(exception2);
+		}
+		if (list.Count > 0)
+		{
+			this.AddAnnotations(list, onPress);
+		}
+		else
+		{
+			UnityEngine.Object.Destroy(base.gameObject);
+		}
+	}
+
+	public void SaveAnnotations(TrackDescriptor trackDesc)
+	{
+		try
+		{
+			string filename = this.GetFilename(trackDesc);
+			MutableDictionary mutableDictionary = new MutableDictionary();
+			MutableDictionary.Array array = new MutableDictionary.Array();
+			foreach (Annotations.TrackAnnotation current in this.annotations)
+			{
+				array.Add((MutableDictionary)current);
+			}
+			mutableDictionary["annotations"] = array;
+			mutableDictionary.SaveToFile(filename);
+		}
+		catch (Exception exception)
+		{
+			Debug.LogException(exception);
+		}
+	}
+}

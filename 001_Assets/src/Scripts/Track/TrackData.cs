@@ -1,0 +1,4 @@
+public class TrackData
+{
+	public int[] heights;
+}

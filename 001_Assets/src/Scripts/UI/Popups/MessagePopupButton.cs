@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MessagePopupButton : PopupButton
+{
+    public UILabel label;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+internal class MenuAudioSetup : MonoBehaviour
+{
+	private void Start()
+	{
+		MonoSingleton<GameSoundManager>.instance.muteRaceSounds = true;
+	}
+}
