@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Drasania.Net;
-using Drasania.Net.LocalScores;
+using static Drasania.Net.LocalScores;
 
 public class LeaderboardPanel : MonoBehaviour {
     private const int blocksActiveAtOnce = 3;
@@ -533,7 +533,7 @@ public class LeaderboardPanel : MonoBehaviour {
             // Create new item
             item = GameObject.Instantiate(itemTemplate) as GameObject;
             if (itemTemplate.activeSelf) {
-                MenuAnimation.EnableAnimationsInChildren(item.transform);
+                MenuAnimation.EnableAnimationsInChildren(item.transform, true);
             }
 
             GameObjectTools.AddChild(grid.transform, item.transform);

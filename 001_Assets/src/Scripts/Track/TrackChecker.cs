@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using Drasania.Net;
-using Drasania.Net.JamRound;
 
 public class TrackChecker : Pollable
 {

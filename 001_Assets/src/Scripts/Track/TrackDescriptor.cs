@@ -1,6 +1,6 @@
 using System.IO;
 using UnityEngine;
-using Drasania.Net.JamRound;
+using static Drasania.Net.JamRound;
 
 public class TrackDescriptor
 {

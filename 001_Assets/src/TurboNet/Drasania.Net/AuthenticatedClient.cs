@@ -416,7 +416,7 @@ namespace Drasania.Net
 							} else {
 								onSuccess ();
 							}
-						} else if (blobless) {
+						} else if (blobData == null) {
 							onSuccess ();
 						} else {
 							var url = responseData.GetValue<String> ("uploadUrl", null);

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using Drasania.Net;
-using Drasania.Net.Challenge;
 
 public class PVPChooseOpponent : Menu
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Drasania.Net;
 using UnityEngine;
-using Drasania.Net.Client;
+using static Drasania.Net.Client;
 
 public class FindFriend : Popup
 {

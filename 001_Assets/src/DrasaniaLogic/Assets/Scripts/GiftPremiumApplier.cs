@@ -1,6 +1,6 @@
 using UnityEngine;
 using Drasania.Net;
-using Drasania.Net.PremiumJam;
+using static Drasania.Net.PremiumJam;
 
 class GiftPremiumApplier : MonoBehaviour
 {

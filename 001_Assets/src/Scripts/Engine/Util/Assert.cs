@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 
-public class Assert
+internal class Assert
 {
 	[Conditional("UNITY_EDITOR")]
 	public static void Test(bool comparison)

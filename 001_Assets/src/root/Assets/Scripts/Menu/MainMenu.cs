@@ -301,7 +301,7 @@ public class MainMenu : Menu
 				if (!MonoSingleton<PrivateProfile>.instance.HasSeen("CancelJamTutorial"))
 				{
 					MonoSingleton<PrivateProfile>.instance.DidSee("CancelJamTutorial");
-					MultiMessagePopup.Show("CancelJamTutorial");
+					MultiMessagePopup.Show("CancelJamTutorial", null);
 				}
 			});
 			if (MainMenu.removeUI)

@@ -225,7 +225,7 @@ public class OptionsMenu : Menu
 		};
 		switch (Config.instance.joystickType)
 		{
-		case Config.JoystickType.MFI:
+		case Config.JoystickType.MFi:
 			list.Add("Pause");
 			list.Add("Lean Left");
 			list.Add("Lean Right");

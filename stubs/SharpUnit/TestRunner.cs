@@ -1,0 +1,43 @@
+// Stand-in for SharpUnit's runner: runs every [UnitTest] of every TestCase in an assembly,
+// prints each failure and ends with "N passed, N failed".
+using System;
+using System.Linq;
+using System.Reflection;
+
+namespace SharpUnit
+{
+    public static class TestRunner
+    {
+        public static int RunAll(Assembly assembly, string filter = null)
+        {
+            int passed = 0, failed = 0;
+            var cases = assembly.GetTypes()
+                .Where(t => typeof(TestCase).IsAssignableFrom(t) && !t.IsAbstract)
+                .OrderBy(t => t.Name);
+            foreach (Type type in cases) {
+                foreach (MethodInfo method in type.GetMethods().Where(m => m.GetCustomAttribute<UnitTest>() != null)) {
+                    string name = type.Name + "." + method.Name;
+                    if (filter != null && !name.Contains(filter)) continue;
+                    TestCase test = null;
+                    try {
+                        test = (TestCase)Activator.CreateInstance(type);
+                        test.SetUp();
+                        try {
+                            method.Invoke(test, null);
+                        } finally {
+                            test.TearDown();
+                        }
+                        passed++;
+                    } catch (Exception e) {
+                        Exception cause = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+                        failed++;
+                        Console.WriteLine("FAILED " + name + ": " + cause.Message);
+                        if (!(cause is TestException)) Console.WriteLine(cause.StackTrace);
+                    }
+                }
+            }
+            Console.WriteLine(passed + " passed, " + failed + " failed");
+            return failed == 0 ? 0 : 1;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.Object: the base of every engine object.
+namespace UnityEngine
+{
+    public class Object
+    {
+        public string name { get; set; }
+    }
+}
