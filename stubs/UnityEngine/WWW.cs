@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.WWW and WWWForm: a real HTTP request (GET, or POST of a multipart form)
-// made with System.Net.Http in the background, or a file:// read; polled through isDone.
+// made with System.Net.Http in the background, or a file:// read; polled through isDone (a coroutine may
+// yield it).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +44,9 @@ namespace UnityEngine
         public byte[] bytes { get { return isDone ? result ?? new byte[0] : new byte[0]; } }
 
         public string text { get { return isDone && result != null ? System.Text.Encoding.UTF8.GetString(result) : ""; } }
+
+        /// <summary>The downloaded image (its size read from the PNG/JPEG header); nothing is decoded.</summary>
+        public Texture2D texture { get { return Texture2D.FromBytes(bytes); } }
 
         public Dictionary<string, string> responseHeaders { get { return isDone ? headers : new Dictionary<string, string>(); } }
 
