@@ -146,8 +146,8 @@ namespace UnityEngine
             try {
                 IEnumerator routine = m.Invoke(target, args) as IEnumerator;
                 if (routine != null) target.StartCoroutine(routine);
-            } catch (TargetInvocationException e) {
-                Debug.LogException(e.InnerException);
+            } catch (Exception e) {
+                Debug.LogException(e is TargetInvocationException ? e.InnerException : e);
             }
             return true;
         }

@@ -30,6 +30,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
         static Dictionary<string, string> prefabScripts;
+        static readonly Dictionary<string, Type> scripts = new Dictionary<string, Type>();
 
         static string folder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
@@ -84,7 +85,9 @@ namespace UnityEngine
             }
             string script;
             if (!prefabScripts.TryGetValue(prefabName, out script)) script = prefabName;
-            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+            Type found;
+            if (scripts.TryGetValue(script, out found)) return found;
+            return scripts[script] = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                 .FirstOrDefault(t => (t.FullName == script || t.Name == script) && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters);
         }
@@ -97,14 +100,19 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>Gives the serialized reference fields of a placeholder's script blank parts (three levels deep).</summary>
+        /// <summary>Gives the serialized reference fields of a placeholder's script blank parts (three levels deep),
+        /// and its empty arrays, lists and strings the values a loaded prefab has.</summary>
         static void Fill(Component script, int depth)
         {
             for (Type t = script.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)) continue;
-                    if (!typeof(Object).IsAssignableFrom(f.FieldType) || f.GetValue(script) != null) continue;
-                    if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) {
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)) continue;
+                    if (f.GetValue(script) != null) continue;
+                    if (f.FieldType.IsArray) f.SetValue(script, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(script, Activator.CreateInstance(f.FieldType));
+                    else if (f.FieldType == typeof(string)) f.SetValue(script, "");
+                    else if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    else if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) {
                         Type concrete = f.FieldType == typeof(GameObject) ? null : GameObject.Concrete(f.FieldType);
                         if (f.FieldType != typeof(GameObject) && concrete == null) continue;
                         var part = new GameObject(f.Name, true) { blank = true };
