@@ -21,7 +21,7 @@ namespace UnityEngine
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Timer> timers = new List<Timer>();
-        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
 
         class Timer
         {
@@ -122,7 +122,7 @@ namespace UnityEngine
         /// <summary>The method a message of that name reaches: the most derived one, public or not.</summary>
         internal static MethodInfo Method(Type type, string name, bool withArgument)
         {
-            string key = type.FullName + ":" + name + ":" + withArgument;
+            var key = (type, name, withArgument);
             MethodInfo found;
             if (methods.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && found == null; t = t.BaseType) {
