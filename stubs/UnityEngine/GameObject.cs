@@ -85,7 +85,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform)) return transform;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type required in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (Type required in new[] { r.m_Type0, r.m_Type1 })
                     if (required != null && Find(required) == null && Concrete(required) != null) AddComponent(Concrete(required));
             EngineHost.constructingOwner = this;
             Component c;
