@@ -1,0 +1,32 @@
+// Stand-in for Unibill (Unibiller, PurchasableItem), the in-app purchase library. The store lists the products
+// the game sells but has no prices, and billing answers unpaid: nothing is ever bought here.
+using UnityEngine;
+
+public class PurchasableItem
+{
+	public PurchasableItem(string id) { Id = id; }
+
+	public string Id { get; private set; }
+	// The store never answered with prices.
+	public decimal priceInLocalCurrency { get { return 0m; } }
+
+	public string GetPriceString() { return ""; }
+}
+
+public static class Unibiller
+{
+	// The product ids the game's code names.
+	static readonly PurchasableItem[] items =
+	{
+		new PurchasableItem("com.drasania.madskillsmotocross2.premium.n3"),
+		new PurchasableItem("com.drasania.madskillsmotocross2.premium.n40"),
+		new PurchasableItem("com.drasania.madskillsmotocross2.custom.bikenumbers"),
+	};
+
+	public static PurchasableItem[] AllPurchasableItems { get { return (PurchasableItem[])items.Clone(); } }
+
+	public static void Initialise()
+	{
+		Debug.Log("Unibill: " + items.Length + " products, no billing service (nothing can be bought)");
+	}
+}
