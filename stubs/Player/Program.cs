@@ -1,0 +1,197 @@
+// Stand-in for the Unity player: it starts the game's first scene through the game's own code (Game.Start),
+// runs the frames of the engine stand-in, and plays the player's part from typed lines on standard input:
+//   show                      the active objects under the menu system and the popups, with texts, inputs, sprites
+//   click PATH                a tap on the object at PATH (NGUI's OnClick)
+//   send PATH METHOD [ARG...] a tap on a MenuButton wired to METHOD of the object at PATH, with ARGs
+//   type PATH TEXT            sets the UIInput at PATH and submits it
+//   key KEYCODE               the key goes down for a frame, then up
+//   hold KEYCODE SECONDS      the key stays down that long
+//   wait SECONDS              frames run while real time passes (network answers arrive)
+//   quit
+// PATH is a path of object names from a root object, e.g. MenuSystem/MainMenu/Buttons.
+// URLs the game opens and calls to the Android side are printed as they happen ("url:", "android:").
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+	const float frameSeconds = 1f / 30f;
+	const int settleFrames = 30;
+
+	static readonly List<string> urls = new List<string>();
+	static int urlsPrinted, androidPrinted;
+
+	static void Main()
+	{
+		Console.SetError(new LogWatcher(Console.Error));
+		Game.Start();
+		RunFrames(settleFrames);
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) continue;
+			if (words[0] == "quit") break;
+			Console.WriteLine("> " + line.Trim());
+			try
+			{
+				Run(words, line.Trim());
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("error: " + e.Message);
+			}
+			PrintRequests();
+		}
+	}
+
+	static void Run(string[] words, string line)
+	{
+		switch (words[0])
+		{
+			case "show":
+				Show();
+				break;
+			case "click":
+				UICamera.Notify(Find(words[1]), "OnClick", null);
+				RunFrames(settleFrames);
+				break;
+			case "send":
+				Send(Find(words[1]), words[2], words.Skip(3).ToList());
+				RunFrames(settleFrames);
+				break;
+			case "type":
+				UIInput input = Find(words[1]).GetComponent<UIInput>();
+				input.value = line.Substring(line.IndexOf(words[1], line.IndexOf(' ')) + words[1].Length).Trim();
+				input.Submit();
+				RunFrames(settleFrames);
+				break;
+			case "key":
+				KeyCode key = Key(words[1]);
+				EngineHost.SetKey(key, true);
+				EngineHost.RunFrame();
+				EngineHost.SetKey(key, false);
+				RunFrames(settleFrames);
+				break;
+			case "hold":
+				KeyCode held = Key(words[1]);
+				EngineHost.SetKey(held, true);
+				RunFrames(Math.Max(1, (int)Math.Round(float.Parse(words[2]) / frameSeconds)));
+				EngineHost.SetKey(held, false);
+				RunFrames(settleFrames);
+				break;
+			case "wait":
+				Stopwatch clock = Stopwatch.StartNew();
+				double seconds = double.Parse(words[1]);
+				while (clock.Elapsed.TotalSeconds < seconds)
+				{
+					EngineHost.RunFrame();
+					Thread.Sleep(TimeSpan.FromSeconds(frameSeconds));
+				}
+				break;
+			default:
+				Console.WriteLine("commands: show, click PATH, send PATH METHOD [ARG...], type PATH TEXT, key KEYCODE, hold KEYCODE SECONDS, wait SECONDS, quit");
+				break;
+		}
+	}
+
+	static void RunFrames(int count)
+	{
+		for (int i = 0; i < count; i++) EngineHost.RunFrame();
+	}
+
+	static KeyCode Key(string name)
+	{
+		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+	}
+
+	static GameObject Find(string path)
+	{
+		GameObject go = GameObject.Find(path);
+		if (go == null) throw new ArgumentException("no active object at " + path);
+		return go;
+	}
+
+	/// <summary>The tap on a button the prefab would wire to METHOD: the game's MenuButton does the call.</summary>
+	static void Send(GameObject target, string method, List<string> arguments)
+	{
+		MonoBehaviour receiver = target.GetComponents<MonoBehaviour>().FirstOrDefault(b => HasMethod(b.GetType(), method));
+		if (receiver == null) throw new ArgumentException(target.name + " has no " + method);
+		GameObject buttonObject = new GameObject(method);
+		MenuButton button = buttonObject.AddComponent<MenuButton>();
+		button.functionName = method;
+		button.clickTarget = receiver;
+		button.arguments = arguments;
+		UICamera.Notify(buttonObject, "OnClick", null);
+		UnityEngine.Object.Destroy(buttonObject);
+	}
+
+	static bool HasMethod(Type type, string method)
+	{
+		for (; type != null; type = type.BaseType)
+		{
+			if (type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Any(m => m.Name == method)) return true;
+		}
+		return false;
+	}
+
+	static void Show()
+	{
+		foreach (GameObject root in EngineHost.rootObjects.ToList())
+		{
+			if ((root.name == "MenuSystem" || root.name == "PopupSystem") && root.activeInHierarchy) Print(root.transform, 0);
+		}
+	}
+
+	static void Print(Transform t, int depth)
+	{
+		StringBuilder text = new StringBuilder(new string(' ', depth * 2) + t.gameObject.name);
+		UILabel label = t.gameObject.GetComponents<UILabel>().FirstOrDefault();
+		if (label != null && !string.IsNullOrEmpty(label.text)) text.Append("  label \"" + label.text.Replace("\n", "\\n") + "\"");
+		UIInput input = t.gameObject.GetComponents<UIInput>().FirstOrDefault();
+		if (input != null) text.Append("  input \"" + input.value + "\"");
+		UISprite sprite = t.gameObject.GetComponents<UISprite>().FirstOrDefault();
+		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) text.Append("  sprite \"" + sprite.spriteName + "\"");
+		Console.WriteLine(text);
+		for (int i = 0; i < t.childCount; i++)
+		{
+			Transform child = t.GetChild(i);
+			if (child.gameObject.activeSelf) Print(child, depth + 1);
+		}
+	}
+
+	static void PrintRequests()
+	{
+		lock (urls)
+		{
+			for (; urlsPrinted < urls.Count; urlsPrinted++) Console.WriteLine("url: " + urls[urlsPrinted]);
+		}
+		for (; androidPrinted < AndroidJavaObject.calls.Count; androidPrinted++) Console.WriteLine("android: " + AndroidJavaObject.calls[androidPrinted]);
+	}
+
+	/// <summary>The engine's log (standard error) passes through; the URLs the game opens are noted.</summary>
+	sealed class LogWatcher : TextWriter
+	{
+		const string openUrl = "Application.OpenURL: ";
+		readonly TextWriter inner;
+
+		public LogWatcher(TextWriter inner) { this.inner = inner; }
+
+		public override Encoding Encoding { get { return inner.Encoding; } }
+
+		public override void Write(char value) { inner.Write(value); }
+
+		public override void WriteLine(string value)
+		{
+			if (value != null && value.StartsWith(openUrl)) lock (urls) urls.Add(value.Substring(openUrl.Length));
+			inner.WriteLine(value);
+		}
+	}
+}
