@@ -144,10 +144,9 @@ static class Program
 
 	static void Show()
 	{
-		foreach (GameObject root in EngineHost.rootObjects.ToList())
-		{
-			if ((root.name == "MenuSystem" || root.name == "PopupSystem") && root.activeInHierarchy) Print(root.transform, 0);
-		}
+		List<GameObject> shown = EngineHost.rootObjects.Where(root => (root.name == "MenuSystem" || root.name == "PopupSystem") && root.activeInHierarchy).ToList();
+		foreach (GameObject root in shown) Print(root.transform, 0);
+		if (shown.Count == 0) Console.WriteLine("(no menu or popup shown)");
 	}
 
 	static void Print(Transform t, int depth)

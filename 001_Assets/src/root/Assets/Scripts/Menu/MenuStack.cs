@@ -104,12 +104,12 @@ public class MenuStack : MonoBehaviour
 		}
 	}
 
-	/// <summary>Puts a menu into the stack at index (0 = bottom), below the top: it waits pushed out.</summary>
+	/// <summary>Puts a menu into the stack at index (0 = bottom) under the top one: it waits pushed out.</summary>
 	public void Insert(Menu menu, int index)
 	{
 		GameObjectTools.AddChild(base.transform, menu.transform);
 		menu.gameObject.SetActive(false);
-		menus.Insert(Math.Min(index, Math.Max(menus.Count - 1, 0)), menu);
+		menus.Insert(index, menu);
 	}
 
 	/// <summary>Takes a menu out of the stack; the top one is popped.</summary>
