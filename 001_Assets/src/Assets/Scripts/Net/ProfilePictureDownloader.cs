@@ -72,7 +72,7 @@ public class ProfilePictureDownloader : Pollable {
 		if (IsPictureUpToDate(pictureLocalPath) == false) {
 			int pictureWidth, pictureHeight;
 			GetPictureSize(out pictureWidth, out pictureHeight);
-			request.DownloadPicture("http://profilepics.example/fbg/" + request.facebookId + "/picture?width=" + pictureWidth + "&height=" + pictureHeight);
+			request.DownloadPicture(FBGraphRequestHandler.graphUrl + request.facebookId + "/picture?width=" + pictureWidth + "&height=" + pictureHeight);
 		} else {
 			KeyValuePair<string, Texture2D> cachedPic = cachedPictures.Find(obj => obj.Key == pictureId);
 			if (cachedPic.Equals(new KeyValuePair<string, Texture2D>()) == true) {
