@@ -496,7 +496,7 @@ namespace Drasania.Net
 			foreach (var highscore in result) {
 
 				highscore.name = null;
-				highscore.isFriend = followManager.SetRealNameIfFriend (highscore.facebookId, highscore.twitterId, highscore.twitterHandle, ref highscore.name);
+				highscore.isFriend = followManager != null && followManager.SetRealNameIfFriend (highscore.facebookId, highscore.twitterId, highscore.twitterHandle, ref highscore.name);
 
 				if (highscore.userId == user.userId) {
 					highscore.name = user.name != null ? user.name : "You";

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.IO;
+using Drasania.Net;
+using SharpUnit;
+
+// J18: the player's Facebook friends are followed on TurboNet, and the follows are saved.
+public class FollowManager_Test : TestCase
+{
+    public override void SetUp()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
+    }
+
+    public override void TearDown()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
+    }
+
+    [UnitTest]
+    public void TestFollowFacebookFriends()
+    {
+        var path = Path.Combine(Paths.DocumentsPath, "Social", "following_test.json");
+        var user = new FacebookUser("-userId-", "-password-", "-username-", "-name-", new FacebookCredentials("-fbId-", "-accessToken-", "-name-"));
+        var friends = new FacebookFriendManager(user, null);
+        FacebookFriendManager_Test.CompleteUpdate(friends);
+        var manager = new FollowManager(path) { user = user };
+        manager.SetFacebookFriendManager(friends);
+        manager.Poll();
+
+        var www = (TestingWWW)HTTPRequestHandler.latestWww;
+        TestUtils.ValidateTurboNetRequest(www, "setfollowing", HTTPRequestHandler.latestParameters,
+            new Dictionary<string, object> { { "facebookIds", new List<object> { "-fbId1-", "-fbId2-" } } });
+        www.text = @"{""result"": ""SUCCESS"", ""processedUsers"": [{""userId"": ""-u1-"", ""facebookId"": ""-fbId1-""}]}";
+        www.isDone = true;
+        manager.Poll();
+
+        Assert.True(new FollowManager(path).IsFollowingFacebookUser("-fbId2-"), "the follows were not saved");
+        string name = "-server name-";
+        Assert.True(manager.SetRealNameIfFriend("-fbId2-", null, null, ref name));
+        Assert.Equal("-name2-", name);
+        File.Delete(path);
+    }
+}

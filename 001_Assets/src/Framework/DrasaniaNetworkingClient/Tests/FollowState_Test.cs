@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using Drasania.Net;
+using SharpUnit;
+
+// J01-J03: whom the player follows, through AuthenticatedClient.
+public class FollowState_Test : TestCase
+{
+    private AuthenticatedClient client;
+
+    public override void SetUp()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
+        client = new AuthenticatedClient("-game-", "-version-", "-platform-", "-protocolVersion-", new User("-userId-", "-password-", "-username-", "-name-", null));
+    }
+
+    public override void TearDown()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
+    }
+
+    private void Answer(string servlet, Dictionary<string, object> expected, string json)
+    {
+        var www = (TestingWWW)HTTPRequestHandler.latestWww;
+        TestUtils.ValidateTurboNetRequest(www, servlet, HTTPRequestHandler.latestParameters, expected);
+        www.text = json;
+        www.isDone = true;
+        client.Poll();
+    }
+
+    [UnitTest]
+    public void TestIsFollowing()
+    {
+        Dictionary<string, bool> result = null;
+        client.IsFollowing(r => result = r, (s, e) => Assert.True(false, e), "-u1-", "-u2-");
+        Answer("isfollowing", new Dictionary<string, object> { { "userIds", new List<object> { "-u1-", "-u2-" } } },
+            @"{""result"": ""SUCCESS"", ""isFollowing"": {""-u1-"": true, ""-u2-"": false}}");
+        Assert.True(result["-u1-"]);
+        Assert.False(result["-u2-"]);
+    }
+
+    [UnitTest]
+    public void TestSetFollowing()
+    {
+        List<AuthenticatedClient.ProcessedUser> result = null;
+        client.SetFollowing(r => result = r, (s, e) => Assert.True(false, e), "-u1-");
+        Answer("setfollowing", new Dictionary<string, object> { { "userIds", new List<object> { "-u1-" } } },
+            @"{""result"": ""SUCCESS"", ""processedUsers"": [{""userId"": ""-u1-"", ""facebookId"": ""-fb1-""}]}");
+        Assert.Equal(1, result.Count);
+        Assert.Equal("-fb1-", result[0].facebookId);
+    }
+
+    [UnitTest]
+    public void TestSetUnfollowed()
+    {
+        ResponseStatus? failure = null;
+        client.SetUnfollowed("-u1-", () => Assert.True(false), (s, e) => failure = s);
+        Answer("setunfollowed", new Dictionary<string, object> { { "userId", "-u1-" } },
+            @"{""result"": ""WRONG_PARAMETERS"", ""errorMessage"": ""not followed""}");
+        Assert.True(failure == ResponseStatus.WRONG_PARAMETERS);
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Drasania.Net;
+using SharpUnit;
+
+// J22: logging in to TurboNet with a Google Play player id.
+public class IdProviderLogin_Test : TestCase
+{
+    public override void SetUp()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
+    }
+
+    public override void TearDown()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
+    }
+
+    [UnitTest]
+    public void TestGooglePlayLogin()
+    {
+        User user = null;
+        var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", "-game-", "-version-", "-platform-",
+            new GooglePlayCredentials("-playerId-", "-alias-"), u => user = u, (s, e) => Assert.True(false, e));
+
+        var www = (TestingWWW)HTTPRequestHandler.latestWww;
+        TestUtils.ValidateTurboNetRequest(www, "login/googleplay", HTTPRequestHandler.latestParameters,
+            new Dictionary<string, object> { { "playerId", "-playerId-" }, { "name", "-alias-" } });
+        www.text = @"{""result"": ""SUCCESS"", ""userId"": ""-userId-"", ""password"": ""-password-"", ""name"": ""-alias-"", ""username"": ""rider""}";
+        www.isDone = true;
+        login.Poll();
+
+        Assert.Equal("-userId-", user.userId);
+        Assert.Equal("rider", user.username);
+        Assert.Equal("-playerId-", user.GetCredentials<GooglePlayCredentials>().playerId);
+    }
+}

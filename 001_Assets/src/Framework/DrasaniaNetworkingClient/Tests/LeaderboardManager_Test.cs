@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using Drasania.Net;
+using SharpUnit;
+
+// J15, J16: a new local score is checked against the friends' board, uploaded with the friends it passed,
+// and merged into the cached board the manager hands out.
+public class LeaderboardManager_Test : TestCase
+{
+    public override void SetUp()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
+    }
+
+    public override void TearDown()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
+    }
+
+    private void Answer(LeaderboardManager manager, string servlet, Dictionary<string, object> expected, string json)
+    {
+        var www = (TestingWWW)HTTPRequestHandler.latestWww;
+        TestUtils.ValidateTurboNetRequest(www, servlet, HTTPRequestHandler.latestParameters, expected);
+        www.text = json;
+        www.isDone = true;
+        manager.Poll();
+    }
+
+    [UnitTest]
+    public void TestUploadAndCache()
+    {
+        var user = new User("-me-", "-password-", "me", "Me", null);
+        var manager = new LeaderboardManager("-game-", "-version-", "-platform-", "-protocolVersion-", user);
+        manager.AddScore(new List<string> { "-lm-b1-" }, new List<string> { "Track" }, null, 50000);
+        Assert.Equal(1, manager.processQueueSize);
+
+        Answer(manager, "getfollowingleaderboard", new Dictionary<string, object> { { "boardId", "-lm-b1-" } },
+            @"{""result"": ""SUCCESS"", ""highscores"": [{""userId"": ""-me-"", ""score"": 60000}, {""userId"": ""-u2-"", ""score"": 55000}, {""userId"": ""-u3-"", ""score"": 40000}]}");
+        Assert.Equal(1, manager.uploadQueueSize);
+        Answer(manager, "sethighscore", new Dictionary<string, object> { { "score", 50000 }, { "passedUserIds", new List<object> { "-u2-" } } },
+            @"{""result"": ""SUCCESS"", ""invalid"": false}");
+        Assert.Equal(0, manager.uploadQueueSize);
+        Assert.Equal("-lm-b1-", manager.lastUploadedBoardId);
+
+        var cached = manager.FetchFriendLeaderboard("-lm-b1-");
+        Assert.Equal(3, cached.Get().Count);
+        Assert.Equal(50000, cached.Get().GetScore("-me-").score);
+    }
+}

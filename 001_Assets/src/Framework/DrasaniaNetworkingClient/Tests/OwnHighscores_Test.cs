@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using Drasania.Net;
+using SharpUnit;
+
+// J12: the player's own highscores on several boards, kept for the next call.
+public class OwnHighscores_Test : TestCase
+{
+    public override void SetUp()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
+    }
+
+    public override void TearDown()
+    {
+        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
+    }
+
+    [UnitTest]
+    public void TestGetHighscores()
+    {
+        var client = new AuthenticatedClient("-game-", "-version-", "-platform-", "-protocolVersion-", new User("-userId-", "-password-", "-username-", "-name-", null));
+        var boardIds = new List<string> { "-own-b1-", "-own-b2-" };
+        List<Highscore> result = null;
+        Assert.Equal(0, Highscore.GetHighscores(client, boardIds, r => result = r).Count);
+
+        var www = (TestingWWW)HTTPRequestHandler.latestWww;
+        TestUtils.ValidateTurboNetRequest(www, "gethighscores", HTTPRequestHandler.latestParameters,
+            new Dictionary<string, object> { { "boardIds", new List<object> { "-own-b1-", "-own-b2-" } } });
+        www.text = @"{""result"": ""SUCCESS"", ""highscores"": [{""boardId"": ""-own-b1-"", ""score"": 61000, ""attempts"": 4}]}";
+        www.isDone = true;
+        client.Poll();
+
+        Assert.Equal(1, result.Count);
+        Assert.Equal(4, result[0].attempts);
+        var cached = Highscore.GetHighscores(client, boardIds, r => {});
+        Assert.Equal(1, cached.Count);
+        Assert.Equal(61000, cached[0].score);
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Drasania.Net
+{
+	/// <summary>
+	/// Player data kept in the TurboNet cloud under its identifier (setuserdata / getuserdata), public or private.
+	/// </summary>
+	public interface Synchronizable
+	{
+		String identifier { get; }
+
+		Boolean isPublic { get; }
+
+		Dictionary<String, object> AsDictionary ();
+
+		void FromDictionary (Dictionary<String, object> dictionary);
+	}
+}
