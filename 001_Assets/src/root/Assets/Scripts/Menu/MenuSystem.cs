@@ -14,6 +14,13 @@ public class MenuSystem : MonoSingleton<MenuSystem>
 	[SerializeField]
 	private UICamera menuCamera;
 
+	[SerializeField]
+	private Renderer background;
+
+	private Texture defaultBackground;
+
+	private bool isBackgroundChanged;
+
 	private MenuStack menuStack;
 
 	private bool isTransitioning;
@@ -24,6 +31,32 @@ public class MenuSystem : MonoSingleton<MenuSystem>
 	{
 		menuStack = GetComponent<MenuStack>();
 		menuStack.onFinishedTransition += OnFinishedTransition;
+		if (background == null)
+		{
+			GameObject o = new GameObject("Background");
+			o.transform.parent = transform;
+			background = o.AddComponent<MeshRenderer>();
+		}
+	}
+
+	/// <summary>Shows the texture behind the menus (an event's background) until RestoreBackground.</summary>
+	public void ChangeBackground(Texture texture)
+	{
+		if (!isBackgroundChanged)
+		{
+			defaultBackground = background.material.mainTexture;
+			isBackgroundChanged = true;
+		}
+		background.material.mainTexture = texture;
+	}
+
+	public void RestoreBackground()
+	{
+		if (isBackgroundChanged)
+		{
+			background.material.mainTexture = defaultBackground;
+			isBackgroundChanged = false;
+		}
 	}
 
 	public bool inputEnabled
@@ -111,6 +144,19 @@ public class MenuSystem : MonoSingleton<MenuSystem>
 				StartTransition();
 			}
 			menuStack.Remove(menu, null);
+		}
+	}
+
+	/// <summary>Takes every menu but the top one out of the stack, so that the next Pop leaves it empty.</summary>
+	public void Collapse()
+	{
+		Menu top = menuStack.Peek();
+		foreach (Menu menu in menuStack.ToArray())
+		{
+			if (menu != top)
+			{
+				menuStack.Remove(menu, null);
+			}
 		}
 	}
 

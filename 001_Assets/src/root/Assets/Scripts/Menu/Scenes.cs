@@ -4,4 +4,6 @@ public static class Scenes
 	public const string menuScene = "Menu";
 
 	public const string installAssets = "InstallAssets";
+
+	public const string raceScene = "Race";
 }
