@@ -83,7 +83,7 @@ static class Program
 			case "hold":
 				KeyCode held = Key(words[1]);
 				EngineHost.SetKey(held, true);
-				RunFrames(Math.Max(1, (int)Math.Round(float.Parse(words[2]) / frameSeconds)));
+				RunFrames(System.Math.Max(1, (int)System.Math.Round(float.Parse(words[2]) / frameSeconds)));
 				EngineHost.SetKey(held, false);
 				RunFrames(settleFrames);
 				break;

@@ -8,7 +8,7 @@ public static class RaceTimeUtil
 {
 	public static long? TimeToScore(float time)
 	{
-		return IsValid(time) ? (long?)Math.Round(time * 1000.0) : null;
+		return IsValid(time) ? (long?)System.Math.Round(time * 1000.0) : null;
 	}
 
 	public static float? ScoreToTime(long? score)
