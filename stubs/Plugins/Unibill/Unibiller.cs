@@ -1,5 +1,6 @@
 // Stand-in for Unibill (Unibiller, PurchasableItem), the in-app purchase library. The store lists the products
 // the game sells but has no prices, and billing answers unpaid: nothing is ever bought here.
+using System;
 using UnityEngine;
 
 public class PurchasableItem
@@ -25,8 +26,24 @@ public static class Unibiller
 
 	public static PurchasableItem[] AllPurchasableItems { get { return (PurchasableItem[])items.Clone(); } }
 
+	public static event Action<PurchasableItem> onPurchaseComplete;
+	public static event Action<PurchasableItem> onPurchaseCancelled;
+	public static event Action<PurchasableItem> onPurchaseFailed;
+
 	public static void Initialise()
 	{
 		Debug.Log("Unibill: " + items.Length + " products, no billing service (nothing can be bought)");
+	}
+
+	public static PurchasableItem GetPurchasableItemById(string id)
+	{
+		return Array.Find(items, item => item.Id == id);
+	}
+
+	// No billing service: every purchase fails, unpaid.
+	public static void initiatePurchase(PurchasableItem item)
+	{
+		Debug.Log("Unibill: purchase of " + item.Id + " failed, no billing service");
+		if (onPurchaseFailed != null) onPurchaseFailed(item);
 	}
 }

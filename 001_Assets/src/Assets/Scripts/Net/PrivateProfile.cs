@@ -1,10 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Drasania.Net;
 using UnityEngine;
 
 /// <summary>
-/// What the player has seen and done on this device that is not shown to others: tutorials seen and the
-/// rate-us prompt. Kept in PlayerPrefs.
+/// What the player has seen and done that is not shown to others: tutorials seen, the rate-us prompt, the one-time
+/// login rewards, equipped prizes and the event sign-up. Saved encrypted under Paths.DocumentsPath and synchronized
+/// with the TurboNet cloud as "private-profile" (the newer copy wins).
 /// </summary>
-public class PrivateProfile : MonoSingleton<PrivateProfile>
+public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
 {
 	/// <summary>The game version this build counts as rated when the player rates it (1.3.0).</summary>
 	private const int currentVersion = 16973824;
@@ -13,34 +18,152 @@ public class PrivateProfile : MonoSingleton<PrivateProfile>
 
 	public int rateUsShownNumberOfTimes;
 
+	public bool gotFacebookRockets;
+
+	public bool gotTwitterRockets;
+
+	public bool gotGameCenterRockets;
+
+	public bool gotGooglePlayRockets;
+
+	public bool hasRedbullHelmetEquipped;
+
+	public string lastOptedEvent;
+
+	public string eventEmail;
+
+	HashSet<string> seen = new HashSet<string>();
+
+	DateTime modificationDate = DateTime.MinValue;
+
 	protected override void Init()
 	{
-		versionRated = PlayerPrefs.GetInt("versionRated", 0);
-		rateUsShownNumberOfTimes = PlayerPrefs.GetInt("rateUsShownNumberOfTimes", 0);
+		Load();
+		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
+	}
+
+	protected override void OnDestroy()
+	{
+		if (MonoSingleton<Synchronizer>.hasInstance)
+		{
+			MonoSingleton<Synchronizer>.instance.RemoveSynchronizeable(this);
+		}
+		base.OnDestroy();
 	}
 
 	public bool HasSeen(string id)
 	{
-		return PlayerPrefs.GetInt("seen:" + id, 0) != 0;
+		return seen.Contains(id);
 	}
 
 	public void DidSee(string id)
 	{
-		PlayerPrefs.SetInt("seen:" + id, 1);
-		PlayerPrefs.Save();
+		seen.Add(id);
+		UpdateModificationDateAndSave();
 	}
 
 	public void IncreaseTimesRateButtonHasBeenShown()
 	{
 		rateUsShownNumberOfTimes++;
-		PlayerPrefs.SetInt("rateUsShownNumberOfTimes", rateUsShownNumberOfTimes);
-		PlayerPrefs.Save();
+		UpdateModificationDateAndSave();
 	}
 
 	public void CheckThisVersionAsRated()
 	{
 		versionRated = currentVersion;
-		PlayerPrefs.SetInt("versionRated", versionRated);
-		PlayerPrefs.Save();
+		UpdateModificationDateAndSave();
 	}
+
+	public void UpdateModificationDateAndSave()
+	{
+		modificationDate = TimeUtil.serverTimeIfAvailable;
+		Save();
+	}
+
+	static string GetSaveFilePath()
+	{
+		return Path.Combine(Path.Combine(Paths.DocumentsPath, "Progress"), "private_profile.msm2");
+	}
+
+	void Load()
+	{
+		try
+		{
+			if (File.Exists(GetSaveFilePath()))
+			{
+				FromDictionary(ZipUtil.LoadJSONEncrypted(GetSaveFilePath()));
+			}
+		}
+		catch (Exception e)
+		{
+			Debug.LogError("Failed to load the private profile.");
+			Debug.LogException(e);
+		}
+	}
+
+	public void Save()
+	{
+		ZipUtil.SaveJSONEncrypted(AsDictionary(), GetSaveFilePath());
+	}
+
+	#region Synchronizable
+	public string identifier
+	{
+		get { return "private-profile"; }
+	}
+
+	public bool isPublic
+	{
+		get { return false; }
+	}
+
+	public Dictionary<string, object> AsDictionary()
+	{
+		var dict = new Dictionary<string, object>();
+		dict["versionRated"] = versionRated;
+		dict["rateUsShownNumberOfTimes"] = rateUsShownNumberOfTimes;
+		dict["gotFacebookRockets"] = gotFacebookRockets;
+		dict["gotTwitterRockets"] = gotTwitterRockets;
+		dict["gotGameCenterRockets"] = gotGameCenterRockets;
+		dict["gotGooglePlayRockets"] = gotGooglePlayRockets;
+		dict["hasRedbullHelmetEquipped"] = hasRedbullHelmetEquipped;
+		dict["lastOptedEvent"] = lastOptedEvent;
+		dict["eventEmail"] = eventEmail;
+		dict["seen"] = new List<object>(seen);
+		dict["modification date"] = modificationDate.Ticks;
+		return dict;
+	}
+
+	public void FromDictionary(Dictionary<string, object> dictionary)
+	{
+		var mdict = new MutableDictionary(dictionary);
+		versionRated = mdict["versionRated"].WithDefault(0);
+		rateUsShownNumberOfTimes = mdict["rateUsShownNumberOfTimes"].WithDefault(0);
+		gotFacebookRockets = mdict["gotFacebookRockets"].WithDefault(false);
+		gotTwitterRockets = mdict["gotTwitterRockets"].WithDefault(false);
+		gotGameCenterRockets = mdict["gotGameCenterRockets"].WithDefault(false);
+		gotGooglePlayRockets = mdict["gotGooglePlayRockets"].WithDefault(false);
+		hasRedbullHelmetEquipped = mdict["hasRedbullHelmetEquipped"].WithDefault(false);
+		lastOptedEvent = (string)mdict["lastOptedEvent"];
+		eventEmail = (string)mdict["eventEmail"];
+		seen = new HashSet<string>();
+		foreach (object id in mdict["seen"].WithDefault(new List<object>()))
+		{
+			seen.Add((string)id);
+		}
+		modificationDate = new DateTime(mdict["modification date"].WithDefault(0L));
+	}
+
+	/// <summary>The newer copy wins; true when it is the local one and differs from the server's.</summary>
+	public bool Merge(Dictionary<string, object> server)
+	{
+		DateTime serverModificationDate = new DateTime(new MutableDictionary(server)["modification date"].WithDefault(0L));
+		if (SyncUtil.IsLocalNewerThanServer(modificationDate, serverModificationDate))
+		{
+			return true;
+		}
+		FromDictionary(server);
+		return false;
+	}
+	#endregion
 }

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using Drasania.Net;
+using UnityEngine;
+
+/// <summary>
+/// Keeps the player's synchronized data (profiles, purchases, achievements...) in step with the TurboNet cloud.
+/// </summary>
+public class Synchronizer : MonoSingleton<Synchronizer>
+{
+	List<Synchronizable> synchronizables = new List<Synchronizable>();
+
+	public void AddSynchronizeable(Synchronizable synchronizable)
+	{
+		if (!synchronizables.Contains(synchronizable))
+		{
+			synchronizables.Add(synchronizable);
+		}
+	}
+
+	public void RemoveSynchronizeable(Synchronizable synchronizable)
+	{
+		synchronizables.Remove(synchronizable);
+	}
+
+	/// <summary>
+	/// Synchronizes now (only, when given, those synchronizables): the server's copies are merged in, the local
+	/// files saved, and what the server lacks is sent back. Without the cloud (synchronizeTurboCloud false or
+	/// the setting off) only the local files are saved. Driven by the returned object's Poll().
+	/// </summary>
+	public ForcedSynchronization ForceSynchronization(bool synchronizeTurboCloud, Action onSuccess, Action<ResponseStatus, string> onFailed, Synchronizable[] only = null)
+	{
+		throw new NotImplementedException();
+	}
+}
