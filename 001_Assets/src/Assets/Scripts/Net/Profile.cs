@@ -9,6 +9,8 @@ public class Profile {
 	public string facebookId;
 	public string twitterId;
 	public string twitterHandle;
+	public Nation nation;
+	public Region region;
 	public int division;
 
 	public Profile() {
@@ -20,6 +22,8 @@ public class Profile {
 		facebookId = other.facebookId;
 		twitterId = other.twitterId;
 		twitterHandle = other.twitterHandle;
+		nation = other.nation;
+		region = other.region;
 		division = other.division;
 	}
 
