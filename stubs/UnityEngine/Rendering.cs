@@ -48,6 +48,9 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() { return data ?? blankPng; }
+
+        /// <summary>Takes PNG or JPEG bytes (as read from a file); false when no size could be read from them.</summary>
+        public bool LoadImage(byte[] bytes) { var loaded = FromBytes(bytes); data = bytes; width = loaded.width; height = loaded.height; return width > 0; }
     }
 
     public class Shader : Object

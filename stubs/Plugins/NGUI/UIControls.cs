@@ -34,6 +34,10 @@ public class UIButton : UIButtonColor
 
 	public UISprite sprite { get { return GetComponent<UISprite>() ?? GetComponentInChildren<UISprite>(); } }
 
+	// The idle sprite is the target sprite's; the pressed one is only kept (nothing is drawn).
+	public string normalSprite { get { UISprite s = sprite; return s != null ? s.spriteName : null; } set { UISprite s = sprite; if (s != null) s.spriteName = value; } }
+	public string pressedSprite { get; set; }
+
 	void OnClick()
 	{
 		if (current != null || !isEnabled) return;

@@ -116,7 +116,9 @@ public class UIAtlas : MonoBehaviour
 	readonly Dictionary<string, UISpriteData> mSprites = new Dictionary<string, UISpriteData>();
 	Texture mTexture;
 
-	public Texture texture { get { return mTexture ?? (mTexture = new Texture()); } }
+	public Material spriteMaterial { get; set; }
+
+	public Texture texture { get { return spriteMaterial != null && spriteMaterial.mainTexture != null ? spriteMaterial.mainTexture : mTexture ?? (mTexture = new Texture()); } }
 
 	// The atlas data is not shipped: a sprite is an empty area of the atlas, made when first asked for.
 	public UISpriteData GetSprite(string name)
