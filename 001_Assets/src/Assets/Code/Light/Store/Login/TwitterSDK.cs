@@ -39,7 +39,7 @@ public static class TwitterSDK
 	// The native tweet composer exists on iOS only; elsewhere TweetPopup posts the tweet.
 	public static bool CanIOSUserTweet()
 	{
-		return Application.platform == RuntimePlatform.IPhonePlayer && IsLoggedIn();
+		return Application.platform == RuntimePlatform.IPhonePlayer;
 	}
 
 	public static void ShowIOSTweetComposer(string text)
