@@ -1,8 +1,15 @@
+using System.IO;
 using UnityEngine;
 
 /// <summary>The game's resources by name (prefabs, fonts, textures).</summary>
 public static class GameResources
 {
+	/// <summary>True once the high-resolution texture pack is installed (the InstallAssets scene puts it in DocumentsPath/HighresPack).</summary>
+	public static bool isHighresPackLoaded
+	{
+		get { return Directory.Exists(Paths.Combine(Paths.DocumentsPath, "HighresPack")); }
+	}
+
 	public static Object LoadPrefab(string name)
 	{
 		return Resources.Load(name);
