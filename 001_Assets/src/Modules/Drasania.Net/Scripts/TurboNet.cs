@@ -20,6 +20,8 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	TNRequestHandler requestHandler;
 
+	GooglePlayAutoLogin googlePlayAutoLogin;
+
 	public string game { get; private set; }
 
 	public string gameVersion { get; private set; }
@@ -75,11 +77,12 @@ public class TurboNet : MonoSingleton<TurboNet>
 			{
 				SetTwitterFriendManager(TwitterFriendManager.Load(twitterFriendsPath, savedUser) ?? new TwitterFriendManager(savedUser, failureSolver.OnInvalidAccessToken), false);
 			}
+			ConnectUser(savedUser);
 			if (savedUser.IsLoggedIn<GooglePlayCredentials>())
 			{
-				SetGooglePlayFriendManager(new DummyFriendManager(savedUser), false);
+				googlePlayAutoLogin = new GooglePlayAutoLogin();
+				googlePlayAutoLogin.Login(savedUser, null);
 			}
-			ConnectUser(savedUser);
 		}
 	}
 
@@ -107,6 +110,14 @@ public class TurboNet : MonoSingleton<TurboNet>
 		if (followings != null)
 		{
 			followings.Poll();
+		}
+		if (googlePlayAutoLogin != null)
+		{
+			googlePlayAutoLogin.Poll();
+			if (googlePlayAutoLogin.IsDone())
+			{
+				googlePlayAutoLogin = null;
+			}
 		}
 	}
 
@@ -182,10 +193,18 @@ public class TurboNet : MonoSingleton<TurboNet>
 		}
 	}
 
-	/// <summary>Makes the user the connected one, saves it, and sets up its leaderboards, follows and jam.</summary>
+	/// <summary>
+	/// Makes the user the connected one, saves it, and sets up its leaderboards, follows and jam. The same user
+	/// logging in again with one provider keeps the credentials of the others.
+	/// </summary>
 	public void ConnectUser(User user)
 	{
 		SaveLocalScores();
+		if (this.user != null && this.user.userId == user.userId)
+		{
+			this.user.MergeIn(user);
+			user.MergeIn(this.user);
+		}
 		this.user = user;
 		SaveUser();
 
