@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.GameObject and Component: the scene graph (objects carrying components,
 // active state, component look-ups, messages by method name). "Blank" objects are the parts of a
-// prefab placeholder (see Resources): asked for a component they lack, they add a blank one.
+// prefab placeholder (see Resources): asked for a component they lack, they add a blank one (a script gets
+// blank parts for its serialized fields, as a placeholder's script does).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -116,7 +117,9 @@ namespace UnityEngine
         Component Blank(Type type)
         {
             Type concrete = blank ? Concrete(type) : null;
-            return concrete != null ? AddComponent(concrete) : null;
+            Component c = concrete != null ? AddComponent(concrete) : null;
+            if (c is MonoBehaviour) Resources.Fill(c, 2);
+            return c;
         }
 
         public Component GetComponent(Type type) { return Find(type) ?? Blank(type); }

@@ -102,7 +102,7 @@ namespace UnityEngine
 
         /// <summary>Gives the serialized reference fields of a placeholder's script blank parts (three levels deep),
         /// and its empty arrays, lists and strings the values a loaded prefab has.</summary>
-        static void Fill(Component script, int depth)
+        internal static void Fill(Component script, int depth)
         {
             for (Type t = script.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
