@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Drasania.Net;
 using UnityEngine;
 
@@ -333,6 +334,45 @@ public class TurboNet : MonoSingleton<TurboNet>
 				onFailed(status, responseData.GetValue<string>("errorMessage", "MISSING ERROR MESSAGE!"));
 			}
 		});
+	}
+
+	/// <summary>
+	/// Moves the local scores to the boards of the player's nation and region: the national and regional boards
+	/// replace the old ones, the global and division boards stay. A score whose boards changed must be uploaded again.
+	/// </summary>
+	public static void UpdateLocalScoresWithNation(LocalScores localScores, Nation nation, Region region)
+	{
+		foreach (LocalScores.Score score in localScores)
+		{
+			var globalBoardId = new BoardId(score.boardIds[0]);
+			var boardIds = new List<string>();
+			var boardNames = new List<string>();
+			for (int i = 0; i < score.boardIds.Count; i++)
+			{
+				var boardId = new BoardId(score.boardIds[i]);
+				if (!boardId.IsNation() && !boardId.IsRegion())
+				{
+					boardIds.Add(score.boardIds[i]);
+					boardNames.Add(score.boardNames[i]);
+				}
+			}
+			if (nation != null)
+			{
+				boardIds.Add(globalBoardId.GetNationalId(nation));
+				boardNames.Add(score.boardNames[0] + " " + nation.name);
+				if (region != null)
+				{
+					boardIds.Add(globalBoardId.GetRegionalId(nation, region));
+					boardNames.Add(score.boardNames[0] + " " + region.name);
+				}
+			}
+			if (!boardIds.SequenceEqual(score.boardIds))
+			{
+				score.boardIds = boardIds;
+				score.boardNames = boardNames;
+				score.uploaded = false;
+			}
+		}
 	}
 
 	void SaveLocalScores()
