@@ -27,6 +27,7 @@ namespace Drasania.Net
 				gameMode = data.GetValue<String> ("gameMode", "RACE");
 				laps = data.GetValue<int> ("laps", 0);
 				environment = data.GetValue<String> ("environment", "mountain");
+				boardId = new BoardId (data.GetRequiredValue<String> ("boardId"));
 				trackUrl = data.GetValue<String> ("trackUrl", null);
 				score = data.GetValue<long> ("score", 0);
 			}
@@ -44,6 +45,8 @@ namespace Drasania.Net
 			public int laps { get; private set; }
 
 			public String environment { get; private set; }
+
+			public BoardId boardId { get; private set; }
 
 			/// <summary>Where the track data downloads from, to filename.</summary>
 			public String trackUrl { get; private set; }
@@ -69,6 +72,7 @@ namespace Drasania.Net
 		internal JamRound (IDictionary<String, object> data)
 		{
 			id = data.GetRequiredValue<String> ("id");
+			boardId = new BoardId (data.GetRequiredValue<String> ("boardId"));
 			roundNumber = data.GetRequiredValue<long> ("roundNumber");
 			startTime = FromMilliseconds (data.GetRequiredValue<long> ("startTime"));
 			endTime = FromMilliseconds (data.GetRequiredValue<long> ("endTime"));
@@ -89,6 +93,8 @@ namespace Drasania.Net
 		}
 
 		public String id { get; private set; }
+
+		public BoardId boardId { get; private set; }
 
 		public long roundNumber { get; private set; }
 
