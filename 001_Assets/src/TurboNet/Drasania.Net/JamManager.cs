@@ -14,6 +14,7 @@ namespace Drasania.Net
 
 		internal readonly TNRequestHandler requestHandler;
 		readonly Dictionary<String, CachedBoardRanks> boardRanks = new Dictionary<String, CachedBoardRanks> ();
+		readonly Dictionary<String, CachedBoardLeaders> boardLeaders = new Dictionary<String, CachedBoardLeaders> ();
 
 		/// <summary>requestHandler sends the player's credentials.</summary>
 		public JamManager (TNRequestHandler requestHandler, String userId)
@@ -39,6 +40,15 @@ namespace Drasania.Net
 				boardRanks [boardId] = ranks = new CachedBoardRanks (this, boardId);
 			}
 			return ranks;
+		}
+
+		public CachedBoardLeaders GetCachedBoardLeaders (String boardId)
+		{
+			CachedBoardLeaders leaders;
+			if (!boardLeaders.TryGetValue (boardId, out leaders)) {
+				boardLeaders [boardId] = leaders = new CachedBoardLeaders (this, boardId);
+			}
+			return leaders;
 		}
 
 		/// <summary>Registers the player's email for the current event (servlet "registereventemail"); poll the answer.</summary>

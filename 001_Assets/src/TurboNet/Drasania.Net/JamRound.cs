@@ -67,6 +67,11 @@ namespace Drasania.Net
 			{
 				return RaceTimeUtil.FormatScore (score > 0 ? score : (long?)null, "-");
 			}
+
+			public TrackDescriptor CreateTrackDescriptor ()
+			{
+				return new TrackDescriptor (this, filename, laps, name, boardId, environment);
+			}
 		}
 
 		internal JamRound (IDictionary<String, object> data)

@@ -1,0 +1,103 @@
+using System;
+using UnityEngine;
+using Drasania.Net;
+
+/// <summary>
+/// The world leaderboard of a track (or of a whole jam round), page by page, with the player's own score when
+/// it is not on the board yet, skinned by the jam round's event when there is one.
+/// </summary>
+public class TrackLeaderboard : JamMenu
+{
+    [SerializeField]
+    private UILabel title;
+    [SerializeField]
+    private LeaderboardPanel leaderboardPanel;
+
+    private string boardId;
+    private bool showPlayerScore;
+    private bool hadTakenFirst;
+    private LeaderboardManager.CachedLeaderboard leaderboard;
+
+    public void Init(TrackDescriptor track, bool hadTakenFirst, bool showPlayerScore, CachedEvent evnt = null)
+    {
+        this.hadTakenFirst = hadTakenFirst;
+        Load(track.boardId.id, track.name, showPlayerScore);
+        if (evnt != null)
+        {
+            SetupEvent(evnt, runOnlyOnce: false);
+        }
+    }
+
+    public void InitCombined(BoardId boardId, string title, bool showPlayerScore)
+    {
+        Load(boardId.id, title, showPlayerScore);
+    }
+
+    private void Load(string boardId, string titleText, bool showPlayerScore)
+    {
+        this.boardId = boardId;
+        this.showPlayerScore = showPlayerScore;
+        title.text = titleText;
+
+        leaderboardPanel.Init();
+        leaderboardPanel.ShowActivityIndicator(true).ApplyChanges();
+        leaderboardPanel.onLoadMoreRequest = LoadMore;
+
+        Fetch(MonoSingleton<TurboNet>.instance.leaderboardManager.FetchWorldLeaderboard(boardId), ShowFirstPage);
+    }
+
+    private void LoadMore(Leaderboard lastPage)
+    {
+        if (leaderboard == null && !string.IsNullOrEmpty(lastPage.cursor))
+        {
+            Fetch(MonoSingleton<TurboNet>.instance.leaderboardManager.FetchNextLeaderboard(lastPage), page =>
+            {
+                leaderboardPanel.InsertRemoteBoard(page).ApplyChanges(false);
+            });
+        }
+    }
+
+    private void Fetch(LeaderboardManager.CachedLeaderboard cachedLeaderboard, Action<Leaderboard> onPage)
+    {
+        leaderboard = cachedLeaderboard;
+        leaderboard.onUpdate = page =>
+        {
+            leaderboard = null;
+            onPage(page);
+        };
+        leaderboard.onFail = status =>
+        {
+            leaderboard = null;
+            leaderboardPanel.ShowActivityIndicator(false).ShowRetry(true).ApplyChanges(false);
+        };
+    }
+
+    private void ShowFirstPage(Leaderboard page)
+    {
+        leaderboardPanel.Clear().InsertRemoteBoard(page);
+
+        TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+        LocalScores localScores = turboNet.GetLocalScores();
+        bool isOnBoard = turboNet.user != null && page.GetScore(turboNet.user.userId) != null;
+        if (showPlayerScore && !isOnBoard && localScores != null && localScores.FindScore(boardId) != null)
+        {
+            leaderboardPanel.InsertMissingSelf(localScores.FindScore(boardId));
+        }
+
+        leaderboardPanel.ShowActivityIndicator(false).ShowMessageIfEmpty(true).ApplyChanges();
+        if (hadTakenFirst)
+        {
+            leaderboardPanel.ScrollToTopInstant();
+        }
+    }
+
+    protected override void Update()
+    {
+        base.Update();
+
+        if (leaderboard != null)
+        {
+            leaderboard.Poll();
+        }
+    }
+}
