@@ -23,12 +23,14 @@ namespace Drasania.Net
 
 	/// <summary>
 	/// A TurboNet answer kept in a JSON file, with the files it names downloaded beside it, refreshed from the
-	/// server when out of date. The listeners given to Refresh/RefreshNow hear once how that refresh ended.
+	/// server when out of date (marked so, or older than a few minutes). The listeners given to
+	/// Refresh/RefreshNow hear once how that refresh ended.
 	/// </summary>
 	public abstract class FileCache<T> :
 		Pollable where T : class
 	{
 		const double retrySeconds = 30;
+		const double maxAgeSeconds = 300;
 
 		readonly String filePath;
 		readonly List<FileCacheListener> listeners = new List<FileCacheListener> ();
@@ -36,7 +38,7 @@ namespace Drasania.Net
 		IDictionary<String, object> data;
 		IDictionary<String, object> pendingData;
 		T item;
-		Boolean upToDate;
+		DateTime upToDateUntil = DateTime.MinValue;
 		Boolean requesting;
 		DateTime retryTime = DateTime.MinValue;
 
@@ -71,7 +73,7 @@ namespace Drasania.Net
 
 		public DateTime lastRequestTime { get; private set; }
 
-		public Boolean isUpToDate { get { return upToDate && !requesting; } }
+		public Boolean isUpToDate { get { return DateTime.UtcNow < upToDateUntil && !requesting; } }
 
 		public T Get ()
 		{
@@ -85,14 +87,14 @@ namespace Drasania.Net
 
 		public void MarkOutOfDate ()
 		{
-			upToDate = false;
+			upToDateUntil = DateTime.MinValue;
 		}
 
 		/// <summary>Refreshes when out of date, waiting a while after a failed attempt.</summary>
 		public void Refresh (FileCacheListener listener)
 		{
 			Listen (listener);
-			if (!upToDate && !requesting && DateTime.UtcNow >= retryTime) {
+			if (!isUpToDate && !requesting && DateTime.UtcNow >= retryTime) {
 				Request ();
 			}
 		}
@@ -172,7 +174,7 @@ namespace Drasania.Net
 			data = pendingData;
 			pendingData = null;
 			requesting = false;
-			upToDate = true;
+			upToDateUntil = DateTime.UtcNow.AddSeconds (maxAgeSeconds);
 			if (changed) {
 				item = Parse (data);
 				JSON.SaveToFile (filePath, data);
