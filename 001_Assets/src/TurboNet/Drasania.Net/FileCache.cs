@@ -175,10 +175,10 @@ namespace Drasania.Net
 			pendingData = null;
 			requesting = false;
 			upToDateUntil = DateTime.UtcNow.AddSeconds (maxAgeSeconds);
+			JSON.SaveToFile (filePath, data);
+			lastSaveTime = DateTime.UtcNow;
 			if (changed) {
 				item = Parse (data);
-				JSON.SaveToFile (filePath, data);
-				lastSaveTime = DateTime.UtcNow;
 				if (onUpdated != null) {
 					onUpdated (item);
 				}
