@@ -20,6 +20,7 @@ public class Jam_Test : TestCase
 	[UnitTest]
 	public void TestJamButtonWearsTheCachedEvent()
 	{
+		// An event kept from an earlier session, with its atlas.
 		string events = Paths.Combine(Paths.DocumentsPath, "Events");
 		JSON.SaveToFile(Paths.Combine(events, "current.json"), JSON.DeserializeString("{\"result\":\"SUCCESS\",\"event\":{\"id\":\"e1\",\"files\":{\"atlas\":\"http://127.0.0.1/atlas.png\"}}}"));
 		Directory.CreateDirectory(Paths.Combine(events, "e1"));
@@ -37,6 +38,7 @@ public class Jam_Test : TestCase
 		Game.Start();
 		Frames(5);
 		MonoSingleton<TurboNet>.instance.ConnectUser(new User("u1", "secret", "rider", "Rider", new GooglePlayCredentials("g1", "Rider")));
+		// A round (open for a day more) kept from an earlier session; connecting again loads it.
 		long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
 		JSON.SaveToFile(Paths.Combine(MonoSingleton<TurboNet>.instance.jamManager.userCacheDirectory, "jamround-current.json"), JSON.DeserializeString(
 			"{\"round\":{\"id\":\"r7\",\"boardId\":\"jam7\",\"roundNumber\":7,\"startTime\":" + (now - 1000) + ",\"endTime\":" + (now + 100000000) +
@@ -50,6 +52,7 @@ public class Jam_Test : TestCase
 	[UnitTest]
 	public void TestJamWithoutRoundCannotOpen()
 	{
+		// The server stand-in has no jam round to give (it refuses the request).
 		TurboNetServer.Server server = new TurboNetServer.Server();
 		server.Start(0);
 		string turbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
