@@ -19,6 +19,7 @@ public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizabl
 
 	protected override void Init()
 	{
+		DontDestroyOnLoad(gameObject);
 		var definitions = (MutableDictionary.Array)MutableDictionary.DeserializeJSON(Resources.Load<TextAsset>("Achievements").text)["achievements"];
 		for (int i = 0; i < definitions.Count; i++)
 		{

@@ -38,6 +38,7 @@ public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
 
 	protected override void Init()
 	{
+		DontDestroyOnLoad(gameObject);
 		Load();
 		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
 	}

@@ -10,6 +10,11 @@ public class Synchronizer : MonoSingleton<Synchronizer>
 {
 	List<Synchronizable> synchronizables = new List<Synchronizable>();
 
+	protected override void Init()
+	{
+		DontDestroyOnLoad(gameObject);
+	}
+
 	public void AddSynchronizeable(Synchronizable synchronizable)
 	{
 		if (!synchronizables.Contains(synchronizable))

@@ -75,6 +75,7 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 
 	protected override void Init()
 	{
+		DontDestroyOnLoad(gameObject);
 		Unibiller.Initialise();
 		Load();
 		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
