@@ -157,7 +157,7 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 			long local = GetCount(key);
 			long remote = serverDictionary[key].WithDefault(0L);
 			localHasMore |= local > remote;
-			dictionary[key] = Math.Max(local, remote);
+			dictionary[key] = System.Math.Max(local, remote);
 		}
 		return localHasMore;
 	}
