@@ -42,6 +42,7 @@ public static class TwitterSDK
 		return Application.platform == RuntimePlatform.IPhonePlayer;
 	}
 
+	// Without the composer's screen the text is posted as it stands.
 	public static void ShowIOSTweetComposer(string text)
 	{
 		PerformRequest("post", "/1.1/statuses/update.json", new Dictionary<string, string> { { "status", text } });
