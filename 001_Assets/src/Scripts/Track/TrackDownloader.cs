@@ -1,64 +1,67 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using UnityEngine;
 using Drasania.Net;
 
 /// <summary>
-/// Fetches the files of downloadable tracks from the TurboNet server, one at a time: a division's description
-/// (tracks/&lt;division&gt;.json) and a track's data (tracks/&lt;track&gt;.zip, kept in Paths.DownloadedTracksPath).
+/// Fetches downloadable tracks from the TurboNet server: a division's description ("gettrackdescriptions")
+/// and a track's data ("gettrack", the zip in base64, kept in Paths.DownloadedTracksPath).
 /// </summary>
 public class TrackDownloader : Pollable
 {
-	private WWW www;
-	private Action<WWW> onDone;
+	private TNRequestHandler requestHandler;
 
-	/// <summary>How far the current file has come: 1 once it is in (until the next Poll hands it over).</summary>
+	private bool isWaiting;
+
+	/// <summary>How far the current request has come: 1 once it is answered.</summary>
 	public float progress
 	{
-		get { return www != null && www.isDone ? 1f : 0f; }
+		get { return requestHandler != null && !isWaiting ? 1f : 0f; }
 	}
 
 	public void DownloadTrackDescriptions(string divisionFilename, Action<MutableDictionary> onSuccess, Action<string> onFailed)
 	{
-		Download(divisionFilename + ".json", (WWW done) => onSuccess(MutableDictionary.DeserializeJSON(done.text)), onFailed);
+		Send("gettrackdescriptions", new Dictionary<string, object> { { "division", divisionFilename } }, (IDictionary<string, object> responseData) =>
+		{
+			onSuccess(new MutableDictionary(responseData.GetRequiredValue<Dictionary<string, object>>("description")));
+		}, onFailed);
 	}
 
 	public void DownloadTrack(TrackDescriptor track, Action onSuccess, Action<string> onFailed)
 	{
-		Download(track.filename + ".zip", (WWW done) =>
+		Send("gettrack", new Dictionary<string, object> { { "filename", track.filename } }, (IDictionary<string, object> responseData) =>
 		{
 			Directory.CreateDirectory(Paths.DownloadedTracksPath);
-			File.WriteAllBytes(track.pathRemoteContent, done.bytes);
+			File.WriteAllBytes(track.pathRemoteContent, Convert.FromBase64String(responseData.GetRequiredValue<string>("track")));
 			track.isDownloadableTrack = true;
 			onSuccess();
 		}, onFailed);
 	}
 
-	private void Download(string file, Action<WWW> onLoaded, Action<string> onFailed)
+	private void Send(string servlet, Dictionary<string, object> data, Action<IDictionary<string, object>> onAnswer, Action<string> onFailed)
 	{
-		www = new WWW(TNRequestHandler.turbonetUrl + "/tracks/" + file);
-		onDone = (WWW done) =>
+		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+		requestHandler = new TNRequestHandler(turboNet.game, turboNet.gameVersion, turboNet.platform, "0.6", null, null);
+		isWaiting = true;
+		requestHandler.SendRequest(servlet, data, (IDictionary<string, object> responseData, bool success, ResponseStatus status) =>
 		{
-			if (!string.IsNullOrEmpty(done.error))
+			isWaiting = false;
+			if (success)
 			{
-				onFailed(done.error);
+				onAnswer(responseData);
 			}
 			else
 			{
-				onLoaded(done);
+				onFailed(responseData.GetValue<string>("errorMessage", "MISSING ERROR MESSAGE!"));
 			}
-		};
+		});
 	}
 
 	public void Poll()
 	{
-		if (www != null && www.isDone && onDone != null)
+		if (requestHandler != null)
 		{
-			WWW done = www;
-			Action<WWW> callback = onDone;
-			www = null;
-			onDone = null;
-			callback(done);
+			requestHandler.Poll();
 		}
 	}
 }
