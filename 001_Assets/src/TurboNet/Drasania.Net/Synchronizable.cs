@@ -15,5 +15,11 @@ namespace Drasania.Net
 		Dictionary<String, object> AsDictionary ();
 
 		void FromDictionary (Dictionary<String, object> dictionary);
+
+		/// <summary>Takes in the server's copy; true when the local copy holds what the server lacks (send it back).</summary>
+		Boolean Merge (Dictionary<String, object> server);
+
+		/// <summary>Writes the local copy to this device.</summary>
+		void Save ();
 	}
 }
