@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Drasania.Net;
-using UnityEngine;
 
 /// <summary>
 /// Keeps the player's synchronized data (profiles, purchases, achievements...) in step with the TurboNet cloud.
@@ -35,6 +34,12 @@ public class Synchronizer : MonoSingleton<Synchronizer>
 	/// </summary>
 	public ForcedSynchronization ForceSynchronization(bool synchronizeTurboCloud, Action onSuccess, Action<ResponseStatus, string> onFailed, Synchronizable[] only = null)
 	{
-		throw new NotImplementedException();
+		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+		AuthenticatedClient client = null;
+		if (synchronizeTurboCloud && DebugSettings.instance.syncWithTurboCloud && turboNet.IsAuthenticated())
+		{
+			client = turboNet.InstantiateAuthenticatedClient();
+		}
+		return new ForcedSynchronization(client, new List<Synchronizable>(only ?? synchronizables.ToArray()), onSuccess, onFailed);
 	}
 }
