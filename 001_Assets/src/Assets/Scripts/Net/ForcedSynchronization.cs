@@ -16,6 +16,8 @@ public class ForcedSynchronization : Pollable
 	Action<ResponseStatus, string> onFailed;
 	bool savedLocally;
 
+	public bool isDone { get; private set; }
+
 	public ForcedSynchronization(AuthenticatedClient client, List<Synchronizable> synchronizables, Action onSuccess, Action<ResponseStatus, string> onFailed)
 	{
 		this.client = client;
@@ -67,6 +69,7 @@ public class ForcedSynchronization : Pollable
 
 	void Finish()
 	{
+		isDone = true;
 		if (onSuccess != null)
 		{
 			onSuccess();
@@ -75,6 +78,7 @@ public class ForcedSynchronization : Pollable
 
 	void Finish(ResponseStatus status, string errorMessage)
 	{
+		isDone = true;
 		if (onFailed != null)
 		{
 			onFailed(status, errorMessage);

@@ -9,6 +9,8 @@ public class Synchronizer : MonoSingleton<Synchronizer>
 {
 	List<Synchronizable> synchronizables = new List<Synchronizable>();
 
+	List<ForcedSynchronization> running = new List<ForcedSynchronization>();
+
 	protected override void Init()
 	{
 		DontDestroyOnLoad(gameObject);
@@ -30,7 +32,8 @@ public class Synchronizer : MonoSingleton<Synchronizer>
 	/// <summary>
 	/// Synchronizes now (only, when given, those synchronizables): the server's copies are merged in, the local
 	/// files saved, and what the server lacks is sent back. Without the cloud (synchronizeTurboCloud false or
-	/// the setting off) only the local files are saved. Driven by the returned object's Poll().
+	/// the setting off) only the local files are saved. Driven by the Synchronizer each frame, and by the returned
+	/// object's Poll() where the caller keeps it.
 	/// </summary>
 	public ForcedSynchronization ForceSynchronization(bool synchronizeTurboCloud, Action onSuccess, Action<ResponseStatus, string> onFailed, Synchronizable[] only = null)
 	{
@@ -40,6 +43,20 @@ public class Synchronizer : MonoSingleton<Synchronizer>
 		{
 			client = turboNet.InstantiateAuthenticatedClient();
 		}
-		return new ForcedSynchronization(client, new List<Synchronizable>(only ?? synchronizables.ToArray()), onSuccess, onFailed);
+		var synchronization = new ForcedSynchronization(client, new List<Synchronizable>(only ?? synchronizables.ToArray()), onSuccess, onFailed);
+		running.Add(synchronization);
+		return synchronization;
+	}
+
+	void Update()
+	{
+		foreach (ForcedSynchronization synchronization in running.ToArray())
+		{
+			synchronization.Poll();
+			if (synchronization.isDone)
+			{
+				running.Remove(synchronization);
+			}
+		}
 	}
 }
