@@ -3,7 +3,7 @@
 /// </summary>
 public static class PurchaseId
 {
-	public const string prefix = "com.drasania.madskillsmotocross2.";
+	const string prefix = "com.drasania.madskillsmotocross2.";
 
 	const string customizePrefix = prefix + "custom.";
 
