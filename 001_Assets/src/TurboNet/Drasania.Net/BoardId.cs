@@ -81,6 +81,12 @@ public class BoardId
 		return ids;
 	}
 
+	/// <summary>The boards of a jam player: those of the profile's nation and region and of the jam division.</summary>
+	public List<string> GetBoardIdList(Profile profile, JamDivision jamDivision)
+	{
+		return GetBoardIdList(profile.nation, profile.region, jamDivision.division);
+	}
+
 	/// <summary>The names of the boards of GetBoardIdList, in the same order.</summary>
 	public List<string> GetBoardNameList(string boardName, Nation nation, Region region, string divisionName)
 	{
