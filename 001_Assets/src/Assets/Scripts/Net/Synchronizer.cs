@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Drasania.Net;
-using UnityEngine;
 
 /// <summary>
 /// Keeps the player's synchronized data (profiles, purchases, achievements...) in step with the TurboNet cloud.
@@ -9,6 +8,8 @@ using UnityEngine;
 public class Synchronizer : MonoSingleton<Synchronizer>
 {
 	List<Synchronizable> synchronizables = new List<Synchronizable>();
+
+	List<ForcedSynchronization> running = new List<ForcedSynchronization>();
 
 	protected override void Init()
 	{
@@ -31,10 +32,31 @@ public class Synchronizer : MonoSingleton<Synchronizer>
 	/// <summary>
 	/// Synchronizes now (only, when given, those synchronizables): the server's copies are merged in, the local
 	/// files saved, and what the server lacks is sent back. Without the cloud (synchronizeTurboCloud false or
-	/// the setting off) only the local files are saved. Driven by the returned object's Poll().
+	/// the setting off) only the local files are saved. Driven by the Synchronizer each frame, and by the returned
+	/// object's Poll() where the caller keeps it.
 	/// </summary>
 	public ForcedSynchronization ForceSynchronization(bool synchronizeTurboCloud, Action onSuccess, Action<ResponseStatus, string> onFailed, Synchronizable[] only = null)
 	{
-		throw new NotImplementedException();
+		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+		AuthenticatedClient client = null;
+		if (synchronizeTurboCloud && DebugSettings.instance.syncWithTurboCloud && turboNet.IsAuthenticated())
+		{
+			client = turboNet.InstantiateAuthenticatedClient();
+		}
+		var synchronization = new ForcedSynchronization(client, new List<Synchronizable>(only ?? synchronizables.ToArray()), onSuccess, onFailed);
+		running.Add(synchronization);
+		return synchronization;
+	}
+
+	void Update()
+	{
+		foreach (ForcedSynchronization synchronization in running.ToArray())
+		{
+			synchronization.Poll();
+			if (synchronization.isDone)
+			{
+				running.Remove(synchronization);
+			}
+		}
 	}
 }
