@@ -88,6 +88,7 @@ namespace UnityEngine
     {
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
     }
 

@@ -15,6 +15,17 @@ public static class GameResources
 		return Resources.Load(name);
 	}
 
+	/// <summary>An NGUI atlas: the UIAtlas of the prefab of that name.</summary>
+	public static UIAtlas LoadAtlas(string name)
+	{
+		return Resources.Load<GameObject>(name).GetComponent<UIAtlas>();
+	}
+
+	public static Mesh LoadMesh(string name)
+	{
+		return Resources.Load<Mesh>(name);
+	}
+
 	public static Font LoadFont(string name)
 	{
 		return Resources.Load<Font>(name);

@@ -22,6 +22,12 @@ public static class Platform
 		}
 
 		public TextureQuality wantedQuality { get; private set; }
+
+		/// <summary>Track decorations stand twice as far apart on a device of low texture quality: fewer to draw.</summary>
+		public float doodadSpacingMultiplier
+		{
+			get { return wantedQuality == TextureQuality.Low ? 2f : 1f; }
+		}
 	}
 
 	static Device m_device;

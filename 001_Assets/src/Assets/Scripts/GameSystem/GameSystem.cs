@@ -28,6 +28,11 @@ public class GameSystem : MonoSingleton<GameSystem>
 
 	public bool isPaused;
 
+	/// <summary>True once the race scene of StartLevel is loaded and its race set.</summary>
+	public bool isLevelLoaded;
+
+	public GameControls controls = new GameControls();
+
 	public bool isRacingAce;
 
 	public bool didPlayerWin;
@@ -64,6 +69,7 @@ public class GameSystem : MonoSingleton<GameSystem>
 			gameSystem.settings = settings ?? new GameSystemSettings();
 			gameSystem.opponents = opponents;
 			gameSystem.RestartLevel();
+			gameSystem.isLevelLoaded = true;
 		});
 	}
 

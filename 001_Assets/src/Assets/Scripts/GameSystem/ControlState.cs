@@ -1,0 +1,6 @@
+/// <summary>The player's race controls at one moment.</summary>
+public class ControlState
+{
+	public bool throttle;
+	public bool brake;
+}

@@ -1,0 +1,34 @@
+using SharpUnit;
+using UnityEngine;
+
+public class MadSkillsPhysics_Test : TestCase
+{
+	public override void TearDown()
+	{
+		EngineHost.Reset();
+	}
+
+	// J33: the native physics drives the bike along the track under throttle; a bike dropped leaning hard crashes.
+	[UnitTest]
+	public void TestBikeDrivesAlongTrackAndCrashes()
+	{
+		Track track = new GameObject("Track").AddComponent<Track>();
+		track.hmap = new HeightMap { xsize = 200, ysize = 64, heightData = new int[200] };
+		MadSkillsPhysics.AddTrack(track);
+		PlayerBike bike = new GameObject("Bike").AddComponent<PlayerBike>();
+		MadSkillsPhysics.AddBike(bike);
+		MadSkillsPhysics.ResetBike(bike, 5f, 0f, true);
+		float startX = bike.transform.localPosition.x;
+
+		for (int i = 0; i < 100; i++)
+			MadSkillsPhysics.UpdatePhysics(Vector2.zero, true, false);
+		Assert.True(bike.transform.localPosition.x > startX + 5f);
+		Assert.True(bike.rearWheel.angVel < 0f);
+		Assert.False(bike.hasCrashed);
+
+		MadSkillsPhysics.ResetBike(bike, 50f, 6f, false);
+		for (int i = 0; i < 100; i++)
+			MadSkillsPhysics.UpdatePhysics(new Vector2(1f, 0f), false, false);
+		Assert.True(bike.hasCrashed);
+	}
+}

@@ -1,0 +1,68 @@
+using UnityEngine;
+
+/// <summary>
+/// A race track: its ground as a height map, laid out in laps from the start to the finish line; the native
+/// physics runs the bikes on it (MadSkillsPhysics.AddTrack). Column i of the height map stands at
+/// x = i * scale.x of the track, its ground at heightData[i] * scale.y.
+/// </summary>
+public class Track : MonoBehaviour
+{
+	/// <summary>The track in the native physics.</summary>
+	public System.IntPtr physicsPtr;
+
+	public HeightMap hmap;
+
+	/// <summary>Size of one height-map cell in track units.</summary>
+	public Vector3 scale = Vector3.one;
+
+	/// <summary>Depth of the lane the bikes ride in.</summary>
+	public float driveAreaWidth;
+
+	public float startLapPosition;
+	public float lapLength;
+	/// <summary>Ground between the end of a lap and the start of the next.</summary>
+	public float lapPadding;
+	public int numLaps;
+	public float finishLinePosition;
+
+	/// <summary>Length of the whole ground, from its first column to its last.</summary>
+	public float actualLength
+	{
+		get { return (hmap.xsize - 1) * scale.x; }
+	}
+
+	/// <summary>The column at x (the first or last past the ends).</summary>
+	public int GetColumn(float x)
+	{
+		return Mathf.Clamp(Mathf.FloorToInt(x / scale.x), 0, hmap.xsize - 1);
+	}
+
+	/// <summary>Ground height of a column (the first or last past the ends).</summary>
+	public float GetHeightAt(int index)
+	{
+		return hmap.heightData[Mathf.Clamp(index, 0, hmap.xsize - 1)] * scale.y;
+	}
+
+	public void GetPointAt(int index, out Vector2 point)
+	{
+		point = new Vector2(index * scale.x, GetHeightAt(index));
+	}
+
+	/// <summary>Ground height at x, on the straight line between the columns around it.</summary>
+	public float GetInterpolatedHeightAt(float x)
+	{
+		int index = GetColumn(x);
+		return Mathf.Lerp(GetHeightAt(index), GetHeightAt(index + 1), x / scale.x - index);
+	}
+
+	/// <summary>The ground's line at x, its normal pointing up out of the ground.</summary>
+	public Plane2 GetPlaneAt(float x)
+	{
+		int index = Mathf.Clamp(Mathf.FloorToInt(x / scale.x), 0, hmap.xsize - 2);
+		Vector2 a, b;
+		GetPointAt(index, out a);
+		GetPointAt(index + 1, out b);
+		Vector2 along = (b - a) / (b - a).magnitude;
+		return new Plane2(new Vector2(-along.y, along.x), a);
+	}
+}
