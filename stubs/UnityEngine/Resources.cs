@@ -97,6 +97,7 @@ namespace UnityEngine
             var go = new GameObject(name, true) { blank = true };
             Type script = ScriptFor(name);
             if (script != null) Fill(go.AddComponent(script), 0);
+            foreach (Renderer renderer in go.GetComponents<Renderer>()) renderer.sharedMaterial = new Material((Shader)null) { name = name };
             return go;
         }
 
