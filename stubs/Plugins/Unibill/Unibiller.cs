@@ -29,6 +29,12 @@ public static class Unibiller
 	public static event Action<PurchasableItem> onPurchaseComplete;
 	public static event Action<PurchasableItem> onPurchaseCancelled;
 	public static event Action<PurchasableItem> onPurchaseFailed;
+	public static event Action<bool> onTransactionsRestored;
+
+	static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+
+	// The billing errors met so far.
+	public static string[] Errors { get { return errors.ToArray(); } }
 
 	public static void Initialise()
 	{
@@ -44,6 +50,19 @@ public static class Unibiller
 	public static void initiatePurchase(PurchasableItem item)
 	{
 		Debug.Log("Unibill: purchase of " + item.Id + " failed, no billing service");
+		errors.Add("No billing service: " + item.Id + " not bought");
 		if (onPurchaseFailed != null) onPurchaseFailed(item);
+	}
+
+	// Nothing was ever bought: the restore completes with no purchase to give back.
+	public static void restoreTransactions()
+	{
+		if (onTransactionsRestored != null) onTransactionsRestored(true);
+	}
+
+	// Nothing was ever bought, so no product has a receipt.
+	public static string[] getAllReceipts(PurchasableItem item)
+	{
+		return new string[0];
 	}
 }

@@ -59,6 +59,10 @@ public static class GameABTests
 		}
 	}
 
+	public static string premiumPopupTitle { get { return (string)values["premiumPopupTitle"]; } }
+
+	public static string premiumPopupText { get { return (string)values["premiumPopupText"]; } }
+
 	public static RocketPack rocketPackSmall { get { return GetRocketPack("rocketPackSmall"); } }
 
 	public static RocketPack rocketPackMedium { get { return GetRocketPack("rocketPackMedium"); } }

@@ -34,6 +34,11 @@ public class Divisions
 		currentDivision = divisions[0];
 	}
 
+	public int NumDivisions
+	{
+		get { return divisions.Count; }
+	}
+
 	public int NumTracks
 	{
 		get

@@ -25,6 +25,7 @@ namespace Drasania.Net
 			jamDivision = new JamDivision (Paths.Combine (userCacheDirectory, "division.json"));
 			cachedJamRound = new CachedJamRound (userCacheDirectory, null);
 			cachedJamRound.onUpdated = round => jamDivision.Update (round.division);
+			premiumJam = new PremiumJam (this);
 		}
 
 		public String userCacheDirectory { get; private set; }
@@ -32,6 +33,8 @@ namespace Drasania.Net
 		public CachedJamRound cachedJamRound { get; private set; }
 
 		public JamDivision jamDivision { get; private set; }
+
+		public PremiumJam premiumJam { get; private set; }
 
 		public CachedBoardRanks GetCachedBoardRanks (String boardId)
 		{

@@ -172,6 +172,19 @@ public class BikeSkin {
 		}
 	}
 
+	/// @brief	Takes the colours of @a other's parts, as many as each of this skin's graphics has room for.
+	public void CopyColorsFromSkin(BikeSkin other) {
+		foreach (var pair in skinParts) {
+			BikeSkinPart otherPart;
+			if (pair.Value.colors == null || !other.skinParts.TryGetValue(pair.Key, out otherPart) || otherPart.colors == null) {
+				continue;
+			}
+			for (int i = 0; i < pair.Value.colors.Count && i < otherPart.colors.Count; ++i) {
+				pair.Value.colors[i] = otherPart.colors[i];
+			}
+		}
+	}
+
 	void UpdateAvailableDecals() {
 		availableDecals.Clear();
 		foreach (var pair in decalNames) {

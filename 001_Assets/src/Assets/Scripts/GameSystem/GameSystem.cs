@@ -39,6 +39,32 @@ public class GameSystem : MonoSingleton<GameSystem>
 	/// <summary>The replay file of the player's last run, kept by the race.</summary>
 	public string recordedReplayPath;
 
+	/// <summary>The race's sound volume, 0 (muted) or 1; the race's sound players read it.</summary>
+	public byte volume = 1;
+
+	private HUD m_hud;
+
+	/// <summary>The race's controls on screen, made from the "HUD" prefab under the game system.</summary>
+	public HUD hud
+	{
+		get
+		{
+			if (m_hud == null)
+			{
+				GameObject o = Object.Instantiate(GameResources.LoadPrefab("HUD")) as GameObject;
+				o.name = "HUD";
+				transform.AddChild(o.transform);
+				m_hud = o.GetComponent<HUD>();
+			}
+			return m_hud;
+		}
+	}
+
+	public void ShowHUD(bool show)
+	{
+		hud.gameObject.SetActive(show);
+	}
+
 	public OpponentDetails opponent
 	{
 		get { return opponents.Length > 0 ? opponents[0] : null; }

@@ -28,6 +28,8 @@ public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
 
 	public bool hasRedbullHelmetEquipped;
 
+	public bool hasGoldenFrameEquipped;
+
 	public string lastOptedEvent;
 
 	public string eventEmail;
@@ -128,6 +130,7 @@ public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
 		dict["gotGameCenterRockets"] = gotGameCenterRockets;
 		dict["gotGooglePlayRockets"] = gotGooglePlayRockets;
 		dict["hasRedbullHelmetEquipped"] = hasRedbullHelmetEquipped;
+		dict["hasGoldenFrameEquipped"] = hasGoldenFrameEquipped;
 		dict["lastOptedEvent"] = lastOptedEvent;
 		dict["eventEmail"] = eventEmail;
 		dict["seen"] = new List<object>(seen);
@@ -145,6 +148,7 @@ public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
 		gotGameCenterRockets = mdict["gotGameCenterRockets"].WithDefault(false);
 		gotGooglePlayRockets = mdict["gotGooglePlayRockets"].WithDefault(false);
 		hasRedbullHelmetEquipped = mdict["hasRedbullHelmetEquipped"].WithDefault(false);
+		hasGoldenFrameEquipped = mdict["hasGoldenFrameEquipped"].WithDefault(false);
 		lastOptedEvent = (string)mdict["lastOptedEvent"];
 		eventEmail = (string)mdict["eventEmail"];
 		seen = new HashSet<string>();

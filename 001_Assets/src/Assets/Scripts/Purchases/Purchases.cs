@@ -59,6 +59,8 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 
 	Dictionary<string, int> rocketPurchaseCounts = new Dictionary<string, int>();
 
+	Dictionary<string, int> premiumPurchaseCounts = new Dictionary<string, int>();
+
 	public static void SetSaveFilePath(string path)
 	{
 		saveFilePath = path;
@@ -210,6 +212,12 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 		return key != null && GetSet(customizeItemsKey).ContainsKey(key);
 	}
 
+	/// <summary>The player owns the customize item of that key from now on (a gift); Save keeps it.</summary>
+	public void PurchaseCustomizeItem(string key)
+	{
+		GetSet(customizeItemsKey)[key] = true;
+	}
+
 	#region Rockets
 	public void AddFreeRockets(int count, string reason)
 	{
@@ -266,6 +274,51 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 		rocketPurchaseCounts[purchaseId] = numRockets;
 	}
 
+	/// <summary>How many premium jam rounds the product of that id gives; the server keeps them once the jam saves the purchase.</summary>
+	public void SetPremiumPurchaseCount(string purchaseId, int numRounds)
+	{
+		premiumPurchaseCounts[purchaseId] = numRounds;
+	}
+
+	public string storeName
+	{
+		get { return Application.platform == RuntimePlatform.IPhonePlayer ? "App Store" : "Google Play Store"; }
+	}
+
+	public PurchasableItem GetPurchasableItem(string purchaseId)
+	{
+		return Unibiller.GetPurchasableItemById(purchaseId);
+	}
+
+	/// <summary>The store's receipt of the last purchase of the item, or null when the store has none.</summary>
+	public PurchaseReceipt GetLastReceipt(PurchasableItem item)
+	{
+		string[] receipts = Unibiller.getAllReceipts(item);
+		return receipts.Length > 0 ? new PurchaseReceipt(item.Id, storeName, receipts[receipts.Length - 1]) : null;
+	}
+
+	/// <summary>The billing errors the store met, one a line.</summary>
+	public string GetPurchaseErrors()
+	{
+		return string.Join("\n", Unibiller.Errors);
+	}
+
+	/// <summary>Asks the store for the products the player bought before (e.g. on another device); onDone tells whether the store answered.</summary>
+	public void RestorePurchases(Action<bool> onDone)
+	{
+		Action<PurchasableItem> restored = ApplyPurchase;
+		Action<bool> finished = null;
+		finished = success =>
+		{
+			Unibiller.onPurchaseComplete -= restored;
+			Unibiller.onTransactionsRestored -= finished;
+			onDone(success);
+		};
+		Unibiller.onPurchaseComplete += restored;
+		Unibiller.onTransactionsRestored += finished;
+		Unibiller.restoreTransactions();
+	}
+
 	public ItemRetriever GetAllPurchasableItems(Action<PurchasableItem[]> onSuccess, Action onFailed)
 	{
 		return new ItemRetriever(onSuccess, onFailed);
@@ -301,11 +354,19 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 	/// <summary>The store reported the product bought: the player owns what it gives.</summary>
 	void ApplyPurchase(PurchasableItem item)
 	{
-		int numRockets;
+		int numRockets, numRounds;
 		string customizeItemKey = PurchaseId.GetCustomizeItemKey(item.Id);
 		if (rocketPurchaseCounts.TryGetValue(item.Id, out numRockets))
 		{
 			AddPurchaseRockets(numRockets);
+		}
+		else if (premiumPurchaseCounts.TryGetValue(item.Id, out numRounds))
+		{
+			TalkingData.logEvent("premium_purchase_" + numRounds);
+		}
+		else if (PurchaseId.GetBikeNumber(item.Id) >= 0)
+		{
+			GetSet(bikesKey)[PurchaseId.GetBikeNumber(item.Id).ToString()] = true;
 		}
 		else if (customizeItemKey != null)
 		{

@@ -47,6 +47,9 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	public TrackChecker trackChecker { get; private set; }
 
+	/// <summary>A power user's notification waiting to be sent (set by the Twitter auto login).</summary>
+	public PowerUserNotification powerUserNotification { get; set; }
+
 	static string userPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "user.json"); } }
 
 	static string twitterFriendsPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "twitter_friends.json"); } }
@@ -89,6 +92,11 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	void Update()
 	{
+		if (powerUserNotification != null)
+		{
+			powerUserNotification.Send(requestHandler);
+			powerUserNotification = null;
+		}
 		requestHandler.Poll();
 		followManager.Poll();
 		trackChecker.Poll();

@@ -18,4 +18,11 @@ public static class GameAnalytics
 		PlayerPrefs.SetInt(premiumRoundsLeftKey, left);
 		PlayerPrefs.Save();
 	}
+
+	/// <summary>Reports what describes the player for this session: the equipped bike and the rockets owned.</summary>
+	public static void UpdateSessionUserProperties()
+	{
+		TalkingData.logEvent("user_bike_class_" + PublicProfile.GetMe().bikeClass);
+		TalkingData.logEvent("user_rockets_" + MonoSingleton<Purchases>.instance.GetNumberOfAvailableRockets());
+	}
 }

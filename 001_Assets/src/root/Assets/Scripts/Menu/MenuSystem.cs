@@ -99,6 +99,17 @@ public class MenuSystem : MonoSingleton<MenuSystem>
 		return CreateMenu(typeof(T).Name) as T;
 	}
 
+	/// <summary>The menu of that prefab, put under parent when one is given.</summary>
+	public T CreateMenu<T>(string prefabName, Transform parent) where T : Menu
+	{
+		T menu = CreateMenu(prefabName) as T;
+		if (parent != null)
+		{
+			parent.AddChild(menu.transform);
+		}
+		return menu;
+	}
+
 	private Menu CreateMenu(string prefabName)
 	{
 		UnityEngine.Object prefab = GameResources.LoadPrefab(prefabName);
