@@ -117,7 +117,7 @@ namespace UnityEngine
                         if (f.FieldType != typeof(GameObject) && concrete == null) continue;
                         var part = new GameObject(f.Name, true) { blank = true };
                         script.transform.Attach(part.transform);
-                        Component c = concrete != null ? part.GetComponent(concrete) : null;
+                        Component c = concrete == null ? null : part.Find(concrete) ?? part.AddComponent(concrete);
                         f.SetValue(script, f.FieldType == typeof(GameObject) ? (object)part : c);
                         if (c is MonoBehaviour && depth < 2) Fill(c, depth + 1);
                     } else {

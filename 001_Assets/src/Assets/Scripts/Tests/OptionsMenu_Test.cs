@@ -1,0 +1,51 @@
+using SharpUnit;
+using UnityEngine;
+
+public class OptionsMenu_Test : TestCase
+{
+	bool invertControls;
+
+	public override void SetUp()
+	{
+		EngineHost.Reset();
+		invertControls = Config.instance.invertControls;
+	}
+
+	public override void TearDown()
+	{
+		Config.instance.invertControls = invertControls;
+		EngineHost.Reset();
+	}
+
+	// OPT-1: flipping the controls during a race puts the race's throttle and brake on the other side.
+	[UnitTest]
+	public void TestFlipControlsInRace()
+	{
+		Transform throttle = MonoSingleton<GameSystem>.instance.hud.transform.Find("throttleControls");
+		throttle.localPosition = new Vector3(invertControls ? 100f : -100f, 0f, 0f);
+		MonoSingleton<MenuSystem>.instance.Push("Options");
+		Frames(3);
+		GameObject.Find("MenuSystem/Options").SendMessage("OnClickFlipControls");
+		Assert.Equal(!invertControls, Config.instance.invertControls);
+		Assert.Equal(invertControls ? -100f : 100f, throttle.localPosition.x);
+	}
+
+	// OPT-7: restoring the purchases; the store stand-in has nothing to give back, and says it is done.
+	[UnitTest]
+	public void TestRestorePurchases()
+	{
+		MonoSingleton<MenuSystem>.instance.Push("Options");
+		Frames(3);
+		GameObject.Find("MenuSystem/Options").SendMessage("OnClickRestorePurchases");
+		Frames(3);
+		Assert.Equal("All purchases restored!", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
+	}
+
+	static void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			EngineHost.RunFrame();
+		}
+	}
+}
