@@ -68,7 +68,13 @@ namespace TurboNetServer
         readonly Dictionary<string, Dictionary<string, ScoreRecord>> boards = new Dictionary<string, Dictionary<string, ScoreRecord>>();
         readonly Dictionary<string, long> attempts = new Dictionary<string, long>(); // board + "\n" + userId
         readonly Dictionary<string, KeyValuePair<string, ScoreRecord[]>> uploads = new Dictionary<string, KeyValuePair<string, ScoreRecord[]>>(); // token -> boards, score
+        readonly Dictionary<string, long> premiumRounds = new Dictionary<string, long>(); // userId -> premium jam rounds left
+        readonly HashSet<string> usedGiftCodes = new HashSet<string>(); // userId + "\n" + code
         HttpListener listener;
+
+        /// <summary>The premium gift codes the server issued, with their premium rounds: the setting PREMIUM_GIFT_CODES ("code=rounds,...").</summary>
+        public readonly Dictionary<string, int> premiumGiftCodes = (Environment.GetEnvironmentVariable("PREMIUM_GIFT_CODES") ?? "")
+            .Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split('=')).ToDictionary(c => c[0], c => int.Parse(c[1]));
 
         /// <summary>The app id the Graph stand-in answers: the setting FACEBOOK_APP_ID.</summary>
         public string facebookAppId = Environment.GetEnvironmentVariable("FACEBOOK_APP_ID") ?? "123456789012345";
@@ -233,6 +239,17 @@ namespace TurboNetServer
                     if (Get(isPublic, entry.Key) is true) me.publicKeys.Add(entry.Key);
                     else me.publicKeys.Remove(entry.Key);
                 }
+                return answer;
+            }
+            case "savepremiumpurchase": {
+                // Premium jam rounds: a store receipt can't be checked (no store here), a gift code only if the server issued it.
+                var user = Need(me);
+                if (Get(data, "receipt") != null) throw new Refusal("FAILED", "The store could not verify the receipt");
+                int rounds;
+                var code = Str(data, "giftCode");
+                if (code == null || !premiumGiftCodes.TryGetValue(code, out rounds) || !usedGiftCodes.Add(user.userId + "\n" + code)) throw new Refusal("FAILED", "Unknown gift code");
+                premiumRounds[user.userId] = premiumRounds.GetValueOrDefault(user.userId) + rounds;
+                answer["premiumRoundsLeft"] = premiumRounds[user.userId];
                 return answer;
             }
             case "getuserdata": {
