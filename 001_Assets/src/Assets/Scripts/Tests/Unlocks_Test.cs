@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using SharpUnit;
+using UnityEngine;
+
+public class Unlocks_Test : TestCase
+{
+	public override void SetUp()
+	{
+		EngineHost.Reset();
+	}
+
+	public override void TearDown()
+	{
+		EngineHost.Reset();
+		Directory.Delete(Paths.DocumentsPath, true);
+	}
+
+	// GF-1/GF-2: after an ace the unlocked golden frame is offered once; equipping it gilds the bike's frame.
+	[UnitTest]
+	public void TestGoldenFrameOfferedOnceAndEquipped()
+	{
+		MonoSingleton<AchievementSystem>.instance.GetAchievement("golden_bike_frame").Unlock(Achievements.DisplayMode.None);
+		GoldenFrameUnlock.CheckAchievement(true);
+		Frames(3);
+		GameObject.Find("PopupSystem/GoldenFrameUnlocked").SendMessage("OnClickEquip");
+		Frames(3);
+		Assert.True(MonoSingleton<PrivateProfile>.instance.hasGoldenFrameEquipped);
+		Assert.Equal("FCD54E", ColorUtil.ColorToHex(PublicProfile.GetMe().bikeSkin.GetSkinPart(BikePart.Bike).colors[2]));
+		GoldenFrameUnlock.CheckAchievement(true);
+		Frames(3);
+		Assert.True(MonoSingleton<PopupSystem>.instance.IsEmpty());
+	}
+
+	// UB-1/UB-2: the newly unlocked bike is shown with its number and equipped.
+	[UnitTest]
+	public void TestEquipUnlockedBike()
+	{
+		UnlockedBike menu = MonoSingleton<MenuSystem>.instance.CreateMenu<UnlockedBike>();
+		menu.Initialize(2);
+		MonoSingleton<MenuSystem>.instance.Push(menu);
+		Frames(3);
+		Assert.Equal("#3", menu.transform.Find("bikeClassLabel").GetComponent<UILabel>().text);
+		menu.SendMessage("OnClickEquipBike");
+		Assert.Equal(2, PublicProfile.GetMe().bikeClass);
+	}
+
+	// The auto-throttle intro: choosing auto-throttle sets it and shows the race's controls.
+	[UnitTest]
+	public void TestAutoThrottleChosen()
+	{
+		bool autoThrottle = Config.instance.useAutoThrottle;
+		try
+		{
+			MonoSingleton<GameSystem>.instance.ShowHUD(false);
+			AutoThrottleIntroPopup.Show().SendMessage("OnClickOK", new MenuButton.ClickEvent(new List<string>()));
+			Assert.True(Config.instance.useAutoThrottle);
+			Assert.True(MonoSingleton<GameSystem>.instance.hud.gameObject.activeSelf);
+		}
+		finally
+		{
+			Config.instance.useAutoThrottle = autoThrottle;
+		}
+	}
+
+	// BCI-2: a customize item goes to the store, which never takes payment: the item stays locked.
+	[UnitTest]
+	public void TestBuyCustomizeItemIsNotPaid()
+	{
+		bool completed = false;
+		BuyCustomizeItemPopup popup = BuyCustomizeItemPopup.Show("numbers", "bikenumbers", () => completed = true);
+		Frames(3);
+		popup.SendMessage("OnClickBuy");
+		Frames(3);
+		Assert.False(completed);
+		Assert.False(MonoSingleton<Purchases>.instance.IsCustomizeItemPurchased("bikenumbers"));
+		Assert.Equal(Language.Get("PurchaseFailed"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
+	}
+
+	// The bail-out screen shows the crash and sends a bug report.
+	[UnitTest]
+	public void TestBailoutReportsTheCrash()
+	{
+		try
+		{
+			throw new InvalidOperationException("boom");
+		}
+		catch (Exception e)
+		{
+			Bailout.exception = e;
+		}
+		GameObject screen = new GameObject("Bailout");
+		UILabel label = screen.AddComponent<UILabel>();
+		screen.AddComponent<Bailout>();
+		Frames(1);
+		Bailout.exception = null;
+		Assert.True(label.text.Contains("InvalidOperationException: boom"));
+		string[] reports = Directory.GetFiles(Path.Combine(Paths.DocumentsPath, "BugReports"));
+		Assert.Equal(1, reports.Length);
+		Assert.True(File.ReadAllText(reports[0]).Contains("boom"));
+	}
+
+	// LB-1: the level badge shows the level and experience, on the layer it is drawn in.
+	[UnitTest]
+	public void TestLevelBadgeSet()
+	{
+		LevelBadge badge = (UnityEngine.Object.Instantiate(GameResources.LoadPrefab("LevelBadge")) as GameObject).GetComponent<LevelBadge>();
+		badge.Set(7, 0.25f, 5);
+		Assert.Equal("7", badge.transform.Find("levelLabelBig").GetComponent<UILabel>().text);
+		Assert.Equal(0.25f, badge.transform.Find("newExpBar").GetComponent<UISprite>().fillAmount);
+		Assert.Equal(5, badge.transform.Find("levelLabelBig").gameObject.layer);
+	}
+
+	static void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			EngineHost.RunFrame();
+		}
+	}
+}
