@@ -7,6 +7,8 @@ public class Pits_Test : TestCase
 	public override void SetUp()
 	{
 		EngineHost.Reset();
+		// The purchases are kept in the test's data folder.
+		Purchases.SetSaveFilePath(null);
 	}
 
 	public override void TearDown()

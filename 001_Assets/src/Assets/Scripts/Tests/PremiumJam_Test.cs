@@ -10,6 +10,8 @@ public class PremiumJam_Test : TestCase
 	public override void SetUp()
 	{
 		EngineHost.Reset();
+		// The purchases are kept in the test's data folder.
+		Purchases.SetSaveFilePath(null);
 	}
 
 	public override void TearDown()
