@@ -102,6 +102,15 @@ namespace UnityEngine
 
         /// <summary>Gives the serialized reference fields of a placeholder's script blank parts (three levels deep),
         /// and its empty arrays, lists and strings the values a loaded prefab has.</summary>
+        static Component Ancestor(Transform t, Type type)
+        {
+            for (; t != null; t = t.parent) {
+                Component c = t.gameObject.Find(type);
+                if (c != null) return c;
+            }
+            return null;
+        }
+
         internal static void Fill(Component script, int depth)
         {
             for (Type t = script.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
@@ -112,6 +121,8 @@ namespace UnityEngine
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(script, Activator.CreateInstance(f.FieldType));
                     else if (f.FieldType == typeof(string)) f.SetValue(script, "");
                     else if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    else if (typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && Ancestor(script.transform.parent, f.FieldType) != null)
+                        f.SetValue(script, Ancestor(script.transform.parent, f.FieldType)); // a script above in the prefab, as Unity keeps it
                     else if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) {
                         Type concrete = f.FieldType == typeof(GameObject) ? null : GameObject.Concrete(f.FieldType);
                         if (f.FieldType != typeof(GameObject) && concrete == null) continue;
