@@ -69,6 +69,7 @@ namespace TurboNetServer
         readonly Dictionary<string, long> attempts = new Dictionary<string, long>(); // board + "\n" + userId
         readonly Dictionary<string, KeyValuePair<string, ScoreRecord[]>> uploads = new Dictionary<string, KeyValuePair<string, ScoreRecord[]>>(); // token -> boards, score
         readonly Dictionary<string, long> premiumRounds = new Dictionary<string, long>(); // userId -> premium jam rounds left
+        readonly Dictionary<string, string> powerUsers = new Dictionary<string, string>(); // twitterId -> handle and followers
         readonly HashSet<string> usedGiftCodes = new HashSet<string>(); // userId + "\n" + code
         HttpListener listener;
 
@@ -250,6 +251,13 @@ namespace TurboNetServer
                 if (code == null || !premiumGiftCodes.TryGetValue(code, out rounds) || !usedGiftCodes.Add(user.userId + "\n" + code)) throw new Refusal("FAILED", "Unknown gift code");
                 premiumRounds[user.userId] = premiumRounds.GetValueOrDefault(user.userId) + rounds;
                 answer["premiumRoundsLeft"] = premiumRounds[user.userId];
+                return answer;
+            }
+            case "notifypoweruser": {
+                // The email to the game's team about a Twitter power user: kept as sent, once per Twitter account.
+                var twitterId = Str(data, "twitterId");
+                if (twitterId == null) throw new Refusal("WRONG_PARAMETERS", "Missing twitterId");
+                powerUsers[twitterId] = Str(data, "twitterHandle") + " (" + Get(data, "numFollowers") + " followers)";
                 return answer;
             }
             case "getuserdata": {
