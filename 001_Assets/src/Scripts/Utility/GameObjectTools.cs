@@ -11,4 +11,22 @@ public static class GameObjectTools
 		child.localScale = Vector3.one;
 		child.gameObject.layer = parent.gameObject.layer;
 	}
+
+	/// <summary>A copy of the prefab (made a sibling of it when the prefab is in the scene); its component T.</summary>
+	public static T Instantiate<T>(GameObject prefab) where T : Component
+	{
+		GameObject copy = Object.Instantiate(prefab) as GameObject;
+		copy.transform.parent = prefab.transform.parent;
+		return copy.GetComponent<T>();
+	}
+
+	/// <summary>Puts the object and all its children on the layer.</summary>
+	public static void SetLayer(this GameObject gameObject, int layer)
+	{
+		gameObject.layer = layer;
+		foreach (Transform child in gameObject.transform)
+		{
+			child.gameObject.SetLayer(layer);
+		}
+	}
 }

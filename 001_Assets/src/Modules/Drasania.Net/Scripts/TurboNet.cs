@@ -47,6 +47,8 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	public TrackChecker trackChecker { get; private set; }
 
+	public ChallengeManager challengeManager { get; private set; }
+
 	static string userPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "user.json"); } }
 
 	static string twitterFriendsPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "twitter_friends.json"); } }
@@ -111,6 +113,10 @@ public class TurboNet : MonoSingleton<TurboNet>
 		if (followings != null)
 		{
 			followings.Poll();
+		}
+		if (challengeManager != null)
+		{
+			challengeManager.Poll();
 		}
 		if (googlePlayAutoLogin != null)
 		{
@@ -226,6 +232,7 @@ public class TurboNet : MonoSingleton<TurboNet>
 		followings = new Followings(user, followManager, Paths.Combine(Paths.DocumentsPath, "TurboNet", "followings.json"));
 		jamManager = null;
 		EnsureJamManagerExists();
+		challengeManager = new ChallengeManager(new TNRequestHandler(game, gameVersion, platform, protocolVersion, user.userId, user.password));
 	}
 
 	/// <summary>Forgets the connected user and all that is kept for it.</summary>
@@ -240,6 +247,7 @@ public class TurboNet : MonoSingleton<TurboNet>
 		leaderboardManager = null;
 		followings = null;
 		jamManager = null;
+		challengeManager = null;
 		File.Delete(userPath);
 		File.Delete(twitterFriendsPath);
 		File.Delete(localScoresPath);

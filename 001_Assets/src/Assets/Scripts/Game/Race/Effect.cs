@@ -1,0 +1,3 @@
+/// What an EffectItem does to what consumes it.
+public abstract class Effect {
+}

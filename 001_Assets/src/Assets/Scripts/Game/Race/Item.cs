@@ -1,0 +1,3 @@
+/// An item the player owns and can spend on something that consumes items (an ItemConsumer).
+public class Item {
+}

@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Drasania.Net;
+
+/// <summary>
+/// The player's race challenges for the PvP screens: keeps the list the server last sent, creates a challenge
+/// against a followed user, starts the race of a challenge and sends the player's time when it ends, and
+/// collects the reward of a won round.
+/// </summary>
+public class ChallengeController : MonoSingleton<ChallengeController>
+{
+	private List<Challenge> challenges = new List<Challenge>();
+	private long challengeListModificationDate;
+	private Challenge playedChallenge;
+
+	protected override void Init()
+	{
+		base.Init();
+		Object.DontDestroyOnLoad(gameObject);
+	}
+
+	public void RefreshChallenges(RequestMakerListener listener)
+	{
+		MonoSingleton<TurboNet>.instance.challengeManager.GetChallenges((challenges, modificationDate) =>
+		{
+			this.challenges = challenges;
+			this.challengeListModificationDate = modificationDate;
+			listener.Succeed();
+		}, (status, errorMessage) =>
+		{
+			Debug.LogWarning("Failed to get challenges: " + status + ": " + errorMessage);
+			listener.Fail();
+		});
+	}
+
+	public long GetChallengeListModificationDate()
+	{
+		return challengeListModificationDate;
+	}
+
+	public List<Challenge> GetChallengeList(Challenge.Status status)
+	{
+		return challenges.Where(challenge => challenge.status == status).ToList();
+	}
+
+	/// <summary>Lets the player pick a followed user, then invites that user.</summary>
+	public void CreateChallenge()
+	{
+		PVPChooseOpponent chooseOpponent = MonoSingleton<MenuSystem>.instance.CreateMenu<PVPChooseOpponent>();
+		chooseOpponent.onSelectedOpponent = (User opponent) =>
+		{
+			MonoSingleton<TurboNet>.instance.challengeManager.CreateChallenge(opponent.userId, TransitionBack, (status, errorMessage) =>
+			{
+				Alert.ShowError(Language.Get("Failed to create challenge"), status + ": " + errorMessage, Alert.Type.Ok);
+			});
+		};
+		MonoSingleton<MenuSystem>.instance.Push(chooseOpponent);
+	}
+
+	/// <summary>Leaves the opponent choice for the challenges.</summary>
+	public void TransitionBack()
+	{
+		MonoSingleton<MenuSystem>.instance.Pop();
+	}
+
+	/// <summary>Races the challenge's current round, on the track both players race.</summary>
+	public void PlayChallenge(Challenge challenge)
+	{
+		playedChallenge = challenge;
+		GameSystem.StartLevel(GameSystem.GameMode.Challenge, TrackDescriptor.GetRandomFactoryInstalledTrackDescriptor((int)challenge.seed));
+	}
+
+	public void OpenCollect(Challenge challenge)
+	{
+		MonoSingleton<TurboNet>.instance.challengeManager.CollectReward(challenge.id, challenge.rewardId, () =>
+		{
+			MonoSingleton<MenuSystem>.instance.Push(MonoSingleton<MenuSystem>.instance.CreateMenu<PVPCollect>());
+		}, (status, errorMessage) =>
+		{
+			Alert.ShowError(Language.Get("Failed to collect reward"), status + ": " + errorMessage, Alert.Type.Ok);
+		});
+	}
+
+	/// <summary>Sends the player's time once the race of the played challenge is finished.</summary>
+	void Update()
+	{
+		LogicSystem logicSystem = MonoSingleton<LogicSystem>.weakInstance;
+		if (playedChallenge != null && logicSystem != null && logicSystem.levelFinished && logicSystem.playerTime.HasValue)
+		{
+			string challengeId = playedChallenge.id;
+			playedChallenge = null;
+			MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(challengeId, logicSystem.playerTime.Value, () =>
+			{
+				Debug.Log("Challenge " + challengeId + " played");
+			}, (status, errorMessage) =>
+			{
+				Alert.ShowError(Language.Get("Failed to send challenge result"), status + ": " + errorMessage, Alert.Type.Ok);
+			});
+		}
+	}
+}
