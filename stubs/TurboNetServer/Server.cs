@@ -1,7 +1,8 @@
 // Stand-in for the servers the game talks to: the TurboNet game server (servlets under /turbonet/), Twitter's
 // REST API (/twitter/1.1/) and Facebook's Graph API (/graph/), on 127.0.0.1. Every answer is computed from the
 // request and from what the server keeps in memory for the run: users (created at their first provider login),
-// their data by key, highscores per board (lower is better) with their blobs, and follows between users.
+// their data by key, highscores per board (lower is better) with their blobs, follows between users, and race
+// challenges between two users.
 // Access tokens of the sign-in stand-ins name their account: Facebook "fb-<facebookId>", Twitter "tw-<twitterId>".
 using System;
 using System.Collections.Generic;
@@ -47,6 +48,16 @@ namespace TurboNetServer
             public byte[] blob;
         }
 
+        class ChallengeRecord
+        {
+            public string id, challengerId, opponentId;
+            public long seed;
+            public bool accepted; // the opponent raced once
+            public readonly Dictionary<string, float> times = new Dictionary<string, float>(); // the current round's, by userId
+            public readonly Dictionary<string, long> wins = new Dictionary<string, long>();
+            public readonly Dictionary<string, string> rewards = new Dictionary<string, string>(); // uncollected, by userId
+        }
+
         class Refusal : Exception
         {
             public readonly string status;
@@ -68,6 +79,10 @@ namespace TurboNetServer
         readonly Dictionary<string, Dictionary<string, ScoreRecord>> boards = new Dictionary<string, Dictionary<string, ScoreRecord>>();
         readonly Dictionary<string, long> attempts = new Dictionary<string, long>(); // board + "\n" + userId
         readonly Dictionary<string, KeyValuePair<string, ScoreRecord[]>> uploads = new Dictionary<string, KeyValuePair<string, ScoreRecord[]>>(); // token -> boards, score
+        readonly List<ChallengeRecord> challenges = new List<ChallengeRecord>();
+        readonly Dictionary<string, long> challengesModified = new Dictionary<string, long>(); // userId -> ms
+        long lastModification;
+        readonly Random random = new Random();
         HttpListener listener;
 
         /// <summary>The app id the Graph stand-in answers: the setting FACEBOOK_APP_ID.</summary>
@@ -314,6 +329,48 @@ namespace TurboNetServer
                 answer["rivals"] = ranked.Skip(first).Take(mine - first).Select(s => (object)Highscore(boardId, s)).ToList();
                 return answer;
             }
+            case "getchallenges":
+                answer["challenges"] = challenges.Where(c => c.challengerId == Need(me).userId || c.opponentId == me.userId).Select(c => (object)Challenge(c, me.userId)).ToList();
+                answer["modificationDate"] = challengesModified.GetValueOrDefault(me.userId);
+                return answer;
+            case "createchallenge": {
+                var opponent = users.Find(u => u.userId == Str(data, "opponentUserId"));
+                if (opponent == null || opponent == Need(me)) throw new Refusal("WRONG_PARAMETERS", "Unknown opponent " + Str(data, "opponentUserId"));
+                var challenge = new ChallengeRecord { id = NewId(), challengerId = me.userId, opponentId = opponent.userId, seed = random.Next() };
+                challenges.Add(challenge);
+                TouchChallenge(challenge);
+                answer["challengeId"] = challenge.id;
+                return answer;
+            }
+            case "playchallenge": {
+                // The faster of the round's two times wins it; the winner gets a reward, and a new round starts on another track.
+                var challenge = FindChallenge(data, Need(me));
+                if (challenge.times.ContainsKey(me.userId)) throw new Refusal("FAILED", "Waiting for the opponent's race");
+                if (me.userId == challenge.opponentId) challenge.accepted = true;
+                challenge.times[me.userId] = (float)Convert.ToDouble(Get(data, "time") ?? throw new Refusal("WRONG_PARAMETERS", "Missing time"));
+                if (challenge.times.Count == 2) {
+                    var winner = challenge.times.OrderBy(t => t.Value).First().Key;
+                    challenge.wins[winner] = challenge.wins.GetValueOrDefault(winner) + 1;
+                    challenge.rewards[winner] = NewId();
+                    challenge.times.Clear();
+                    challenge.seed = random.Next();
+                }
+                TouchChallenge(challenge);
+                return answer;
+            }
+            case "collectchallengereward": {
+                var challenge = FindChallenge(data, Need(me));
+                if (challenge.rewards.GetValueOrDefault(me.userId) != Str(data, "rewardId")) throw new Refusal("FAILED", "No such reward " + Str(data, "rewardId"));
+                challenge.rewards.Remove(me.userId);
+                TouchChallenge(challenge);
+                return answer;
+            }
+            case "deletechallenge": {
+                var challenge = FindChallenge(data, Need(me));
+                challenges.Remove(challenge);
+                TouchChallenge(challenge);
+                return answer;
+            }
             }
             if (servlet.StartsWith("upload/")) {
                 KeyValuePair<string, ScoreRecord[]> upload;
@@ -440,6 +497,31 @@ namespace TurboNetServer
                 { "userId", user.userId }, { "name", user.name }, { "username", user.username }, { "facebookId", user.Id("facebook") },
                 { "twitterId", user.Id("twitter") }, { "twitterHandle", user.twitterHandle },
                 { "level", (long)(raced / 10 + 1) }, { "experienceProgress", raced % 10 / 10.0 } };
+        }
+
+        ChallengeRecord FindChallenge(Dictionary<string, object> data, UserRecord me)
+        {
+            var challenge = challenges.Find(c => c.id == Str(data, "challengeId"));
+            if (challenge == null) throw new Refusal("FAILED", "Unknown challenge " + Str(data, "challengeId"));
+            if (challenge.challengerId != me.userId && challenge.opponentId != me.userId) throw new Refusal("BELONGS_TO_OTHER_USER", "Not your challenge");
+            return challenge;
+        }
+
+        void TouchChallenge(ChallengeRecord challenge)
+        {
+            lastModification = Math.Max(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), lastModification + 1);
+            challengesModified[challenge.challengerId] = challengesModified[challenge.opponentId] = lastModification;
+        }
+
+        // The challenge as the user sees it: Invited until the user accepts by racing, WaitingForOpponent after the user's race of the round.
+        Dictionary<string, object> Challenge(ChallengeRecord c, string userId)
+        {
+            var opponentId = userId == c.challengerId ? c.opponentId : c.challengerId;
+            var status = !c.accepted && userId == c.opponentId ? "Invited" : c.times.ContainsKey(userId) ? "WaitingForOpponent" : "Active";
+            return new Dictionary<string, object> {
+                { "id", c.id }, { "status", status }, { "opponent", FollowedUser(users.Find(u => u.userId == opponentId)) },
+                { "rewardId", c.rewards.GetValueOrDefault(userId) }, { "wins", c.wins.GetValueOrDefault(userId) },
+                { "losses", c.wins.GetValueOrDefault(opponentId) }, { "seed", c.seed } };
         }
 
         UserRecord ByProvider(string provider, string id)

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Drasania.Net;
+using SharpUnit;
+using UnityEngine;
+
+public class PvPChallenges_Test : TestCase
+{
+	TurboNetServer.Server server;
+	string turbonetUrl;
+
+	public override void SetUp()
+	{
+		EngineHost.Reset();
+		server = new TurboNetServer.Server();
+		server.Start(0);
+		turbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
+		Environment.SetEnvironmentVariable("TURBONET_URL", "http://127.0.0.1:" + server.port + "/turbonet");
+		Game.Start();
+		Frames(5);
+	}
+
+	public override void TearDown()
+	{
+		EngineHost.Reset();
+		Environment.SetEnvironmentVariable("TURBONET_URL", turbonetUrl);
+		server.Stop();
+		Directory.Delete(Paths.DocumentsPath, true);
+	}
+
+	[UnitTest]
+	public void TestNewChallengeAgainstAFollowedUserIsListed()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		Request(anna, "setfollowing", new Dictionary<string, object> { { "userIds", new List<object> { bert.userId } } });
+		MonoSingleton<TurboNet>.instance.ConnectUser(anna);
+		MonoSingleton<MenuSystem>.instance.Push("PvPChallenges");
+		Frames(2);
+		GameObject menu = GameObject.Find("MenuSystem/PvPChallenges");
+		menu.SendMessage("OnClickCreateNewChallenge");
+		Transform friends = GameObject.Find("MenuSystem/PVPChooseOpponent/friendList/grid").transform;
+		WaitFor(() => friends.childCount == 1);
+		List<string> row = friends.GetChild(0).GetComponentInChildren<MenuButton>().arguments;
+		GameObject.Find("MenuSystem/PVPChooseOpponent").SendMessage("OnClickPlayFriend", new MenuButton.ClickEvent(row));
+		WaitFor(() => GameObject.Find("MenuSystem/PVPChooseOpponent") == null);
+		menu.SendMessage("OnClickRefresh");
+		WaitFor(() => !menu.transform.Find("loadingChallengesView").gameObject.activeSelf);
+		Assert.False(menu.transform.Find("emptyChallengesView").gameObject.activeSelf);
+		List<Challenge> active = MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Active);
+		Assert.Equal(1, active.Count);
+		Assert.Equal("Bert", active[0].opponent.username);
+	}
+
+	[UnitTest]
+	public void TestDeleteChallenge()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		Request(bert, "createchallenge", new Dictionary<string, object> { { "opponentUserId", anna.userId } });
+		MonoSingleton<TurboNet>.instance.ConnectUser(anna);
+		MonoSingleton<MenuSystem>.instance.Push("PvPChallenges");
+		GameObject menu = null;
+		WaitFor(() => (menu = GameObject.Find("MenuSystem/PvPChallenges")) != null && !menu.transform.Find("loadingChallengesView").gameObject.activeSelf);
+		Assert.Equal(1, MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Invited).Count);
+		menu.SendMessage("OnClickDelete", new MenuButton.ClickEvent(new List<string> { "0" }));
+		WaitFor(() => GameObject.Find("MenuSystem/PvPChallenges") == null);
+		Assert.Equal(0, ((List<object>)Request(anna, "getchallenges", new Dictionary<string, object>())["challenges"]).Count);
+	}
+
+	[UnitTest]
+	public void TestChallengeClockWithBoosts()
+	{
+		PvPChallenge challenge = new PvPChallenge();
+		Assert.True(challenge.ApplyItem(new EffectItem(new PvPTimeBoost(60))));
+		Assert.True(challenge.ApplyItem(new EffectItem(new XPBoost(2))));
+		PvPManager manager = MonoSingleton<PvPManager>.instance;
+		manager.challenges.Add(challenge);
+		manager.SelectChallenge(challenge);
+		challenge.isRaceClockRunning = true;
+		Frames(30);
+		Assert.True(Mathf.Abs(challenge.timeRemaining - 239f) < 0.01f);
+		Assert.Equal(2f, challenge.experienceBoost);
+	}
+
+	// A user made on the server by a Google Play login.
+	User Login(string playerId, string name)
+	{
+		IDictionary<string, object> answer = Request(null, "login/googleplay", new Dictionary<string, object> { { "playerId", playerId }, { "name", name } });
+		return new User((string)answer["userId"], (string)answer["password"], name, name, new GooglePlayCredentials(playerId, name));
+	}
+
+	IDictionary<string, object> Request(User user, string servlet, Dictionary<string, object> data)
+	{
+		TNRequestHandler handler = new TNRequestHandler("madskillsmotocross2", Game.version, "android", "0.6", user == null ? null : user.userId, user == null ? null : user.password);
+		IDictionary<string, object> answer = null;
+		handler.SendRequest(servlet, data, (responseData, success, status) => answer = responseData);
+		WaitFor(() => { handler.Poll(); return answer != null; });
+		return answer;
+	}
+
+	static void WaitFor(Func<bool> condition)
+	{
+		for (int i = 0; i < 200 && !condition(); i++)
+		{
+			System.Threading.Thread.Sleep(20);
+			Frames(1);
+		}
+		Assert.True(condition());
+	}
+
+	static void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			EngineHost.RunFrame();
+		}
+	}
+}
