@@ -82,7 +82,9 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        public Component AddComponent(Type type)
+        public Component AddComponent(Type type) { return AddComponent(type, false); }
+
+        Component AddComponent(Type type, bool blankScript)
         {
             if (type == typeof(Transform)) return transform;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -95,6 +97,8 @@ namespace UnityEngine
             c.gameObject = this;
             components.Add(c);
             MonoBehaviour b = c as MonoBehaviour;
+            // A blank part's script has its serialized fields before it wakes, as a loaded prefab's has.
+            if (b != null && blankScript) Resources.Fill(c, 2);
             if (b != null && activeInHierarchy) {
                 b.awoken = true;
                 EngineHost.Call(b, "Awake", null);
@@ -117,9 +121,7 @@ namespace UnityEngine
         Component Blank(Type type)
         {
             Type concrete = blank ? Concrete(type) : null;
-            Component c = concrete != null ? AddComponent(concrete) : null;
-            if (c is MonoBehaviour) Resources.Fill(c, 2);
-            return c;
+            return concrete != null ? AddComponent(concrete, true) : null;
         }
 
         public Component GetComponent(Type type) { return Find(type) ?? Blank(type); }

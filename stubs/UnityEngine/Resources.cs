@@ -4,9 +4,11 @@
 // serialized reference field of the script (public or [SerializeField]) gets a blank child named after
 // the field carrying a blank component of its type (GameObject/Component fields) or a blank asset;
 // the placeholder's parts are "blank": Find/GetComponent make what they are asked for. A TextAsset
-// reads Resources/<path>.txt, .json or .bytes; other assets are blank objects.
+// reads Resources/<path>.txt, .json or .bytes; other assets are blank objects. Serialized values of a
+// prefab's parts that the game's code needs (sizes it divides by) come from Resources/PrefabValues.txt.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -30,6 +32,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
         static Dictionary<string, string> prefabScripts;
+        static List<string[]> prefabValues;
         static readonly Dictionary<string, Type> scripts = new Dictionary<string, Type>();
 
         static string folder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
@@ -85,6 +88,11 @@ namespace UnityEngine
             }
             string script;
             if (!prefabScripts.TryGetValue(prefabName, out script)) script = prefabName;
+            return FindScript(script);
+        }
+
+        static Type FindScript(string script)
+        {
             Type found;
             if (scripts.TryGetValue(script, out found)) return found;
             return scripts[script] = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
@@ -97,7 +105,31 @@ namespace UnityEngine
             var go = new GameObject(name, true) { blank = true };
             Type script = ScriptFor(name);
             if (script != null) Fill(go.AddComponent(script), 0);
+            SetValues(go);
             return go;
+        }
+
+        /// <summary>Sets the values Resources/PrefabValues.txt gives the placeholder's parts, one per line:
+        /// "<PrefabName>/<part path> <Script>.<field or property> <numbers>" (one number, or those of a Vector2/3/4).</summary>
+        static void SetValues(GameObject go)
+        {
+            if (prefabValues == null) {
+                string table = Path.Combine(folder, "PrefabValues.txt");
+                prefabValues = !File.Exists(table) ? new List<string[]>() : File.ReadAllLines(table).Select(l => l.Trim())
+                    .Where(l => l != "" && !l.StartsWith("#")).Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).ToList();
+            }
+            foreach (string[] entry in prefabValues.Where(e => e[0].Split('/')[0] == go.name)) {
+                int slash = entry[0].IndexOf('/'), dot = entry[1].LastIndexOf('.');
+                Transform part = slash < 0 ? go.transform : go.transform.Find(entry[0].Substring(slash + 1));
+                Component c = part.GetComponent(FindScript(entry[1].Substring(0, dot)));
+                float[] n = entry.Skip(2).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                object value = n.Length == 1 ? n[0] : n.Length == 2 ? new Vector2(n[0], n[1]) : n.Length == 3 ? (object)new Vector3(n[0], n[1], n[2]) : new Vector4(n[0], n[1], n[2], n[3]);
+                string member = entry[1].Substring(dot + 1);
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                FieldInfo field = c.GetType().GetField(member, flags);
+                if (field != null) field.SetValue(c, value);
+                else c.GetType().GetProperty(member, flags).SetValue(c, value);
+            }
         }
 
         /// <summary>Gives the serialized reference fields of a placeholder's script blank parts (three levels deep),

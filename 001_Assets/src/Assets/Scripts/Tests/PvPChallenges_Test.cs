@@ -47,9 +47,9 @@ public class PvPChallenges_Test : TestCase
 		menu.SendMessage("OnClickRefresh");
 		WaitFor(() => !menu.transform.Find("loadingChallengesView").gameObject.activeSelf);
 		Assert.False(menu.transform.Find("emptyChallengesView").gameObject.activeSelf);
-		List<Challenge> active = MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Active);
-		Assert.Equal(1, active.Count);
-		Assert.Equal("Bert", active[0].opponent.username);
+		PvPChallengesItem item = menu.transform.Find("scrollView").GetComponentInChildren<PvPChallengesItem>();
+		Assert.True(item.play.gameObject.activeSelf);
+		Assert.Equal("Bert", item.play.userName.text);
 	}
 
 	[UnitTest]
