@@ -57,14 +57,40 @@ public class PvPChallenges_Test : TestCase
 	{
 		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
 		Request(bert, "createchallenge", new Dictionary<string, object> { { "opponentUserId", anna.userId } });
-		MonoSingleton<TurboNet>.instance.ConnectUser(anna);
-		MonoSingleton<MenuSystem>.instance.Push("PvPChallenges");
-		GameObject menu = null;
-		WaitFor(() => (menu = GameObject.Find("MenuSystem/PvPChallenges")) != null && !menu.transform.Find("loadingChallengesView").gameObject.activeSelf);
+		GameObject menu = OpenChallenges(anna);
 		Assert.Equal(1, MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Invited).Count);
 		menu.SendMessage("OnClickDelete", new MenuButton.ClickEvent(new List<string> { "0" }));
 		WaitFor(() => GameObject.Find("MenuSystem/PvPChallenges") == null);
 		Assert.Equal(0, ((List<object>)Request(anna, "getchallenges", new Dictionary<string, object>())["challenges"]).Count);
+	}
+
+	[UnitTest]
+	public void TestPlayChallengeSendsTheRaceTime()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } });
+		GameObject menu = OpenChallenges(anna);
+		menu.SendMessage("OnClickPlay", new MenuButton.ClickEvent(new List<string> { "0" }));
+		WaitFor(() => MonoSingleton<GameSystem>.hasInstance && MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.Challenge);
+		MonoSingleton<LogicSystem>.instance.playerTime = 42f;
+		MonoSingleton<LogicSystem>.instance.levelFinished = true;
+		WaitFor(() => Status(anna) == "WaitingForOpponent");
+		Assert.Equal("Invited", Status(bert));
+	}
+
+	[UnitTest]
+	public void TestCollectReward()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		string id = (string)Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } })["challengeId"];
+		Request(anna, "playchallenge", new Dictionary<string, object> { { "challengeId", id }, { "time", 40.5 } });
+		Request(bert, "playchallenge", new Dictionary<string, object> { { "challengeId", id }, { "time", 50.5 } });
+		GameObject menu = OpenChallenges(anna);
+		menu.SendMessage("OnClickPlay", new MenuButton.ClickEvent(new List<string> { "0" }));
+		WaitFor(() => GameObject.Find("MenuSystem/PVPCollect") != null);
+		IDictionary<string, object> challenge = (IDictionary<string, object>)((List<object>)Request(anna, "getchallenges", new Dictionary<string, object>())["challenges"])[0];
+		Assert.Equal(null, challenge["rewardId"]);
+		Assert.Equal(1L, challenge["wins"]);
 	}
 
 	[UnitTest]
@@ -80,6 +106,22 @@ public class PvPChallenges_Test : TestCase
 		Frames(30);
 		Assert.True(Mathf.Abs(challenge.timeRemaining - 239f) < 0.01f);
 		Assert.Equal(2f, challenge.experienceBoost);
+	}
+
+	// The challenges screen of the user, once loaded.
+	GameObject OpenChallenges(User user)
+	{
+		MonoSingleton<TurboNet>.instance.ConnectUser(user);
+		MonoSingleton<MenuSystem>.instance.Push("PvPChallenges");
+		GameObject menu = null;
+		WaitFor(() => (menu = GameObject.Find("MenuSystem/PvPChallenges")) != null && !menu.transform.Find("loadingChallengesView").gameObject.activeSelf);
+		return menu;
+	}
+
+	string Status(User user)
+	{
+		List<object> challenges = (List<object>)Request(user, "getchallenges", new Dictionary<string, object>())["challenges"];
+		return (string)((IDictionary<string, object>)challenges[0])["status"];
 	}
 
 	// A user made on the server by a Google Play login.
