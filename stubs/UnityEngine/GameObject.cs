@@ -82,9 +82,10 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        public Component AddComponent(Type type) { return AddComponent(type, false); }
+        public Component AddComponent(Type type) { return AddComponent(type, -1); }
 
-        Component AddComponent(Type type, bool blankScript)
+        /// <summary>fillDepth >= 0: a blank part's script, whose serialized fields get blank parts (Resources.Fill) before it wakes.</summary>
+        internal Component AddComponent(Type type, int fillDepth)
         {
             if (type == typeof(Transform)) return transform;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -98,7 +99,7 @@ namespace UnityEngine
             components.Add(c);
             MonoBehaviour b = c as MonoBehaviour;
             // A blank part's script has its serialized fields before it wakes, as a loaded prefab's has.
-            if (b != null && blankScript) Resources.Fill(c, 2);
+            if (b != null && fillDepth >= 0) Resources.Fill(c, fillDepth);
             if (b != null && activeInHierarchy) {
                 b.awoken = true;
                 EngineHost.Call(b, "Awake", null);
@@ -121,7 +122,7 @@ namespace UnityEngine
         Component Blank(Type type)
         {
             Type concrete = blank ? Concrete(type) : null;
-            return concrete != null ? AddComponent(concrete, true) : null;
+            return concrete != null ? AddComponent(concrete, 0) : null;
         }
 
         public Component GetComponent(Type type) { return Find(type) ?? Blank(type); }

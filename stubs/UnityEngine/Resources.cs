@@ -149,9 +149,8 @@ namespace UnityEngine
                         if (f.FieldType != typeof(GameObject) && concrete == null) continue;
                         var part = new GameObject(f.Name, true) { blank = true };
                         script.transform.Attach(part.transform);
-                        Component c = concrete != null ? part.GetComponent(concrete) : null;
+                        Component c = concrete == null ? null : part.Find(concrete) ?? part.AddComponent(concrete, depth < 2 ? depth + 1 : -1);
                         f.SetValue(script, f.FieldType == typeof(GameObject) ? (object)part : c);
-                        if (c is MonoBehaviour && depth < 2) Fill(c, depth + 1);
                     } else {
                         f.SetValue(script, Blank(f.FieldType == typeof(Texture) ? typeof(Texture2D) : f.FieldType, f.Name));
                     }
