@@ -47,6 +47,8 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	public TrackChecker trackChecker { get; private set; }
 
+	public ChallengeManager challengeManager { get; private set; }
+
 	/// <summary>A power user's notification waiting to be sent (set by the Twitter auto login).</summary>
 	public PowerUserNotification powerUserNotification { get; set; }
 
@@ -119,6 +121,10 @@ public class TurboNet : MonoSingleton<TurboNet>
 		if (followings != null)
 		{
 			followings.Poll();
+		}
+		if (challengeManager != null)
+		{
+			challengeManager.Poll();
 		}
 		if (googlePlayAutoLogin != null)
 		{
@@ -234,6 +240,7 @@ public class TurboNet : MonoSingleton<TurboNet>
 		followings = new Followings(user, followManager, Paths.Combine(Paths.DocumentsPath, "TurboNet", "followings.json"));
 		jamManager = null;
 		EnsureJamManagerExists();
+		challengeManager = new ChallengeManager(new TNRequestHandler(game, gameVersion, platform, protocolVersion, user.userId, user.password));
 	}
 
 	/// <summary>Forgets the connected user and all that is kept for it.</summary>
@@ -248,6 +255,7 @@ public class TurboNet : MonoSingleton<TurboNet>
 		leaderboardManager = null;
 		followings = null;
 		jamManager = null;
+		challengeManager = null;
 		File.Delete(userPath);
 		File.Delete(twitterFriendsPath);
 		File.Delete(localScoresPath);
