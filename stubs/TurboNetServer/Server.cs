@@ -1,8 +1,8 @@
 // Stand-in for the servers the game talks to: the TurboNet game server (servlets under /turbonet/), Twitter's
 // REST API (/twitter/1.1/) and Facebook's Graph API (/graph/), on 127.0.0.1. Every answer is computed from the
 // request and from what the server keeps in memory for the run: users (created at their first provider login),
-// their data by key, highscores per board (lower is better) with their blobs, follows between users, and race
-// challenges between two users.
+// their data by key, highscores per board (lower is better) with their blobs, follows between users, race
+// challenges between two users, the event emails users register, and the tweets and follows of Twitter accounts.
 // Access tokens of the sign-in stand-ins name their account: Facebook "fb-<facebookId>", Twitter "tw-<twitterId>".
 using System;
 using System.Collections.Generic;
@@ -37,6 +37,8 @@ namespace TurboNetServer
             public readonly Dictionary<string, string> data = new Dictionary<string, string>();
             public readonly HashSet<string> publicKeys = new HashSet<string>();
             public readonly List<string> following = new List<string>();
+            public string eventEmail;
+            public bool subscribeToSponsor;
             public string Id(string provider) { string id; return ids.TryGetValue(provider, out id) ? id : null; }
         }
 
@@ -84,6 +86,9 @@ namespace TurboNetServer
         readonly HashSet<string> usedGiftCodes = new HashSet<string>(); // userId + "\n" + code
         readonly List<ChallengeRecord> challenges = new List<ChallengeRecord>();
         readonly Dictionary<string, long> challengesModified = new Dictionary<string, long>(); // userId -> ms
+        readonly Dictionary<string, List<object>> tweets = new Dictionary<string, List<object>>(); // twitterId -> tweets, oldest first
+        readonly Dictionary<string, List<string>> twitterFollows = new Dictionary<string, List<string>>(); // twitterId -> followed twitterIds
+        long lastTweetId;
         long lastModification;
         readonly Random random = new Random();
         HttpListener listener;
@@ -139,7 +144,7 @@ namespace TurboNetServer
                 var form = ReadForm(context.Request);
                 lock (gate) {
                     if (path.StartsWith("/turbonet/")) reply = Json(TurboNet(path.Substring(10), form));
-                    else if (path.StartsWith("/twitter/1.1/")) reply = Twitter(path.Substring(13).TrimStart('/'), context.Request);
+                    else if (path.StartsWith("/twitter/1.1/")) reply = Twitter(path.Substring(13).TrimStart('/'), context.Request, form);
                     else if (path.StartsWith("/twitter/pictures/")) reply = Picture(48, 48, path);
                     else if (path.StartsWith("/graph/")) reply = Graph(path.Substring(7).Trim('/'), context.Request);
                     else reply = Json(new Dictionary<string, object> { { "error", "Not found: " + path } }, 404);
@@ -321,7 +326,8 @@ namespace TurboNetServer
                 return BestScore(boardId, best);
             }
             case "getbestscores":
-                answer["bestScores"] = Strings(data, "boardIds").Where(b => Ranked(b).Any()).Select(b => (object)BestScore(b, Ranked(b)[0])).ToList();
+            case "getboardleaders":
+                answer[servlet == "getbestscores" ? "bestScores" : "leaders"] = Strings(data, "boardIds").Where(b => Ranked(b).Any()).Select(b => (object)BestScore(b, Ranked(b)[0])).ToList();
                 return answer;
             case "gethighscores": {
                 var user = Str(data, "userId") ?? Need(me).userId;
@@ -330,6 +336,23 @@ namespace TurboNetServer
                     { "attempts", attempts.GetValueOrDefault(b + "\n" + user) } }).ToList();
                 return answer;
             }
+            case "getboardranks": {
+                var mine = Need(me).userId;
+                answer["ranks"] = Strings(data, "boardIds").Select(b => (object)new Dictionary<string, object> { { "boardId", b },
+                    { "rank", Ranked(b).FindIndex(s => s.userId == mine) is var place && place >= 0 ? (long?)place : null }, { "numberOfScores", (long)Ranked(b).Count } }).ToList();
+                return answer;
+            }
+            case "getreplay": {
+                ScoreRecord score = null;
+                if (boardId == null || !boards.ContainsKey(boardId) || !boards[boardId].TryGetValue(Str(data, "userId") ?? "", out score) || score.blob == null)
+                    throw new Refusal("FAILED", "No replay of " + Str(data, "userId") + " on board " + boardId);
+                answer["replay"] = Convert.ToBase64String(score.blob);
+                return answer;
+            }
+            case "registereventemail":
+                Need(me).eventEmail = Required(data, "email");
+                me.subscribeToSponsor = Get(data, "subscribeToSponsor") is true;
+                return answer;
             case "getfriendleaderboard": {
                 var friends = users.Where(u => Strings(data, "facebookIds").Contains(u.Id("facebook")) || Strings(data, "twitterIds").Contains(u.Id("twitter"))
                     || Strings(data, "gameCenterIds").Contains(u.Id("gamecenter")) || Strings(data, "googlePlayIds").Contains(u.Id("googleplay")));
@@ -614,12 +637,14 @@ namespace TurboNetServer
                 { "profile_image_url", "http://" + host + "/twitter/pictures/" + twitterId + ".png" } };
         }
 
+        // The accounts the user followed through the API first, then the game's other Twitter users.
         IEnumerable<string> TwitterFriends(string twitterId)
         {
-            return users.Select(u => u.Id("twitter")).Where(id => id != null && id != twitterId);
+            return twitterFollows.GetValueOrDefault(twitterId, new List<string>()).Concat(users.Select(u => u.Id("twitter")))
+                .Where(id => id != null && id != twitterId).Distinct();
         }
 
-        Reply Twitter(string path, HttpListenerRequest request)
+        Reply Twitter(string path, HttpListenerRequest request, Dictionary<string, byte[]> form)
         {
             var query = request.QueryString;
             var auth = Regex.Match(request.Headers["Authorization"] ?? "", "oauth_token=\"([^\"]*)\"").Groups[1].Value;
@@ -648,6 +673,24 @@ namespace TurboNetServer
                     { "users", friends.Skip(offset).Take(TwitterPageSize).Select(id => (object)TwitterUser(id, host)).ToList() },
                     { "next_cursor", long.Parse(next) }, { "next_cursor_str", next },
                     { "previous_cursor", long.Parse(previous) }, { "previous_cursor_str", previous } });
+            }
+            case "statuses/update.json": {
+                byte[] status;
+                if (!form.TryGetValue("status", out status) || status.Length == 0) return Json(TwitterError(170, "Missing required parameter: status."), 400);
+                var id = (++lastTweetId).ToString();
+                var tweet = new Dictionary<string, object> { { "id", lastTweetId }, { "id_str", id }, { "text", Encoding.UTF8.GetString(status) }, { "user", TwitterUser(me, host) } };
+                if (!tweets.ContainsKey(me)) tweets[me] = new List<object>();
+                tweets[me].Add(tweet);
+                return Json(tweet);
+            }
+            case "friendships/create.json": {
+                byte[] name;
+                var followed = form.TryGetValue("screen_name", out name) ? users.Select(u => u.Id("twitter"))
+                    .FirstOrDefault(id => id != null && TwitterHandle(id).Equals(Encoding.UTF8.GetString(name), StringComparison.OrdinalIgnoreCase)) : null;
+                if (followed == null) return Json(TwitterError(108, "Cannot find specified user."), 404);
+                if (!twitterFollows.ContainsKey(me)) twitterFollows[me] = new List<string>();
+                if (followed != me && !twitterFollows[me].Contains(followed)) twitterFollows[me].Add(followed);
+                return Json(TwitterUser(followed, host));
             }
             }
             return Json(TwitterError(34, "Sorry, that page does not exist."), 404);

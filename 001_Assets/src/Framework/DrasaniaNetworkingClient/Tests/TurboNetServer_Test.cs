@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using Drasania.Net;
 using SharpUnit;
+using UnityEngine;
 
-// J22, J04/J05, J08/J07, J02/J19: the first commit's client against the server stand-in on a free loopback port.
+// J22, J04/J05, J08/J07, J02/J19, getreplay: the first commit's client against the server stand-in on a free loopback port.
 public class TurboNetServer_Test : TestCase
 {
     TurboNetServer.Server server;
@@ -29,6 +31,7 @@ public class TurboNetServer_Test : TestCase
     {
         Environment.SetEnvironmentVariable ("TURBONET_URL", savedUrl);
         server.Stop ();
+        EngineHost.Reset ();
     }
 
     void Failed (ResponseStatus status, String message)
@@ -92,5 +95,20 @@ public class TurboNetServer_Test : TestCase
         followings.Refresh ();
         PollUntil (followings.Poll, () => followings.isLoaded);
         Assert.Equal ("rider2", followings.GetUser (other.userId).username);
+    }
+
+    [UnitTest]
+    public void TestReplayOfHighscore ()
+    {
+        var sent = false;
+        client.SetHighscore (new List<String> { "board-1" }, new List<String> { "Board 1" }, 61234, null, null, null, null, new byte[] { 4, 5, 6 },
+            "uuid-1", () => sent = true, Failed);
+        PollUntil (client.Poll, () => sent);
+        var downloader = new ReplayDownloader ("msm2", "1.0", "android", "0.6", user);
+        downloader.DownloadAndPlayReplay (Divisions.instance.divisions [0].tracks [0], "board-1", new Profile { userId = user.userId, name = "rider1" },
+            new GameSystemSettings (), GameSystem.GameMode.CAREER_RACE);
+        var path = Paths.Combine (Paths.DocumentsPath, "Replays", Paths.RemoveInvalidCharacters ("board-1-" + user.userId) + ".replay");
+        PollUntil (downloader.Poll, () => File.Exists (path));
+        Assert.Equal ("BAUG", Convert.ToBase64String (File.ReadAllBytes (path)));
     }
 }
