@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Drasania.Net;
 using UnityEngine;
 
@@ -9,7 +8,7 @@ using UnityEngine;
 /// on. Saved encrypted under Paths.DocumentsPath and synchronized with the TurboNet cloud as "achievements":
 /// unlocked achievements add up, persisting variables combine with their merge operator, others stay on the device.
 /// </summary>
-public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizable
+public class AchievementSystem : SynchronizedSingleton<AchievementSystem>, Synchronizable
 {
 	Dictionary<string, Achievements.Achievement> achievements = new Dictionary<string, Achievements.Achievement>();
 
@@ -38,15 +37,6 @@ public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizabl
 		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
 	}
 
-	protected override void OnDestroy()
-	{
-		if (MonoSingleton<Synchronizer>.hasInstance)
-		{
-			MonoSingleton<Synchronizer>.instance.RemoveSynchronizeable(this);
-		}
-		base.OnDestroy();
-	}
-
 	/// <summary>The achievement of that id, or null when there is none.</summary>
 	public Achievements.Achievement GetAchievement(string id)
 	{
@@ -73,23 +63,12 @@ public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizabl
 
 	static string GetSaveFilePath()
 	{
-		return Path.Combine(Path.Combine(Paths.DocumentsPath, "Progress"), "achievements.msm2");
+		return GetProgressFilePath("achievements.msm2");
 	}
 
 	void Load()
 	{
-		try
-		{
-			if (File.Exists(GetSaveFilePath()))
-			{
-				FromDictionary(ZipUtil.LoadJSONEncrypted(GetSaveFilePath()));
-			}
-		}
-		catch (Exception e)
-		{
-			Debug.LogError("Failed to load achievements.");
-			Debug.LogException(e);
-		}
+		LoadEncrypted(GetSaveFilePath(), "achievements");
 	}
 
 	public void Save()

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Drasania.Net;
-using UnityEngine;
 
 /// <summary>
 /// What the player has seen and done that is not shown to others: tutorials seen, the rate-us prompt, the one-time
 /// login rewards, equipped prizes and the event sign-up. Saved encrypted under Paths.DocumentsPath and synchronized
 /// with the TurboNet cloud as "private-profile" (the newer copy wins).
 /// </summary>
-public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
+public class PrivateProfile : SynchronizedSingleton<PrivateProfile>, Synchronizable
 {
 	/// <summary>The game version this build counts as rated when the player rates it (1.3.0).</summary>
 	private const int currentVersion = 16973824;
@@ -45,15 +43,6 @@ public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
 		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
 	}
 
-	protected override void OnDestroy()
-	{
-		if (MonoSingleton<Synchronizer>.hasInstance)
-		{
-			MonoSingleton<Synchronizer>.instance.RemoveSynchronizeable(this);
-		}
-		base.OnDestroy();
-	}
-
 	public bool HasSeen(string id)
 	{
 		return seen.Contains(id);
@@ -85,23 +74,12 @@ public class PrivateProfile : MonoSingleton<PrivateProfile>, Synchronizable
 
 	static string GetSaveFilePath()
 	{
-		return Path.Combine(Path.Combine(Paths.DocumentsPath, "Progress"), "private_profile.msm2");
+		return GetProgressFilePath("private_profile.msm2");
 	}
 
 	void Load()
 	{
-		try
-		{
-			if (File.Exists(GetSaveFilePath()))
-			{
-				FromDictionary(ZipUtil.LoadJSONEncrypted(GetSaveFilePath()));
-			}
-		}
-		catch (Exception e)
-		{
-			Debug.LogError("Failed to load the private profile.");
-			Debug.LogException(e);
-		}
+		LoadEncrypted(GetSaveFilePath(), "the private profile");
 	}
 
 	public void Save()

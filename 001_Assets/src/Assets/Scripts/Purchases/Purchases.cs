@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Drasania.Net;
 using UnityEngine;
 
@@ -9,7 +8,7 @@ using UnityEngine;
 /// encrypted under Paths.DocumentsPath and synchronized with the TurboNet cloud as "purchases". New purchases come
 /// from the store (Unibill) only when it reports them complete.
 /// </summary>
-public class Purchases : MonoSingleton<Purchases>, Synchronizable
+public class Purchases : SynchronizedSingleton<Purchases>, Synchronizable
 {
 	/// <summary>Hands the store's products to the caller when polled.</summary>
 	public class ItemRetriever : Pollable
@@ -72,7 +71,7 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 
 	static string GetSaveFilePath()
 	{
-		return saveFilePath ?? Path.Combine(Path.Combine(Paths.DocumentsPath, "Progress"), "purchases.msm2");
+		return saveFilePath ?? GetProgressFilePath("purchases.msm2");
 	}
 
 	protected override void Init()
@@ -83,31 +82,10 @@ public class Purchases : MonoSingleton<Purchases>, Synchronizable
 		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
 	}
 
-	protected override void OnDestroy()
-	{
-		if (MonoSingleton<Synchronizer>.hasInstance)
-		{
-			MonoSingleton<Synchronizer>.instance.RemoveSynchronizeable(this);
-		}
-		base.OnDestroy();
-	}
-
 	void Load()
 	{
 		dictionary = new MutableDictionary();
-		string path = GetSaveFilePath();
-		try
-		{
-			if (File.Exists(path))
-			{
-				FromDictionary(ZipUtil.LoadJSONEncrypted(path));
-			}
-		}
-		catch (Exception e)
-		{
-			Debug.LogError("Failed to load purchases.");
-			Debug.LogException(e);
-		}
+		LoadEncrypted(GetSaveFilePath(), "purchases");
 		BackwardsCompabilityMoveAvailableRocket();
 	}
 
