@@ -4,19 +4,8 @@ using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
-public class Jam_Test : TestCase
+public class Jam_Test : GameTestCase
 {
-	public override void SetUp()
-	{
-		EngineHost.Reset();
-	}
-
-	public override void TearDown()
-	{
-		EngineHost.Reset();
-		Directory.Delete(Paths.DocumentsPath, true);
-	}
-
 	[UnitTest]
 	public void TestJamButtonWearsTheCachedEvent()
 	{
@@ -74,14 +63,6 @@ public class Jam_Test : TestCase
 		{
 			Environment.SetEnvironmentVariable("TURBONET_URL", turbonetUrl);
 			server.Stop();
-		}
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
 		}
 	}
 }

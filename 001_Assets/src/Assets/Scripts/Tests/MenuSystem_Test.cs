@@ -1,7 +1,7 @@
 using SharpUnit;
 using UnityEngine;
 
-public class MenuSystem_Test : TestCase
+public class MenuSystem_Test : GameTestCase
 {
 	public override void SetUp()
 	{
@@ -52,13 +52,5 @@ public class MenuSystem_Test : TestCase
 		EngineHost.RunFrame();
 		EngineHost.SetKey(KeyCode.Escape, false);
 		Frames(3);
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
-		}
 	}
 }

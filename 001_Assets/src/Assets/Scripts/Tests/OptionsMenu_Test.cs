@@ -1,7 +1,7 @@
 using SharpUnit;
 using UnityEngine;
 
-public class OptionsMenu_Test : TestCase
+public class OptionsMenu_Test : GameTestCase
 {
 	bool invertControls;
 
@@ -39,13 +39,5 @@ public class OptionsMenu_Test : TestCase
 		GameObject.Find("MenuSystem/Options").SendMessage("OnClickRestorePurchases");
 		Frames(3);
 		Assert.Equal("All purchases restored!", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
-		}
 	}
 }

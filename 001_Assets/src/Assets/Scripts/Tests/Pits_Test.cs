@@ -1,22 +1,8 @@
-using System.IO;
 using SharpUnit;
 using UnityEngine;
 
-public class Pits_Test : TestCase
+public class Pits_Test : GameTestCase
 {
-	public override void SetUp()
-	{
-		EngineHost.Reset();
-		// The purchases are kept in the test's data folder.
-		Purchases.SetSaveFilePath(null);
-	}
-
-	public override void TearDown()
-	{
-		EngineHost.Reset();
-		Directory.Delete(Paths.DocumentsPath, true);
-	}
-
 	// PIT-1/PIT-2: the bike a login unlocked is offered in the pits; equipping it makes it the player's bike.
 	[UnitTest]
 	public void TestEquipUnlockedBike()
@@ -46,13 +32,5 @@ public class Pits_Test : TestCase
 		Frames(3);
 		Assert.Equal(Language.Get("PurchaseFailed"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 		Assert.False(MonoSingleton<Purchases>.instance.IsBikePurchased(1));
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
-		}
 	}
 }

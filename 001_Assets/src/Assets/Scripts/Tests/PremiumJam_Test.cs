@@ -1,25 +1,11 @@
 using System;
-using System.IO;
 using System.Threading;
 using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
-public class PremiumJam_Test : TestCase
+public class PremiumJam_Test : GameTestCase
 {
-	public override void SetUp()
-	{
-		EngineHost.Reset();
-		// The purchases are kept in the test's data folder.
-		Purchases.SetSaveFilePath(null);
-	}
-
-	public override void TearDown()
-	{
-		EngineHost.Reset();
-		Directory.Delete(Paths.DocumentsPath, true);
-	}
-
 	// PJP-2: buying premium weeks goes to the store, which never takes payment: the purchase fails.
 	[UnitTest]
 	public void TestBuyPremiumIsNotPaid()
@@ -64,14 +50,6 @@ public class PremiumJam_Test : TestCase
 		{
 			Environment.SetEnvironmentVariable("TURBONET_URL", turbonetUrl);
 			server.Stop();
-		}
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
 		}
 	}
 }

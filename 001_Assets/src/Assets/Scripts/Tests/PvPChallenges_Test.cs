@@ -5,7 +5,7 @@ using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
-public class PvPChallenges_Test : TestCase
+public class PvPChallenges_Test : GameTestCase
 {
 	TurboNetServer.Server server;
 	string turbonetUrl;
@@ -148,13 +148,5 @@ public class PvPChallenges_Test : TestCase
 			Frames(1);
 		}
 		Assert.True(condition());
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
-		}
 	}
 }

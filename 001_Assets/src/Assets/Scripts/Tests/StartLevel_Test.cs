@@ -3,7 +3,7 @@ using SharpUnit;
 using UnityEngine;
 
 // TS-3: picking a career track starts its race: the menus are kept aside and the race scene loads with the track.
-public class StartLevel_Test : TestCase
+public class StartLevel_Test : GameTestCase
 {
 	public override void SetUp()
 	{
@@ -28,13 +28,5 @@ public class StartLevel_Test : TestCase
 		Assert.Equal(Scenes.raceScene, Application.loadedLevelName);
 		Assert.Equal(Divisions.instance.divisions[0].tracks[0], MonoSingleton<GameSystem>.instance.currentTrackDescriptor);
 		Assert.Equal(1, MonoSingleton<MenuSystem>.instance.GetStashedMenus().Count);
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
-		}
 	}
 }

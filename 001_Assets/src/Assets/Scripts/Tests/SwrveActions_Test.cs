@@ -1,22 +1,8 @@
-using System.IO;
 using SharpUnit;
 using UnityEngine;
 
-public class SwrveActions_Test : TestCase
+public class SwrveActions_Test : GameTestCase
 {
-	public override void SetUp()
-	{
-		EngineHost.Reset();
-		// The purchases are kept in the test's data folder.
-		Purchases.SetSaveFilePath(null);
-	}
-
-	public override void TearDown()
-	{
-		EngineHost.Reset();
-		Directory.Delete(Paths.DocumentsPath, true);
-	}
-
 	// SW-8 then SW-2: a message gives rockets and a bike, tells the rockets owned, then opens the pits at that bike.
 	[UnitTest]
 	public void TestGiftRocketsAndBikeThenShop()
@@ -33,13 +19,5 @@ public class SwrveActions_Test : TestCase
 		Assert.True(bike.Find("equipButton").gameObject.activeSelf);
 		// Scrolled so that the bike's row comes where the view starts.
 		Assert.Equal(-bike.localPosition.x, GameObject.Find("MenuSystem/Pits/scrollView").transform.localPosition.x);
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
-		}
 	}
 }

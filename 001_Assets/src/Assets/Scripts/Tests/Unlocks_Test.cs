@@ -4,21 +4,8 @@ using System.IO;
 using SharpUnit;
 using UnityEngine;
 
-public class Unlocks_Test : TestCase
+public class Unlocks_Test : GameTestCase
 {
-	public override void SetUp()
-	{
-		EngineHost.Reset();
-		// The purchases are kept in the test's data folder.
-		Purchases.SetSaveFilePath(null);
-	}
-
-	public override void TearDown()
-	{
-		EngineHost.Reset();
-		Directory.Delete(Paths.DocumentsPath, true);
-	}
-
 	// GF-1/GF-2: after an ace the unlocked golden frame is offered once; equipping it gilds the bike's frame.
 	[UnitTest]
 	public void TestGoldenFrameOfferedOnceAndEquipped()
@@ -112,13 +99,5 @@ public class Unlocks_Test : TestCase
 		Assert.Equal("7", badge.transform.Find("levelLabelBig").GetComponent<UILabel>().text);
 		Assert.Equal(0.25f, badge.transform.Find("newExpBar").GetComponent<UISprite>().fillAmount);
 		Assert.Equal(5, badge.transform.Find("levelLabelBig").gameObject.layer);
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			EngineHost.RunFrame();
-		}
 	}
 }
