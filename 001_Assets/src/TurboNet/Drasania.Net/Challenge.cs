@@ -17,31 +17,15 @@ namespace Drasania.Net
 			WaitingForOpponent
 		}
 
-		public class Opponent
+		public class Opponent :
+			UserIdentity
 		{
-			internal Opponent (IDictionary<String, object> data)
+			internal Opponent (IDictionary<String, object> data) :
+				base (data)
 			{
-				userId = data.GetRequiredValue<String> ("userId");
-				username = data.GetValue<String> ("username", null);
-				name = data.GetValue<String> ("name", null);
-				facebookId = data.GetValue<String> ("facebookId", null);
-				twitterId = data.GetValue<String> ("twitterId", null);
-				twitterHandle = data.GetValue<String> ("twitterHandle", null);
 				level = data.GetValue<long> ("level", 1);
 				levelProgress = data.GetValue<double> ("experienceProgress", 0);
 			}
-
-			public String userId { get; private set; }
-
-			public String username { get; private set; }
-
-			public String name { get; private set; }
-
-			public String facebookId { get; private set; }
-
-			public String twitterId { get; private set; }
-
-			public String twitterHandle { get; private set; }
 
 			public long level { get; private set; }
 

@@ -6,34 +6,18 @@ namespace Drasania.Net
 	/// <summary>
 	/// A user just ahead of the player on a board.
 	/// </summary>
-	public class Rival
+	public class Rival :
+		UserIdentity
 	{
 		static readonly Dictionary<String, IList<Rival>> cachedRivals = new Dictionary<String, IList<Rival>> ();
 
-		Rival (IDictionary<String, object> highscore)
+		Rival (IDictionary<String, object> highscore) :
+			base (highscore)
 		{
-			userId = highscore.GetRequiredValue<String> ("userId");
-			username = highscore.GetValue<String> ("username", null);
-			name = highscore.GetValue<String> ("name", null);
-			facebookId = highscore.GetValue<String> ("facebookId", null);
-			twitterId = highscore.GetValue<String> ("twitterId", null);
-			twitterHandle = highscore.GetValue<String> ("twitterHandle", null);
 			score = highscore.GetRequiredValue<long> ("score");
 			secondaryScore = highscore.GetValue<long?> ("secondaryScore", null);
 			rank = highscore.GetValue<long> ("rank", 0);
 		}
-
-		public String userId { get; private set; }
-
-		public String username { get; private set; }
-
-		public String name { get; private set; }
-
-		public String facebookId { get; private set; }
-
-		public String twitterId { get; private set; }
-
-		public String twitterHandle { get; private set; }
 
 		public long score { get; private set; }
 
