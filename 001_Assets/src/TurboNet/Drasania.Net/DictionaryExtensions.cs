@@ -8,6 +8,16 @@ namespace Drasania.Net
 	/// </summary>
 	public static class DictionaryExtensions
 	{
+		/// <summary>The value under key; when there is none, the one create makes, kept under key.</summary>
+		public static V GetOrAdd<K, V> (this IDictionary<K, V> dictionary, K key, Func<V> create)
+		{
+			V value;
+			if (!dictionary.TryGetValue (key, out value)) {
+				dictionary [key] = value = create ();
+			}
+			return value;
+		}
+
 		public static T GetValue<T> (this IDictionary<String, object> dictionary, String key, T defaultValue)
 		{
 			object value;

@@ -37,11 +37,7 @@ namespace Drasania.Net
 
 		public CachedEvent GetEvent (String eventId)
 		{
-			CachedEvent cachedEvent;
-			if (!events.TryGetValue (eventId, out cachedEvent)) {
-				events [eventId] = cachedEvent = new CachedEvent (this, eventId);
-			}
-			return cachedEvent;
+			return events.GetOrAdd (eventId, () => new CachedEvent (this, eventId));
 		}
 
 		/// <summary>True when the event exists and all its files are on disk.</summary>

@@ -38,20 +38,12 @@ namespace Drasania.Net
 
 		public CachedBoardRanks GetCachedBoardRanks (String boardId)
 		{
-			CachedBoardRanks ranks;
-			if (!boardRanks.TryGetValue (boardId, out ranks)) {
-				boardRanks [boardId] = ranks = new CachedBoardRanks (this, boardId);
-			}
-			return ranks;
+			return boardRanks.GetOrAdd (boardId, () => new CachedBoardRanks (this, boardId));
 		}
 
 		public CachedBoardLeaders GetCachedBoardLeaders (String boardId)
 		{
-			CachedBoardLeaders leaders;
-			if (!boardLeaders.TryGetValue (boardId, out leaders)) {
-				boardLeaders [boardId] = leaders = new CachedBoardLeaders (this, boardId);
-			}
-			return leaders;
+			return boardLeaders.GetOrAdd (boardId, () => new CachedBoardLeaders (this, boardId));
 		}
 
 		/// <summary>Registers the player's email for the current event (servlet "registereventemail"); poll the answer.</summary>
