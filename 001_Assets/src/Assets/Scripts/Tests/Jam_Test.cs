@@ -42,27 +42,16 @@ public class Jam_Test : GameTestCase
 	public void TestJamWithoutRoundCannotOpen()
 	{
 		// The server stand-in has no jam round to give (it refuses the request).
-		TurboNetServer.Server server = new TurboNetServer.Server();
-		server.Start(0);
-		string turbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
-		Environment.SetEnvironmentVariable("TURBONET_URL", "http://127.0.0.1:" + server.port + "/turbonet");
-		try
+		StartServer();
+		Game.Start();
+		Frames(5);
+		MonoSingleton<TurboNet>.instance.ConnectUser(new User("u1", "secret", "rider", "Rider", new GooglePlayCredentials("g1", "Rider")));
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		for (int i = 0; i < 100 && GameObject.Find("PopupSystem/MessagePopup") == null; i++)
 		{
-			Game.Start();
-			Frames(5);
-			MonoSingleton<TurboNet>.instance.ConnectUser(new User("u1", "secret", "rider", "Rider", new GooglePlayCredentials("g1", "Rider")));
-			GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
-			for (int i = 0; i < 100 && GameObject.Find("PopupSystem/MessagePopup") == null; i++)
-			{
-				System.Threading.Thread.Sleep(50);
-				Frames(1);
-			}
-			Assert.Equal(Language.Get("OPEN_JAME_FAILED"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
+			System.Threading.Thread.Sleep(50);
+			Frames(1);
 		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("TURBONET_URL", turbonetUrl);
-			server.Stop();
-		}
+		Assert.Equal(Language.Get("OPEN_JAME_FAILED"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Threading;
 using Drasania.Net;
 using SharpUnit;
@@ -23,33 +22,22 @@ public class PremiumJam_Test : GameTestCase
 	[UnitTest]
 	public void TestGiftPremiumNeedsIssuedCode()
 	{
-		TurboNetServer.Server server = new TurboNetServer.Server();
-		server.Start(0);
-		string turbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
-		Environment.SetEnvironmentVariable("TURBONET_URL", "http://127.0.0.1:" + server.port + "/turbonet");
-		try
+		StartServer();
+		User user = null;
+		var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", "madskillsmotocross2", Game.version, "android",
+			new GooglePlayCredentials("gp-7", "Rider"), u => user = u, (status, message) => { });
+		for (int i = 0; i < 200 && user == null; i++)
 		{
-			User user = null;
-			var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", "madskillsmotocross2", Game.version, "android",
-				new GooglePlayCredentials("gp-7", "Rider"), u => user = u, (status, message) => { });
-			for (int i = 0; i < 200 && user == null; i++)
-			{
-				Thread.Sleep(20);
-				login.Poll();
-			}
-			MonoSingleton<TurboNet>.instance.ConnectUser(user);
-			AnalyticsMessageButtonListener.HandleActions("gift?premium=3&code=guessed", "spring");
-			for (int i = 0; i < 200 && GameObject.Find("PopupSystem/MessagePopup") == null; i++)
-			{
-				Thread.Sleep(20);
-				Frames(1);
-			}
-			Assert.Equal("Your premium weeks could not be applied: Unknown gift code", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
+			Thread.Sleep(20);
+			login.Poll();
 		}
-		finally
+		MonoSingleton<TurboNet>.instance.ConnectUser(user);
+		AnalyticsMessageButtonListener.HandleActions("gift?premium=3&code=guessed", "spring");
+		for (int i = 0; i < 200 && GameObject.Find("PopupSystem/MessagePopup") == null; i++)
 		{
-			Environment.SetEnvironmentVariable("TURBONET_URL", turbonetUrl);
-			server.Stop();
+			Thread.Sleep(20);
+			Frames(1);
 		}
+		Assert.Equal("Your premium weeks could not be applied: Unknown gift code", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
 }

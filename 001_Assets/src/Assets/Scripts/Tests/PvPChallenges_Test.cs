@@ -1,32 +1,17 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
 public class PvPChallenges_Test : GameTestCase
 {
-	TurboNetServer.Server server;
-	string turbonetUrl;
-
 	public override void SetUp()
 	{
 		EngineHost.Reset();
-		server = new TurboNetServer.Server();
-		server.Start(0);
-		turbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
-		Environment.SetEnvironmentVariable("TURBONET_URL", "http://127.0.0.1:" + server.port + "/turbonet");
+		StartServer();
 		Game.Start();
 		Frames(5);
-	}
-
-	public override void TearDown()
-	{
-		EngineHost.Reset();
-		Environment.SetEnvironmentVariable("TURBONET_URL", turbonetUrl);
-		server.Stop();
-		Directory.Delete(Paths.DocumentsPath, true);
 	}
 
 	[UnitTest]
