@@ -3,18 +3,8 @@ using Drasania.Net;
 using SharpUnit;
 
 // J10: the best score of several boards.
-public class BestScoreGlobal_Test : TestCase
+public class BestScoreGlobal_Test : TestingWWWTestCase
 {
-    public override void SetUp()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
-    }
-
     [UnitTest]
     public void TestGetBestScores()
     {

@@ -4,18 +4,8 @@ using Drasania.Net;
 using SharpUnit;
 
 // J18: the player's Facebook friends are followed on TurboNet, and the follows are saved.
-public class FollowManager_Test : TestCase
+public class FollowManager_Test : TestingWWWTestCase
 {
-    public override void SetUp()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
-    }
-
     [UnitTest]
     public void TestFollowFacebookFriends()
     {

@@ -3,19 +3,14 @@ using Drasania.Net;
 using SharpUnit;
 
 // J01-J03: whom the player follows, through AuthenticatedClient.
-public class FollowState_Test : TestCase
+public class FollowState_Test : TestingWWWTestCase
 {
     private AuthenticatedClient client;
 
     public override void SetUp()
     {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
+        base.SetUp();
         client = new AuthenticatedClient("-game-", "-version-", "-platform-", "-protocolVersion-", new User("-userId-", "-password-", "-username-", "-name-", null));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
     }
 
     private void Answer(string servlet, Dictionary<string, object> expected, string json)

@@ -4,18 +4,8 @@ using Drasania.Net;
 using SharpUnit;
 
 // J19: the users the player follows, fetched page by page.
-public class Followings_Test : TestCase
+public class Followings_Test : TestingWWWTestCase
 {
-    public override void SetUp()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
-    }
-
     private void Answer(Followings followings, Dictionary<string, object> expected, string json)
     {
         var www = (TestingWWW)HTTPRequestHandler.latestWww;

@@ -3,18 +3,8 @@ using Drasania.Net;
 using SharpUnit;
 
 // J22: logging in to TurboNet with a Google Play player id.
-public class IdProviderLogin_Test : TestCase
+public class IdProviderLogin_Test : TestingWWWTestCase
 {
-    public override void SetUp()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
-    }
-
     [UnitTest]
     public void TestGooglePlayLogin()
     {

@@ -4,18 +4,8 @@ using SharpUnit;
 
 // J15, J16: a new local score is checked against the friends' board, uploaded with the friends it passed,
 // and merged into the cached board the manager hands out.
-public class LeaderboardManager_Test : TestCase
+public class LeaderboardManager_Test : TestingWWWTestCase
 {
-    public override void SetUp()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
-    }
-
     private void Answer(LeaderboardManager manager, string servlet, Dictionary<string, object> expected, string json)
     {
         var www = (TestingWWW)HTTPRequestHandler.latestWww;

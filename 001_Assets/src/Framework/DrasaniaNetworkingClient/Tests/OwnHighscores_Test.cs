@@ -3,18 +3,8 @@ using Drasania.Net;
 using SharpUnit;
 
 // J12: the player's own highscores on several boards, kept for the next call.
-public class OwnHighscores_Test : TestCase
+public class OwnHighscores_Test : TestingWWWTestCase
 {
-    public override void SetUp()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
-    }
-
     [UnitTest]
     public void TestGetHighscores()
     {

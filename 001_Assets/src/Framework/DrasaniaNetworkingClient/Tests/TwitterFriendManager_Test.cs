@@ -2,18 +2,8 @@ using Drasania.Net;
 using SharpUnit;
 
 // J20: the player's Twitter friends, fetched page by page from the Twitter API.
-public class TwitterFriendManager_Test : TestCase
+public class TwitterFriendManager_Test : TestingWWWTestCase
 {
-    public override void SetUp()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-    }
-
-    public override void TearDown()
-    {
-        HTTPRequestHandler.SetWWWType(typeof(RealWWW));
-    }
-
     private void Answer(TwitterFriendManager manager, string expectedUrlPart, string json)
     {
         var www = (TestingWWW)HTTPRequestHandler.latestWww;
