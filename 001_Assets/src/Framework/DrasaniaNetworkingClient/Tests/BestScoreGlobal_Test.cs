@@ -12,13 +12,9 @@ public class BestScoreGlobal_Test : TestingWWWTestCase
         List<BestScoreGlobal> result = null;
         BestScoreGlobal.GetBestScores(client, new[] { "-b1-", "-b2-" }, r => result = r, (s, e) => Assert.True(false, e));
 
-        var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, "getbestscores", HTTPRequestHandler.latestParameters,
-            new Dictionary<string, object> { { "boardIds", new List<object> { "-b1-", "-b2-" } } });
-        www.text = @"{""result"": ""SUCCESS"", ""bestScores"": [{""userId"": ""-u1-"", ""board"": ""-b1-"", ""username"": ""ann"", ""score"": 61000},
-            {""userId"": ""-u2-"", ""board"": ""-b2-"", ""score"": 72000, ""secondaryScore"": 5}]}";
-        www.isDone = true;
-        client.Poll();
+        Answer(client.Poll, "getbestscores", new Dictionary<string, object> { { "boardIds", new List<object> { "-b1-", "-b2-" } } },
+            @"{""result"": ""SUCCESS"", ""bestScores"": [{""userId"": ""-u1-"", ""board"": ""-b1-"", ""username"": ""ann"", ""score"": 61000},
+            {""userId"": ""-u2-"", ""board"": ""-b2-"", ""score"": 72000, ""secondaryScore"": 5}]}");
 
         Assert.Equal(2, result.Count);
         Assert.Equal("ann", result[0].username);

@@ -17,12 +17,8 @@ public class FollowManager_Test : TestingWWWTestCase
         manager.SetFacebookFriendManager(friends);
         manager.Poll();
 
-        var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, "setfollowing", HTTPRequestHandler.latestParameters,
-            new Dictionary<string, object> { { "facebookIds", new List<object> { "-fbId1-", "-fbId2-" } } });
-        www.text = @"{""result"": ""SUCCESS"", ""processedUsers"": [{""userId"": ""-u1-"", ""facebookId"": ""-fbId1-""}]}";
-        www.isDone = true;
-        manager.Poll();
+        Answer(manager.Poll, "setfollowing", new Dictionary<string, object> { { "facebookIds", new List<object> { "-fbId1-", "-fbId2-" } } },
+            @"{""result"": ""SUCCESS"", ""processedUsers"": [{""userId"": ""-u1-"", ""facebookId"": ""-fbId1-""}]}");
 
         Assert.True(new FollowManager(path).IsFollowingFacebookUser("-fbId2-"), "the follows were not saved");
         string name = "-server name-";

@@ -13,21 +13,12 @@ public class FollowState_Test : TestingWWWTestCase
         client = new AuthenticatedClient("-game-", "-version-", "-platform-", "-protocolVersion-", new User("-userId-", "-password-", "-username-", "-name-", null));
     }
 
-    private void Answer(string servlet, Dictionary<string, object> expected, string json)
-    {
-        var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, servlet, HTTPRequestHandler.latestParameters, expected);
-        www.text = json;
-        www.isDone = true;
-        client.Poll();
-    }
-
     [UnitTest]
     public void TestIsFollowing()
     {
         Dictionary<string, bool> result = null;
         client.IsFollowing(r => result = r, (s, e) => Assert.True(false, e), "-u1-", "-u2-");
-        Answer("isfollowing", new Dictionary<string, object> { { "userIds", new List<object> { "-u1-", "-u2-" } } },
+        Answer(client.Poll, "isfollowing", new Dictionary<string, object> { { "userIds", new List<object> { "-u1-", "-u2-" } } },
             @"{""result"": ""SUCCESS"", ""isFollowing"": {""-u1-"": true, ""-u2-"": false}}");
         Assert.True(result["-u1-"]);
         Assert.False(result["-u2-"]);
@@ -38,7 +29,7 @@ public class FollowState_Test : TestingWWWTestCase
     {
         List<AuthenticatedClient.ProcessedUser> result = null;
         client.SetFollowing(r => result = r, (s, e) => Assert.True(false, e), "-u1-");
-        Answer("setfollowing", new Dictionary<string, object> { { "userIds", new List<object> { "-u1-" } } },
+        Answer(client.Poll, "setfollowing", new Dictionary<string, object> { { "userIds", new List<object> { "-u1-" } } },
             @"{""result"": ""SUCCESS"", ""processedUsers"": [{""userId"": ""-u1-"", ""facebookId"": ""-fb1-""}]}");
         Assert.Equal(1, result.Count);
         Assert.Equal("-fb1-", result[0].facebookId);
@@ -49,7 +40,7 @@ public class FollowState_Test : TestingWWWTestCase
     {
         ResponseStatus? failure = null;
         client.SetUnfollowed("-u1-", () => Assert.True(false), (s, e) => failure = s);
-        Answer("setunfollowed", new Dictionary<string, object> { { "userId", "-u1-" } },
+        Answer(client.Poll, "setunfollowed", new Dictionary<string, object> { { "userId", "-u1-" } },
             @"{""result"": ""WRONG_PARAMETERS"", ""errorMessage"": ""not followed""}");
         Assert.True(failure == ResponseStatus.WRONG_PARAMETERS);
     }

@@ -6,15 +6,6 @@ using SharpUnit;
 // J19: the users the player follows, fetched page by page.
 public class Followings_Test : TestingWWWTestCase
 {
-    private void Answer(Followings followings, Dictionary<string, object> expected, string json)
-    {
-        var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, "getfollowing", HTTPRequestHandler.latestParameters, expected);
-        www.text = json;
-        www.isDone = true;
-        followings.Poll();
-    }
-
     [UnitTest]
     public void TestRefreshPages()
     {
@@ -26,12 +17,12 @@ public class Followings_Test : TestingWWWTestCase
         var followings = new Followings(user, followManager, null);
         followings.Refresh();
 
-        Answer(followings, new Dictionary<string, object> { { "pageSize", 50 }, { "cursor", null } },
+        Answer(followings.Poll, "getfollowing", new Dictionary<string, object> { { "pageSize", 50 }, { "cursor", null } },
             @"{""result"": ""SUCCESS"", ""nextPageCursor"": ""-page2-"", ""followedUsers"": [
                 {""userId"": ""-u1-"", ""username"": ""ann"", ""level"": 3, ""experienceProgress"": 0.5},
                 {""userId"": ""-u2-"", ""level"": 1, ""experienceProgress"": 0}]}");
         Assert.False(followings.isLoaded);
-        Answer(followings, new Dictionary<string, object> { { "cursor", "-page2-" } },
+        Answer(followings.Poll, "getfollowing", new Dictionary<string, object> { { "cursor", "-page2-" } },
             @"{""result"": ""SUCCESS"", ""followedUsers"": [
                 {""userId"": ""-u3-"", ""username"": ""bob"", ""name"": ""b"", ""facebookId"": ""-fbId1-"", ""level"": 2, ""experienceProgress"": 0.1}]}");
 

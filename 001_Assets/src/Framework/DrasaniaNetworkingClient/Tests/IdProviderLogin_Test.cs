@@ -12,12 +12,8 @@ public class IdProviderLogin_Test : TestingWWWTestCase
         var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", "-game-", "-version-", "-platform-",
             new GooglePlayCredentials("-playerId-", "-alias-"), u => user = u, (s, e) => Assert.True(false, e));
 
-        var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, "login/googleplay", HTTPRequestHandler.latestParameters,
-            new Dictionary<string, object> { { "playerId", "-playerId-" }, { "name", "-alias-" } });
-        www.text = @"{""result"": ""SUCCESS"", ""userId"": ""-userId-"", ""password"": ""-password-"", ""name"": ""-alias-"", ""username"": ""rider""}";
-        www.isDone = true;
-        login.Poll();
+        Answer(login.Poll, "login/googleplay", new Dictionary<string, object> { { "playerId", "-playerId-" }, { "name", "-alias-" } },
+            @"{""result"": ""SUCCESS"", ""userId"": ""-userId-"", ""password"": ""-password-"", ""name"": ""-alias-"", ""username"": ""rider""}");
 
         Assert.Equal("-userId-", user.userId);
         Assert.Equal("rider", user.username);

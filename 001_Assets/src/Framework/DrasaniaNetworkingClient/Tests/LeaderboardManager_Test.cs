@@ -6,15 +6,6 @@ using SharpUnit;
 // and merged into the cached board the manager hands out.
 public class LeaderboardManager_Test : TestingWWWTestCase
 {
-    private void Answer(LeaderboardManager manager, string servlet, Dictionary<string, object> expected, string json)
-    {
-        var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, servlet, HTTPRequestHandler.latestParameters, expected);
-        www.text = json;
-        www.isDone = true;
-        manager.Poll();
-    }
-
     [UnitTest]
     public void TestUploadAndCache()
     {
@@ -23,10 +14,10 @@ public class LeaderboardManager_Test : TestingWWWTestCase
         manager.AddScore(new List<string> { "-lm-b1-" }, new List<string> { "Track" }, null, 50000);
         Assert.Equal(1, manager.processQueueSize);
 
-        Answer(manager, "getfollowingleaderboard", new Dictionary<string, object> { { "boardId", "-lm-b1-" } },
+        Answer(manager.Poll, "getfollowingleaderboard", new Dictionary<string, object> { { "boardId", "-lm-b1-" } },
             @"{""result"": ""SUCCESS"", ""highscores"": [{""userId"": ""-me-"", ""score"": 60000}, {""userId"": ""-u2-"", ""score"": 55000}, {""userId"": ""-u3-"", ""score"": 40000}]}");
         Assert.Equal(1, manager.uploadQueueSize);
-        Answer(manager, "sethighscore", new Dictionary<string, object> { { "score", 50000 }, { "passedUserIds", new List<object> { "-u2-" } } },
+        Answer(manager.Poll, "sethighscore", new Dictionary<string, object> { { "score", 50000 }, { "passedUserIds", new List<object> { "-u2-" } } },
             @"{""result"": ""SUCCESS"", ""invalid"": false}");
         Assert.Equal(0, manager.uploadQueueSize);
         Assert.Equal("-lm-b1-", manager.lastUploadedBoardId);

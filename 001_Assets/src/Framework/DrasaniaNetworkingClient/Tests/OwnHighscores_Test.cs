@@ -13,12 +13,8 @@ public class OwnHighscores_Test : TestingWWWTestCase
         List<Highscore> result = null;
         Assert.Equal(0, Highscore.GetHighscores(client, boardIds, r => result = r).Count);
 
-        var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, "gethighscores", HTTPRequestHandler.latestParameters,
-            new Dictionary<string, object> { { "boardIds", new List<object> { "-own-b1-", "-own-b2-" } } });
-        www.text = @"{""result"": ""SUCCESS"", ""highscores"": [{""boardId"": ""-own-b1-"", ""score"": 61000, ""attempts"": 4}]}";
-        www.isDone = true;
-        client.Poll();
+        Answer(client.Poll, "gethighscores", new Dictionary<string, object> { { "boardIds", new List<object> { "-own-b1-", "-own-b2-" } } },
+            @"{""result"": ""SUCCESS"", ""highscores"": [{""boardId"": ""-own-b1-"", ""score"": 61000, ""attempts"": 4}]}");
 
         Assert.Equal(1, result.Count);
         Assert.Equal(4, result[0].attempts);

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Drasania.Net;
 using SharpUnit;
 
@@ -12,5 +14,15 @@ public abstract class TestingWWWTestCase : TestCase
     public override void TearDown()
     {
         HTTPRequestHandler.SetWWWType(typeof(RealWWW));
+    }
+
+    // Checks that the latest request went to servlet with the expected fields, answers it with json and polls.
+    protected static void Answer(Action poll, string servlet, Dictionary<string, object> expected, string json)
+    {
+        var www = (TestingWWW)HTTPRequestHandler.latestWww;
+        TestUtils.ValidateTurboNetRequest(www, servlet, HTTPRequestHandler.latestParameters, expected);
+        www.text = json;
+        www.isDone = true;
+        poll();
     }
 }
