@@ -33,7 +33,7 @@ public class AchievementSystem : SynchronizedSingleton<AchievementSystem>, Synch
 			}
 			achievements[achievement.id] = achievement;
 		}
-		Load();
+		LoadEncrypted("achievements");
 		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
 	}
 
@@ -61,19 +61,9 @@ public class AchievementSystem : SynchronizedSingleton<AchievementSystem>, Synch
 		persisting[key] = mergeOperator;
 	}
 
-	static string GetSaveFilePath()
+	protected override string saveFilePath
 	{
-		return GetProgressFilePath("achievements.msm2");
-	}
-
-	void Load()
-	{
-		LoadEncrypted(GetSaveFilePath(), "achievements");
-	}
-
-	public void Save()
-	{
-		ZipUtil.SaveJSONEncrypted(AsDictionary(), GetSaveFilePath());
+		get { return GetProgressFilePath("achievements.msm2"); }
 	}
 
 	#region Synchronizable

@@ -39,7 +39,7 @@ public class PrivateProfile : SynchronizedSingleton<PrivateProfile>, Synchroniza
 	protected override void Init()
 	{
 		DontDestroyOnLoad(gameObject);
-		Load();
+		LoadEncrypted("the private profile");
 		MonoSingleton<Synchronizer>.instance.AddSynchronizeable(this);
 	}
 
@@ -72,19 +72,9 @@ public class PrivateProfile : SynchronizedSingleton<PrivateProfile>, Synchroniza
 		Save();
 	}
 
-	static string GetSaveFilePath()
+	protected override string saveFilePath
 	{
-		return GetProgressFilePath("private_profile.msm2");
-	}
-
-	void Load()
-	{
-		LoadEncrypted(GetSaveFilePath(), "the private profile");
-	}
-
-	public void Save()
-	{
-		ZipUtil.SaveJSONEncrypted(AsDictionary(), GetSaveFilePath());
+		get { return GetProgressFilePath("private_profile.msm2"); }
 	}
 
 	#region Synchronizable

@@ -15,14 +15,17 @@ public abstract class SynchronizedSingleton<T> : MonoSingleton<T> where T : Sync
 		return Path.Combine(Path.Combine(Paths.DocumentsPath, "Progress"), fileName);
 	}
 
-	/// <summary>Takes in the encrypted save file at path when there is one; a file that fails is logged as what failed.</summary>
-	protected void LoadEncrypted(string path, string what)
+	/// <summary>Where the data is saved on this device.</summary>
+	protected abstract string saveFilePath { get; }
+
+	/// <summary>Takes in the save file when there is one; a file that fails is logged as what failed.</summary>
+	protected void LoadEncrypted(string what)
 	{
 		try
 		{
-			if (File.Exists(path))
+			if (File.Exists(saveFilePath))
 			{
-				((T)this).FromDictionary(ZipUtil.LoadJSONEncrypted(path));
+				((T)this).FromDictionary(ZipUtil.LoadJSONEncrypted(saveFilePath));
 			}
 		}
 		catch (Exception e)
@@ -30,6 +33,11 @@ public abstract class SynchronizedSingleton<T> : MonoSingleton<T> where T : Sync
 			Debug.LogError("Failed to load " + what + ".");
 			Debug.LogException(e);
 		}
+	}
+
+	public void Save()
+	{
+		ZipUtil.SaveJSONEncrypted(((T)this).AsDictionary(), saveFilePath);
 	}
 
 	protected override void OnDestroy()

@@ -52,7 +52,7 @@ public class Purchases : SynchronizedSingleton<Purchases>, Synchronizable
 	const string usedRocketsKey = "Used Rockets";
 	const string legacyAvailableRocketsKey = "Available Rockets";
 
-	static string saveFilePath;
+	static string customSaveFilePath;
 
 	public MutableDictionary dictionary = new MutableDictionary();
 
@@ -62,16 +62,16 @@ public class Purchases : SynchronizedSingleton<Purchases>, Synchronizable
 
 	public static void SetSaveFilePath(string path)
 	{
-		saveFilePath = path;
+		customSaveFilePath = path;
 		if (weakInstance != null)
 		{
 			weakInstance.Load();
 		}
 	}
 
-	static string GetSaveFilePath()
+	protected override string saveFilePath
 	{
-		return saveFilePath ?? GetProgressFilePath("purchases.msm2");
+		get { return customSaveFilePath ?? GetProgressFilePath("purchases.msm2"); }
 	}
 
 	protected override void Init()
@@ -85,13 +85,8 @@ public class Purchases : SynchronizedSingleton<Purchases>, Synchronizable
 	void Load()
 	{
 		dictionary = new MutableDictionary();
-		LoadEncrypted(GetSaveFilePath(), "purchases");
+		LoadEncrypted("purchases");
 		BackwardsCompabilityMoveAvailableRocket();
-	}
-
-	public void Save()
-	{
-		ZipUtil.SaveJSONEncrypted(AsDictionary(), GetSaveFilePath());
 	}
 
 	#region Synchronizable
