@@ -9,11 +9,10 @@
 //   wait SECONDS              frames run while real time passes (network answers arrive)
 //   quit
 // PATH is a path of object names from a root object, e.g. MenuSystem/MainMenu/Buttons.
-// URLs the game opens and calls to the Android side are printed as they happen ("url:", "android:").
+// URLs the game opens and its calls to the Android side are printed after each command ("url:", "android:").
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -25,12 +24,10 @@ static class Program
 	const float frameSeconds = 1f / 30f;
 	const int settleFrames = 30;
 
-	static readonly List<string> urls = new List<string>();
 	static int urlsPrinted, androidPrinted;
 
 	static void Main()
 	{
-		Console.SetError(new LogWatcher(Console.Error));
 		Game.Start();
 		RunFrames(settleFrames);
 		string line;
@@ -168,29 +165,7 @@ static class Program
 
 	static void PrintRequests()
 	{
-		lock (urls)
-		{
-			for (; urlsPrinted < urls.Count; urlsPrinted++) Console.WriteLine("url: " + urls[urlsPrinted]);
-		}
+		for (; urlsPrinted < Application.openedURLs.Count; urlsPrinted++) Console.WriteLine("url: " + Application.openedURLs[urlsPrinted]);
 		for (; androidPrinted < AndroidJavaObject.calls.Count; androidPrinted++) Console.WriteLine("android: " + AndroidJavaObject.calls[androidPrinted]);
-	}
-
-	/// <summary>The engine's log (standard error) passes through; the URLs the game opens are noted.</summary>
-	sealed class LogWatcher : TextWriter
-	{
-		const string openUrl = "Application.OpenURL: ";
-		readonly TextWriter inner;
-
-		public LogWatcher(TextWriter inner) { this.inner = inner; }
-
-		public override Encoding Encoding { get { return inner.Encoding; } }
-
-		public override void Write(char value) { inner.Write(value); }
-
-		public override void WriteLine(string value)
-		{
-			if (value != null && value.StartsWith(openUrl)) lock (urls) urls.Add(value.Substring(openUrl.Length));
-			inner.WriteLine(value);
-		}
 	}
 }

@@ -62,7 +62,14 @@ namespace UnityEngine
             }
         }
 
-        public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+        /// <summary>The URLs the game asked the device to open, in order (the host shows them).</summary>
+        public static readonly System.Collections.Generic.List<string> openedURLs = new System.Collections.Generic.List<string>();
+
+        public static void OpenURL(string url)
+        {
+            Debug.Log("Application.OpenURL: " + url);
+            openedURLs.Add(url);
+        }
 
         /// <summary>The player would end; here the settings are saved and the host goes on.</summary>
         public static void Quit()
