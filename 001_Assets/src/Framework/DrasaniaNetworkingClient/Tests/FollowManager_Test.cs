@@ -40,4 +40,22 @@ public class FollowManager_Test : TestCase
         Assert.Equal("-name2-", name);
         File.Delete(path);
     }
+
+    [UnitTest]
+    public void TestFailedFollowWaitsBeforeRetrying()
+    {
+        var user = new FacebookUser("-userId-", "-password-", "-username-", "-name-", new FacebookCredentials("-fbId-", "-accessToken-", "-name-"));
+        var friends = new FacebookFriendManager(user, null);
+        FacebookFriendManager_Test.CompleteUpdate(friends);
+        var manager = new FollowManager(Path.Combine(Paths.DocumentsPath, "Social", "retry_test.json")) { user = user };
+        manager.SetFacebookFriendManager(friends);
+        manager.Poll();
+        var failed = (TestingWWW)HTTPRequestHandler.latestWww;
+        failed.text = @"{""result"": ""FAILED"", ""errorMessage"": ""-error-""}";
+        failed.isDone = true;
+        manager.Poll();
+        manager.Poll();
+
+        Assert.True(failed == HTTPRequestHandler.latestWww, "retried at once after a failure");
+    }
 }

@@ -229,7 +229,7 @@ public class FollowManager : Drasania.Net.Pollable
 			client.Poll();
 		}
 		else if(_lastRequestFailed) {
-			if(TimeUtil.IsUpToDate(DateTime.UtcNow, lastUpdateTime, RetrySeconds)) {
+			if(!TimeUtil.IsUpToDate(DateTime.UtcNow, lastUpdateTime, RetrySeconds)) {
 				UpdateFollowingNow();
 			}
 		}
