@@ -49,7 +49,6 @@ public class MultiMessagePopup : Popup
   void OnClickNext(MenuButton.ClickEvent e)
   {
     curPage++;
-    curPage++;
     if (curPage >= messages.Length)
     {
       if (e.arguments == null || e.arguments.Count <= 0)

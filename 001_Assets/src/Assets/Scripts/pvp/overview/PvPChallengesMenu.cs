@@ -109,7 +109,7 @@ public class PvPChallengesMenu : Menu
 						PvPChallengesItem item = itemList[i].GetComponentInChildren<PvPChallengesItem>();
 						Challenge challenge = this.challenges[i + offset];
 
-						item.Setup(challenge, i, this.profilePictureDownloader);
+						item.Setup(challenge, i + offset, this.profilePictureDownloader);
 					}
 					return i;
 				};
