@@ -42,8 +42,6 @@ namespace Drasania.Net
 
 		readonly List<Request> requests = new List<Request> ();
 
-		public Int32 pendingRequests { get { return requests.Count; } }
-
 		public void SendRequest (Method method, String url, IDictionary<String, object> parameters, ResponseDelegate onResponse, Boolean logResponse)
 		{
 			var form = method == Method.POST ? parameters ?? new Dictionary<String, object> () : null;

@@ -37,8 +37,6 @@ namespace Drasania.Net
 			this.password = password;
 		}
 
-		public Boolean isBusy { get { return httpRequestHandler.pendingRequests > 0; } }
-
 		/// <summary>
 		/// Sends data to the servlet (a path under turbonetUrl, or a whole URL such as an upload URL the server handed out).
 		/// </summary>

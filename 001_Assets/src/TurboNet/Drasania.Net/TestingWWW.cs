@@ -13,11 +13,8 @@ namespace Drasania.Net
 		public TestingWWW (String url, IDictionary<String, object> form)
 		{
 			this.url = url;
-			this.form = form;
 			responseHeaders = new Dictionary<String, String> ();
 		}
-
-		public IDictionary<String, object> form { get; private set; }
 
 		public String url { get; set; }
 

@@ -27,7 +27,7 @@ public class ReplayDownloader_Test : TestCase
         LeaderboardPanel.WatchOrPlay(downloader, track, "-board-", rival, LeaderboardItem.ItemType.OTHER, 61000, new GameSystemSettings());
 
         var www = (TestingWWW)HTTPRequestHandler.latestWww;
-        TestUtils.ValidateTurboNetRequest(www, "getreplay", www.form, new System.Collections.Generic.Dictionary<string, object> { { "boardId", "-board-" }, { "userId", "-rival-" } }, false);
+        TestUtils.ValidateTurboNetRequest(www, "getreplay", HTTPRequestHandler.latestParameters, new System.Collections.Generic.Dictionary<string, object> { { "boardId", "-board-" }, { "userId", "-rival-" } }, false);
         www.text = "{\"result\":\"SUCCESS\",\"replay\":\"" + Convert.ToBase64String(new byte[] { 1, 2, 3 }) + "\"}";
         www.isDone = true;
         downloader.Poll();
