@@ -130,14 +130,8 @@ public class TwitterLoginFlow : MonoBehaviour
 		case ResponseStatus.BELONGS_TO_OTHER_USER:
 			LoginFailed("That username is already taken by another player. Please select a different name.", errorMessage);
 			break;
-		case ResponseStatus.USER_MESSAGE:
-			LoginFailed(errorMessage);
-			break;
-		case ResponseStatus.WWW_ERROR:
-			LoginFailed("It looks like you don't have an Internet connection. Please try again.", errorMessage);
-			break;
 		default:
-			LoginFailed("Couldn't sign in to the Mad Skills Motocross 2 server. Please try again.", status + ": " + errorMessage);
+			TurboNetFailed(status, errorMessage);
 			break;
 		}
 	}
@@ -174,14 +168,8 @@ public class TwitterLoginFlow : MonoBehaviour
 				}
 			);
 			break;
-		case ResponseStatus.USER_MESSAGE:
-			LoginFailed(errorMessage);
-			break;
-		case ResponseStatus.WWW_ERROR:
-			LoginFailed("It looks like you don't have an Internet connection. Please try again.", errorMessage);
-			break;
 		default:
-			LoginFailed("Couldn't sign in to the Mad Skills Motocross 2 server. Please try again.", status + ": " + errorMessage);
+			TurboNetFailed(status, errorMessage);
 			break;
 		}
 	}
@@ -246,6 +234,22 @@ public class TwitterLoginFlow : MonoBehaviour
 		done = true;
 		onSuccessAction(user, twFriendManager);
 		Destroy(this);
+	}
+
+	/// <summary>A TurboNet failure that needs no special handling: the server's own message, no connection, or any other error.</summary>
+	void TurboNetFailed(ResponseStatus status, string errorMessage)
+	{
+		switch(status) {
+		case ResponseStatus.USER_MESSAGE:
+			LoginFailed(errorMessage);
+			break;
+		case ResponseStatus.WWW_ERROR:
+			LoginFailed("It looks like you don't have an Internet connection. Please try again.", errorMessage);
+			break;
+		default:
+			LoginFailed("Couldn't sign in to the Mad Skills Motocross 2 server. Please try again.", status + ": " + errorMessage);
+			break;
+		}
 	}
 
 	void LoginFailed(string userFriendlyMessage, string errorMessage = null)
