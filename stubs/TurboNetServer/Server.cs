@@ -3,6 +3,8 @@
 // request and from what the server keeps in memory for the run: users (created at their first provider login),
 // their data by key, highscores per board (lower is better) with their blobs, follows between users, race
 // challenges between two users, the event emails users register, and the tweets and follows of Twitter accounts.
+// Jam rounds are computed from the date (a round a week) and the game's installed tracks, with the jam event the
+// setting JAM_EVENT names. Run as a program, it prints a line for each request it answers.
 // Access tokens of the sign-in stand-ins name their account: Facebook "fb-<facebookId>", Twitter "tw-<twitterId>".
 using System;
 using System.Collections.Generic;
@@ -25,6 +27,7 @@ namespace TurboNetServer
         public static void Main(string[] args)
         {
             var server = new Server();
+            server.log = Console.Out;
             server.Start(args.Length > 0 ? int.Parse(args[0]) : 8642);
             Console.WriteLine("TurboNet, Twitter and Facebook Graph stand-in on http://127.0.0.1:" + server.port + "/");
             Thread.Sleep(Timeout.Infinite);
@@ -100,6 +103,16 @@ namespace TurboNetServer
         /// <summary>The app id the Graph stand-in answers: the setting FACEBOOK_APP_ID.</summary>
         public string facebookAppId = Environment.GetEnvironmentVariable("FACEBOOK_APP_ID") ?? "123456789012345";
 
+        /// <summary>When round 1 of the jam started (a Monday), and the length of a round: the setting JAM_ROUND_MINUTES, a week by default.</summary>
+        public DateTime jamStart = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        public TimeSpan jamRoundLength = TimeSpan.FromMinutes(double.Parse(Environment.GetEnvironmentVariable("JAM_ROUND_MINUTES") ?? "10080"));
+
+        /// <summary>The jam event of the current round: the setting JAM_EVENT, a JSON file {"id", "texts": {...}, "files": {name: file beside it}}; none by default.</summary>
+        public string jamEvent = Environment.GetEnvironmentVariable("JAM_EVENT");
+
+        /// <summary>Where each request answered is printed (servlet or path, and the result); nowhere when null.</summary>
+        public TextWriter log;
+
         public int port { get; private set; }
 
         /// <summary>Listens on 127.0.0.1:port (0 = a free port, then read `port`).</summary>
@@ -139,19 +152,26 @@ namespace TurboNetServer
         void Handle(HttpListenerContext context)
         {
             Reply reply;
+            string outcome = null;
             try {
                 var path = context.Request.Url.AbsolutePath;
                 var form = ReadForm(context.Request);
                 lock (gate) {
-                    if (path.StartsWith("/turbonet/")) reply = Json(TurboNet(path.Substring(10), form));
-                    else if (path.StartsWith("/twitter/1.1/")) reply = Twitter(path.Substring(13).TrimStart('/'), context.Request, form);
+                    if (path.StartsWith("/turbonet/")) {
+                        var answer = TurboNet(path.Substring(10), form);
+                        outcome = answer["result"] + " " + Get(answer, "errorMessage");
+                        reply = Json(answer);
+                    } else if (path.StartsWith("/twitter/1.1/")) reply = Twitter(path.Substring(13).TrimStart('/'), context.Request, form);
                     else if (path.StartsWith("/twitter/pictures/")) reply = Picture(48, 48, path);
                     else if (path.StartsWith("/graph/")) reply = Graph(path.Substring(7).Trim('/'), context.Request);
+                    else if (path.StartsWith("/tracks/")) reply = FileReply(Path.Combine(content, "Tracks", Path.GetFileName(path)));
+                    else if (path.StartsWith("/events/")) reply = EventFile(path.Substring(8));
                     else reply = Json(new Dictionary<string, object> { { "error", "Not found: " + path } }, 404);
                 }
             } catch (Exception e) {
                 reply = Json(new Dictionary<string, object> { { "error", e.ToString() } }, 500);
             }
+            if (log != null) log.WriteLine(context.Request.Url.AbsolutePath + " " + (outcome ?? reply.status.ToString()));
             var response = context.Response;
             response.StatusCode = reply.status;
             response.ContentType = reply.type;
@@ -353,6 +373,12 @@ namespace TurboNetServer
                 Need(me).eventEmail = Required(data, "email");
                 me.subscribeToSponsor = Get(data, "subscribeToSponsor") is true;
                 return answer;
+            case "getjamround":
+                answer["round"] = JamRound(Need(me), Str(data, "roundId"));
+                return answer;
+            case "getevent":
+                answer["event"] = JamEvent(Str(data, "eventId"));
+                return answer;
             case "getfriendleaderboard": {
                 var friends = users.Where(u => Strings(data, "facebookIds").Contains(u.Id("facebook")) || Strings(data, "twitterIds").Contains(u.Id("twitter"))
                     || Strings(data, "gameCenterIds").Contains(u.Id("gamecenter")) || Strings(data, "googlePlayIds").Contains(u.Id("googleplay")));
@@ -433,6 +459,113 @@ namespace TurboNetServer
             throw new Refusal("FAILED", "Unknown servlet " + servlet);
         }
 
+        // ---- Jam ----
+
+        const int JamLevels = 3, DivisionSize = 10, LowestDivision = 10;
+        const long MissingLevelScore = 600000; // a level not raced counts 10 minutes in a round's total
+        readonly Dictionary<string, long> firstJamRounds = new Dictionary<string, long>(); // userId -> the round of their first jam
+        static readonly string content = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+        List<Dictionary<string, object>> installedTracks;
+
+        long RoundNumber(DateTime time)
+        {
+            return (long)((time - jamStart) / jamRoundLength) + 1;
+        }
+
+        // The round (the current one when roundId is null) as the user sees it: their scores, premium rounds and division.
+        Dictionary<string, object> JamRound(UserRecord me, string roundId)
+        {
+            long current = RoundNumber(DateTime.UtcNow), n = current;
+            if (roundId != null && (!roundId.StartsWith("round-") || !long.TryParse(roundId.Substring(6), out n) || n < 1 || n > current))
+                throw new Refusal("FAILED", "Unknown jam round " + roundId);
+            firstJamRounds.TryAdd(me.userId, current);
+            var start = jamStart + jamRoundLength * (n - 1);
+            var levels = JamTracks(n).Select((track, k) => (object)new Dictionary<string, object> {
+                { "index", (long)k }, { "id", n + "-" + track["filename"] }, { "name", track["name"] }, { "gameMode", "RACE" },
+                { "laps", Get(track, "laps") }, { "environment", Get(track, "environment") }, { "boardId", LevelBoard(n, track) },
+                { "trackUrl", "http://127.0.0.1:" + port + "/tracks/" + track["filename"] + ".zip" },
+                { "score", Best(LevelBoard(n, track), me.userId)?.score ?? 0 } }).ToList();
+            return new Dictionary<string, object> {
+                { "id", "round-" + n }, { "boardId", "jam-" + n }, { "roundNumber", n },
+                { "startTime", new DateTimeOffset(start).ToUnixTimeMilliseconds() }, { "endTime", new DateTimeOffset(start + jamRoundLength).ToUnixTimeMilliseconds() },
+                { "eventId", n == current ? Get(JamEvent(null) ?? new Dictionary<string, object>(), "id") : null },
+                { "previousRoundId", n > 1 ? "round-" + (n - 1) : null }, { "premiumRoundsLeft", premiumRounds.GetValueOrDefault(me.userId) },
+                { "division", (long)Division(me, n) }, { "levels", levels } };
+        }
+
+        // New players start in the lowest division; then their rank on the latest round they raced puts ten players a division.
+        int Division(UserRecord me, long n)
+        {
+            for (n--; n >= firstJamRounds[me.userId]; n--) {
+                var place = Ranked("jam-" + n).FindIndex(s => s.userId == me.userId);
+                if (place >= 0) return place / DivisionSize + 1;
+            }
+            return LowestDivision;
+        }
+
+        // The round's levels: the installed (not bonus) tracks of the game's divisions, the next three each round.
+        IEnumerable<Dictionary<string, object>> JamTracks(long n)
+        {
+            if (installedTracks == null) {
+                installedTracks = new List<Dictionary<string, object>>();
+                var divisions = (Dictionary<string, object>)Parse(File.ReadAllText(Path.Combine(content, "Divisions", "divisions.json")));
+                foreach (var division in Strings(divisions, "divisions")) {
+                    var tracks = (Dictionary<string, object>)Get((Dictionary<string, object>)Parse(File.ReadAllText(Path.Combine(content, "Divisions", division + ".json"))), "tracks");
+                    foreach (var track in tracks.Where(t => !(Get((Dictionary<string, object>)t.Value, "bonus") is true))) {
+                        var description = new Dictionary<string, object>((Dictionary<string, object>)track.Value);
+                        description["filename"] = track.Key;
+                        installedTracks.Add(description);
+                    }
+                }
+            }
+            return Enumerable.Range(0, installedTracks.Count == 0 ? 0 : JamLevels).Select(k => installedTracks[(int)(((n - 1) * JamLevels + k) % installedTracks.Count)]);
+        }
+
+        ScoreRecord Best(string boardId, string userId)
+        {
+            return boards.ContainsKey(boardId) ? boards[boardId].GetValueOrDefault(userId) : null;
+        }
+
+        static string LevelBoard(long n, Dictionary<string, object> track)
+        {
+            return "jam-" + n + "-" + track["filename"];
+        }
+
+        // A round's boards ("jam-N" and its division, nation and region boards) hold each player's total of the round's
+        // levels on the same scope, a level not raced counting MissingLevelScore; a level's new score makes it again.
+        void RecordRoundTotal(long n, string scope, string userId)
+        {
+            var total = JamTracks(n).Sum(track => Best(LevelBoard(n, track) + scope, userId)?.score ?? MissingLevelScore);
+            if (!boards.ContainsKey("jam-" + n + scope)) boards["jam-" + n + scope] = new Dictionary<string, ScoreRecord>();
+            boards["jam-" + n + scope][userId] = new ScoreRecord { userId = userId, score = total };
+        }
+
+        Dictionary<string, object> JamEvent(string eventId)
+        {
+            if (jamEvent == null) return null;
+            var evnt = (Dictionary<string, object>)Parse(File.ReadAllText(jamEvent));
+            var id = Required(evnt, "id");
+            if (eventId != null && eventId != id) return null;
+            var files = Get(evnt, "files") as Dictionary<string, object> ?? new Dictionary<string, object>();
+            return new Dictionary<string, object> { { "id", id }, { "texts", Get(evnt, "texts") ?? new Dictionary<string, object>() },
+                { "files", files.ToDictionary(f => f.Key, f => (object)("http://127.0.0.1:" + port + "/events/" + id + "/" + f.Key)) } };
+        }
+
+        Reply EventFile(string path)
+        {
+            var evnt = JamEvent(path.Split('/')[0]);
+            var files = evnt == null ? null : Get((Dictionary<string, object>)Parse(File.ReadAllText(jamEvent)), "files") as Dictionary<string, object>;
+            var name = path.Substring(path.IndexOf('/') + 1);
+            if (files == null || !files.ContainsKey(name)) return Json(new Dictionary<string, object> { { "error", "Not found: " + path } }, 404);
+            return FileReply(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(jamEvent)), (string)files[name]));
+        }
+
+        static Reply FileReply(string path)
+        {
+            if (!File.Exists(path)) return Json(new Dictionary<string, object> { { "error", "Not found: " + Path.GetFileName(path) } }, 404);
+            return new Reply { type = "application/octet-stream", body = File.ReadAllBytes(path) };
+        }
+
         UserRecord Login(string provider, string id, string name, string wantedUsername)
         {
             var user = ByProvider(provider, id);
@@ -494,9 +627,12 @@ namespace TurboNetServer
 
         void Record(string boardId, ScoreRecord score)
         {
+            if (Regex.IsMatch(boardId, "^jam-[0-9]+(\\|.*)?$")) return; // a round's total, made from its levels' scores
             if (!boards.ContainsKey(boardId)) boards[boardId] = new Dictionary<string, ScoreRecord>();
             ScoreRecord old;
             if (!boards[boardId].TryGetValue(score.userId, out old) || Compare(score, old) < 0) boards[boardId][score.userId] = score;
+            var level = Regex.Match(boardId, "^jam-([0-9]+)-[^|]*(\\|.*)?$");
+            if (level.Success) RecordRoundTotal(long.Parse(level.Groups[1].Value), level.Groups[2].Value, score.userId);
         }
 
         static int Compare(ScoreRecord a, ScoreRecord b)

@@ -24,7 +24,7 @@ namespace Drasania.Net
 	/// <summary>
 	/// A TurboNet answer kept in a JSON file, with the files it names downloaded beside it, refreshed from the
 	/// server when out of date (marked so, or older than a few minutes). The listeners given to
-	/// Refresh/RefreshNow hear once how that refresh ended.
+	/// Refresh/RefreshNow hear once how that refresh ended (told when they are polled).
 	/// </summary>
 	public abstract class FileCache<T> :
 		Pollable where T : class
@@ -199,7 +199,7 @@ namespace Drasania.Net
 			var notified = listeners.ToArray ();
 			listeners.Clear ();
 			foreach (var listener in notified) {
-				listener.callback (fileStatus, status, errorMessage);
+				listener.Hear (fileStatus, status, errorMessage);
 			}
 		}
 	}

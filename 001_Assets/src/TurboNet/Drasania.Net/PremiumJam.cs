@@ -30,11 +30,18 @@ namespace Drasania.Net
 
 			public String errorMessage { get; private set; }
 
-			internal void Saved ()
+			/// <summary>The server saved the purchase, the player now having premiumRoundsLeft: done when the round tells them.</summary>
+			internal void Saved (long premiumRoundsLeft)
 			{
 				roundListener = new FileCacheListener (delegate(FileCacheFileStatus fileStatus, FileCacheStatus status, String errorMessage) {
 					roundListener = null;
-					Finish (true, null);
+					if (status != FileCacheStatus.Success) {
+						Finish (false, errorMessage);
+					} else if (premiumJam.jamManager.cachedJamRound.Get ().premiumRoundsLeft != premiumRoundsLeft) {
+						Finish (false, "The jam round does not show your " + premiumRoundsLeft + " premium weeks yet");
+					} else {
+						Finish (true, null);
+					}
 				});
 				premiumJam.jamManager.cachedJamRound.RefreshNow (roundListener);
 			}
@@ -122,7 +129,7 @@ namespace Drasania.Net
 			}
 			jamManager.requestHandler.SendRequest ("savepremiumpurchase", data, delegate(IDictionary<String, object> responseData, Boolean success, ResponseStatus status) {
 				if (success) {
-					listener.Saved ();
+					listener.Saved (responseData.GetRequiredValue<long> ("premiumRoundsLeft"));
 				} else {
 					listener.Finish (false, responseData.GetValue<String> ("errorMessage", status.ToString ()));
 				}

@@ -21,6 +21,7 @@ public class TrackLeaderboard : JamMenu
     public void Init(TrackDescriptor track, bool hadTakenFirst, bool showPlayerScore, CachedEvent evnt = null)
     {
         this.hadTakenFirst = hadTakenFirst;
+        leaderboardPanel.type = track.isJamTrack ? LeaderboardPanel.Type.Jam : LeaderboardPanel.Type.Career;
         Load(track.boardId.id, track.name, showPlayerScore);
         if (evnt != null)
         {
@@ -30,6 +31,7 @@ public class TrackLeaderboard : JamMenu
 
     public void InitCombined(BoardId boardId, string title, bool showPlayerScore)
     {
+        leaderboardPanel.type = LeaderboardPanel.Type.JamCombined;
         Load(boardId.id, title, showPlayerScore);
     }
 
