@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
@@ -9,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public abstract class GameTestCase : TestCase
 {
-	TurboNetServer.Server server;
+	protected TurboNetServer.Server server;
 	string turbonetUrl;
 
 	public override void SetUp()
@@ -37,6 +38,31 @@ public abstract class GameTestCase : TestCase
 		server.Start(0);
 		turbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
 		Environment.SetEnvironmentVariable("TURBONET_URL", "http://127.0.0.1:" + server.port + "/turbonet");
+	}
+
+	/// <summary>Logs in to the server stand-in as a Google Play player and connects the game to that user.</summary>
+	protected static User LogIn(string playerId)
+	{
+		User user = null;
+		var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", "madskillsmotocross2", Game.version, "android",
+			new GooglePlayCredentials(playerId, "Rider"), u => user = u, (status, message) => { });
+		for (int i = 0; i < 200 && user == null; i++)
+		{
+			System.Threading.Thread.Sleep(20);
+			login.Poll();
+		}
+		MonoSingleton<TurboNet>.instance.ConnectUser(user);
+		return user;
+	}
+
+	/// <summary>Runs frames while real time passes (network answers arrive) until done, for at most 4 s.</summary>
+	protected static void FramesUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 200 && !done(); i++)
+		{
+			System.Threading.Thread.Sleep(20);
+			EngineHost.RunFrame();
+		}
 	}
 
 	protected static void Frames(int count)

@@ -1,4 +1,3 @@
-using System.Threading;
 using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
@@ -23,21 +22,36 @@ public class PremiumJam_Test : GameTestCase
 	public void TestGiftPremiumNeedsIssuedCode()
 	{
 		StartServer();
-		User user = null;
-		var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", "madskillsmotocross2", Game.version, "android",
-			new GooglePlayCredentials("gp-7", "Rider"), u => user = u, (status, message) => { });
-		for (int i = 0; i < 200 && user == null; i++)
-		{
-			Thread.Sleep(20);
-			login.Poll();
-		}
-		MonoSingleton<TurboNet>.instance.ConnectUser(user);
+		LogIn("gp-7");
 		AnalyticsMessageButtonListener.HandleActions("gift?premium=3&code=guessed", "spring");
-		for (int i = 0; i < 200 && GameObject.Find("PopupSystem/MessagePopup") == null; i++)
-		{
-			Thread.Sleep(20);
-			Frames(1);
-		}
+		FramesUntil(() => GameObject.Find("PopupSystem/MessagePopup") != null);
 		Assert.Equal("Your premium weeks could not be applied: Unknown gift code", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
+	}
+
+	// J40: an issued gift code gives its premium weeks, which the refreshed jam round tells.
+	[UnitTest]
+	public void TestGiftPremiumWithIssuedCode()
+	{
+		StartServer();
+		server.premiumGiftCodes["SPRING3"] = 3;
+		LogIn("gp-7");
+		AnalyticsMessageButtonListener.HandleActions("gift?premium=3&code=SPRING3", "spring");
+		FramesUntil(() => GameObject.Find("PopupSystem/MessagePopup") != null);
+		Assert.Equal("You now have 3 premium weeks!", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
+	}
+
+	// A store receipt the server refuses leaves the round without premium weeks.
+	[UnitTest]
+	public void TestRefusedReceiptGivesNoPremium()
+	{
+		StartServer();
+		LogIn("gp-7");
+		JamManager jam = MonoSingleton<TurboNet>.instance.jamManager;
+		PremiumJam.PurchaseListener listener = jam.premiumJam.SavePurchase(3, new PurchaseReceipt("com.drasania.madskillsmotocross2.premium.n3", "GooglePlay", "receipt"), null);
+		FramesUntil(() => { listener.Poll(); return listener.isDone; });
+		jam.cachedJamRound.RefreshNow(null);
+		FramesUntil(() => { jam.cachedJamRound.Poll(); return jam.cachedJamRound.HasItem(); });
+		Assert.Equal("The store could not verify the receipt", listener.errorMessage);
+		Assert.Equal(0L, jam.cachedJamRound.Get().premiumRoundsLeft);
 	}
 }
