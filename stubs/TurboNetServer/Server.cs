@@ -503,7 +503,7 @@ namespace TurboNetServer
             return LowestDivision;
         }
 
-        // The round's levels: the installed (not bonus) tracks of the game's divisions, the next three each round.
+        // The round's levels: the installed (not bonus) tracks of the game's divisions (their zips in Tracks/), the next three each round.
         IEnumerable<Dictionary<string, object>> JamTracks(long n)
         {
             if (installedTracks == null) {
@@ -511,7 +511,7 @@ namespace TurboNetServer
                 var divisions = (Dictionary<string, object>)Parse(File.ReadAllText(Path.Combine(content, "Divisions", "divisions.json")));
                 foreach (var division in Strings(divisions, "divisions")) {
                     var tracks = (Dictionary<string, object>)Get((Dictionary<string, object>)Parse(File.ReadAllText(Path.Combine(content, "Divisions", division + ".json"))), "tracks");
-                    foreach (var track in tracks.Where(t => !(Get((Dictionary<string, object>)t.Value, "bonus") is true))) {
+                    foreach (var track in tracks.Where(t => !(Get((Dictionary<string, object>)t.Value, "bonus") is true) && File.Exists(Path.Combine(content, "Tracks", t.Key + ".zip")))) {
                         var description = new Dictionary<string, object>((Dictionary<string, object>)track.Value);
                         description["filename"] = track.Key;
                         installedTracks.Add(description);

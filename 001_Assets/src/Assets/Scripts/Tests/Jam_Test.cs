@@ -38,10 +38,81 @@ public class Jam_Test : GameTestCase
 		Assert.Equal("7" + Language.Get("VIP_JAM"), GameObject.Find("MenuSystem/JamMain/title").GetComponent<UILabel>().text);
 	}
 
+	// MM-2, JM-1, JM-10: Jam opens this week's round with its levels; previous week opens the last round.
+	[UnitTest]
+	public void TestJamOpensTheServedRoundAndThePreviousWeek()
+	{
+		StartServer();
+		Game.Start();
+		Frames(5);
+		LogIn("g1");
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		JamRound round = MonoSingleton<TurboNet>.instance.jamManager.cachedJamRound.Get();
+		Assert.Equal(round.roundNumber + Language.Get("VIP_JAM"), GameObject.Find("MenuSystem/JamMain/title").GetComponent<UILabel>().text);
+		Assert.Equal(3, GameObject.Find("MenuSystem/JamMain/leftBlock").GetComponentsInChildren<JamMainLevelButton>().Length);
+		GameObject.Find("MenuSystem/JamMain").SendMessage("OnClickPreviousWeek", (MenuButton.ClickEvent)null);
+		FramesUntil(() => GameObject.Find("MenuSystem/JamMain/title").GetComponent<UILabel>().text == round.roundNumber - 1 + Language.Get("VIP_JAM"));
+		Assert.Equal(round.roundNumber - 1 + Language.Get("VIP_JAM"), GameObject.Find("MenuSystem/JamMain/title").GetComponent<UILabel>().text);
+	}
+
+	// JM-3, JDU-1: the first place on last week's round moves a new player up from the lowest division.
+	[UnitTest]
+	public void TestWinningARoundMovesUpADivision()
+	{
+		StartServer();
+		Game.Start();
+		Frames(5);
+		User user = LogIn("g1");
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		JamManager jam = MonoSingleton<TurboNet>.instance.jamManager;
+		bool sent = false;
+		var requests = new TNRequestHandler("madskillsmotocross2", Game.version, "android", "0.6", user.userId, user.password);
+		requests.SendRequest("sethighscore", new System.Collections.Generic.Dictionary<string, object> {
+			{ "boardId", new[] { jam.cachedJamRound.Get().levels[0].boardId.id } }, { "score", 61000 }, { "blobless", true } }, (data, success, status) => sent = success);
+		FramesUntil(() => { requests.Poll(); return sent; });
+		server.jamStart -= server.jamRoundLength;
+		jam.cachedJamRound.MarkOutOfDate();
+		FramesUntil(() => GameObject.Find("PopupSystem/JamDivisionUpdate") != null);
+		Assert.Equal("You've qualified for Division #1", GameObject.Find("PopupSystem/JamDivisionUpdate/descriptionLabel").GetComponent<UILabel>().text);
+	}
+
+	// JM-5: the leaderboard of a round of several levels is the round's combined board.
+	[UnitTest]
+	public void TestJamLeaderboardIsCombined()
+	{
+		StartServer();
+		Game.Start();
+		Frames(5);
+		LogIn("g1");
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		GameObject.Find("MenuSystem/JamMain").SendMessage("OnClickLeaderboard");
+		Frames(5);
+		Assert.Equal(LeaderboardPanel.Type.JamCombined, GameObject.Find("MenuSystem/TrackLeaderboard").GetComponentInChildren<LeaderboardPanel>().type);
+	}
+
+	// MM-2, JEI-1: with an event set up on the server, Jam first shows the event's intro with its texts.
+	[UnitTest]
+	public void TestJamShowsTheEventIntro()
+	{
+		StartServer();
+		server.jamEvent = Path.Combine(Paths.DocumentsPath, "event.json");
+		Directory.CreateDirectory(Paths.DocumentsPath);
+		File.WriteAllText(server.jamEvent, "{\"id\":\"cup\",\"texts\":{\"jam_event_intro_enter_email_text\":\"Enter your email\"}}");
+		Game.Start();
+		Frames(5);
+		LogIn("g1");
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		FramesUntil(() => GameObject.Find("MenuSystem/JamEventIntro") != null);
+		Assert.Equal("Enter your email", GameObject.Find("MenuSystem/JamEventIntro/description").GetComponent<UILabel>().text);
+	}
+
 	[UnitTest]
 	public void TestJamWithoutRoundCannotOpen()
 	{
-		// The server stand-in has no jam round to give (it refuses the request).
+		// The server stand-in refuses the round to a user it does not know.
 		StartServer();
 		Game.Start();
 		Frames(5);
