@@ -2,16 +2,19 @@
 // GameObject named after the last part of its path, carrying the game's MonoBehaviour of that name or
 // the one Resources/PrefabScripts.txt names ("<PrefabName> <ScriptClass>" lines, # comments). Each
 // serialized reference field of the script (public or [SerializeField]) gets a blank child named after
-// the field carrying a blank component of its type (GameObject/Component fields) or a blank asset;
+// the field carrying a blank component of its type (GameObject/Component fields) or a blank asset, and
+// each [Serializable] class field a new instance, filled the same way under a part named after the field;
 // the placeholder's parts are "blank": Find/GetComponent make what they are asked for. A TextAsset
 // reads Resources/<path>.txt, .json or .bytes; other assets are blank objects. Serialized values of a
-// prefab's parts that the game's code needs (sizes it divides by) come from Resources/PrefabValues.txt.
+// prefab's parts that the game's code needs (texts, arrays, wiring, sizes) come from Resources/PrefabValues.txt.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -111,26 +114,86 @@ namespace UnityEngine
         }
 
         /// <summary>Sets the values Resources/PrefabValues.txt gives the placeholder's parts, one per line:
-        /// "<PrefabName>/<part path> <Script>.<field or property> <numbers>" (one number, or those of a Vector2/3/4).</summary>
+        /// "<PrefabName>[/<part path>] <Script>.<member>[.<member or index>...] <values>" (README), or
+        /// "<PrefabName>/<part path> active false". Missing parts are made along the path, a missing script added.</summary>
         static void SetValues(GameObject go)
         {
             if (prefabValues == null) {
                 string table = Path.Combine(folder, "PrefabValues.txt");
                 prefabValues = !File.Exists(table) ? new List<string[]>() : File.ReadAllLines(table).Select(l => l.Trim())
-                    .Where(l => l != "" && !l.StartsWith("#")).Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).ToList();
+                    .Where(l => l != "" && !l.StartsWith("#")).Select(l => Regex.Matches(l, "\"(?:\\\\.|[^\"\\\\])*\"|\\S+").Cast<Match>().Select(m => m.Value).ToArray()).ToList();
             }
             foreach (string[] entry in prefabValues.Where(e => e[0].Split('/')[0] == go.name)) {
-                int slash = entry[0].IndexOf('/'), dot = entry[1].LastIndexOf('.');
+                int slash = entry[0].IndexOf('/');
                 Transform part = slash < 0 ? go.transform : go.transform.Find(entry[0].Substring(slash + 1));
-                Component c = part.GetComponent(FindScript(entry[1].Substring(0, dot)));
-                float[] n = entry.Skip(2).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
-                object value = n.Length == 1 ? n[0] : n.Length == 2 ? new Vector2(n[0], n[1]) : n.Length == 3 ? (object)new Vector3(n[0], n[1], n[2]) : new Vector4(n[0], n[1], n[2], n[3]);
-                string member = entry[1].Substring(dot + 1);
-                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-                FieldInfo field = c.GetType().GetField(member, flags);
-                if (field != null) field.SetValue(c, value);
-                else c.GetType().GetProperty(member, flags).SetValue(c, value);
+                if (entry[1] == "active") { part.gameObject.SetActive(entry[2] == "true"); continue; }
+                string[] members = entry[1].Split('.');
+                Type script = FindScript(members[0]);
+                object target = part.gameObject.Find(script) ?? part.gameObject.AddComponent(script, 0);
+                for (int i = 1; i < members.Length - 1; i++)
+                    target = target is IList ? ((IList)target)[int.Parse(members[i])] : Member(target, members[i], null);
+                Member(target, members.Last(), entry.Skip(2).ToArray(), go, part);
             }
+        }
+
+        /// <summary>Reads a field or property (values null), or sets it to the values given.</summary>
+        static object Member(object target, string name, string[] values, GameObject root = null, Transform part = null)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            FieldInfo field = target.GetType().GetField(name, flags);
+            PropertyInfo property = field == null ? target.GetType().GetProperty(name, flags) : null;
+            if (values == null) return field != null ? field.GetValue(target) : property.GetValue(target);
+            object value = Value(field != null ? field.FieldType : property.PropertyType, name, values, root, part);
+            if (field != null) field.SetValue(target, value);
+            else property.SetValue(target, value);
+            return value;
+        }
+
+        static object Value(Type type, string name, string[] values, GameObject root, Transform part)
+        {
+            Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            if (element != null && values[0] != "none") {
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                Match count = Regex.Match(values[0], "^\\[(\\d+)\\]$");
+                for (int i = 0; i < (count.Success ? int.Parse(count.Groups[1].Value) : values.Length); i++)
+                    list.Add(count.Success ? Element(element, part.Find(name + "/" + i)) : Value(element, values[i], root));
+                if (!type.IsArray) return list;
+                Array array = Array.CreateInstance(element, list.Count);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            if (values.Length == 1) return Value(type, values[0], root);
+            float[] n = values.Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            return n.Length == 2 ? new Vector2(n[0], n[1]) : n.Length == 3 ? (object)new Vector3(n[0], n[1], n[2]) : new Vector4(n[0], n[1], n[2], n[3]);
+        }
+
+        static object Value(Type type, string value, GameObject root)
+        {
+            if (value == "none") return null;
+            if (value.StartsWith("\"")) return Regex.Unescape(value.Substring(1, value.Length - 2));
+            if (value.StartsWith("prefab:")) return Element(type, ((GameObject)Load(value.Substring(7), typeof(GameObject))).transform);
+            if (value.StartsWith("part:")) return Element(type, value == "part:" ? root.transform : root.transform.Find(value.Substring(5)));
+            if (type.IsEnum) return Enum.Parse(type, value);
+            if (type == typeof(bool)) return bool.Parse(value);
+            return Convert.ChangeType(double.Parse(value, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A part as a GameObject or as its component of the type (added when it lacks one), or a new filled instance of a [Serializable] class.</summary>
+        static object Element(Type type, Transform part)
+        {
+            if (type == typeof(GameObject) || type == typeof(Object)) return part.gameObject;
+            if (typeof(Component).IsAssignableFrom(type)) return part.gameObject.Find(type) ?? (GameObject.Concrete(type) == null ? null : part.gameObject.AddComponent(GameObject.Concrete(type), 0));
+            if (!Plain(type)) return type.IsValueType ? Activator.CreateInstance(type) : null;
+            object instance = Activator.CreateInstance(type, true);
+            Fill(instance, part, 1);
+            return instance;
+        }
+
+        /// <summary>A [Serializable] class of the game's or a plug-in's, which Unity creates for a serialized field.</summary>
+        static bool Plain(Type type)
+        {
+            return type.IsClass && type.IsSerializable && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type)
+                && !type.IsGenericType && !(type.Namespace ?? "").StartsWith("System") && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
         }
 
         /// <summary>Gives the serialized reference fields of a placeholder's script blank parts (three levels deep),
@@ -144,7 +207,10 @@ namespace UnityEngine
             return null;
         }
 
-        internal static void Fill(Component script, int depth)
+        internal static void Fill(Component script, int depth) { Fill(script, script.transform, depth); }
+
+        /// <summary>Fills a script or a [Serializable] class instance whose blank parts go under <paramref name="host"/>.</summary>
+        static void Fill(object script, Transform host, int depth)
         {
             for (Type t = script.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
@@ -153,14 +219,20 @@ namespace UnityEngine
                     if (f.FieldType.IsArray) f.SetValue(script, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(script, Activator.CreateInstance(f.FieldType));
                     else if (f.FieldType == typeof(string)) f.SetValue(script, "");
-                    else if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                    else if (typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && Ancestor(script.transform.parent, f.FieldType) != null)
-                        f.SetValue(script, Ancestor(script.transform.parent, f.FieldType)); // a script above in the prefab, as Unity keeps it
+                    else if (Plain(f.FieldType) && depth < 7) {
+                        var part = new GameObject(f.Name, true) { blank = true };
+                        host.Attach(part.transform);
+                        object instance = Activator.CreateInstance(f.FieldType, true);
+                        f.SetValue(script, instance);
+                        Fill(instance, part.transform, depth + 1);
+                    } else if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    else if (typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && Ancestor(host.parent, f.FieldType) != null)
+                        f.SetValue(script, Ancestor(host.parent, f.FieldType)); // a script above in the prefab, as Unity keeps it
                     else if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) {
                         Type concrete = f.FieldType == typeof(GameObject) ? null : GameObject.Concrete(f.FieldType);
                         if (f.FieldType != typeof(GameObject) && concrete == null) continue;
                         var part = new GameObject(f.Name, true) { blank = true };
-                        script.transform.Attach(part.transform);
+                        host.Attach(part.transform);
                         Component c = concrete == null ? null : part.Find(concrete) ?? part.AddComponent(concrete, depth < 2 ? depth + 1 : -1);
                         f.SetValue(script, f.FieldType == typeof(GameObject) ? (object)part : c);
                     } else {
