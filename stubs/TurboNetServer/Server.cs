@@ -159,7 +159,7 @@ namespace TurboNetServer
                 lock (gate) {
                     if (path.StartsWith("/turbonet/")) {
                         var answer = TurboNet(path.Substring(10), form);
-                        outcome = answer["result"] + " " + Get(answer, "errorMessage");
+                        outcome = (answer["result"] + " " + Get(answer, "errorMessage")).TrimEnd();
                         reply = Json(answer);
                     } else if (path.StartsWith("/twitter/1.1/")) reply = Twitter(path.Substring(13).TrimStart('/'), context.Request, form);
                     else if (path.StartsWith("/twitter/pictures/")) reply = Picture(48, 48, path);
