@@ -1,7 +1,8 @@
 // Stand-in for the Unity player: it starts the game's first scene through the game's own code (Game.Start),
 // runs the frames of the engine stand-in, and plays the player's part from typed lines on standard input:
 //   show                      the active objects under the menu system and the popups, with texts, inputs, sprites
-//   click PATH                a tap on the object at PATH (NGUI's OnClick)
+//                             and the size of a shown picture (a UITexture's)
+//   click PATH                a tap on the object at PATH (NGUI's OnClick); PATH is the rest of the line
 //   send PATH METHOD [ARG...] a tap on a MenuButton wired to METHOD of the object at PATH, with ARGs
 //   type PATH TEXT            sets the UIInput at PATH and submits it
 //   key KEYCODE               the key goes down for a frame, then up
@@ -57,7 +58,7 @@ static class Program
 				Show();
 				break;
 			case "click":
-				UICamera.Notify(Find(words[1]), "OnClick", null);
+				UICamera.Notify(Find(line.Substring(words[0].Length).Trim()), "OnClick", null);
 				RunFrames(settleFrames);
 				break;
 			case "send":
@@ -155,6 +156,9 @@ static class Program
 		if (input != null) text.Append("  input \"" + input.value + "\"");
 		UISprite sprite = t.gameObject.GetComponents<UISprite>().FirstOrDefault();
 		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) text.Append("  sprite \"" + sprite.spriteName + "\"");
+		UITexture picture = t.gameObject.GetComponents<UITexture>().FirstOrDefault();
+		Texture shown = picture != null && picture.enabled ? picture.material.mainTexture : null;
+		if (shown != null) text.Append("  texture " + shown.width + "x" + shown.height);
 		Console.WriteLine(text);
 		for (int i = 0; i < t.childCount; i++)
 		{

@@ -633,15 +633,14 @@ namespace TurboNetServer
             return new Dictionary<string, object> {
                 { "id", long.TryParse(twitterId, out number) ? (object)number : twitterId }, { "id_str", twitterId },
                 { "screen_name", TwitterHandle(twitterId) }, { "name", user != null && user.name != null ? user.name : TwitterHandle(twitterId) },
-                { "followers_count", (long)TwitterFriends(twitterId).Count() },
+                { "followers_count", (long)twitterFollows.Count(f => f.Value.Contains(twitterId)) },
                 { "profile_image_url", "http://" + host + "/twitter/pictures/" + twitterId + ".png" } };
         }
 
-        // The accounts the user followed through the API first, then the game's other Twitter users.
+        // The accounts the user followed through the API (friendships/create).
         IEnumerable<string> TwitterFriends(string twitterId)
         {
-            return twitterFollows.GetValueOrDefault(twitterId, new List<string>()).Concat(users.Select(u => u.Id("twitter")))
-                .Where(id => id != null && id != twitterId).Distinct();
+            return twitterFollows.GetValueOrDefault(twitterId, new List<string>());
         }
 
         Reply Twitter(string path, HttpListenerRequest request, Dictionary<string, byte[]> form)

@@ -23,7 +23,8 @@ public class UIWidget : UIRect
 	public int height { get; set; } = 100;
 	public Pivot pivot { get; set; } = Pivot.Center;
 	public Pivot rawPivot { get { return pivot; } set { pivot = value; } }
-	public virtual Material material { get { return mMaterial; } set { mMaterial = value; } }
+	// A widget of a prefab draws with its atlas's or texture's material: here a blank one until one is set.
+	public virtual Material material { get { return mMaterial ?? (mMaterial = new Material((Shader)null)); } set { mMaterial = value; } }
 	// Nothing is drawn, so no widget has a draw call.
 	public UIDrawCall drawCall { get { return null; } }
 	public virtual Vector4 border { get { return new Vector4(); } }

@@ -3,15 +3,23 @@
 // like the native side, the answer reaches TwitterManager's events a frame later. The session's access token is
 // "tw-<account>" (secret "tws-<account>"), which the server stand-in's Twitter API accepts. performRequest sends
 // the call to the setting TWITTER_API_URL (default http://127.0.0.1:8642/twitter/1.1/) and logs the answer.
+// As the device's plug-in does, the session outlives the run: its account is kept in a file of the player's folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using UnityEngine;
 
 public static class TwitterAndroid
 {
-	static string sessionAccount;
+	static string sessionFile { get { return Path.Combine(Application.persistentDataPath, "TwitterAndroidSession.txt"); } }
+
+	static string sessionAccount
+	{
+		get { return File.Exists(sessionFile) ? File.ReadAllText(sessionFile) : null; }
+		set { if (value == null) File.Delete(sessionFile); else File.WriteAllText(sessionFile, value); }
+	}
 	static readonly HttpClient http = new HttpClient();
 
 	public static void showLoginDialog()

@@ -139,6 +139,7 @@ public class AccountSettingsMenu : Menu
 	private void OnLogoutSyncSuccess()
 	{
 		forcedSync = null;
+		MonoSingleton<PopupSystem>.instance.Pop();
 		MonoSingleton<TurboNet>.instance.DisconnectUser();
 	}
 	

@@ -24,6 +24,7 @@ namespace Drasania.Net {
                 // Update tokens in case the SDK fetched new ones before this
                 credentials.accessToken = TwitterSDK.oauthToken;
                 credentials.accessTokenSecret = TwitterSDK.oauthTokenSecret;
+                TwitterRequestHandler.accessToken = credentials.accessToken;
 
                 // Load friend manager and set it
                 var friendManager = TwitterFriendManager.Load(friendsFile, user);

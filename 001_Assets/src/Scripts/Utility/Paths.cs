@@ -13,7 +13,15 @@ public static class Paths
 	/// <summary>The player's own files.</summary>
 	public static string DocumentsPath { get { return Application.persistentDataPath; } }
 
-	public static string SocialPicturesPath { get { return Combine(Application.persistentDataPath, "SocialPictures"); } }
+	public static string SocialPicturesPath
+	{
+		get
+		{
+			string directory = Combine(Application.persistentDataPath, "SocialPictures");
+			Directory.CreateDirectory(directory);
+			return directory;
+		}
+	}
 
 	public static string DownloadedTracksPath { get { return Combine(Application.persistentDataPath, "DownloadedTracks"); } }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -114,6 +115,26 @@ namespace Drasania.Net
 				builder.Append (friend.Value + " (" + friend.Key + ")\n");
 			}
 			Debug.Log (builder);
+		}
+
+		/// <summary>Writes the friend list to the file Load reads it from at the next start.</summary>
+		public void Save (String filepath)
+		{
+			Directory.CreateDirectory (Path.GetDirectoryName (filepath));
+			JSON.SaveToFile (filepath, new Dictionary<String, object> { { "friends", friendsIdToName } });
+		}
+
+		/// <summary>The friend list Save wrote, or null when there is none; a fetch still makes it complete.</summary>
+		public static FacebookFriendManager Load (String filepath, User user, InvalidAccessTokenListener invalidAccessTokenListener)
+		{
+			if (!File.Exists (filepath)) {
+				return null;
+			}
+			var friendManager = new FacebookFriendManager (user, invalidAccessTokenListener);
+			foreach (var friend in JSON.LoadFromFile (filepath).GetRequiredValue<Dictionary<String, object>> ("friends")) {
+				friendManager.friendsIdToName [friend.Key] = (String)friend.Value;
+			}
+			return friendManager;
 		}
 
 		public void Poll ()

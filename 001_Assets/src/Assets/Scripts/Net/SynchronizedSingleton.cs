@@ -40,6 +40,16 @@ public abstract class SynchronizedSingleton<T> : MonoSingleton<T> where T : Sync
 		ZipUtil.SaveJSONEncrypted(((T)this).AsDictionary(), saveFilePath);
 	}
 
+	/// <summary>Deletes the save file and this instance: the next instance starts empty.</summary>
+	public void Wipe()
+	{
+		if (File.Exists(saveFilePath))
+		{
+			File.Delete(saveFilePath);
+		}
+		DestroyImmediate(gameObject);
+	}
+
 	protected override void OnDestroy()
 	{
 		if (MonoSingleton<Synchronizer>.hasInstance)

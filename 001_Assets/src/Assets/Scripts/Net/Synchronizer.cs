@@ -31,15 +31,15 @@ public class Synchronizer : MonoSingleton<Synchronizer>
 
 	/// <summary>
 	/// Synchronizes now (only, when given, those synchronizables): the server's copies are merged in, the local
-	/// files saved, and what the server lacks is sent back. Without the cloud (synchronizeTurboCloud false or
-	/// the setting off) only the local files are saved. Driven by the Synchronizer each frame, and by the returned
-	/// object's Poll() where the caller keeps it.
+	/// files saved, and what the server lacks is sent back. Without the cloud (the setting off or no user
+	/// connected) only the local files are saved. It starts now whatever the callers' flag says (none is asked).
+	/// Driven by the Synchronizer each frame, and by the returned object's Poll() where the caller keeps it.
 	/// </summary>
-	public ForcedSynchronization ForceSynchronization(bool synchronizeTurboCloud, Action onSuccess, Action<ResponseStatus, string> onFailed, Synchronizable[] only = null)
+	public ForcedSynchronization ForceSynchronization(bool forceNow, Action onSuccess, Action<ResponseStatus, string> onFailed, Synchronizable[] only = null)
 	{
 		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
 		AuthenticatedClient client = null;
-		if (synchronizeTurboCloud && DebugSettings.instance.syncWithTurboCloud && turboNet.IsAuthenticated())
+		if (DebugSettings.instance.syncWithTurboCloud && turboNet.IsAuthenticated())
 		{
 			client = turboNet.InstantiateAuthenticatedClient();
 		}

@@ -23,6 +23,8 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	GooglePlayAutoLogin googlePlayAutoLogin;
 
+	TwitterAutoLogin twitterAutoLogin;
+
 	public string game { get; private set; }
 
 	public string gameVersion { get; private set; }
@@ -56,6 +58,8 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	static string twitterFriendsPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "twitter_friends.json"); } }
 
+	static string facebookFriendsPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "facebook_friends.json"); } }
+
 	static string localScoresPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "local_scores.json"); } }
 
 	protected override void Init()
@@ -75,15 +79,17 @@ public class TurboNet : MonoSingleton<TurboNet>
 		{
 			if (savedUser.IsLoggedIn<FacebookCredentials>())
 			{
-				var friendManager = new FacebookFriendManager(savedUser, failureSolver.OnInvalidAccessToken);
+				var friendManager = FacebookFriendManager.Load(facebookFriendsPath, savedUser, failureSolver.OnInvalidAccessToken)
+					?? new FacebookFriendManager(savedUser, failureSolver.OnInvalidAccessToken);
 				friendManager.StartUpdateFacebookFriends(null, null);
 				SetFacebookFriendManager(friendManager, false);
 			}
+			ConnectUser(savedUser);
 			if (savedUser.IsLoggedIn<TwitterCredentials>())
 			{
-				SetTwitterFriendManager(TwitterFriendManager.Load(twitterFriendsPath, savedUser) ?? new TwitterFriendManager(savedUser, failureSolver.OnInvalidAccessToken), false);
+				twitterAutoLogin = new TwitterAutoLogin();
+				twitterAutoLogin.Login(savedUser, twitterFriendsPath);
 			}
-			ConnectUser(savedUser);
 			if (savedUser.IsLoggedIn<GooglePlayCredentials>())
 			{
 				googlePlayAutoLogin = new GooglePlayAutoLogin();
@@ -134,6 +140,14 @@ public class TurboNet : MonoSingleton<TurboNet>
 				googlePlayAutoLogin = null;
 			}
 		}
+		if (twitterAutoLogin != null)
+		{
+			twitterAutoLogin.Poll();
+			if (twitterAutoLogin.IsDone())
+			{
+				twitterAutoLogin = null;
+			}
+		}
 	}
 
 	void OnApplicationPause(bool paused)
@@ -177,6 +191,7 @@ public class TurboNet : MonoSingleton<TurboNet>
 		if (typeof(T) == typeof(FacebookCredentials))
 		{
 			SetFacebookFriendManager(null, false);
+			File.Delete(facebookFriendsPath);
 		}
 		else if (typeof(T) == typeof(TwitterCredentials))
 		{
@@ -243,7 +258,7 @@ public class TurboNet : MonoSingleton<TurboNet>
 		challengeManager = new ChallengeManager(new TNRequestHandler(game, gameVersion, platform, protocolVersion, user.userId, user.password));
 	}
 
-	/// <summary>Forgets the connected user and all that is kept for it.</summary>
+	/// <summary>Forgets the connected user and all that is kept for it, the player's progress on this device too.</summary>
 	public void DisconnectUser()
 	{
 		SaveLocalScores();
@@ -258,9 +273,16 @@ public class TurboNet : MonoSingleton<TurboNet>
 		challengeManager = null;
 		File.Delete(userPath);
 		File.Delete(twitterFriendsPath);
+		File.Delete(facebookFriendsPath);
 		File.Delete(localScoresPath);
+		PublicProfile.GetMe().Wipe();
+		PublicProfile.DestroyMe();
+		MonoSingleton<PrivateProfile>.instance.Wipe();
+		MonoSingleton<Purchases>.instance.Wipe();
+		MonoSingleton<AchievementSystem>.instance.Wipe();
 	}
 
+	/// <summary>Sets the Facebook friend list; with save it is written to the file the next start reads it from.</summary>
 	public void SetFacebookFriendManager(FacebookFriendManager friendManager, bool save)
 	{
 		facebookFriendManager = friendManager;
@@ -268,6 +290,10 @@ public class TurboNet : MonoSingleton<TurboNet>
 		if (leaderboardManager != null)
 		{
 			leaderboardManager.facebookFriendManager = friendManager;
+		}
+		if (save && friendManager != null)
+		{
+			friendManager.Save(facebookFriendsPath);
 		}
 	}
 

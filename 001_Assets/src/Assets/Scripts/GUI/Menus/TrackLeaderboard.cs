@@ -17,6 +17,7 @@ public class TrackLeaderboard : JamMenu
     private bool showPlayerScore;
     private bool hadTakenFirst;
     private LeaderboardManager.CachedLeaderboard leaderboard;
+    private TurboNetLoginFlow login;
 
     public void Init(TrackDescriptor track, bool hadTakenFirst, bool showPlayerScore, CachedEvent evnt = null)
     {
@@ -35,6 +36,17 @@ public class TrackLeaderboard : JamMenu
 
     private void Load(string boardId, string titleText, bool showPlayerScore)
     {
+        // The boards are the connected user's: log in first, then go on.
+        if (!MonoSingleton<TurboNet>.instance.IsAuthenticated())
+        {
+            login = new TurboNetLoginFlow(gameObject, "track_leaderboard", delegate
+            {
+                login = null;
+                Load(boardId, titleText, showPlayerScore);
+            }, DoBack, DoBack);
+            login.Start();
+            return;
+        }
         this.boardId = boardId;
         this.showPlayerScore = showPlayerScore;
         title.text = titleText;
@@ -95,6 +107,10 @@ public class TrackLeaderboard : JamMenu
     {
         base.Update();
 
+        if (login != null)
+        {
+            login.Poll();
+        }
         if (leaderboard != null)
         {
             leaderboard.Poll();

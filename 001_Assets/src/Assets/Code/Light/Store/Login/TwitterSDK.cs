@@ -36,16 +36,15 @@ public static class TwitterSDK
 		Drasania.Net.TwitterRequestHandler.accessToken = null;
 	}
 
-	// The native tweet composer exists on iOS only; elsewhere TweetPopup posts the tweet.
+	// The native tweet composer exists on iOS only; the Android build has none, so TweetPopup posts the tweet.
 	public static bool CanIOSUserTweet()
 	{
-		return Application.platform == RuntimePlatform.IPhonePlayer;
+		return false;
 	}
 
-	// Without the composer's screen the text is posted as it stands.
 	public static void ShowIOSTweetComposer(string text)
 	{
-		PerformRequest("post", "/1.1/statuses/update.json", new Dictionary<string, string> { { "status", text } });
+		throw new NotSupportedException("No native tweet composer on Android");
 	}
 
 	public static void PerformRequest(string method, string path, Dictionary<string, string> parameters)
