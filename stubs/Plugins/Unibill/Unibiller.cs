@@ -22,6 +22,11 @@ public static class Unibiller
 		new PurchasableItem("com.drasania.madskillsmotocross2.premium.n3"),
 		new PurchasableItem("com.drasania.madskillsmotocross2.premium.n40"),
 		new PurchasableItem("com.drasania.madskillsmotocross2.custom.bikenumbers"),
+		new PurchasableItem("com.drasania.madskillsmotocross2.bike1"),
+		new PurchasableItem("com.drasania.madskillsmotocross2.bike2"),
+		new PurchasableItem("com.drasania.madskillsmotocross2.bike3"),
+		new PurchasableItem("com.drasania.madskillsmotocross2.bike4"),
+		new PurchasableItem("com.drasania.madskillsmotocross2.bike5"),
 	};
 
 	public static PurchasableItem[] AllPurchasableItems { get { return (PurchasableItem[])items.Clone(); } }

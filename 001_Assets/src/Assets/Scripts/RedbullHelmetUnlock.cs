@@ -6,6 +6,7 @@ public class RedbullHelmetUnlock : Popup
     {
         Debug.Log("Equip Red Bull helmet.");
         MonoSingleton<PrivateProfile>.instance.hasRedbullHelmetEquipped = true;
+        MonoSingleton<PrivateProfile>.instance.UpdateModificationDateAndSave();
 
         PublicProfile profile = PublicProfile.GetMe();
         profile.bikeSkin.ReplacePart(BikePart.Head, 1337, "rider");

@@ -130,7 +130,6 @@ public class TrackChecker : Pollable
 	{
 		using (FileStream fs = File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
 		{
-			fs.SetLength(0);
 			using (var memoryStream = new MemoryStream())
 			{
 				JSON.SaveToStream(memoryStream, dict.hashtable);

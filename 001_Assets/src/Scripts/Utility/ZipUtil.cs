@@ -57,13 +57,20 @@ public static class ZipUtil
 		}
 	}
 
-	/// <summary>Writes a zip archive holding input as the file of that name.</summary>
+	/// <summary>Puts input into the zip archive (a new one when the stream is empty) as the file of that name.</summary>
 	public static void PackFile(string filename, Stream input, Stream zipStream)
 	{
-		using (var archive = new ZipArchive(zipStream, ZipArchiveMode.Create, true))
-		using (Stream output = archive.CreateEntry(filename).Open())
+		using (var archive = new ZipArchive(zipStream, zipStream.Length == 0 ? ZipArchiveMode.Create : ZipArchiveMode.Update, true))
 		{
-			input.CopyTo(output);
+			ZipArchiveEntry old = archive.Mode == ZipArchiveMode.Update ? archive.GetEntry(filename) : null;
+			if (old != null)
+			{
+				old.Delete();
+			}
+			using (Stream output = archive.CreateEntry(filename).Open())
+			{
+				input.CopyTo(output);
+			}
 		}
 	}
 }

@@ -45,6 +45,18 @@ public class AchievementSystem : SynchronizedSingleton<AchievementSystem>, Synch
 		return achievement;
 	}
 
+	/// <summary>Unlocks the achievements whose requirements are all met now.</summary>
+	public void UnlockFulfilled()
+	{
+		foreach (Achievements.Achievement achievement in achievements.Values)
+		{
+			if (!achievement.unlocked && achievement.requirements.Count > 0 && achievement.requirements.TrueForAll(r => r.isFulfilled))
+			{
+				achievement.Unlock(Achievements.DisplayMode.None);
+			}
+		}
+	}
+
 	public T GetVariable<T>(string key, T defaultValue)
 	{
 		return variables[key].WithDefault(defaultValue);

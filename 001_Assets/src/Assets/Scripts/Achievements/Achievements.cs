@@ -47,6 +47,7 @@ public class Achievements
 				return;
 			}
 			unlocked = true;
+			MonoSingleton<AchievementSystem>.instance.UnlockFulfilled();
 			MonoSingleton<AchievementSystem>.instance.Save();
 		}
 	}

@@ -5,22 +5,22 @@ using Drasania.Net;
 /// </summary>
 public static class GameAchievements
 {
+	/// <summary>No achievement of the game's set is won by a login.</summary>
 	public static void LoginTurboNet()
 	{
-		Unlock("turbonet_login");
 	}
 
+	/// <summary>No achievement of the game's set is won by a colour change.</summary>
 	public static void CustomizeChangedBikeColor()
 	{
-		Unlock("customize_bike_color");
 	}
 
-	/// <summary>Reaching the top jam division (1) wins the Red Bull helmet.</summary>
+	/// <summary>Reaching the top jam division (1) wins the Red Bull helmet, which it requires.</summary>
 	public static void CheckReachDivision(JamDivision jamDivision)
 	{
 		if (jamDivision.division == 1)
 		{
-			Unlock("redbull_helmet");
+			Unlock("jam_reach_division_1");
 		}
 	}
 

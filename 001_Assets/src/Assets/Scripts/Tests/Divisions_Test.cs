@@ -19,4 +19,20 @@ public class Divisions_Test : TestCase
 		Assert.False(division.tracks[3].unlocked);
 		division.LoadProgress();
 	}
+
+	// Slip 14: the cached descriptions of a division are put beside the other divisions', not in place of them.
+	[UnitTest]
+	public void TestPackFileKeepsOtherFiles()
+	{
+		var zip = new System.IO.MemoryStream();
+		ZipUtil.PackFile("division1.json", new System.IO.MemoryStream(new byte[] { 1 }), zip);
+		ZipUtil.PackFile("division4.json", new System.IO.MemoryStream(new byte[] { 4 }), zip);
+		ZipUtil.PackFile("division4.json", new System.IO.MemoryStream(new byte[] { 5 }), zip);
+		var division1 = new System.IO.MemoryStream();
+		ZipUtil.UnpackFile("division1.json", zip, division1);
+		var division4 = new System.IO.MemoryStream();
+		ZipUtil.UnpackFile("division4.json", zip, division4);
+		Assert.Equal(1, (int)division1.ToArray()[0]);
+		Assert.Equal(5, (int)division4.ToArray()[0]);
+	}
 }

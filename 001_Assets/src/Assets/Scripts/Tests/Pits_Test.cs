@@ -1,13 +1,18 @@
+using System.Collections.Generic;
 using SharpUnit;
 using UnityEngine;
 
 public class Pits_Test : GameTestCase
 {
-	// PIT-1/PIT-2: the bike a login unlocked is offered in the pits; equipping it makes it the player's bike.
+	// PIT-1/PIT-2: meeting a bike's requirements unlocks it, so the pits offer it; equipping it makes it the player's bike.
 	[UnitTest]
 	public void TestEquipUnlockedBike()
 	{
-		GameAchievements.LoginTurboNet();
+		AchievementSystem achievements = MonoSingleton<AchievementSystem>.instance;
+		achievements.GetAchievement("career_beat_4_tracks").Unlock(Achievements.DisplayMode.None);
+		Assert.False(achievements.GetAchievement("bike1").unlocked);
+		achievements.GetAchievement("race_against_1_country_leaderboard_players").Unlock(Achievements.DisplayMode.None);
+		Assert.True(achievements.GetAchievement("bike1").unlocked);
 		MonoSingleton<MenuSystem>.instance.Push("Pits");
 		Frames(3);
 		Transform grid = GameObject.Find("MenuSystem/Pits/bikeGrid").transform;
@@ -31,6 +36,24 @@ public class Pits_Test : GameTestCase
 		GameObject.Find("MenuSystem/Pits/bikeGrid/Bike1").SendMessage("OnClickBuy");
 		Frames(3);
 		Assert.Equal(Language.Get("PurchaseFailed"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
+		Assert.Equal("No billing service: com.drasania.madskillsmotocross2.bike1 not bought", Unibiller.Errors[Unibiller.Errors.Length - 1]);
 		Assert.False(MonoSingleton<Purchases>.instance.IsBikePurchased(1));
+	}
+
+	// PIT-1 and CC-3: back from customising a colour, the pits show the bikes in it, and the cups as they are now.
+	[UnitTest]
+	public void TestPitsRefreshOnReturn()
+	{
+		MonoSingleton<MenuSystem>.instance.Push("Pits");
+		Frames(3);
+		MonoSingleton<MenuSystem>.instance.Push("CustomizeCharacter");
+		Frames(3);
+		GameObject.Find("MenuSystem/CustomizeCharacter").SendMessage("OnClickEquipColorBike", new MenuButton.ClickEvent(new List<string> { "FF0000", "00FF00" }));
+		MonoSingleton<AchievementSystem>.instance.GetAchievement("career_beat_4_tracks").Unlock(Achievements.DisplayMode.None);
+		MonoSingleton<MenuSystem>.instance.Pop();
+		Frames(3);
+		Transform bike1 = GameObject.Find("MenuSystem/Pits/bikeGrid/Bike1").transform;
+		Assert.Equal("FF0000", ColorUtil.ColorToHex(bike1.GetComponent<PitsBikeItem>().bike.skin.GetSkinPart(BikePart.Bike).colors[0]));
+		Assert.True(bike1.GetComponentsInChildren<PitsItemCup>()[0].cupEnabled.gameObject.activeSelf);
 	}
 }

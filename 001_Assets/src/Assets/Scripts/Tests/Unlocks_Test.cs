@@ -22,6 +22,35 @@ public class Unlocks_Test : GameTestCase
 		Assert.True(MonoSingleton<PopupSystem>.instance.IsEmpty());
 	}
 
+	// RBH-1: the equipped Red Bull helmet is kept in the private profile, so it is still equipped after a restart.
+	[UnitTest]
+	public void TestRedbullHelmetEquippedAfterRestart()
+	{
+		PopupSystem popups = MonoSingleton<PopupSystem>.instance;
+		popups.Push(popups.CreatePopup<RedbullHelmetUnlock>("RedBullHelmetUnlocked"));
+		Frames(3);
+		GameObject.Find("PopupSystem/RedBullHelmetUnlocked").SendMessage("OnClickEquip");
+		EngineHost.Reset();
+		Assert.True(MonoSingleton<PrivateProfile>.instance.hasRedbullHelmetEquipped);
+	}
+
+	// UD-1: the newly unlocked division notice closes on Accelerate.
+	[UnitTest]
+	public void TestUnlockedDivisionClosesOnAccelerate()
+	{
+		SceneLoader.Load(Scenes.menuScene, null);
+		Frames(3);
+		MenuSystem menus = MonoSingleton<MenuSystem>.instance;
+		menus.Push(menus.CreateMenu<UnlockedDivision>());
+		Frames(3);
+		Drasania.Input.ConfigureControls(Config.JoystickType.Unknown);
+		EngineHost.SetButton("Joystick Button 0", true);
+		Frames(1);
+		EngineHost.SetButton("Joystick Button 0", false);
+		Frames(3);
+		Assert.True(GameObject.Find("MenuSystem/UnlockedDivision") == null);
+	}
+
 	// UB-1/UB-2: the newly unlocked bike is shown with its number and equipped.
 	[UnitTest]
 	public void TestEquipUnlockedBike()

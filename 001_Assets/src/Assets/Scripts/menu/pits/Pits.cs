@@ -46,7 +46,6 @@ public class Pits : Menu
 		{
 			bikeItems.Add(GameObjectTools.Instantiate<PitsBikeItem>(templateBikeItem.gameObject));
 		}
-		BikeSkin playerSkin = PublicProfile.GetMe().bikeSkin;
 		for (int n = 0; n < bikeItems.Count; n++)
 		{
 			PitsBikeItem item = bikeItems[n];
@@ -55,10 +54,7 @@ public class Pits : Menu
 			item.pits = this;
 			item.bikeNumber = n;
 			item.SetupStats(bikeStats[n, 0], bikeStats[n, 1]);
-			BikeSkin skin = new BikeSkin(n, 0);
-			skin.CopyColorsFromSkin(playerSkin);
-			skin.numberPlateText = playerSkin.numberPlateText;
-			item.bike = MenuBike.Create(skin, true, false, 60.0f);
+			item.bike = MenuBike.Create(new BikeSkin(n, 0), true, false, 60.0f);
 			item.bike.SetPose(bikePose);
 			item.bikePosition.AddChild(item.bike.transform);
 		}
@@ -74,16 +70,27 @@ public class Pits : Menu
 		}
 	}
 
+	/// <summary>Back in the pits (from customising, a purchase...): the rows show the player's bike as it is now.</summary>
+	public override void OnEnter()
+	{
+		base.OnEnter();
+		if (bikeItems.Count > 0)
+		{
+			UpdateItems();
+		}
+	}
+
 	private static bool IsBikeAvailable(int bikeNumber)
 	{
 		Achievements.Achievement achievement = MonoSingleton<AchievementSystem>.instance.GetAchievement("bike" + bikeNumber);
 		return bikeNumber == Bike.defaultClass || MonoSingleton<Purchases>.instance.IsBikePurchased(bikeNumber) || (achievement != null && achievement.unlocked);
 	}
 
-	/// <summary>Shows which bike is equipped, which can be equipped, and what the locked ones need.</summary>
+	/// <summary>Shows the bikes in the player's colours, which is equipped, which can be, and what the locked ones need.</summary>
 	private void UpdateItems()
 	{
 		int equippedBike = PublicProfile.GetMe().bikeClass;
+		BikeSkin playerSkin = PublicProfile.GetMe().bikeSkin;
 		for (int n = 0; n < bikeItems.Count; n++)
 		{
 			PitsBikeItem item = bikeItems[n];
@@ -102,6 +109,8 @@ public class Pits : Menu
 			item.buyButton.gameObject.SetActive(!available);
 			// Bikes are bought in order.
 			item.ShowStopSign(!available && !IsBikeAvailable(n - 1));
+			item.bike.skin.CopyColorsFromSkin(playerSkin);
+			item.bike.skin.numberPlateText = playerSkin.numberPlateText;
 			item.bike.SetSkin(item.bike.skin, !available);
 		}
 		PrivateProfile privateProfile = MonoSingleton<PrivateProfile>.instance;
@@ -119,7 +128,7 @@ public class Pits : Menu
 	{
 		if (!bikeItems[bikeNumber].isPurchaseAllowed)
 		{
-			Alert.Show("Get bike #" + bikeNumber + " first.", Alert.Type.Ok, null);
+			Alert.Show(string.Format(Language.Get("GetBikeFirst"), bikeNumber), Alert.Type.Ok, null);
 			return;
 		}
 		MonoSingleton<Purchases>.instance.InitiatePurchase(PurchaseId.GetBikePurchaseId(bikeNumber), delegate(PurchasableItem item)

@@ -84,10 +84,10 @@ public class PitsBikeItem : PitsItem
 		{
 			if (this.requirements != null)
 			{
-				// Merely renew the requirement, do not re-create.
+				// Renew the requirement: the cups are made again as the achievements are now.
 				this.templateCup.gameObject.SetActive(true);
-				this.requirements.SetActive(true);
-				return;
+				this.templateCup.transform.parent = this.transform;
+				Destroy(this.requirements);
 			}
 
 			// Ensure that we have the cup unlocked if the achievement is to be unlocked.

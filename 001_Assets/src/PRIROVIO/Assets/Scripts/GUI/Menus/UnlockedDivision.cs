@@ -19,6 +19,7 @@ public class UnlockedDivision : Menu
 
 	protected override void DoBack()
 	{
+		base.DoBack();
 	}
 
 	protected override void Update()
