@@ -102,7 +102,7 @@ public class Jam_Test : GameTestCase
 		Directory.CreateDirectory(Paths.DocumentsPath);
 		File.WriteAllText(server.jamEvent, "{\"id\":\"cup\",\"texts\":{\"jam_event_intro_enter_email_text\":\"Enter your email\"}}");
 		Game.Start();
-		Frames(5);
+		FramesUntil(() => MonoSingleton<TurboNet>.instance.eventManager.hasCurrentEvent);
 		LogIn("g1");
 		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
 		FramesUntil(() => GameObject.Find("MenuSystem/JamEventIntro") != null);
