@@ -14,8 +14,12 @@ public class JamTrack : JamMenu
     [SerializeField]
     private GameObject playButton;
 
+    [RestoreFromStash]
     private JamRound jamRound;
+    [RestoreFromStash]
+    private int levelIndex;
     private JamRound.Level level;
+    [RestoreFromStash]
     private bool isCurrentRound;
     private WWW trackDownload;
 
@@ -23,6 +27,7 @@ public class JamTrack : JamMenu
     {
         this.jamRound = jamRound;
         this.isCurrentRound = isCurrentRound;
+        this.levelIndex = levelIndex;
         level = jamRound.levels[levelIndex];
 
         title.text = string.IsNullOrEmpty(level.LocalName) ? level.name : level.LocalName;
@@ -30,6 +35,11 @@ public class JamTrack : JamMenu
         playButton.SetActive(isCurrentRound && !jamRound.isClosed);
 
         SetupEvent(GetEvent(jamRound, isCurrentRound), runOnlyOnce: false);
+    }
+
+    public override void StashRestore()
+    {
+        Init(jamRound, levelIndex, isCurrentRound);
     }
 
     void OnClickPlay()
