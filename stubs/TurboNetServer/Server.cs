@@ -553,8 +553,8 @@ namespace TurboNetServer
 
         Reply EventFile(string path)
         {
-            var evnt = JamEvent(path.Split('/')[0]);
-            var files = evnt == null ? null : Get((Dictionary<string, object>)Parse(File.ReadAllText(jamEvent)), "files") as Dictionary<string, object>;
+            var evnt = jamEvent == null ? null : (Dictionary<string, object>)Parse(File.ReadAllText(jamEvent));
+            var files = evnt == null || Str(evnt, "id") != path.Split('/')[0] ? null : Get(evnt, "files") as Dictionary<string, object>;
             var name = path.Substring(path.IndexOf('/') + 1);
             if (files == null || !files.ContainsKey(name)) return Json(new Dictionary<string, object> { { "error", "Not found: " + path } }, 404);
             return FileReply(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(jamEvent)), (string)files[name]));
