@@ -1,6 +1,6 @@
 /* Stands in for the game's native bike physics library "MadSkillsPhysics" (called through [DllImport] by
  * AllScripts/MadSkillsPhysics/MadSkillsPhysics.cs). A plain 2D simulation in height-map units (one column
- * wide, one row high): the two wheel hubs and the rider are Verlet particles; the wheels roll on the track's
+ * wide; a row is ROW_HEIGHT high): the two wheel hubs and the rider are Verlet particles; the wheels roll on the track's
  * height map, pushed by the throttle, held back by the brake, the bike tilted by the lean; a rocket pushes
  * it along its axis. The rider or his head touching the ground is a crash. The 48 particles reported are
  * the wheel rims (0-15 rear, 16-31 front), the hubs (32, 33), the frame (34-39), the rider's limbs (40-45),
@@ -10,6 +10,7 @@
 #include <stdlib.h>
 #include <string.h>
 
+#define ROW_HEIGHT 0.0625f
 #define WHEEL_RADIUS 0.4f
 #define WHEELBASE 1.4f
 #define RIDER_HEIGHT 1.0f
@@ -65,7 +66,7 @@ Track *MadSkillsPhysics_CreateTrack(int xsize, int ysize, const int *heightData)
 	t->ysize = ysize;
 	t->heights = calloc(t->xsize, sizeof(float));
 	for (int i = 0; i < xsize; ++i)
-		t->heights[i] = heightData[i] < 0 ? 0 : heightData[i] > ysize ? ysize : heightData[i];
+		t->heights[i] = ROW_HEIGHT * (heightData[i] < 0 ? 0 : heightData[i] > ysize ? ysize : heightData[i]);
 	return t;
 }
 
@@ -225,8 +226,9 @@ void MadSkillsPhysics_Step(Bike *b, float timesliceToRender, float xLean, float 
 			b->rocketBoostTime -= h;
 		}
 
-		/* Lean: turns the bike about its middle (the hubs pushed apart across its axis), more in the air. */
-		float turn = inControl ? xLean * (b->rearDown || b->frontDown ? 6.0f : 16.0f) : 0;
+		/* Lean: turns the bike about its middle (the hubs pushed apart across its axis), more in the air; a hard lean
+		 * on the ground lifts a wheel. */
+		float turn = inControl ? xLean * (b->rearDown || b->frontDown ? 14.0f : 16.0f) : 0;
 		Integrate(&b->rear, rocket * ax - ay * turn, rocket * ay - GRAVITY + ax * turn, h);
 		Integrate(&b->front, rocket * ax + ay * turn, rocket * ay - GRAVITY - ax * turn, h);
 

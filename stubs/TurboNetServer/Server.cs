@@ -3,6 +3,7 @@
 // request and from what the server keeps in memory for the run: users (created at their first provider login),
 // their data by key, highscores per board (lower is better) with their blobs, follows between users, race
 // challenges between two users, the event emails users register, and the tweets and follows of Twitter accounts.
+// Division descriptions and downloadable tracks come from the game's content (StreamingAssets).
 // Access tokens of the sign-in stand-ins name their account: Facebook "fb-<facebookId>", Twitter "tw-<twitterId>".
 using System;
 using System.Collections.Generic;
@@ -413,6 +414,10 @@ namespace TurboNetServer
                 TouchChallenge(challenge);
                 return answer;
             }
+            case "gettrackdescriptions":
+                return TrackDescriptions(Required(data, "division"));
+            case "gettrack":
+                return TrackData(Required(data, "filename"));
             case "deletechallenge": {
                 var challenge = FindChallenge(data, Need(me));
                 challenges.Remove(challenge);
@@ -431,6 +436,26 @@ namespace TurboNetServer
                 return answer;
             }
             throw new Refusal("FAILED", "Unknown servlet " + servlet);
+        }
+
+        // ---- Downloadable tracks: the game's content, its division descriptions (Divisions/) and the track zips the
+        // server hands out (ServerTracks/) ----
+
+        static string Content(string folder, string file)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, "StreamingAssets", folder, Path.GetFileName(file));
+            if (!File.Exists(path)) throw new Refusal("FAILED", "No " + folder + " file " + file);
+            return path;
+        }
+
+        static Dictionary<string, object> TrackDescriptions(string division)
+        {
+            return new Dictionary<string, object> { { "description", Parse(File.ReadAllText(Content("Divisions", division + ".json"))) } };
+        }
+
+        static Dictionary<string, object> TrackData(string filename)
+        {
+            return new Dictionary<string, object> { { "track", Convert.ToBase64String(File.ReadAllBytes(Content("ServerTracks", filename + ".zip"))) } };
         }
 
         UserRecord Login(string provider, string id, string name, string wantedUsername)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop: what the host (stubs/Player, tests) drives. One RunFrame is one
-// frame: pending Start()s, Update, coroutines, Invoke timers, LateUpdate, end-of-frame coroutines,
+// frame: pending Start()s, FixedUpdate (once per Time.fixedDeltaTime of the frame's time), Update, coroutines, Invoke timers, LateUpdate, end-of-frame coroutines,
 // then the Destroy()s of the frame. Time advances by a fixed 1/30 s step per frame.
 using System;
 using System.Collections;
@@ -18,6 +18,8 @@ namespace UnityEngine
         internal static readonly InputState<KeyCode> keys = new InputState<KeyCode>();
         internal static readonly InputState<string> buttons = new InputState<string>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        internal static bool gamepadUsed;
+        static float fixedTime;
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Timer> timers = new List<Timer>();
@@ -34,9 +36,9 @@ namespace UnityEngine
         /// <summary>The root objects of the scene (incl. DontDestroyOnLoad ones), in creation order.</summary>
         public static IList<GameObject> rootObjects { get { return roots; } }
 
-        public static void SetKey(KeyCode key, bool down) { keys.Set(key, down); }
+        public static void SetKey(KeyCode key, bool down) { keys.Set(key, down); gamepadUsed |= down && key >= KeyCode.JoystickButton0; }
 
-        public static void SetButton(string name, bool down) { buttons.Set(name, down); }
+        public static void SetButton(string name, bool down) { buttons.Set(name, down); gamepadUsed |= down && name.StartsWith("Joystick Button "); }
 
         public static void SetAxis(string name, float value) { axes[name] = value; }
 
@@ -55,6 +57,8 @@ namespace UnityEngine
             List<MonoBehaviour> behaviours = AllObjects(false).SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
             foreach (MonoBehaviour b in behaviours)
                 if (!b.started && Live(b)) { b.started = true; Call(b, "Start", null); }
+            for (; fixedTime + Time.fixedDeltaTime <= Time.time; fixedTime += Time.fixedDeltaTime)
+                foreach (MonoBehaviour b in behaviours) if (b.started && Live(b)) Call(b, "FixedUpdate", null);
             foreach (MonoBehaviour b in behaviours) if (b.started && Live(b)) Call(b, "Update", null);
             ResumeCoroutines(false);
             foreach (Timer t in timers.ToList()) {
@@ -82,6 +86,7 @@ namespace UnityEngine
             keys.Clear();
             buttons.Clear();
             axes.Clear();
+            gamepadUsed = false;
             levelLoaded = null;
             Application.loadedLevelName = "";
             Application.loadedLevel = 0;

@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine.Input: keys, buttons and axes as the host sets them through EngineHost
-// (SetKey / SetButton / SetAxis). No accelerometer, touch screen, mouse or joystick is attached.
+// (SetKey / SetButton / SetAxis). A gamepad's button "Joystick Button N" is also its key JoystickButtonN; the
+// gamepad is reported attached once one of its buttons was pressed. Unity's default axes Horizontal and Vertical
+// are the arrow keys. No accelerometer, touch screen or mouse is attached.
 namespace UnityEngine
 {
     public static class Input
@@ -8,11 +10,24 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return EngineHost.keys.Down(key); }
         public static bool GetKeyUp(KeyCode key) { return EngineHost.keys.Up(key); }
 
-        public static bool GetButton(string buttonName) { return EngineHost.buttons.Get(buttonName); }
-        public static bool GetButtonDown(string buttonName) { return EngineHost.buttons.Down(buttonName); }
-        public static bool GetButtonUp(string buttonName) { return EngineHost.buttons.Up(buttonName); }
+        public static bool GetButton(string buttonName) { return EngineHost.buttons.Get(buttonName) || EngineHost.keys.Get(Key(buttonName)); }
+        public static bool GetButtonDown(string buttonName) { return EngineHost.buttons.Down(buttonName) || EngineHost.keys.Down(Key(buttonName)); }
+        public static bool GetButtonUp(string buttonName) { return EngineHost.buttons.Up(buttonName) || EngineHost.keys.Up(Key(buttonName)); }
 
-        public static float GetAxisRaw(string axisName) { float v; return EngineHost.axes.TryGetValue(axisName, out v) ? v : 0; }
+        static KeyCode Key(string buttonName)
+        {
+            int n;
+            return buttonName.StartsWith("Joystick Button ") && int.TryParse(buttonName.Substring(16), out n) ? KeyCode.JoystickButton0 + n : KeyCode.None;
+        }
+
+        public static float GetAxisRaw(string axisName)
+        {
+            float v;
+            if (EngineHost.axes.TryGetValue(axisName, out v)) return v;
+            if (axisName == "Horizontal") return (GetKey(KeyCode.RightArrow) ? 1 : 0) - (GetKey(KeyCode.LeftArrow) ? 1 : 0);
+            if (axisName == "Vertical") return (GetKey(KeyCode.UpArrow) ? 1 : 0) - (GetKey(KeyCode.DownArrow) ? 1 : 0);
+            return 0;
+        }
         public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 
         public static Vector3 acceleration { get { return Vector3.zero; } }
@@ -21,7 +36,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return false; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
-        public static string[] GetJoystickNames() { return new string[0]; }
+        public static string[] GetJoystickNames() { return EngineHost.gamepadUsed ? new[] { "Gamepad" } : new string[0]; }
     }
 
     public enum KeyCode

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -24,6 +25,33 @@ public class Track : MonoBehaviour
 	public float lapPadding;
 	public int numLaps;
 	public float finishLinePosition;
+
+	/// <summary>
+	/// Reads the track's data from its zip: "track.json" holds the height map ("heights" in rows, "ysize") and
+	/// the layout ("scale", "driveAreaWidth", "startLapPosition", "lapLength", "lapPadding", "numLaps",
+	/// "finishLinePosition", in track units).
+	/// </summary>
+	public void Load(Stream zip)
+	{
+		var json = new MemoryStream();
+		ZipUtil.UnpackFile("track.json", zip, json);
+		json.Seek(0, SeekOrigin.Begin);
+		var data = new MutableDictionary(json);
+		var heights = (MutableDictionary.Array)data["heights"];
+		hmap = new HeightMap { xsize = heights.Count, ysize = (int)data["ysize"], heightData = new int[heights.Count] };
+		for (int i = 0; i < heights.Count; i++)
+		{
+			hmap.heightData[i] = (int)heights[i];
+		}
+		var s = (MutableDictionary.Array)data["scale"];
+		scale = new Vector3((float)s[0], (float)s[1], (float)s[2]);
+		driveAreaWidth = (float)data["driveAreaWidth"];
+		startLapPosition = (float)data["startLapPosition"];
+		lapLength = (float)data["lapLength"];
+		lapPadding = (float)data["lapPadding"];
+		numLaps = (int)data["numLaps"];
+		finishLinePosition = (float)data["finishLinePosition"];
+	}
 
 	/// <summary>Length of the whole ground, from its first column to its last.</summary>
 	public float actualLength

@@ -15,7 +15,8 @@ public static class Paths
 
 	public static string SocialPicturesPath { get { return Combine(Application.persistentDataPath, "SocialPictures"); } }
 
-	public static string DownloadedTracksPath { get { return Combine(Application.persistentDataPath, "DownloadedTracks"); } }
+	/// <summary>The downloaded tracks and their descriptions (the folder is made when asked for).</summary>
+	public static string DownloadedTracksPath { get { return Directory.CreateDirectory(Combine(Application.persistentDataPath, "DownloadedTracks")).FullName; } }
 
 	public static string Combine(params string[] parts)
 	{

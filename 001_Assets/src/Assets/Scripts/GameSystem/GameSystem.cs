@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The race scene's game: which race runs (mode, track, settings, opponents) and how it went. StartLevel keeps
@@ -40,6 +43,9 @@ public class GameSystem : MonoSingleton<GameSystem>
 	public PlayerBike playerBike;
 
 	public ReplayBike[] replayBikes = new ReplayBike[0];
+
+	/// <summary>The track of the race, read from the track's data when the race scene loads.</summary>
+	public Track track;
 
 	/// <summary>The replay file of the player's last run, kept by the race.</summary>
 	public string recordedReplayPath;
@@ -94,17 +100,87 @@ public class GameSystem : MonoSingleton<GameSystem>
 			gameSystem.currentTrackDescriptor = track;
 			gameSystem.settings = settings ?? new GameSystemSettings();
 			gameSystem.opponents = opponents;
+			try
+			{
+				gameSystem.LoadLevel();
+			}
+			catch (Exception e)
+			{
+				BailOut(e);
+				return;
+			}
 			gameSystem.RestartLevel();
 			gameSystem.isLevelLoaded = true;
 		});
 	}
 
-	/// <summary>Starts the race again from the start line: the clock and the outcome are cleared.</summary>
+	/// <summary>
+	/// Sets the race up: the track from its data in the physics, with its walls, decor and signs; the player's bike
+	/// of the profile's class and skin; a replay bike for each opponent; then the HUD, after the auto throttle choice
+	/// of a first race or the intro of a race against several opponents.
+	/// </summary>
+	private void LoadLevel()
+	{
+		TrackDescriptor descriptor = currentTrackDescriptor;
+		track = new GameObject("Track").AddComponent<Track>();
+		using (Stream data = File.OpenRead(descriptor.isJamTrack ? descriptor.filename : descriptor.dataPath))
+		{
+			track.Load(data);
+		}
+		MadSkillsPhysics.AddTrack(track);
+		TrackBlock.BuildBlocks(track, descriptor.trackNumber);
+		var decor = new TrackDoodadLayer.TrackDoodadLayerDescriptor();
+		decor.name = descriptor.environment;
+		decor.atlas = GameResources.LoadAtlas("Atlases/" + descriptor.environment);
+		decor.doodadDescriptors = new TrackDoodadLayer.TrackDoodadDescriptor[] { new TrackDoodadLayer.TrackDoodadDescriptor(decor.atlas.GetSprite("tree"), 0f, 10f, Vector2.zero) };
+		var doodads = new GameObject("Doodads").AddComponent<TrackDoodadLayer>();
+		track.transform.AddChild(doodads.transform);
+		doodads.SetupTrackDoodadLayer(decor, track, descriptor.trackNumber, false, GameRenderQueue.Highest, "Unlit/Transparent");
+		track.transform.AddChild((Object.Instantiate(GameResources.LoadPrefab("Annotations")) as GameObject).transform);
+
+		PublicProfile me = PublicProfile.GetMe();
+		playerBike = new GameObject("PlayerBike").AddComponent<PlayerBike>();
+		track.transform.AddChild(playerBike.transform);
+		playerBike.bikeClass = me.bikeClass;
+		new ReplayBikeNode(playerBike.transform, me.bikeSkin, true);
+		MadSkillsPhysics.AddBike(playerBike);
+		replayBikes = Array.ConvertAll(opponents, opponent => ReplayBike.Create(opponent, track));
+
+		ShowHUD(false);
+		if (!Config.instance.hasAutoThrottleVariableBeenConfigured)
+		{
+			AutoThrottleIntroPopup.Show();
+		}
+		else if (opponents.Length > 1)
+		{
+			MultiOpponentIntroPopup.Show().onClickOK = () => ShowHUD(true);
+		}
+		else
+		{
+			ShowHUD(true);
+		}
+	}
+
+	/// <summary>An error stops the race: back in the menus, the Bailout screen shows and reports it.</summary>
+	public static void BailOut(Exception e)
+	{
+		Debug.LogException(e);
+		Bailout.exception = e;
+		SceneLoader.Load(Scenes.menuScene, delegate
+		{
+			MonoSingleton<MenuSystem>.instance.StashPop();
+			MonoSingleton<MenuSystem>.instance.Push("Bailout");
+		});
+	}
+
+	/// <summary>Starts the race again from the start line: the bike is put there, the clock and the outcome are cleared.</summary>
 	public void RestartLevel()
 	{
+		MadSkillsPhysics.ResetBike(playerBike, 0f, 0f, true);
 		LogicSystem logicSystem = MonoSingleton<LogicSystem>.instance;
 		logicSystem.levelFinished = false;
 		logicSystem.isRaceClockRunning = false;
+		logicSystem.raceTime = 0f;
 		logicSystem.playerTime = null;
 		logicSystem.winTime = null;
 		didPlayerWin = false;

@@ -1,15 +1,89 @@
+using System;
 using UnityEngine;
 
-/// <summary>The race's rules: the clock and the finish (the race sets these; GameSystem clears them on a restart).</summary>
+/// <summary>
+/// The race's rules, each physics step: the player's controls drive the bike in the physics; the clock runs from
+/// the first throttle; a crashed bike is put back where it crashed; crossing the finish line ends the race with the
+/// player's time, won when no opponent's replay finished faster. The race waits while a popup is up.
+/// </summary>
 public class LogicSystem : MonoSingleton<LogicSystem>
 {
 	public bool isRaceClockRunning;
 
 	public bool levelFinished;
 
+	/// <summary>The race clock: seconds since the first throttle.</summary>
+	public float raceTime;
+
 	/// <summary>The player's finish time in seconds, once finished.</summary>
 	public float? playerTime;
 
 	/// <summary>The time that wins the race, once known.</summary>
 	public float? winTime;
+
+	private void FixedUpdate()
+	{
+		GameSystem game = MonoSingleton<GameSystem>.instance;
+		if (!game.isLevelLoaded || game.isPaused || !MonoSingleton<PopupSystem>.instance.IsEmpty())
+		{
+			return;
+		}
+		try
+		{
+			Step(game, game.controls.state, game.playerBike);
+		}
+		catch (Exception e)
+		{
+			game.isLevelLoaded = false;
+			GameSystem.BailOut(e);
+		}
+	}
+
+	private void Step(GameSystem game, ControlState controls, PlayerBike bike)
+	{
+		if (controls.rocket && !bike.bikeNode.rocketEnabled && game.currentTrackDescriptor.allowRockets && Config.instance.enableRockets
+			&& MonoSingleton<Purchases>.instance.GetNumberOfAvailableRockets() > 0)
+		{
+			MonoSingleton<Purchases>.instance.UseRocket();
+			MadSkillsPhysics.UseRocket(bike);
+		}
+		MadSkillsPhysics.UpdatePhysics(controls.lean, controls.throttle, controls.brake);
+		if (!levelFinished && !isRaceClockRunning && controls.throttle)
+		{
+			isRaceClockRunning = true;
+		}
+		if (isRaceClockRunning)
+		{
+			raceTime += Time.fixedDeltaTime;
+		}
+		if (levelFinished)
+		{
+			return;
+		}
+		Vector2 rear = bike.physics.GetParticle(BikePhysics.rearHub);
+		if (bike.hasCrashed)
+		{
+			Debug.Log("Crashed at " + rear.x + ": the bike is put back there");
+			MadSkillsPhysics.ResetBike(bike, rear.x, 0f, false);
+		}
+		else if (bike.physics.GetParticle(BikePhysics.frontHub).x * game.track.scale.x >= game.track.finishLinePosition)
+		{
+			Finish(game, bike);
+		}
+	}
+
+	private void Finish(GameSystem game, PlayerBike bike)
+	{
+		MadSkillsPhysics.CrossedFinishLine(bike);
+		levelFinished = true;
+		isRaceClockRunning = false;
+		playerTime = raceTime;
+		winTime = raceTime;
+		foreach (ReplayBike opponent in game.replayBikes)
+		{
+			winTime = Mathf.Min(winTime.Value, opponent.replay.opponentFinishTime);
+		}
+		game.didPlayerWin = playerTime <= winTime;
+		Debug.Log("Finished " + game.currentTrackDescriptor.name + " in " + RaceTimeUtil.FormatTime(playerTime, "N/A") + (game.didPlayerWin ? ", won" : ", lost"));
+	}
 }

@@ -1,27 +1,19 @@
 using SharpUnit;
 using UnityEngine;
 
-public class HUDHelperAccelerate_Test : TestCase
+public class HUDHelperAccelerate_Test : GameTestCase
 {
-	public override void TearDown()
-	{
-		EngineHost.Reset();
-	}
-
-	// HUD-1: on the first tracks the "press accelerate" hint comes after half a second idle and goes on throttle.
+	// HUD-1: in a race the "press accelerate" hint comes after five seconds idle and goes on throttle.
 	[UnitTest]
 	public void TestHintShownWhenIdleAndHiddenOnThrottle()
 	{
-		GameSystem game = GameSystem.instance;
-		game.currentTrackDescriptor = new TrackDescriptor(null, "track1", 2, "Track 1", null, "mountain");
-		game.isLevelLoaded = true;
-		game.playerBike = new GameObject("Bike").AddComponent<PlayerBike>();
+		Config.instance.useAutoThrottle = false;
+		GameSystem.StartLevel(GameSystem.GameMode.Career, Divisions.instance.divisions[0].tracks[0]);
+		Frames(3);
 		Animator hint = ((GameObject)Object.Instantiate(Resources.Load("HUDHelperAccelerate"))).GetComponent<Animator>();
-		for (int i = 0; i < 5; i++)
-			EngineHost.RunFrame();
+		Frames(140);
 		Assert.False(hint.GetBool("activate"));
-		for (int i = 0; i < 15; i++)
-			EngineHost.RunFrame();
+		Frames(20);
 		Assert.True(hint.GetBool("activate"));
 
 		Drasania.Input.ConfigureControls(Config.JoystickType.Unknown);

@@ -4,7 +4,7 @@ using UnityEngine;
 public class Progressbar : MonoBehaviour
 {
 	[SerializeField]
-	private UIBasicSprite fill;
+	private UISprite fill;
 
 	public float value
 	{

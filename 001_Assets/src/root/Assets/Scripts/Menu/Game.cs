@@ -13,9 +13,10 @@ public static class Game
 		get { return "com.drasania.madskillsmotocross2"; }
 	}
 
-	/// <summary>What the first scene runs: the menu scene comes up with the main menu on top.</summary>
+	/// <summary>What the first scene runs: the menu scene comes up with the main menu on top; gamepads are looked for.</summary>
 	public static void Start()
 	{
+		Config.instance.CheckForJoysticks(MonoSingleton<TurboNet>.instance);
 		SceneLoader.Load(Scenes.menuScene, delegate
 		{
 			MonoSingleton<MenuSystem>.instance.Push("MainMenu");

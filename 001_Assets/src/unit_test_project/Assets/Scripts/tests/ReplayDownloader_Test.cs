@@ -28,7 +28,7 @@ public class ReplayDownloader_Test : TestCase
 
         var www = (TestingWWW)HTTPRequestHandler.latestWww;
         TestUtils.ValidateTurboNetRequest(www, "getreplay", HTTPRequestHandler.latestParameters, new System.Collections.Generic.Dictionary<string, object> { { "boardId", "-board-" }, { "userId", "-rival-" } }, false);
-        www.text = "{\"result\":\"SUCCESS\",\"replay\":\"" + Convert.ToBase64String(new byte[] { 1, 2, 3 }) + "\"}";
+        www.text = "{\"result\":\"SUCCESS\",\"replay\":\"" + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("61\n")) + "\"}";
         www.isDone = true;
         downloader.Poll();
         for (int i = 0; i < 3; i++)
