@@ -40,6 +40,13 @@ public class DivisionDescriptor
 		}
 	}
 
+	/// <summary>Keeps the track's status (completed or aced) as the player's progress.</summary>
+	public void SaveProgress(TrackDescriptor track)
+	{
+		PlayerPrefs.SetInt(GetProgressKey(track), (int)track.status);
+		PlayerPrefs.Save();
+	}
+
 	public void CountCompletedTracks(out int completed, out int aced)
 	{
 		completed = 0;

@@ -25,11 +25,13 @@ public class Track : MonoBehaviour
 	public float lapPadding;
 	public int numLaps;
 	public float finishLinePosition;
+	/// <summary>The career ace's time on this track, seconds.</summary>
+	public float aceTime;
 
 	/// <summary>
 	/// Reads the track's data from its zip: "track.json" holds the height map ("heights" in rows, "ysize") and
 	/// the layout ("scale", "driveAreaWidth", "startLapPosition", "lapLength", "lapPadding", "numLaps",
-	/// "finishLinePosition", in track units).
+	/// "finishLinePosition", in track units) and the ace's time ("aceTime").
 	/// </summary>
 	public void Load(Stream zip)
 	{
@@ -51,6 +53,7 @@ public class Track : MonoBehaviour
 		lapPadding = (float)data["lapPadding"];
 		numLaps = (int)data["numLaps"];
 		finishLinePosition = (float)data["finishLinePosition"];
+		aceTime = (float)data["aceTime"];
 	}
 
 	/// <summary>Length of the whole ground, from its first column to its last.</summary>

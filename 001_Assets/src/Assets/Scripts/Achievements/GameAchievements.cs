@@ -24,8 +24,63 @@ public static class GameAchievements
 		}
 	}
 
+	/// <summary>
+	/// A finished race counts: every race an attempt, a jam race a jam attempt; the career's completed and aced tracks;
+	/// a race against a jam player, or against a player of the country's leaderboard.
+	/// </summary>
+	public static void RaceFinished(GameSystem game)
+	{
+		if (Count("social_attempts") >= 1000)
+		{
+			Unlock("social_1000_attempts");
+		}
+		if (game.gameMode == GameSystem.GameMode.Jam)
+		{
+			Count("jam_attempts");
+			if (game.opponents.Length > 0)
+			{
+				Unlock("race_against_1_jam_players");
+			}
+		}
+		if (game.gameMode == GameSystem.GameMode.ReplayAttack && !game.isPlayingAgainstMyself && game.opponent.profile.nation == PublicProfile.GetMe().nation)
+		{
+			Unlock("race_against_1_country_leaderboard_players");
+		}
+		int completed, aced;
+		Divisions.instance.CountCompletedTracks(out completed, out aced);
+		foreach (int tracks in new[] { 4, 9, 18, 36 })
+		{
+			if (completed >= tracks)
+			{
+				Unlock("career_beat_" + tracks + "_tracks");
+			}
+		}
+		foreach (int aces in new[] { 4, 21, 32 })
+		{
+			if (aced >= aces)
+			{
+				Unlock("career_beat_" + aces + "_aces");
+			}
+		}
+		MonoSingleton<AchievementSystem>.instance.Save();
+	}
+
+	/// <summary>Counts one more in the achievement variable (kept on the server, the highest count winning); the new count.</summary>
+	static int Count(string variable)
+	{
+		AchievementSystem achievements = MonoSingleton<AchievementSystem>.instance;
+		int count = achievements.GetVariable<int>(variable, 0) + 1;
+		achievements.SetVariable<int>(variable, count);
+		achievements.MarkVariableAsPersisting(variable, Achievements.MergeOperator.Max);
+		return count;
+	}
+
 	static void Unlock(string id)
 	{
-		MonoSingleton<AchievementSystem>.instance.GetAchievement(id).Unlock(Achievements.DisplayMode.None);
+		Achievements.Achievement achievement = MonoSingleton<AchievementSystem>.instance.GetAchievement(id);
+		if (achievement != null)
+		{
+			achievement.Unlock(Achievements.DisplayMode.None);
+		}
 	}
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Drasania.Net;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -86,10 +88,13 @@ public class GameSystem : MonoSingleton<GameSystem>
 		get { return settings.isPlayingAgainstMyself; }
 	}
 
-	/// <summary>Stashes the menus and loads the race scene, where the race starts on the track against the opponents.</summary>
+	/// <summary>
+	/// Stashes the menus (those of the menu scene: a race started from the race scene keeps them) and loads the race
+	/// scene, where the race starts on the track against the opponents.
+	/// </summary>
 	public static void StartLevel(GameMode mode, TrackDescriptor track, GameSystemSettings settings = null, params OpponentDetails[] opponents)
 	{
-		if (MonoSingleton<MenuSystem>.hasInstance)
+		if (MonoSingleton<MenuSystem>.hasInstance && Application.loadedLevelName != Scenes.raceScene)
 		{
 			MonoSingleton<MenuSystem>.instance.Stash();
 		}
@@ -103,25 +108,28 @@ public class GameSystem : MonoSingleton<GameSystem>
 			try
 			{
 				gameSystem.LoadLevel();
+				gameSystem.RestartLevel();
 			}
 			catch (Exception e)
 			{
 				BailOut(e);
 				return;
 			}
-			gameSystem.RestartLevel();
 			gameSystem.isLevelLoaded = true;
 		});
 	}
 
 	/// <summary>
 	/// Sets the race up: the track from its data in the physics, with its walls, decor and signs; the player's bike
-	/// of the profile's class and skin; a replay bike for each opponent; then the HUD, after the auto throttle choice
-	/// of a first race or the intro of a race against several opponents.
+	/// of the profile's class and skin, whose run is recorded for the track's board; then the HUD, after the auto
+	/// throttle choice of a first race or the intro of a race against several opponents. A career track already
+	/// completed is raced against its ace.
 	/// </summary>
 	private void LoadLevel()
 	{
 		TrackDescriptor descriptor = currentTrackDescriptor;
+		isRacingAce = gameMode == GameMode.Career && descriptor.completed;
+		recordedReplayPath = Paths.Combine(Paths.DocumentsPath, "Replays", Paths.RemoveInvalidCharacters(descriptor.boardId.id) + ".replay");
 		track = new GameObject("Track").AddComponent<Track>();
 		using (Stream data = File.OpenRead(descriptor.isJamTrack ? descriptor.filename : descriptor.dataPath))
 		{
@@ -144,7 +152,6 @@ public class GameSystem : MonoSingleton<GameSystem>
 		playerBike.bikeClass = me.bikeClass;
 		new ReplayBikeNode(playerBike.transform, me.bikeSkin, true);
 		MadSkillsPhysics.AddBike(playerBike);
-		replayBikes = Array.ConvertAll(opponents, opponent => ReplayBike.Create(opponent, track));
 
 		ShowHUD(false);
 		if (!Config.instance.hasAutoThrottleVariableBeenConfigured)
@@ -161,10 +168,140 @@ public class GameSystem : MonoSingleton<GameSystem>
 		}
 	}
 
+	/// <summary>
+	/// What follows the finish: a won career race makes the track completed (aced when against the ace) with the
+	/// screens of what that unlocks, the run's time and replay go to the track's boards, the achievements count the
+	/// race, a Gumbler race reports its score, and the result screen shows on top, ranked against several opponents.
+	/// </summary>
+	public void LevelFinished()
+	{
+		LogicSystem logic = MonoSingleton<LogicSystem>.instance;
+		MenuSystem menus = MonoSingleton<MenuSystem>.instance;
+		TrackDescriptor descriptor = currentTrackDescriptor;
+		var screens = new List<Menu>();
+		TrackDescriptor.Status status = isRacingAce ? TrackDescriptor.Status.Aced : TrackDescriptor.Status.Completed;
+		bool aced = false;
+		if (gameMode == GameMode.Career && didPlayerWin && descriptor.status < status)
+		{
+			descriptor.status = status;
+			descriptor.division.SaveProgress(descriptor);
+			aced = isRacingAce;
+			if (aced)
+			{
+				AcedCongrats congrats = menus.CreateMenu<AcedCongrats>();
+				congrats.trackName = descriptor.name;
+				screens.Add(congrats);
+			}
+			Divisions.instance.CheckDivisionUnlocked(division => screens.Add(menus.CreateMenu<UnlockedDivision>()), false, false, false, false);
+		}
+		AchievementSystem achievements = MonoSingleton<AchievementSystem>.instance;
+		var lockedBikes = new List<int>();
+		for (int n = 1; achievements.GetAchievement("bike" + n) != null; n++)
+		{
+			if (!achievements.GetAchievement("bike" + n).unlocked)
+			{
+				lockedBikes.Add(n);
+			}
+		}
+		GameAchievements.RaceFinished(this);
+		foreach (int n in lockedBikes.FindAll(n => achievements.GetAchievement("bike" + n).unlocked))
+		{
+			UnlockedBike unlocked = menus.CreateMenu<UnlockedBike>();
+			unlocked.Initialize(n);
+			screens.Add(unlocked);
+		}
+		AddScore(logic.playerTime.Value);
+		if (gameMode == GameMode.Gumbler)
+		{
+			MonoSingleton<GumblerHelper>.instance.hasPlayedAGumblerRace = true;
+			GumblerHelper.ReportResult(RaceTimeUtil.TimeToScore(logic.playerTime.Value));
+		}
+		screens.Add(CreateResult(menus, logic));
+		menus.Push(screens.ToArray());
+		GoldenFrameUnlock.CheckAchievement(aced);
+	}
+
+	/// <summary>Hands the run's time to the leaderboards with its replay: a jam level's round board first, then its own.</summary>
+	private void AddScore(float time)
+	{
+		LeaderboardManager leaderboards = MonoSingleton<TurboNet>.instance.leaderboardManager;
+		if (leaderboards == null)
+		{
+			return;
+		}
+		PublicProfile me = PublicProfile.GetMe();
+		var boardIds = new List<string> { currentTrackDescriptor.boardId.id };
+		var boardNames = new List<string> { currentTrackDescriptor.name };
+		JamRound round = currentTrackDescriptor.jamLevel == null ? null : MonoSingleton<TurboNet>.instance.jamManager.cachedJamRound.Get();
+		if (round != null)
+		{
+			JamDivision division = MonoSingleton<TurboNet>.instance.jamManager.jamDivision;
+			string divisionName = "Division " + division.division;
+			boardIds = round.boardId.GetBoardIdList(me, division);
+			boardIds.AddRange(currentTrackDescriptor.boardId.GetBoardIdList(me, division));
+			boardNames = round.boardId.GetBoardNameList("Jam round " + round.roundNumber, me.nation, me.region, divisionName);
+			boardNames.AddRange(currentTrackDescriptor.boardId.GetBoardNameList(currentTrackDescriptor.name, me.nation, me.region, divisionName));
+		}
+		var playedUserIds = new List<string>(Array.ConvertAll(opponents, opponent => opponent.profile.userId));
+		LeaderboardManager.ScoreTask task = leaderboards.AddScore(boardIds, boardNames, recordedReplayPath, RaceTimeUtil.TimeToScore(time).Value, null, playedUserIds);
+		if (task != null)
+		{
+			recordedReplayPath = task.score.blobFilePath;
+		}
+	}
+
+	/// <summary>The result screen: head to head against the opponent or the ace, or the ranking of several opponents.</summary>
+	private RaceResultVS CreateResult(MenuSystem menus, LogicSystem logic)
+	{
+		RaceResultVS result = menus.CreateMenu<RaceResultVS>();
+		PublicProfile me = PublicProfile.GetMe();
+		if (opponents.Length > 1)
+		{
+			var scores = new List<RaceResultVS.Score> { new RaceResultVS.Score { time = logic.playerTime, name = me.name, profile = me } };
+			for (int i = 0; i < opponents.Length; i++)
+			{
+				scores.Add(new RaceResultVS.Score { time = replayBikes[i].replay.opponentFinishTime, name = opponents[i].name, profile = opponents[i].profile });
+			}
+			RaceResultVS.Score mine = scores[0];
+			scores.Sort((a, b) => a.time.Value.CompareTo(b.time.Value));
+			result.Init(scores.ToArray(), scores.IndexOf(mine));
+		}
+		else
+		{
+			float? theirTime = opponent != null ? replayBikes[0].replay.opponentFinishTime : isRacingAce ? track.aceTime : (float?)null;
+			string theirName = opponent != null ? opponent.name : isRacingAce ? Language.Get("Ace") : null;
+			result.Init(me.name, RaceTimeUtil.FormatTime(logic.playerTime, "N/A"), theirName, RaceTimeUtil.FormatTime(theirTime, "N/A"), isPlayingAgainstMyself, didPlayerWin);
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Once the player has left the result and the screens after it: a career race goes on to the next track, the
+	/// others back to the menus.
+	/// </summary>
+	private void Update()
+	{
+		MenuSystem menus = MonoSingleton<MenuSystem>.weakInstance;
+		if (isLevelLoaded && MonoSingleton<LogicSystem>.instance.levelFinished && !IsInvoking("LevelFinished") && menus != null && menus.IsEmpty()
+			&& !menus.IsTransitioning())
+		{
+			isLevelLoaded = false;
+			if (gameMode == GameMode.Career)
+			{
+				RaceResults.ContinueToNextTrack();
+			}
+			else
+			{
+				RaceResults.ExitToMenu();
+			}
+		}
+	}
+
 	/// <summary>An error stops the race: back in the menus, the Bailout screen shows and reports it.</summary>
 	public static void BailOut(Exception e)
 	{
 		Debug.LogException(e);
+		GumblerHelper.AutoLoss(e.Message);
 		Bailout.exception = e;
 		SceneLoader.Load(Scenes.menuScene, delegate
 		{
@@ -173,14 +310,23 @@ public class GameSystem : MonoSingleton<GameSystem>
 		});
 	}
 
-	/// <summary>Starts the race again from the start line: the bike is put there, the clock and the outcome are cleared.</summary>
+	/// <summary>
+	/// Starts the race again from the start line: the bike is put there, a replay bike for each opponent, the clock,
+	/// the recording and the outcome are cleared.
+	/// </summary>
 	public void RestartLevel()
 	{
 		MadSkillsPhysics.ResetBike(playerBike, 0f, 0f, true);
+		foreach (ReplayBike bike in replayBikes)
+		{
+			Object.Destroy(bike.gameObject);
+		}
+		replayBikes = Array.ConvertAll(opponents, opponent => ReplayBike.Create(opponent, track));
 		LogicSystem logicSystem = MonoSingleton<LogicSystem>.instance;
 		logicSystem.levelFinished = false;
 		logicSystem.isRaceClockRunning = false;
 		logicSystem.raceTime = 0f;
+		logicSystem.recording = new Replay();
 		logicSystem.playerTime = null;
 		logicSystem.winTime = null;
 		didPlayerWin = false;

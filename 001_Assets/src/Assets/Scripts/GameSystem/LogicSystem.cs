@@ -3,11 +3,15 @@ using UnityEngine;
 
 /// <summary>
 /// The race's rules, each physics step: the player's controls drive the bike in the physics; the clock runs from
-/// the first throttle; a crashed bike is put back where it crashed; crossing the finish line ends the race with the
-/// player's time, won when no opponent's replay finished faster. The race waits while a popup is up.
+/// the first throttle, the run is recorded while it runs; a crashed bike is put back where it crashed; crossing the
+/// finish line ends the race with the player's time, won when no opponent's replay (nor the ace raced) finished
+/// faster, and the run's replay kept; what follows the finish comes once the bike has rolled out. The race waits
+/// while a popup is up.
 /// </summary>
 public class LogicSystem : MonoSingleton<LogicSystem>
 {
+	const float rollOutSeconds = 1.5f;
+
 	public bool isRaceClockRunning;
 
 	public bool levelFinished;
@@ -20,6 +24,9 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 
 	/// <summary>The time that wins the race, once known.</summary>
 	public float? winTime;
+
+	/// <summary>The player's run since the clock started.</summary>
+	public Replay recording = new Replay();
 
 	private void FixedUpdate()
 	{
@@ -52,21 +59,23 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 		{
 			isRaceClockRunning = true;
 		}
+		Vector2 rear = bike.physics.GetParticle(BikePhysics.rearHub);
+		Vector2 front = bike.physics.GetParticle(BikePhysics.frontHub);
 		if (isRaceClockRunning)
 		{
 			raceTime += Time.fixedDeltaTime;
+			recording.frames.Add(new Vector4(rear.x, rear.y, front.x, front.y));
 		}
 		if (levelFinished)
 		{
 			return;
 		}
-		Vector2 rear = bike.physics.GetParticle(BikePhysics.rearHub);
 		if (bike.hasCrashed)
 		{
 			Debug.Log("Crashed at " + rear.x + ": the bike is put back there");
 			MadSkillsPhysics.ResetBike(bike, rear.x, 0f, false);
 		}
-		else if (bike.physics.GetParticle(BikePhysics.frontHub).x * game.track.scale.x >= game.track.finishLinePosition)
+		else if (front.x * game.track.scale.x >= game.track.finishLinePosition)
 		{
 			Finish(game, bike);
 		}
@@ -83,7 +92,14 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 		{
 			winTime = Mathf.Min(winTime.Value, opponent.replay.opponentFinishTime);
 		}
+		if (game.isRacingAce)
+		{
+			winTime = Mathf.Min(winTime.Value, game.track.aceTime);
+		}
 		game.didPlayerWin = playerTime <= winTime;
 		Debug.Log("Finished " + game.currentTrackDescriptor.name + " in " + RaceTimeUtil.FormatTime(playerTime, "N/A") + (game.didPlayerWin ? ", won" : ", lost"));
+		recording.opponentFinishTime = raceTime;
+		recording.Save(game.recordedReplayPath);
+		game.Invoke("LevelFinished", rollOutSeconds);
 	}
 }

@@ -17,10 +17,49 @@ public class Race_Test : GameTestCase
 	static float RideToFinish()
 	{
 		LogicSystem logic = MonoSingleton<LogicSystem>.instance;
+		EngineHost.SetButton("Joystick Button 0", true);
 		for (int i = 0; i < 2000 && !logic.levelFinished; i++)
 			EngineHost.RunFrame();
+		EngineHost.SetButton("Joystick Button 0", false);
 		Assert.True(logic.levelFinished);
 		return logic.playerTime.Value;
+	}
+
+	static RaceResultVS Result()
+	{
+		Frames(60);
+		return GameObject.Find("MenuSystem/RaceResultVS").GetComponent<RaceResultVS>();
+	}
+
+	static string Label(Component screen, string path)
+	{
+		return screen.transform.Find(path).GetComponent<UILabel>().text;
+	}
+
+	// RR-1, RR-7, progress: a won career race shows its time, completes the track; restarted, the race is against the
+	// ace, and beating the ace's time aces the track with the congratulations under the result.
+	[UnitTest]
+	public void TestCareerResultCompletesThenAces()
+	{
+		StartRace(0);
+		TrackDescriptor track = Divisions.instance.divisions[0].tracks[0];
+		float time = RideToFinish();
+		RaceResultVS result = Result();
+		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblYourTime"));
+		Assert.Equal("YOU WON", Label(result, "lblResultText"));
+		Assert.Equal((int)TrackDescriptor.Status.Completed, PlayerPrefs.GetInt("track:" + track.filename));
+		Assert.True(Divisions.instance.divisions[0].tracks[1].unlocked);
+
+		result.SendMessage("OnClickRestart");
+		Frames(3);
+		GameSystem game = MonoSingleton<GameSystem>.instance;
+		Assert.True(game.isRacingAce);
+		Assert.False(MonoSingleton<LogicSystem>.instance.levelFinished);
+		RideToFinish();
+		result = Result();
+		Assert.Equal(RaceTimeUtil.FormatTime(game.track.aceTime, "N/A"), Label(result, "lblTheirTime"));
+		Assert.True(track.aced);
+		Assert.True(MonoSingleton<MenuSystem>.instance.GetComponentInChildren<AcedCongrats>(true) != null);
 	}
 
 	// Holding the throttle rides the bike along the track's ground to the finish; its time comes from the ride.
@@ -30,7 +69,6 @@ public class Race_Test : GameTestCase
 		GameSystem game = StartRace(0);
 		Frames(30);
 		Assert.False(MonoSingleton<LogicSystem>.instance.isRaceClockRunning);
-		EngineHost.SetButton("Joystick Button 0", true);
 		float time = RideToFinish();
 		Assert.True(game.didPlayerWin);
 		Assert.True(game.playerBike.physics.GetParticle(BikePhysics.frontHub).x >= game.track.finishLinePosition);
@@ -120,7 +158,7 @@ public class Race_Test : GameTestCase
 	[UnitTest]
 	public void TestBrokenTrackShowsBailout()
 	{
-		var track = new TrackDescriptor(null, Path.Combine(Paths.DownloadedTracksPath, "jam-broken.zip"), 1, "Broken", null, "mountain");
+		var track = new TrackDescriptor(null, Path.Combine(Paths.DownloadedTracksPath, "jam-broken.zip"), 1, "Broken", new BoardId("jam-broken"), "mountain");
 		File.WriteAllText(track.filename, "not a zip");
 		GameSystem.StartLevel(GameSystem.GameMode.Jam, track);
 		Frames(40);

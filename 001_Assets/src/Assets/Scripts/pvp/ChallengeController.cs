@@ -86,7 +86,9 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	void Update()
 	{
 		LogicSystem logicSystem = MonoSingleton<LogicSystem>.weakInstance;
-		if (playedChallenge != null && logicSystem != null && logicSystem.levelFinished && logicSystem.playerTime.HasValue)
+		GameSystem gameSystem = MonoSingleton<GameSystem>.weakInstance;
+		if (playedChallenge != null && logicSystem != null && logicSystem.levelFinished && logicSystem.playerTime.HasValue
+			&& gameSystem != null && gameSystem.gameMode == GameSystem.GameMode.Challenge)
 		{
 			string challengeId = playedChallenge.id;
 			playedChallenge = null;
