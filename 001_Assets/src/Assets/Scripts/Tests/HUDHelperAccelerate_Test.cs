@@ -3,14 +3,14 @@ using UnityEngine;
 
 public class HUDHelperAccelerate_Test : GameTestCase
 {
-	// HUD-1: in a race the "press accelerate" hint comes after five seconds idle and goes on throttle.
+	// HUD-1: in a race the HUD's "press accelerate" hint comes after five seconds idle and goes on throttle.
 	[UnitTest]
 	public void TestHintShownWhenIdleAndHiddenOnThrottle()
 	{
 		Config.instance.useAutoThrottle = false;
 		GameSystem.StartLevel(GameSystem.GameMode.Career, Divisions.instance.divisions[0].tracks[0]);
 		Frames(3);
-		Animator hint = ((GameObject)Object.Instantiate(Resources.Load("HUDHelperAccelerate"))).GetComponent<Animator>();
+		Animator hint = MonoSingleton<GameSystem>.instance.hud.GetComponentInChildren<HUDHelperAccelerate>().GetComponent<Animator>();
 		Frames(140);
 		Assert.False(hint.GetBool("activate"));
 		Frames(20);

@@ -1,4 +1,6 @@
+using Func = System.Func<bool>;
 using System.IO;
+using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
@@ -36,13 +38,50 @@ public class Race_Test : GameTestCase
 		return screen.transform.Find(path).GetComponent<UILabel>().text;
 	}
 
+	static void FramesUntil(Func done)
+	{
+		for (int i = 0; i < 300 && !done(); i++)
+		{
+			System.Threading.Thread.Sleep(20);
+			EngineHost.RunFrame();
+		}
+	}
+
+	// J08, J16, time attack: a logged-in player's run goes to the server with its replay; in a time attack that replay
+	// is the opponent, and the result is head to head.
+	[UnitTest]
+	public void TestScoreUploadedThenRacedInTimeAttack()
+	{
+		StartServer();
+		User user = null;
+		var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", "madskillsmotocross2", Game.version, "android",
+			new GooglePlayCredentials("race-test", "Rider"), u => user = u, (status, message) => { });
+		FramesUntil(() => { login.Poll(); return user != null; });
+		MonoSingleton<TurboNet>.instance.ConnectUser(user);
+		StartRace(0);
+		float time = RideToFinish();
+		TrackDescriptor track = MonoSingleton<GameSystem>.instance.currentTrackDescriptor;
+		FramesUntil(() => MonoSingleton<TurboNet>.instance.leaderboardManager.lastUploadedBoardId == track.boardId.id);
+
+		var downloader = new ReplayDownloader("madskillsmotocross2", Game.version, "android", "0.6", user);
+		downloader.DownloadAndPlayReplay(track, track.boardId.id, new Profile { userId = user.userId, name = "Rider" }, new GameSystemSettings(), GameSystem.GameMode.ReplayAttack);
+		FramesUntil(() => { downloader.Poll(); return MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.ReplayAttack; });
+		Frames(3);
+		Assert.Equal(time, MonoSingleton<GameSystem>.instance.replayBikes[0].replay.opponentFinishTime);
+		RideToFinish();
+		RaceResultVS result = Result();
+		Assert.Equal("Rider", Label(result, "lblTheirName"));
+		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblTheirTime"));
+	}
+
 	// RR-1, RR-7, progress: a won career race shows its time, completes the track; restarted, the race is against the
 	// ace, and beating the ace's time aces the track with the congratulations under the result.
 	[UnitTest]
 	public void TestCareerResultCompletesThenAces()
 	{
-		StartRace(0);
 		TrackDescriptor track = Divisions.instance.divisions[0].tracks[0];
+		track.status = TrackDescriptor.Status.Unlocked;
+		StartRace(0);
 		float time = RideToFinish();
 		RaceResultVS result = Result();
 		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblYourTime"));
