@@ -22,7 +22,7 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 	/// <summary>The player's finish time in seconds, once finished.</summary>
 	public float? playerTime;
 
-	/// <summary>The time that wins the race, once known.</summary>
+	/// <summary>The time to beat: the fastest opponent's (or the ace's), once known.</summary>
 	public float? winTime;
 
 	/// <summary>The player's run since the clock started.</summary>
@@ -87,16 +87,15 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 		levelFinished = true;
 		isRaceClockRunning = false;
 		playerTime = raceTime;
-		winTime = raceTime;
 		foreach (ReplayBike opponent in game.replayBikes)
 		{
-			winTime = Mathf.Min(winTime.Value, opponent.replay.opponentFinishTime);
+			winTime = Mathf.Min(winTime ?? float.MaxValue, opponent.replay.opponentFinishTime);
 		}
 		if (game.isRacingAce)
 		{
-			winTime = Mathf.Min(winTime.Value, game.track.aceTime);
+			winTime = Mathf.Min(winTime ?? float.MaxValue, game.track.aceTime);
 		}
-		game.didPlayerWin = playerTime <= winTime;
+		game.didPlayerWin = winTime == null || playerTime <= winTime;
 		Debug.Log("Finished " + game.currentTrackDescriptor.name + " in " + RaceTimeUtil.FormatTime(playerTime, "N/A") + (game.didPlayerWin ? ", won" : ", lost"));
 		recording.opponentFinishTime = raceTime;
 		recording.Save(game.recordedReplayPath);
