@@ -1,3 +1,4 @@
+using Array = System.Array;
 using Func = System.Func<bool>;
 using System.IO;
 using Drasania.Net;
@@ -7,11 +8,11 @@ using UnityEngine;
 // The race: the track's data in the physics, the controls, the clock, crashes and the finish.
 public class Race_Test : GameTestCase
 {
-	GameSystem StartRace(int track)
+	GameSystem StartRace(int track, GameSystem.GameMode mode = GameSystem.GameMode.Career, params OpponentDetails[] opponents)
 	{
 		Config.instance.useAutoThrottle = false;
 		Drasania.Input.ConfigureControls(Config.JoystickType.Unknown);
-		GameSystem.StartLevel(GameSystem.GameMode.Career, Divisions.instance.divisions[0].tracks[track]);
+		GameSystem.StartLevel(mode, Divisions.instance.divisions[0].tracks[track], null, opponents);
 		Frames(3);
 		return MonoSingleton<GameSystem>.instance;
 	}
@@ -72,6 +73,28 @@ public class Race_Test : GameTestCase
 		RaceResultVS result = Result();
 		Assert.Equal("Rider", Label(result, "lblTheirName"));
 		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblTheirTime"));
+	}
+
+	// MOI-1, RR-2: a race against several opponents first shows their intro; the result ranks everyone by time.
+	[UnitTest]
+	public void TestSeveralOpponentsRanked()
+	{
+		var opponents = new OpponentDetails[2];
+		for (int i = 0; i < 2; i++)
+		{
+			string path = Path.Combine(Paths.DocumentsPath, "rival" + i + ".replay");
+			new Replay { opponentFinishTime = 20f + 80f * i }.Save(path);
+			opponents[i] = new OpponentDetails(new Profile { name = "Rival" + i }, path);
+		}
+		StartRace(0, GameSystem.GameMode.ReplayAttack, opponents);
+		Object.FindObjectOfType<MultiOpponentIntroPopup>().SendMessage("OnClickOK", new MenuButton.ClickEvent(null));
+		Frames(30);
+		Assert.True(MonoSingleton<GameSystem>.instance.hud.gameObject.activeSelf);
+		RideToFinish();
+		RaceResultVsScore[] rows = Result().GetComponentsInChildren<RaceResultVsScore>();
+		Assert.Equal(3, rows.Length);
+		Assert.Equal("Rival0", Array.Find(rows, row => row.rank.text == "1").name.text);
+		Assert.Equal("Rival1", Array.Find(rows, row => row.rank.text == "3").name.text);
 	}
 
 	// RR-1, RR-7, progress: a won career race shows its time, completes the track; restarted, the race is against the
