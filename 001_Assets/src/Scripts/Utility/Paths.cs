@@ -13,7 +13,15 @@ public static class Paths
 	/// <summary>The player's own files.</summary>
 	public static string DocumentsPath { get { return Application.persistentDataPath; } }
 
-	public static string SocialPicturesPath { get { return Combine(Application.persistentDataPath, "SocialPictures"); } }
+	public static string SocialPicturesPath
+	{
+		get
+		{
+			string directory = Combine(Application.persistentDataPath, "SocialPictures");
+			Directory.CreateDirectory(directory);
+			return directory;
+		}
+	}
 
 	/// <summary>The downloaded tracks and their descriptions (the folder is made when asked for).</summary>
 	public static string DownloadedTracksPath { get { return Directory.CreateDirectory(Combine(Application.persistentDataPath, "DownloadedTracks")).FullName; } }
