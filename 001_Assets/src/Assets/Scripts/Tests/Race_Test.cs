@@ -75,6 +75,22 @@ public class Race_Test : GameTestCase
 		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblTheirTime"));
 	}
 
+	// Progress: finishing a division's last track opens the next division, whose notice waits under the result.
+	[UnitTest]
+	public void TestLastTrackUnlocksDivision()
+	{
+		foreach (TrackDescriptor track in Divisions.instance.divisions[0].tracks)
+			track.status = track.bonusTrack ? TrackDescriptor.Status.Locked : TrackDescriptor.Status.Completed;
+		Divisions.instance.divisions[0].tracks[10].status = TrackDescriptor.Status.Unlocked;
+		Divisions.instance.divisions[1].unlocked = false;
+		StartRace(10);
+		RideToFinish();
+		Result();
+		Assert.True(Divisions.instance.divisions[1].unlocked);
+		Assert.True(MonoSingleton<MenuSystem>.instance.GetComponentInChildren<UnlockedDivision>(true) != null);
+		Assert.True(MonoSingleton<AchievementSystem>.instance.GetAchievement("career_beat_9_tracks").unlocked);
+	}
+
 	// MOI-1, RR-2: a race against several opponents first shows their intro; the result ranks everyone by time.
 	[UnitTest]
 	public void TestSeveralOpponentsRanked()
