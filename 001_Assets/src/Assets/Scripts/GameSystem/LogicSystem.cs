@@ -48,8 +48,8 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 
 	private void Step(GameSystem game, ControlState controls, PlayerBike bike)
 	{
-		if (controls.rocket && !bike.bikeNode.rocketEnabled && game.currentTrackDescriptor.allowRockets && Config.instance.enableRockets
-			&& MonoSingleton<Purchases>.instance.GetNumberOfAvailableRockets() > 0)
+		if (controls.rocket && !levelFinished && !bike.bikeNode.rocketEnabled && game.currentTrackDescriptor.allowRockets
+			&& Config.instance.enableRockets && MonoSingleton<Purchases>.instance.GetNumberOfAvailableRockets() > 0)
 		{
 			MonoSingleton<Purchases>.instance.UseRocket();
 			MadSkillsPhysics.UseRocket(bike);
