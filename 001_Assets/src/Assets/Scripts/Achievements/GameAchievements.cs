@@ -42,7 +42,8 @@ public static class GameAchievements
 				Unlock("race_against_1_jam_players");
 			}
 		}
-		if (game.gameMode == GameSystem.GameMode.ReplayAttack && !game.isPlayingAgainstMyself && PublicProfile.GetMe().nation != null
+		bool timeAttack = game.gameMode == GameSystem.GameMode.ReplayAttack || game.gameMode == GameSystem.GameMode.CAREER_RACE;
+		if (timeAttack && game.opponent != null && !game.isPlayingAgainstMyself && PublicProfile.GetMe().nation != null
 			&& game.opponent.profile.nation == PublicProfile.GetMe().nation)
 		{
 			Unlock("race_against_1_country_leaderboard_players");

@@ -63,6 +63,27 @@ public class PvPChallenges_Test : GameTestCase
 		Assert.Equal("Invited", Status(bert));
 	}
 
+	// A race other than the challenge's (here a career race ridden to the finish) sends no time to the challenge.
+	[UnitTest]
+	public void TestOtherRaceSendsNoChallengeTime()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } });
+		OpenChallenges(anna).SendMessage("OnClickPlay", new MenuButton.ClickEvent(new List<string> { "0" }));
+		WaitFor(() => MonoSingleton<GameSystem>.hasInstance && MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.Challenge);
+		Config.instance.useAutoThrottle = true;
+		GameSystem.StartLevel(GameSystem.GameMode.Career, Divisions.instance.divisions[0].tracks[0]);
+		WaitFor(() => MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.Career);
+		for (int i = 0; i < 1500 && !MonoSingleton<LogicSystem>.instance.levelFinished; i++)
+			Frames(1);
+		for (int i = 0; i < 20; i++)
+		{
+			System.Threading.Thread.Sleep(20);
+			Frames(1);
+		}
+		Assert.Equal("Active", Status(anna));
+	}
+
 	[UnitTest]
 	public void TestCollectReward()
 	{

@@ -4,7 +4,8 @@ using Drasania.Net;
 
 /// <summary>
 /// The world leaderboard of a track (or of a whole jam round), page by page, with the player's own score when
-/// it is not on the board yet, skinned by the jam round's event when there is one.
+/// it is not on the board yet, skinned by the jam round's event when there is one. A row's play button races the
+/// track against that entry's run.
 /// </summary>
 public class TrackLeaderboard : JamMenu
 {
@@ -13,6 +14,8 @@ public class TrackLeaderboard : JamMenu
     [SerializeField]
     private LeaderboardPanel leaderboardPanel;
 
+    private TrackDescriptor track;
+    private ReplayDownloader replayDownloader;
     private string boardId;
     private bool showPlayerScore;
     private bool hadTakenFirst;
@@ -22,6 +25,7 @@ public class TrackLeaderboard : JamMenu
     public void Init(TrackDescriptor track, bool hadTakenFirst, bool showPlayerScore, CachedEvent evnt = null)
     {
         this.hadTakenFirst = hadTakenFirst;
+        this.track = track;
         Load(track.boardId.id, track.name, showPlayerScore);
         if (evnt != null)
         {
@@ -103,9 +107,25 @@ public class TrackLeaderboard : JamMenu
         }
     }
 
+    /// <summary>A row's play button (arguments: userId, realName, username, type, hasScore, score, ...).</summary>
+    private void OnClickPlay(MenuButton.ClickEvent e)
+    {
+        TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+        replayDownloader = new ReplayDownloader(turboNet.game, turboNet.gameVersion, turboNet.platform, "0.6", turboNet.user);
+        var profile = new Profile { userId = e.arguments[0], name = e.arguments[2] };
+        var type = (LeaderboardItem.ItemType)Enum.Parse(typeof(LeaderboardItem.ItemType), e.arguments[3]);
+        long? score = bool.Parse(e.arguments[4]) ? long.Parse(e.arguments[5]) : (long?)null;
+        LeaderboardPanel.WatchOrPlay(replayDownloader, track, boardId, profile, type, score, new GameSystemSettings());
+    }
+
     protected override void Update()
     {
         base.Update();
+
+        if (replayDownloader != null)
+        {
+            replayDownloader.Poll();
+        }
 
         if (login != null)
         {
