@@ -5,6 +5,7 @@
 // challenges between two users, the event emails users register, and the tweets and follows of Twitter accounts.
 // Jam rounds are computed from the date (a round a week) and the game's installed tracks, with the jam event the
 // setting JAM_EVENT names. Run as a program, it prints a line for each request it answers.
+// Division descriptions and downloadable tracks come from the game's content (StreamingAssets).
 // Access tokens of the sign-in stand-ins name their account: Facebook "fb-<facebookId>", Twitter "tw-<twitterId>".
 using System;
 using System.Collections.Generic;
@@ -439,6 +440,10 @@ namespace TurboNetServer
                 TouchChallenge(challenge);
                 return answer;
             }
+            case "gettrackdescriptions":
+                return TrackDescriptions(Required(data, "division"));
+            case "gettrack":
+                return TrackData(Required(data, "filename"));
             case "deletechallenge": {
                 var challenge = FindChallenge(data, Need(me));
                 challenges.Remove(challenge);
@@ -564,6 +569,26 @@ namespace TurboNetServer
         {
             if (!File.Exists(path)) return Json(new Dictionary<string, object> { { "error", "Not found: " + Path.GetFileName(path) } }, 404);
             return new Reply { type = "application/octet-stream", body = File.ReadAllBytes(path) };
+        }
+
+        // ---- Downloadable tracks: the game's content, its division descriptions (Divisions/) and the track zips the
+        // server hands out (ServerTracks/) ----
+
+        static string Content(string folder, string file)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, "StreamingAssets", folder, Path.GetFileName(file));
+            if (!File.Exists(path)) throw new Refusal("FAILED", "No " + folder + " file " + file);
+            return path;
+        }
+
+        static Dictionary<string, object> TrackDescriptions(string division)
+        {
+            return new Dictionary<string, object> { { "description", Parse(File.ReadAllText(Content("Divisions", division + ".json"))) } };
+        }
+
+        static Dictionary<string, object> TrackData(string filename)
+        {
+            return new Dictionary<string, object> { { "track", Convert.ToBase64String(File.ReadAllBytes(Content("ServerTracks", filename + ".zip"))) } };
         }
 
         UserRecord Login(string provider, string id, string name, string wantedUsername)
