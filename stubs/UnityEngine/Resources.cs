@@ -140,10 +140,15 @@ namespace UnityEngine
         static object Member(object target, string name, string[] values, GameObject root = null, Transform part = null)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            FieldInfo field = target.GetType().GetField(name, flags);
+            FieldInfo field = null;
+            for (Type t = target.GetType(); field == null && t != null; t = t.BaseType) field = t.GetField(name, flags);
             PropertyInfo property = field == null ? target.GetType().GetProperty(name, flags) : null;
             if (values == null) return field != null ? field.GetValue(target) : property.GetValue(target);
             object value = Value(field != null ? field.FieldType : property.PropertyType, name, values, root, part);
+            object old = field != null ? field.GetValue(target) : null;
+            GameObject made = old is Component ? ((Component)old).gameObject : old as GameObject;
+            if (made != null && made.blank && made.name == name && made != (value is Component ? ((Component)value).gameObject : value as GameObject))
+                Object.DestroyImmediate(made); // the blank part Fill made for the field
             if (field != null) field.SetValue(target, value);
             else property.SetValue(target, value);
             return value;
@@ -220,8 +225,7 @@ namespace UnityEngine
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(script, Activator.CreateInstance(f.FieldType));
                     else if (f.FieldType == typeof(string)) f.SetValue(script, "");
                     else if (Plain(f.FieldType) && depth < 7) {
-                        var part = new GameObject(f.Name, true) { blank = true };
-                        host.Attach(part.transform);
+                        GameObject part = host.Find(f.Name).gameObject;
                         object instance = Activator.CreateInstance(f.FieldType, true);
                         f.SetValue(script, instance);
                         Fill(instance, part.transform, depth + 1);
@@ -231,8 +235,7 @@ namespace UnityEngine
                     else if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) {
                         Type concrete = f.FieldType == typeof(GameObject) ? null : GameObject.Concrete(f.FieldType);
                         if (f.FieldType != typeof(GameObject) && concrete == null) continue;
-                        var part = new GameObject(f.Name, true) { blank = true };
-                        host.Attach(part.transform);
+                        GameObject part = host.Find(f.Name).gameObject; // made blank, or the one a PrefabValues line made
                         Component c = concrete == null ? null : part.Find(concrete) ?? part.AddComponent(concrete, depth < 2 ? depth + 1 : -1);
                         f.SetValue(script, f.FieldType == typeof(GameObject) ? (object)part : c);
                     } else {

@@ -1,5 +1,5 @@
-// Stand-in for Unibill (Unibiller, PurchasableItem), the in-app purchase library. The store lists the products
-// the game sells but has no prices, and billing answers unpaid: nothing is ever bought here.
+// Stand-in for Unibill (Unibiller, PurchasableItem), the in-app purchase library. The store knows the products
+// the game sells but answers no prices, and billing answers unpaid: nothing is ever bought here.
 using System;
 using UnityEngine;
 
@@ -24,7 +24,8 @@ public static class Unibiller
 		new PurchasableItem("com.drasania.madskillsmotocross2.custom.bikenumbers"),
 	};
 
-	public static PurchasableItem[] AllPurchasableItems { get { return (PurchasableItem[])items.Clone(); } }
+	// The products the store answered with their prices: none, with no billing service.
+	public static PurchasableItem[] AllPurchasableItems { get { return new PurchasableItem[0]; } }
 
 	public static event Action<PurchasableItem> onPurchaseComplete;
 	public static event Action<PurchasableItem> onPurchaseCancelled;

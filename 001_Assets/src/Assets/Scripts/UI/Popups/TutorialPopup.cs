@@ -1,37 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A tutorial shown page by page: the children of <c>pages</c>, one at a time; Next past the last page closes it.
+/// A tutorial shown page by page: the prefab's messages, one a page, as a MultiMessagePopup shows them.
 /// </summary>
-public class TutorialPopup : Popup
+public class TutorialPopup : MultiMessagePopup
 {
-	[SerializeField] Transform pages = null;
-
-	int page;
-
-	protected override void Start()
-	{
-		base.Start();
-		ShowPage(0);
-	}
-
-	void ShowPage(int index)
-	{
-		page = index;
-		for (int i = 0; i < pages.childCount; i++)
-			pages.GetChild(i).gameObject.SetActive(i == page);
-	}
-
-	void OnClickNext()
-	{
-		if (page + 1 < pages.childCount)
-			ShowPage(page + 1);
-		else
-			MonoSingleton<PopupSystem>.instance.Pop();
-	}
-
-	void OnClickOK()
-	{
-		MonoSingleton<PopupSystem>.instance.Pop();
-	}
 }

@@ -1,0 +1,71 @@
+using Drasania.Net;
+using SharpUnit;
+using UnityEngine;
+
+/// <summary>Screens reached through the main menu's wired buttons, showing what their prefabs hold.</summary>
+public class PrefabScreens_Test : GameTestCase
+{
+	public override void SetUp()
+	{
+		base.SetUp();
+		Game.Start();
+		Frames(5);
+	}
+
+	static void Click(string path)
+	{
+		UICamera.Notify(GameObject.Find(path), "OnClick", null);
+		Frames(3);
+	}
+
+	static string Text(string path)
+	{
+		return GameObject.Find(path).GetComponent<UILabel>().text;
+	}
+
+	// MM-6/BRP-1: the rocket shop shows its three packs.
+	[UnitTest]
+	public void TestRocketShopShowsThreePacks()
+	{
+		Click("MenuSystem/MainMenu/Buttons/BuyRockets");
+		Assert.Equal("x" + GameABTests.rocketPackSmall.numRockets, Text("PopupSystem/BuyRockets/packageNumRockets/0"));
+		Assert.Equal("x" + GameABTests.rocketPackLarge.numRockets, Text("PopupSystem/BuyRockets/packageNumRockets/2"));
+	}
+
+	// MMP-1: the tutorial pages through its messages; the last page's button closes it.
+	[UnitTest]
+	public void TestTutorialPages()
+	{
+		MultiMessagePopup.Show("CancelJamTutorial", null);
+		Frames(3);
+		Assert.Equal("1/2", Text("PopupSystem/CancelJamTutorial/pageCountLabel"));
+		string first = Text("PopupSystem/CancelJamTutorial/messageLabel");
+		Click("PopupSystem/CancelJamTutorial/nextButton");
+		Assert.False(first == Text("PopupSystem/CancelJamTutorial/messageLabel"));
+		Click("PopupSystem/CancelJamTutorial/finalPageButton");
+		Assert.Equal(null, GameObject.Find("PopupSystem/CancelJamTutorial"));
+	}
+
+	// MM-5/EAI-1/CC-1: the pits show the golden frame's requirement and lead to the customise screen.
+	[UnitTest]
+	public void TestPitsPrizeRowAndCustomize()
+	{
+		Click("MenuSystem/MainMenu/Buttons/Pits");
+		Assert.True(GameObject.Find("MenuSystem/Pits/goldenFrameItem/requirements").activeSelf);
+		Assert.False(Text("MenuSystem/Pits/goldenFrameItem/requirementLabel") == "");
+		Click("MenuSystem/Pits/Buttons/Customize");
+		Assert.NotNull(GameObject.Find("MenuSystem/CustomizeCharacter"));
+		Assert.Equal(null, GameObject.Find("MenuSystem/Pits"));
+	}
+
+	// ACC-6: the account screen shows the linked Google Play account.
+	[UnitTest]
+	public void TestAccountShowsLinkedAccount()
+	{
+		MonoSingleton<TurboNet>.instance.ConnectUser(new User("u1", "p1", "anna", "Anna", new GooglePlayCredentials("g1", "AnnaG")));
+		Click("MenuSystem/MainMenu/accountSettings");
+		Assert.Equal("anna", Text("MenuSystem/AccountSettings/usernameLabel"));
+		Assert.Equal("AnnaG", Text("MenuSystem/AccountSettings/vendorSpecificMethod/label"));
+		Assert.Equal(null, GameObject.Find("MenuSystem/AccountSettings/vendorSpecificMethod/button"));
+	}
+}
