@@ -1,6 +1,8 @@
-// Stand-in for the Gumbler SDK (real-money challenges run by the Gumbler app): the device has no Gumbler app,
-// so no match is ever opened or pending; results and app starts are logged.
+// Stand-in for the Gumbler SDK (real-money challenges run by the Gumbler app): the device has no Gumbler app;
+// the setting GUMBLER_MATCH ("id=7&seed=42&stake=5&currency=USD&pot=10&opponent=Bob") is a match the app opened
+// the game with, pending until the game listens for it. Results and app starts are logged.
 using System;
+using System.Linq;
 using UnityEngine;
 
 public class GumblerMatch
@@ -9,6 +11,18 @@ public class GumblerMatch
 	string customStake, stake, currencyString, totalPot;
 	bool isPublic;
 	GumblerMatchParticipant[] participants = new GumblerMatchParticipant[0];
+
+	// The player (participant 1) against the opponent (participant 2).
+	internal GumblerMatch(long matchId, long seed, string stake, string currency, string pot, string opponent)
+	{
+		this.matchId = matchId;
+		seed0 = seed;
+		this.stake = stake;
+		currencyString = currency;
+		totalPot = pot;
+		participantId = 1;
+		participants = new[] { new GumblerMatchParticipant("{\"participantId\": 1}"), new GumblerMatchParticipant("{\"participantId\": 2, \"participantNameFirstPart\": \"" + opponent + "\"}") };
+	}
 
 	public long getSeed0() { return seed0; }
 	public string getCustomStake() { return customStake; }
@@ -30,14 +44,26 @@ public class GumblerMatchResult
 
 public static class Gumbler
 {
-	// Raised when the Gumbler app opens the game with a match; with no Gumbler app that never happens.
-#pragma warning disable CS0067
-	public static event Action<GumblerMatch> openMatchEvent;
-#pragma warning restore CS0067
+	// Raised when the Gumbler app opens the game with a match: a match pending when the game listens is handed over.
+	public static event Action<GumblerMatch> openMatchEvent
+	{
+		add { if (match != null) value(match); }
+		remove { }
+	}
 
 	static GumblerMatch match;
 
-	public static void Create() { Debug.Log("Gumbler: SDK ready, no match pending"); }
+	public static void Create()
+	{
+		string setting = Environment.GetEnvironmentVariable("GUMBLER_MATCH");
+		match = null;
+		if (!string.IsNullOrEmpty(setting))
+		{
+			var p = setting.Split('&').Select(pair => pair.Split('=')).ToDictionary(pair => pair[0], pair => pair.Length > 1 ? pair[1] : "");
+			match = new GumblerMatch(long.Parse(p["id"]), long.Parse(p["seed"]), p["stake"], p["currency"], p["pot"], p["opponent"]);
+		}
+		Debug.Log(match == null ? "Gumbler: SDK ready, no match pending" : "Gumbler: match " + match.getMatchId() + " pending");
+	}
 
 	public static bool isGumblerGame() { return match != null; }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Swrve SDK's in-app messaging types (Swrve.Messaging): the listener interfaces the game
-// implements and the message format handed to them. No campaigns are downloaded, so no message is shown.
+// implements and the message format handed to them (SwrveComponent.cs shows the messages).
 namespace Swrve.Messaging
 {
 	public class SwrveMessage

@@ -1,3 +1,4 @@
+using System;
 using SharpUnit;
 using UnityEngine;
 
@@ -24,5 +25,35 @@ public class GameStart_Test : TestCase
 		Assert.Equal(Scenes.menuScene, Application.loadedLevelName);
 		Assert.Equal(1, MonoSingleton<MenuSystem>.instance.Count);
 		Assert.NotNull(GameObject.Find("MenuSystem/MainMenu"));
+	}
+
+	// The game started with a setting: the Gumbler match or the Swrve message it names.
+	static void StartWith(string setting, string value)
+	{
+		Environment.SetEnvironmentVariable(setting, value);
+		Game.Start();
+		for (int i = 0; i < 5; i++)
+		{
+			EngineHost.RunFrame();
+		}
+		Environment.SetEnvironmentVariable(setting, null);
+	}
+
+	// GUM-1: a match the Gumbler app opened the game with is offered at once.
+	[UnitTest]
+	public void TestGumblerMatchIsOffered()
+	{
+		StartWith("GUMBLER_MATCH", "id=7&seed=42&stake=5&currency=USD&pot=10&opponent=Bob");
+		Assert.Equal("Challenge", GameObject.Find("PopupSystem/MessagePopup/captionLabel").GetComponent<UILabel>().text);
+	}
+
+	// SW-4: the button of a Swrve message reaches the game's listener: "rockets" opens the rocket shop.
+	[UnitTest]
+	public void TestSwrveMessageButton()
+	{
+		StartWith("SWRVE_MESSAGE", "rockets");
+		UICamera.Notify(GameObject.Find("SwrveMessage/Button"), "OnClick", null);
+		EngineHost.RunFrame();
+		Assert.NotNull(GameObject.Find("PopupSystem/BuyRockets"));
 	}
 }

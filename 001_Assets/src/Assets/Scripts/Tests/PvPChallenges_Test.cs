@@ -26,15 +26,52 @@ public class PvPChallenges_Test : GameTestCase
 		menu.SendMessage("OnClickCreateNewChallenge");
 		Transform friends = GameObject.Find("MenuSystem/PVPChooseOpponent/friendList/grid").transform;
 		WaitFor(() => friends.childCount == 1);
-		List<string> row = friends.GetChild(0).GetComponentInChildren<MenuButton>().arguments;
-		GameObject.Find("MenuSystem/PVPChooseOpponent").SendMessage("OnClickPlayFriend", new MenuButton.ClickEvent(row));
-		WaitFor(() => GameObject.Find("MenuSystem/PVPChooseOpponent") == null);
-		menu.SendMessage("OnClickRefresh");
-		WaitFor(() => !menu.transform.Find("loadingChallengesView").gameObject.activeSelf);
+		UICamera.Notify(friends.GetChild(0).gameObject, "OnClick", null);
+		// Back on the challenges, the list is refreshed.
+		WaitFor(() => GameObject.Find("MenuSystem/PvPChallenges/scrollView") != null);
 		Assert.False(menu.transform.Find("emptyChallengesView").gameObject.activeSelf);
 		PvPChallengesItem item = menu.transform.Find("scrollView").GetComponentInChildren<PvPChallengesItem>();
 		Assert.True(item.play.gameObject.activeSelf);
 		Assert.Equal("Bert", item.play.userName.text);
+	}
+
+	// PVP-1 logged out: the challenges ask for the login; cancelled, they tell the list failed.
+	[UnitTest]
+	public void TestLoggedOutAsksForLogin()
+	{
+		MonoSingleton<MenuSystem>.instance.Push("PvPChallenges");
+		Frames(3);
+		UICamera.Notify(GameObject.Find("PopupSystem/LoginFlowFirst/Buttons/Cancel"), "OnClick", null);
+		Frames(3);
+		Assert.NotNull(GameObject.Find("MenuSystem/PvPChallenges/connectionFailedBox"));
+	}
+
+	// PVPI-1: the row of a lost round shows the wins and losses.
+	[UnitTest]
+	public void TestRecordShowsWinsAndLosses()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		string id = (string)Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } })["challengeId"];
+		Request(anna, "playchallenge", new Dictionary<string, object> { { "challengeId", id }, { "time", 40.5 } });
+		Request(bert, "playchallenge", new Dictionary<string, object> { { "challengeId", id }, { "time", 50.5 } });
+		GameObject menu = OpenChallenges(bert);
+		Assert.Equal("Record 0-1", menu.transform.Find("scrollView").GetComponentInChildren<PvPChallengesItem>().play.record.text);
+	}
+
+	// After a collected challenge race: the challenge whose round is the player's is offered; a tap races it.
+	[UnitTest]
+	public void TestTrackSelectRacesTheNextChallenge()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		Request(bert, "createchallenge", new Dictionary<string, object> { { "opponentUserId", anna.userId } });
+		MonoSingleton<TurboNet>.instance.ConnectUser(anna);
+		MonoSingleton<MenuSystem>.instance.Push("PVPTrackSelect");
+		WaitFor(() => MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Invited).Count == 1);
+		Frames(2);
+		GameObject row = GameObject.Find("MenuSystem/PVPTrackSelect/Track0");
+		Assert.True(row.GetComponentInChildren<UILabel>().text.StartsWith("Bert: "));
+		UICamera.Notify(row, "OnClick", null);
+		WaitFor(() => MonoSingleton<GameSystem>.hasInstance && MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.Challenge);
 	}
 
 	[UnitTest]

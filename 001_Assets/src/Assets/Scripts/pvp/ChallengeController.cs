@@ -13,6 +13,8 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	private List<Challenge> challenges = new List<Challenge>();
 	private long challengeListModificationDate;
 	private Challenge playedChallenge;
+	private RequestMakerListener refreshListener;
+	private TurboNetLoginFlow login;
 
 	protected override void Init()
 	{
@@ -20,8 +22,25 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 		Object.DontDestroyOnLoad(gameObject);
 	}
 
+	/// <summary>True when a user is logged in; otherwise starts the login flow, which does <paramref name="then"/> once logged in.</summary>
+	private bool LoggedIn(System.Action then, System.Action cancelled)
+	{
+		if (MonoSingleton<TurboNet>.instance.IsAuthenticated())
+		{
+			return true;
+		}
+		login = new TurboNetLoginFlow(gameObject, "pvp", then, cancelled, cancelled);
+		login.Start();
+		return false;
+	}
+
 	public void RefreshChallenges(RequestMakerListener listener)
 	{
+		refreshListener = listener;
+		if (!LoggedIn(() => RefreshChallenges(listener), listener.Fail))
+		{
+			return;
+		}
 		MonoSingleton<TurboNet>.instance.challengeManager.GetChallenges((challenges, modificationDate) =>
 		{
 			this.challenges = challenges;
@@ -47,6 +66,10 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	/// <summary>Lets the player pick a followed user, then invites that user.</summary>
 	public void CreateChallenge()
 	{
+		if (!LoggedIn(CreateChallenge, null))
+		{
+			return;
+		}
 		PVPChooseOpponent chooseOpponent = MonoSingleton<MenuSystem>.instance.CreateMenu<PVPChooseOpponent>();
 		chooseOpponent.onSelectedOpponent = (User opponent) =>
 		{
@@ -62,6 +85,7 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	public void TransitionBack()
 	{
 		MonoSingleton<MenuSystem>.instance.Pop();
+		RefreshChallenges(refreshListener);
 	}
 
 	/// <summary>Races the challenge's current round, on the track both players race.</summary>
@@ -73,8 +97,13 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 
 	public void OpenCollect(Challenge challenge)
 	{
+		if (!LoggedIn(() => OpenCollect(challenge), null))
+		{
+			return;
+		}
 		MonoSingleton<TurboNet>.instance.challengeManager.CollectReward(challenge.id, challenge.rewardId, () =>
 		{
+			RefreshChallenges(refreshListener);
 			MonoSingleton<MenuSystem>.instance.Push(MonoSingleton<MenuSystem>.instance.CreateMenu<PVPCollect>());
 		}, (status, errorMessage) =>
 		{
@@ -85,18 +114,31 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	/// <summary>Sends the player's time once the race of the played challenge is finished.</summary>
 	void Update()
 	{
+		if (login != null)
+		{
+			login.Poll();
+		}
 		LogicSystem logicSystem = MonoSingleton<LogicSystem>.weakInstance;
 		if (playedChallenge != null && logicSystem != null && logicSystem.levelFinished && logicSystem.playerTime.HasValue)
 		{
 			string challengeId = playedChallenge.id;
 			playedChallenge = null;
-			MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(challengeId, logicSystem.playerTime.Value, () =>
-			{
-				Debug.Log("Challenge " + challengeId + " played");
-			}, (status, errorMessage) =>
-			{
-				Alert.ShowError(Language.Get("Failed to send challenge result"), status + ": " + errorMessage, Alert.Type.Ok);
-			});
+			SendTime(challengeId, logicSystem.playerTime.Value);
 		}
+	}
+
+	void SendTime(string challengeId, float time)
+	{
+		if (!LoggedIn(() => SendTime(challengeId, time), null))
+		{
+			return;
+		}
+		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(challengeId, time, () =>
+		{
+			Debug.Log("Challenge " + challengeId + " played");
+		}, (status, errorMessage) =>
+		{
+			Alert.ShowError(Language.Get("Failed to send challenge result"), status + ": " + errorMessage, Alert.Type.Ok);
+		});
 	}
 }

@@ -13,12 +13,20 @@ public static class Game
 		get { return "com.drasania.madskillsmotocross2"; }
 	}
 
-	/// <summary>What the first scene runs: the menu scene comes up with the main menu on top.</summary>
+	/// <summary>
+	/// What the first scene runs: the game listens for Swrve's in-app messages, the menu scene comes up with the
+	/// main menu on top, then the game listens for a match the Gumbler app opened it with and the Swrve session starts.
+	/// </summary>
 	public static void Start()
 	{
+		AnalyticsMessageListener messageListener = new AnalyticsMessageListener();
+		SwrveComponent.SDK.GlobalMessageListener = messageListener;
+		SwrveComponent.SDK.GlobalCustomButtonListener = new AnalyticsMessageButtonListener(messageListener);
 		SceneLoader.Load(Scenes.menuScene, delegate
 		{
 			MonoSingleton<MenuSystem>.instance.Push("MainMenu");
+			MonoSingleton<GumblerHelper>.EnsureExistance();
+			SwrveComponent.SDK.SessionStart();
 		});
 	}
 }
