@@ -225,10 +225,9 @@ namespace UnityEngine
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(script, Activator.CreateInstance(f.FieldType));
                     else if (f.FieldType == typeof(string)) f.SetValue(script, "");
                     else if (Plain(f.FieldType) && depth < 7) {
-                        GameObject part = host.Find(f.Name).gameObject;
                         object instance = Activator.CreateInstance(f.FieldType, true);
                         f.SetValue(script, instance);
-                        Fill(instance, part.transform, depth + 1);
+                        Fill(instance, host.Find(f.Name), depth + 1);
                     } else if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                     else if (typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && Ancestor(host.parent, f.FieldType) != null)
                         f.SetValue(script, Ancestor(host.parent, f.FieldType)); // a script above in the prefab, as Unity keeps it

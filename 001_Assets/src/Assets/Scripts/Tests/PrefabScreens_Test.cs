@@ -1,3 +1,4 @@
+using System;
 using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
@@ -56,6 +57,43 @@ public class PrefabScreens_Test : GameTestCase
 		Click("MenuSystem/Pits/Buttons/Customize");
 		Assert.NotNull(GameObject.Find("MenuSystem/CustomizeCharacter"));
 		Assert.Equal(null, GameObject.Find("MenuSystem/Pits"));
+	}
+
+	// JM-1/JM-4/JM-6: the jam round shows a button per level, which opens the level; Info pages through the tutorial.
+	[UnitTest]
+	public void TestJamRoundLevelsAndTutorial()
+	{
+		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+		turboNet.ConnectUser(new User("u1", "secret", "rider", "Rider", new GooglePlayCredentials("g1", "Rider")));
+		long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
+		JSON.SaveToFile(Paths.Combine(turboNet.jamManager.userCacheDirectory, "jamround-current.json"), JSON.DeserializeString(
+			"{\"round\":{\"id\":\"r7\",\"boardId\":\"jam7\",\"roundNumber\":7,\"startTime\":" + (now - 1000) + ",\"endTime\":" + (now + 100000000) +
+			",\"levels\":[{\"index\":0,\"id\":\"l1\",\"name\":\"Dunes\",\"boardId\":\"jam7-l1\"}]}}"));
+		turboNet.ConnectUser(turboNet.user);
+		Click("MenuSystem/MainMenu/Buttons/Jam");
+		Click("MenuSystem/JamMain/Buttons/Info");
+		Assert.Equal("1/3", Text("PopupSystem/JamTutorialPopup/pageCountLabel"));
+		Click("PopupSystem/JamTutorialPopup/nextButton");
+		Click("PopupSystem/JamTutorialPopup/nextButton");
+		Click("PopupSystem/JamTutorialPopup/finalPageButton");
+		Assert.Equal("Dunes", Text("MenuSystem/JamMain/leftBlock/templateLevelButton(Clone)/lblButtonText"));
+		Click("MenuSystem/JamMain/leftBlock/templateLevelButton(Clone)/menuButton");
+		Assert.NotNull(GameObject.Find("MenuSystem/JamTrack"));
+	}
+
+	// JDU-1: a promotion shows the old and new divisions.
+	[UnitTest]
+	public void TestDivisionUpdate()
+	{
+		JamDivisionUpdate popup = MonoSingleton<PopupSystem>.instance.CreatePopup<JamDivisionUpdate>("JamDivisionUpdate");
+		popup.Init(3, 2);
+		MonoSingleton<PopupSystem>.instance.Push(popup);
+		Frames(3);
+		Assert.Equal("You've qualified for Division #2", Text("PopupSystem/JamDivisionUpdate/descriptionLabel"));
+		Assert.Equal("3", Text("PopupSystem/JamDivisionUpdate/divInfo/0/oldDivisionLabel"));
+		Assert.Equal(null, GameObject.Find("PopupSystem/JamDivisionUpdate/divInfo/1/divRoot"));
+		Click("PopupSystem/JamDivisionUpdate/Buttons/OK");
+		Assert.Equal(null, GameObject.Find("PopupSystem/JamDivisionUpdate"));
 	}
 
 	// ACC-6: the account screen shows the linked Google Play account.
