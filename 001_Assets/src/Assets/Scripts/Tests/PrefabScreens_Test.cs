@@ -54,7 +54,7 @@ public class PrefabScreens_Test : GameTestCase
 		Click("MenuSystem/MainMenu/Buttons/Pits");
 		Assert.True(GameObject.Find("MenuSystem/Pits/goldenFrameItem/requirements").activeSelf);
 		Assert.False(Text("MenuSystem/Pits/goldenFrameItem/requirementLabel") == "");
-		Click("MenuSystem/Pits/Buttons/Customize");
+		Click("MenuSystem/Pits/Customize");
 		Assert.NotNull(GameObject.Find("MenuSystem/CustomizeCharacter"));
 		Assert.Equal(null, GameObject.Find("MenuSystem/Pits"));
 	}
