@@ -71,7 +71,7 @@ public class PrefabScreens_Test : GameTestCase
 			",\"levels\":[{\"index\":0,\"id\":\"l1\",\"name\":\"Dunes\",\"boardId\":\"jam7-l1\"}]}}"));
 		turboNet.ConnectUser(turboNet.user);
 		Click("MenuSystem/MainMenu/Buttons/Jam");
-		Click("MenuSystem/JamMain/Buttons/Info");
+		Click("MenuSystem/JamMain/infoButton");
 		Assert.Equal("1/3", Text("PopupSystem/JamTutorialPopup/pageCountLabel"));
 		Click("PopupSystem/JamTutorialPopup/nextButton");
 		Click("PopupSystem/JamTutorialPopup/nextButton");
