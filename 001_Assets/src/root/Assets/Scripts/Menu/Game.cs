@@ -15,10 +15,12 @@ public static class Game
 
 	/// <summary>
 	/// What the first scene runs: the game listens for Swrve's in-app messages, the menu scene comes up with the
-	/// main menu on top, then the game listens for a match the Gumbler app opened it with and the Swrve session starts.
+	/// main menu on top, then the game listens for a match the Gumbler app opened it with and the Swrve session starts;
+	/// gamepads are looked for.
 	/// </summary>
 	public static void Start()
 	{
+		Config.instance.CheckForJoysticks(MonoSingleton<TurboNet>.instance);
 		AnalyticsMessageListener messageListener = new AnalyticsMessageListener();
 		SwrveComponent.SDK.GlobalMessageListener = messageListener;
 		SwrveComponent.SDK.GlobalCustomButtonListener = new AnalyticsMessageButtonListener(messageListener);
