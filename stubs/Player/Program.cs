@@ -1,14 +1,16 @@
 // Stand-in for the Unity player: it starts the game's first scene through the game's own code (Game.Start),
 // runs the frames of the engine stand-in, and plays the player's part from typed lines on standard input:
 //   show                      the active objects under the menu system and the popups, with texts, inputs, sprites
-//   click PATH                a tap on the object at PATH (NGUI's OnClick)
+//   click PATH                a tap on the object at PATH (NGUI's OnClick; PATH may hold spaces)
 //   send PATH METHOD [ARG...] a tap on a MenuButton wired to METHOD of the object at PATH, with ARGs
-//   type PATH TEXT            sets the UIInput at PATH and submits it
+//   type PATH TEXT            types TEXT into the UIInput at PATH on the on-screen keyboard and submits it
 //   key KEYCODE               the key goes down for a frame, then up
 //   hold KEYCODE SECONDS      the key stays down that long
 //   wait SECONDS              frames run while real time passes (network answers arrive)
 //   quit
-// PATH is a path of object names from a root object, e.g. MenuSystem/MainMenu/Buttons.
+// PATH is a path of active objects' names from a root object, e.g. MenuSystem/MainMenu/Buttons.
+// A tap goes through the UI camera above the object (NGUI's UICamera): while the game has it off, the tap is dropped.
+// On quit (or the end of input) the player ends as Unity's does: OnApplicationQuit, then the PlayerPrefs are saved.
 // URLs the game opens and its calls to the Android side are printed after each command ("url:", "android:").
 using System;
 using System.Collections.Generic;
@@ -47,6 +49,7 @@ static class Program
 			}
 			PrintRequests();
 		}
+		EngineHost.Quit();
 	}
 
 	static void Run(string[] words, string line)
@@ -57,7 +60,8 @@ static class Program
 				Show();
 				break;
 			case "click":
-				UICamera.Notify(Find(words[1]), "OnClick", null);
+				GameObject tapped = Find(line.Substring(words[0].Length).Trim());
+				Tap(tapped, tapped);
 				RunFrames(settleFrames);
 				break;
 			case "send":
@@ -66,8 +70,10 @@ static class Program
 				break;
 			case "type":
 				UIInput input = Find(words[1]).GetComponent<UIInput>();
+				EngineHost.SetKeyboard(true);
 				input.value = line.Substring(line.IndexOf(words[1], line.IndexOf(' ')) + words[1].Length).Trim();
 				input.Submit();
+				EngineHost.SetKeyboard(false);
 				RunFrames(settleFrames);
 				break;
 			case "key":
@@ -126,8 +132,16 @@ static class Program
 		button.functionName = method;
 		button.clickTarget = receiver;
 		button.arguments = arguments;
-		UICamera.Notify(buttonObject, "OnClick", null);
+		Tap(buttonObject, target);
 		UnityEngine.Object.Destroy(buttonObject);
+	}
+
+	/// <summary>A tap on a button seen as part of seenAs: dropped while the UI camera above it is off (input blocked).</summary>
+	static void Tap(GameObject button, GameObject seenAs)
+	{
+		UICamera camera = seenAs.GetComponentsInParent<UICamera>(true).FirstOrDefault();
+		if (camera != null && !camera.enabled) Console.WriteLine("(input blocked: the tap is dropped)");
+		else UICamera.Notify(button, "OnClick", null);
 	}
 
 	static bool HasMethod(Type type, string method)

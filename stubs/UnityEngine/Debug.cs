@@ -5,7 +5,8 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
+        // The game runs as its shipped build.
+        public static bool isDebugBuild { get { return false; } }
 
         public static void Log(object message) { Write("", message); }
 

@@ -40,6 +40,16 @@ namespace UnityEngine
 
         public static void SetAxis(string name, float value) { axes[name] = value; }
 
+        /// <summary>Shows or hides the device's on-screen keyboard (TouchScreenKeyboard.visible) while the player types.</summary>
+        public static void SetKeyboard(bool visible) { TouchScreenKeyboard.visible = visible; }
+
+        /// <summary>The player ends as Unity's does: OnApplicationQuit to every active object, then the PlayerPrefs are saved.</summary>
+        public static void Quit()
+        {
+            foreach (GameObject go in AllObjects(false).ToList()) go.Deliver("OnApplicationQuit", null);
+            PlayerPrefs.Save();
+        }
+
         public static void RunFrame()
         {
             frame++;
@@ -82,6 +92,7 @@ namespace UnityEngine
             keys.Clear();
             buttons.Clear();
             axes.Clear();
+            TouchScreenKeyboard.visible = false;
             levelLoaded = null;
             Application.loadedLevelName = "";
             Application.loadedLevel = 0;
@@ -133,6 +144,15 @@ namespace UnityEngine
             return methods[key] = found;
         }
 
+        /// <summary>An exception thrown out of a script's message or coroutine, which the engine logs (a test runner listens).</summary>
+        public static event Action<Exception> exceptionLogged;
+
+        static void Logged(Exception e)
+        {
+            Debug.LogException(e);
+            if (exceptionLogged != null) exceptionLogged(e);
+        }
+
         /// <summary>Sends a message to one script; false when it has no such method. Exceptions are logged, as Unity does.</summary>
         internal static bool Call(MonoBehaviour target, string name, object value)
         {
@@ -147,7 +167,7 @@ namespace UnityEngine
                 IEnumerator routine = m.Invoke(target, args) as IEnumerator;
                 if (routine != null) target.StartCoroutine(routine);
             } catch (Exception e) {
-                Debug.LogException(e is TargetInvocationException ? e.InnerException : e);
+                Logged(e is TargetInvocationException ? e.InnerException : e);
             }
             return true;
         }
@@ -174,7 +194,7 @@ namespace UnityEngine
                 IEnumerator top = co.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); co.done = true; break; }
+                catch (Exception e) { Logged(e); co.done = true; break; }
                 if (!more) {
                     co.stack.Pop();
                     if (co.stack.Count == 0) co.done = true;

@@ -125,7 +125,13 @@ namespace UnityEngine
             return concrete != null ? AddComponent(concrete, 0) : null;
         }
 
-        public Component GetComponent(Type type) { return Find(type) ?? Blank(type); }
+        /// <summary>A blank part asked for a kind of script it already carries another of (a sprite for a texture: both
+        /// widgets) gets none, as the prefab it stands for has none.</summary>
+        public Component GetComponent(Type type)
+        {
+            Type kind = type.BaseType;
+            return Find(type) ?? (kind != null && kind.Assembly != typeof(Object).Assembly && Find(kind) != null ? null : Blank(type));
+        }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type); }
 
@@ -198,14 +204,16 @@ namespace UnityEngine
 
         public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
-        /// <summary>The active object of that name; a name with '/' is a path from a root object.</summary>
+        /// <summary>The active object of that name; a name with '/' is a path from a root object along active objects.</summary>
         public static GameObject Find(string name)
         {
             string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
             foreach (GameObject go in EngineHost.AllObjects(false)) {
                 if (go.name != parts[0] || (name.StartsWith("/") && go.transform.parent != null)) continue;
                 if (parts.Length == 1) return go;
-                Transform t = go.transform.Find(parts[1]);
+                Transform t = go.transform;
+                foreach (string part in parts[1].Split('/'))
+                    if (t != null) t = t.children.FirstOrDefault(c => c.name == part && c.gameObject.activeSelf) ?? t.Find(part);
                 if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
             return null;

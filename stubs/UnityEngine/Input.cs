@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Input: keys, buttons and axes as the host sets them through EngineHost
-// (SetKey / SetButton / SetAxis). No accelerometer, touch screen, mouse or joystick is attached.
+// (SetKey / SetButton / SetAxis), and the on-screen keyboard it shows while it types (SetKeyboard).
+// No accelerometer, touch screen, mouse or joystick is attached.
 namespace UnityEngine
 {
     public static class Input
@@ -41,9 +42,9 @@ namespace UnityEngine
         JoystickButton18, JoystickButton19
     }
 
-    /// <summary>No on-screen keyboard: never visible.</summary>
+    /// <summary>The on-screen keyboard: visible while the host types (EngineHost.SetKeyboard).</summary>
     public class TouchScreenKeyboard
     {
-        public static bool visible { get { return false; } }
+        public static bool visible { get; internal set; }
     }
 }

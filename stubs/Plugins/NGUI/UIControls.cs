@@ -61,6 +61,7 @@ public class UIInput : MonoBehaviour
 	public KeyboardType keyboardType;
 	public OnValidate onValidate;
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	UILabel mLabel;
 	string mValue = "";
@@ -71,7 +72,7 @@ public class UIInput : MonoBehaviour
 		get { return mLabel ?? (mLabel = GetComponentInChildren<UILabel>() ?? NGUITools.AddChild<UILabel>(gameObject)); }
 	}
 
-	// Text set here goes through onValidate and characterLimit, as typed text does.
+	// Text set here goes through onValidate and characterLimit, as typed text does; a change runs onChange.
 	public string value
 	{
 		get { return mValue; }
@@ -84,8 +85,12 @@ public class UIInput : MonoBehaviour
 				if (c != 0) text.Append(c);
 			}
 			if (characterLimit > 0 && text.Length > characterLimit) text.Length = characterLimit;
+			bool changed = mValue != text.ToString();
 			mValue = text.ToString();
 			label.text = mValue;
+			if (!changed) return;
+			current = this;
+			try { EventDelegate.Execute(onChange); } finally { current = null; }
 		}
 	}
 

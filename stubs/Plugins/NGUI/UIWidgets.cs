@@ -14,7 +14,8 @@ public class UIWidget : UIRect
 	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
 
 	Color mColor = Color.white;
-	Material mMaterial;
+	// Serialized as NGUI's: a blank prefab part's widget gets a blank material (a sprite's, its atlas's).
+	[SerializeField] Material mMaterial;
 
 	public Color color { get { return mColor; } set { mColor = value; } }
 	public override float alpha { get { return mColor.a; } set { mColor.a = value; } }

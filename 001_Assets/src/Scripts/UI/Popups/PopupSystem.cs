@@ -18,6 +18,10 @@ public class PopupSystem : MonoSingleton<PopupSystem>
     menuStack = GetComponent<MenuStack>();
     menuStack.onFinishedTransition += OnFinishedTransition;
     gameObject.SetActive(false);
+    if (!popupCamera)
+    {
+      popupCamera = gameObject.AddComponent<UICamera>();
+    }
 
     if (background)
     {

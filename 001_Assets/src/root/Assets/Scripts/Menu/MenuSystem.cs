@@ -37,6 +37,10 @@ public class MenuSystem : MonoSingleton<MenuSystem>
 			o.transform.parent = transform;
 			background = o.AddComponent<MeshRenderer>();
 		}
+		if (menuCamera == null)
+		{
+			menuCamera = gameObject.AddComponent<UICamera>();
+		}
 	}
 
 	/// <summary>Shows the texture behind the menus (an event's background) until RestoreBackground.</summary>
