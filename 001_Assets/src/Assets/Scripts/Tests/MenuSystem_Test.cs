@@ -46,6 +46,33 @@ public class MenuSystem_Test : GameTestCase
 		Assert.False(second);
 	}
 
+	// CORE-4, J36: menus take no taps while one comes in or a popup is open, popups none while one comes in or input is blocked.
+	[UnitTest]
+	public void TestInputBlocking()
+	{
+		MenuSystem menus = MonoSingleton<MenuSystem>.instance;
+		UICamera menuCamera = menus.GetComponent<UICamera>();
+		menus.Push(menus.CreateMenu<Menu>());
+		Assert.False(menuCamera.enabled);
+		Frames(3);
+		Assert.True(menuCamera.enabled);
+
+		Alert.Show("Hello");
+		UICamera popupCamera = MonoSingleton<PopupSystem>.instance.GetComponent<UICamera>();
+		Assert.False(popupCamera.enabled);
+		Frames(3);
+		Assert.True(popupCamera.enabled);
+		Assert.False(menuCamera.enabled);
+		MasterInput.EnablePopupBlocksAllInput();
+		Assert.False(popupCamera.enabled);
+		MasterInput.DisablePopupBlocksAllInputNextFrame();
+		Frames(1);
+		Assert.True(popupCamera.enabled);
+
+		PressEscape();
+		Assert.True(menuCamera.enabled);
+	}
+
 	static void PressEscape()
 	{
 		EngineHost.SetKey(KeyCode.Escape, true);
