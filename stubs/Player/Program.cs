@@ -1,6 +1,6 @@
 // Stand-in for the Unity player: it starts the game's first scene through the game's own code (Game.Start),
 // runs the frames of the engine stand-in, and plays the player's part from typed lines on standard input:
-//   show                      the active objects under the menu system and the popups, with texts, inputs, sprites
+//   show                      the active objects under the menu system and the popups, with texts, inputs, sprites, pictures
 //   click PATH                a tap on the object at PATH (NGUI's OnClick; PATH may hold spaces)
 //   send PATH METHOD [ARG...] a tap on a MenuButton wired to METHOD of the object at PATH, with ARGs
 //   type PATH TEXT            types TEXT into the UIInput at PATH on the on-screen keyboard and submits it
@@ -169,6 +169,8 @@ static class Program
 		if (input != null) text.Append("  input \"" + input.value + "\"");
 		UISprite sprite = t.gameObject.GetComponents<UISprite>().FirstOrDefault();
 		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) text.Append("  sprite \"" + sprite.spriteName + "\"");
+		UITexture picture = t.gameObject.GetComponents<UITexture>().FirstOrDefault(p => p.enabled && p.material != null && p.material.mainTexture != null);
+		if (picture != null) text.Append("  texture " + picture.material.mainTexture.width + "x" + picture.material.mainTexture.height);
 		Console.WriteLine(text);
 		for (int i = 0; i < t.childCount; i++)
 		{

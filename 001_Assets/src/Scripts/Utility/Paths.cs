@@ -13,7 +13,8 @@ public static class Paths
 	/// <summary>The player's own files.</summary>
 	public static string DocumentsPath { get { return Application.persistentDataPath; } }
 
-	public static string SocialPicturesPath { get { return Combine(Application.persistentDataPath, "SocialPictures"); } }
+	/// <summary>The profile pictures kept on disk; the folder is made when asked for.</summary>
+	public static string SocialPicturesPath { get { return Directory.CreateDirectory(Combine(Application.persistentDataPath, "SocialPictures")).FullName; } }
 
 	public static string DownloadedTracksPath { get { return Combine(Application.persistentDataPath, "DownloadedTracks"); } }
 
