@@ -14,8 +14,7 @@ public class UIWidget : UIRect
 	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
 
 	Color mColor = Color.white;
-	// Serialized as NGUI's: a blank prefab part's widget gets a blank material (a sprite's, its atlas's).
-	[SerializeField] Material mMaterial;
+	Material mMaterial;
 
 	public Color color { get { return mColor; } set { mColor = value; } }
 	public override float alpha { get { return mColor.a; } set { mColor.a = value; } }
@@ -24,7 +23,8 @@ public class UIWidget : UIRect
 	public int height { get; set; } = 100;
 	public Pivot pivot { get; set; } = Pivot.Center;
 	public Pivot rawPivot { get { return pivot; } set { pivot = value; } }
-	public virtual Material material { get { return mMaterial; } set { mMaterial = value; } }
+	// A widget of a prefab draws with its atlas's or texture's material: here a blank one until one is set.
+	public virtual Material material { get { return mMaterial ?? (mMaterial = new Material((Shader)null)); } set { mMaterial = value; } }
 	// Nothing is drawn, so no widget has a draw call.
 	public UIDrawCall drawCall { get { return null; } }
 	public virtual Vector4 border { get { return new Vector4(); } }

@@ -13,8 +13,15 @@ public static class Paths
 	/// <summary>The player's own files.</summary>
 	public static string DocumentsPath { get { return Application.persistentDataPath; } }
 
-	/// <summary>The profile pictures kept on disk; the folder is made when asked for.</summary>
-	public static string SocialPicturesPath { get { return Directory.CreateDirectory(Combine(Application.persistentDataPath, "SocialPictures")).FullName; } }
+	public static string SocialPicturesPath
+	{
+		get
+		{
+			string directory = Combine(Application.persistentDataPath, "SocialPictures");
+			Directory.CreateDirectory(directory);
+			return directory;
+		}
+	}
 
 	public static string DownloadedTracksPath { get { return Combine(Application.persistentDataPath, "DownloadedTracks"); } }
 
