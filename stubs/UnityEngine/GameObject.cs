@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.GameObject and Component: the scene graph (objects carrying components,
 // active state, component look-ups, messages by method name). "Blank" objects are the parts of a
 // prefab placeholder (see Resources): asked for a component they lack, they add a blank one (a script gets
-// blank parts for its serialized fields, as a placeholder's script does).
+// blank parts for its serialized fields, as a placeholder's script does), but none of a kind they already carry.
 using System;
 using System.Collections.Generic;
 using System.Linq;
