@@ -1,5 +1,6 @@
 // Stand-in for SharpUnit's runner: runs every [UnitTest] of every TestCase in an assembly,
-// prints each failure and ends with "N passed, N failed".
+// prints each failure and ends with "N passed, N failed". A test also fails when `logged` (the host's
+// log) answers an exception logged while it ran.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -8,7 +9,7 @@ namespace SharpUnit
 {
     public static class TestRunner
     {
-        public static int RunAll(Assembly assembly, string filter = null)
+        public static int RunAll(Assembly assembly, string filter = null, Func<string> logged = null)
         {
             int passed = 0, failed = 0;
             var cases = assembly.GetTypes()
@@ -20,6 +21,7 @@ namespace SharpUnit
                     if (filter != null && !name.Contains(filter)) continue;
                     TestCase test = null;
                     try {
+                        if (logged != null) logged();
                         test = (TestCase)Activator.CreateInstance(type);
                         test.SetUp();
                         try {
@@ -27,6 +29,8 @@ namespace SharpUnit
                         } finally {
                             test.TearDown();
                         }
+                        string message = logged != null ? logged() : null;
+                        if (message != null) throw new TestException("logged " + message);
                         passed++;
                     } catch (Exception e) {
                         Exception cause = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
