@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Input: keys, buttons and axes as the host sets them through EngineHost
-// (SetKey / SetButton / SetAxis). A gamepad's button "Joystick Button N" is also its key JoystickButtonN; the
-// gamepad is reported attached once one of its buttons was pressed. Unity's default axes Horizontal and Vertical
-// are the arrow keys. No accelerometer, touch screen or mouse is attached.
+// (SetKey / SetButton / SetAxis), and the on-screen keyboard it shows while it types (SetKeyboard). A gamepad's
+// button "Joystick Button N" is also its key JoystickButtonN; the gamepad is reported attached once one of its
+// buttons was pressed. Unity's default axes Horizontal and Vertical are the arrow keys. No accelerometer, touch
+// screen or mouse is attached.
 namespace UnityEngine
 {
     public static class Input
@@ -56,9 +57,9 @@ namespace UnityEngine
         JoystickButton18, JoystickButton19
     }
 
-    /// <summary>No on-screen keyboard: never visible.</summary>
+    /// <summary>The on-screen keyboard: visible while the host types (EngineHost.SetKeyboard).</summary>
     public class TouchScreenKeyboard
     {
-        public static bool visible { get { return false; } }
+        public static bool visible { get; internal set; }
     }
 }
