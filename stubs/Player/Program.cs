@@ -9,8 +9,12 @@
 //   hold KEYCODE SECONDS      the key stays down that long
 //   wait SECONDS              frames run while real time passes (network answers arrive)
 //   quit
-// PATH is a path of active objects' names from a root object, e.g. MenuSystem/MainMenu/Buttons.
-// A tap goes through the UI camera above the object (NGUI's UICamera): while the game has it off, the tap is dropped.
+// PATH is a path of active objects' names from a root object, e.g. MenuSystem/MainMenu/Buttons; of several objects of
+// one name, NAME#N is the Nth after the first (show prints them so).
+// A tap goes through the UI camera above the object (NGUI's UICamera): while the game has it off, or the object's
+// collider is off, the tap is dropped.
+// After each command frames run (1 s of game time), then on while the shown menus' or popups' camera is off (a menu
+// or popup coming in, its animations on the real clock), at most 5 s, as a player waits for the screen.
 // On quit (or the end of input) the player ends as Unity's does: OnApplicationQuit, then the PlayerPrefs are saved.
 // URLs the game opens and its calls to the Android side are printed after each command ("url:", "android:").
 using System;
@@ -26,13 +30,14 @@ static class Program
 {
 	const float frameSeconds = 1f / 30f;
 	const int settleFrames = 30;
+	const double settleSeconds = 5;
 
 	static int urlsPrinted, androidPrinted;
 
 	static void Main()
 	{
 		Game.Start();
-		RunFrames(settleFrames);
+		Settle();
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
@@ -63,11 +68,11 @@ static class Program
 			case "click":
 				GameObject tapped = Find(line.Substring(words[0].Length).Trim());
 				Tap(tapped, tapped);
-				RunFrames(settleFrames);
+				Settle();
 				break;
 			case "send":
 				Send(Find(words[1]), words[2], words.Skip(3).ToList());
-				RunFrames(settleFrames);
+				Settle();
 				break;
 			case "type":
 				UIInput input = Find(words[1]).GetComponent<UIInput>();
@@ -75,21 +80,21 @@ static class Program
 				input.value = line.Substring(line.IndexOf(words[1], line.IndexOf(' ')) + words[1].Length).Trim();
 				input.Submit();
 				EngineHost.SetKeyboard(false);
-				RunFrames(settleFrames);
+				Settle();
 				break;
 			case "key":
 				KeyCode key = Key(words[1]);
 				EngineHost.SetKey(key, true);
 				EngineHost.RunFrame();
 				EngineHost.SetKey(key, false);
-				RunFrames(settleFrames);
+				Settle();
 				break;
 			case "hold":
 				KeyCode held = Key(words[1]);
 				EngineHost.SetKey(held, true);
 				RunFrames(System.Math.Max(1, (int)System.Math.Round(float.Parse(words[2]) / frameSeconds)));
 				EngineHost.SetKey(held, false);
-				RunFrames(settleFrames);
+				Settle();
 				break;
 			case "wait":
 				Stopwatch clock = Stopwatch.StartNew();
@@ -106,6 +111,27 @@ static class Program
 		}
 	}
 
+	/// <summary>Runs the settle frames, then frames on the real clock while the input of the shown screen is off.</summary>
+	static void Settle()
+	{
+		RunFrames(settleFrames);
+		Stopwatch clock = Stopwatch.StartNew();
+		while (InputBlocked() && clock.Elapsed.TotalSeconds < settleSeconds)
+		{
+			EngineHost.RunFrame();
+			Thread.Sleep(TimeSpan.FromSeconds(frameSeconds));
+		}
+	}
+
+	/// <summary>Whether the UI camera of the popups (when shown), else of the menus, is off.</summary>
+	static bool InputBlocked()
+	{
+		GameObject shown = EngineHost.rootObjects.FirstOrDefault(r => r.name == "PopupSystem" && r.activeInHierarchy)
+			?? EngineHost.rootObjects.FirstOrDefault(r => r.name == "MenuSystem" && r.activeInHierarchy);
+		UICamera camera = shown != null ? shown.GetComponent<UICamera>() : null;
+		return camera != null && !camera.enabled;
+	}
+
 	static void RunFrames(int count)
 	{
 		for (int i = 0; i < count; i++) EngineHost.RunFrame();
@@ -116,11 +142,28 @@ static class Program
 		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
 	}
 
+	/// <summary>The active object at path (NAME#N: the Nth after the first of that name); makes no part.</summary>
 	static GameObject Find(string path)
 	{
-		GameObject go = GameObject.Find(path);
-		if (go == null) throw new ArgumentException("no active object at " + path);
-		return go;
+		string[] parts = path.Split('/');
+		GameObject root = EngineHost.rootObjects.FirstOrDefault(r => r.name == parts[0] && r.activeInHierarchy);
+		Transform t = root != null ? root.transform : null;
+		foreach (string part in parts.Skip(1))
+		{
+			int hash = part.LastIndexOf('#'), n = 0;
+			string name = hash > 0 && int.TryParse(part.Substring(hash + 1), out n) ? part.Substring(0, hash) : part;
+			if (t != null) t = Children(t).Where(c => c.name == name).Skip(n).FirstOrDefault();
+		}
+		if (t == null) throw new ArgumentException("no active object at " + path);
+		return t.gameObject;
+	}
+
+	static IEnumerable<Transform> Children(Transform t)
+	{
+		for (int i = 0; i < t.childCount; i++)
+		{
+			if (t.GetChild(i).gameObject.activeSelf) yield return t.GetChild(i);
+		}
 	}
 
 	/// <summary>The tap on a button the prefab would wire to METHOD: the game's MenuButton does the call.</summary>
@@ -137,11 +180,15 @@ static class Program
 		UnityEngine.Object.Destroy(buttonObject);
 	}
 
-	/// <summary>A tap on a button seen as part of seenAs: dropped while the UI camera above it is off (input blocked).</summary>
+	/// <summary>
+	/// A tap on a button seen as part of seenAs: dropped while the UI camera above it is off (input blocked), or the
+	/// button's collider is off (NGUI's ray hits no switched-off collider).
+	/// </summary>
 	static void Tap(GameObject button, GameObject seenAs)
 	{
 		UICamera camera = seenAs.GetComponentsInParent<UICamera>(true).FirstOrDefault();
 		if (camera != null && !camera.enabled) Console.WriteLine("(input blocked: the tap is dropped)");
+		else if (button.GetComponents<Collider>().Any(c => !c.enabled)) Console.WriteLine("(the button is off: the tap is dropped)");
 		else UICamera.Notify(button, "OnClick", null);
 	}
 
@@ -161,9 +208,9 @@ static class Program
 		if (shown.Count == 0) Console.WriteLine("(no menu or popup shown)");
 	}
 
-	static void Print(Transform t, int depth)
+	static void Print(Transform t, int depth, int index = 0)
 	{
-		StringBuilder text = new StringBuilder(new string(' ', depth * 2) + t.gameObject.name);
+		StringBuilder text = new StringBuilder(new string(' ', depth * 2) + t.gameObject.name + (index > 0 ? "#" + index : ""));
 		UILabel label = t.gameObject.GetComponents<UILabel>().FirstOrDefault();
 		if (label != null && !string.IsNullOrEmpty(label.text)) text.Append("  label \"" + label.text.Replace("\n", "\\n") + "\"");
 		UIInput input = t.gameObject.GetComponents<UIInput>().FirstOrDefault();
@@ -174,11 +221,8 @@ static class Program
 		Texture shown = picture != null && picture.enabled ? picture.material.mainTexture : null;
 		if (shown != null) text.Append("  texture " + shown.width + "x" + shown.height);
 		Console.WriteLine(text);
-		for (int i = 0; i < t.childCount; i++)
-		{
-			Transform child = t.GetChild(i);
-			if (child.gameObject.activeSelf) Print(child, depth + 1);
-		}
+		List<Transform> children = Children(t).ToList();
+		for (int i = 0; i < children.Count; i++) Print(children[i], depth + 1, children.Take(i).Count(c => c.name == children[i].name));
 	}
 
 	static void PrintRequests()

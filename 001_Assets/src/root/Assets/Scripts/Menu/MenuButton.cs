@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A menu button as the prefabs wire it: a tap calls functionName on clickTarget with the button's arguments,
-/// and/or switches to nextMenu ("Back" pops).
+/// and/or switches to nextMenu ("Back" pops). A button without a click target calls the menu it is put into (the
+/// Back prefab that Menu.Start adds calls its menu's OnClickBack).
 /// </summary>
 public class MenuButton : MonoBehaviour
 {
@@ -39,6 +40,10 @@ public class MenuButton : MonoBehaviour
 
 	protected virtual void Start()
 	{
+		if (clickTarget == null && !String.IsNullOrEmpty(functionName))
+		{
+			clickTarget = GetComponentInParent<Menu>();
+		}
 		AssertStart();
 	}
 
