@@ -116,16 +116,27 @@ namespace UnityEngine
         /// <summary>Sets the values Resources/PrefabValues.txt gives the placeholder's parts, one per line:
         /// "<PrefabName>[/<part path>] <Script>.<member>[.<member or index>...] <values>" (README), or
         /// "<PrefabName>/<part path> active false". Missing parts are made along the path, a missing script added.</summary>
+        static List<string[]> values
+        {
+            get
+            {
+                if (prefabValues == null) {
+                    string table = Path.Combine(folder, "PrefabValues.txt");
+                    prefabValues = !File.Exists(table) ? new List<string[]>() : File.ReadAllLines(table).Select(l => l.Trim())
+                        .Where(l => l != "" && !l.StartsWith("#")).Select(l => Regex.Matches(l, "\"(?:\\\\.|[^\"\\\\])*\"|\\S+").Cast<Match>().Select(m => m.Value).ToArray()).ToList();
+                }
+                return prefabValues;
+            }
+        }
+
+        /// <summary>Whether PrefabValues.txt describes a prefab of that name.</summary>
+        internal static bool IsDescribedPrefab(string name) { return values.Any(e => e[0].Split('/')[0] == name); }
+
         static void SetValues(GameObject go)
         {
-            if (prefabValues == null) {
-                string table = Path.Combine(folder, "PrefabValues.txt");
-                prefabValues = !File.Exists(table) ? new List<string[]>() : File.ReadAllLines(table).Select(l => l.Trim())
-                    .Where(l => l != "" && !l.StartsWith("#")).Select(l => Regex.Matches(l, "\"(?:\\\\.|[^\"\\\\])*\"|\\S+").Cast<Match>().Select(m => m.Value).ToArray()).ToList();
-            }
-            foreach (string[] entry in prefabValues.Where(e => e[0].Split('/')[0] == go.name)) {
+            foreach (string[] entry in values.Where(e => e[0].Split('/')[0] == go.name)) {
                 int slash = entry[0].IndexOf('/');
-                Transform part = slash < 0 ? go.transform : go.transform.Find(entry[0].Substring(slash + 1));
+                Transform part = slash < 0 ? go.transform : go.transform.Find(entry[0].Substring(slash + 1), true);
                 if (entry[1] == "active") { part.gameObject.SetActive(entry[2] == "true"); continue; }
                 string[] members = entry[1].Split('.');
                 Type script = FindScript(members[0]);
@@ -177,7 +188,7 @@ namespace UnityEngine
             if (value == "none") return null;
             if (value.StartsWith("\"")) return Regex.Unescape(value.Substring(1, value.Length - 2));
             if (value.StartsWith("prefab:")) return Element(type, ((GameObject)Load(value.Substring(7), typeof(GameObject))).transform);
-            if (value.StartsWith("part:")) return Element(type, value == "part:" ? root.transform : root.transform.Find(value.Substring(5)));
+            if (value.StartsWith("part:")) return Element(type, value == "part:" ? root.transform : root.transform.Find(value.Substring(5), true));
             if (type.IsEnum) return Enum.Parse(type, value);
             if (type == typeof(bool)) return bool.Parse(value);
             return Convert.ChangeType(double.Parse(value, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);

@@ -60,13 +60,17 @@ namespace UnityEngine
             children.Add(child);
         }
 
-        public Transform Find(string name)
+        public Transform Find(string name) { return Find(name, false); }
+
+        /// <summary>On a blank part, makes the missing parts, but one named as a prefab of PrefabValues.txt (the prefab the
+        /// code adds, e.g. a menu's Back) only when makePrefabParts (the prefab's own lines).</summary>
+        internal Transform Find(string name, bool makePrefabParts)
         {
             Transform t = this;
             foreach (string part in name.Split('/')) {
                 Transform next = t.children.FirstOrDefault(c => c.name == part);
                 if (next == null) {
-                    if (!t.gameObject.blank) return null;
+                    if (!t.gameObject.blank || !makePrefabParts && Resources.IsDescribedPrefab(part)) return null;
                     var made = new GameObject(part, true) { blank = true };
                     t.Attach(made.transform);
                     next = made.transform;
