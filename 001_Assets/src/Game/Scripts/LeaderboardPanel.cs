@@ -549,7 +549,7 @@ public class LeaderboardPanel : MonoBehaviour {
         leaderboardItem.facebookId = facebookId;
         leaderboardItem.twitterId = twitterId;
         leaderboardItem.twitterHandle = twitterHandle;
-        leaderboardItem.SetNameAndTime(name, username, RaceTimeUtil.ScoreToTime(score), showNotPlayedYet, (uint)maxNameLength, showTotal);
+        leaderboardItem.SetNameAndTime(name, username, RaceTimeUtil.ScoreToTime(score), showNotPlayedYet, (uint)maxNameLength);
         leaderboardItem.playButtonEnabled = playButton;
         leaderboardItem.watchButtonEnabled = watchButton;
         leaderboardItem.deleteButtonEnabled = false;

@@ -11,6 +11,7 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class GameSystem : MonoSingleton<GameSystem>
 {
+	/// <summary>The race's mode; a leaderboard row's race (LeaderboardPanel.WatchOrPlay) names the time attack and the jam otherwise.</summary>
 	public enum GameMode
 	{
 		Career,
@@ -18,9 +19,9 @@ public class GameSystem : MonoSingleton<GameSystem>
 		Jam,
 		Gumbler,
 		Challenge,
-		CAREER_RACE,
-		CAREER_TIME_ATTACK,
-		JAM_TIME_ATTACK
+		CAREER_RACE = ReplayAttack,
+		CAREER_TIME_ATTACK = ReplayAttack,
+		JAM_TIME_ATTACK = Jam
 	}
 
 	public GameMode gameMode;

@@ -5,7 +5,7 @@ using Drasania.Net;
 /// <summary>
 /// The world leaderboard of a track (or of a whole jam round), page by page, with the player's own score when
 /// it is not on the board yet, skinned by the jam round's event when there is one. A row's play button races the
-/// track against that entry's run.
+/// track against that entry's run. Back from that race, the board shows again from the stash.
 /// </summary>
 public class TrackLeaderboard : JamMenu
 {
@@ -14,10 +14,18 @@ public class TrackLeaderboard : JamMenu
     [SerializeField]
     private LeaderboardPanel leaderboardPanel;
 
+    [RestoreFromStash]
     private TrackDescriptor track;
     private ReplayDownloader replayDownloader;
+    [RestoreFromStash]
     private string boardId;
+    [RestoreFromStash]
+    private string titleText;
+    [RestoreFromStash]
+    private LeaderboardPanel.Type type;
+    [RestoreFromStash]
     private bool showPlayerScore;
+    [RestoreFromStash]
     private bool hadTakenFirst;
     private LeaderboardManager.CachedLeaderboard leaderboard;
     private TurboNetLoginFlow login;
@@ -26,7 +34,7 @@ public class TrackLeaderboard : JamMenu
     {
         this.hadTakenFirst = hadTakenFirst;
         this.track = track;
-        leaderboardPanel.type = track.isJamTrack ? LeaderboardPanel.Type.Jam : LeaderboardPanel.Type.Career;
+        type = track.isJamTrack ? LeaderboardPanel.Type.Jam : LeaderboardPanel.Type.Career;
         Load(track.boardId.id, track.name, showPlayerScore);
         if (evnt != null)
         {
@@ -36,8 +44,13 @@ public class TrackLeaderboard : JamMenu
 
     public void InitCombined(BoardId boardId, string title, bool showPlayerScore)
     {
-        leaderboardPanel.type = LeaderboardPanel.Type.JamCombined;
+        type = LeaderboardPanel.Type.JamCombined;
         Load(boardId.id, title, showPlayerScore);
+    }
+
+    public override void StashRestore()
+    {
+        Load(boardId, titleText, showPlayerScore);
     }
 
     private void Load(string boardId, string titleText, bool showPlayerScore)
@@ -55,7 +68,9 @@ public class TrackLeaderboard : JamMenu
         }
         this.boardId = boardId;
         this.showPlayerScore = showPlayerScore;
+        this.titleText = titleText;
         title.text = titleText;
+        leaderboardPanel.type = type;
 
         leaderboardPanel.Init();
         leaderboardPanel.ShowActivityIndicator(true).ApplyChanges();
