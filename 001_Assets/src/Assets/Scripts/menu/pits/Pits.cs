@@ -124,6 +124,30 @@ public class Pits : Menu
 		UpdateItems();
 	}
 
+	/// <summary>The golden frame row's button: the frame goes on the player's bike in gold, or back to its grey.</summary>
+	private void OnClickEquipGoldenFrame()
+	{
+		PrivateProfile privateProfile = MonoSingleton<PrivateProfile>.instance;
+		privateProfile.hasGoldenFrameEquipped = !privateProfile.hasGoldenFrameEquipped;
+		privateProfile.UpdateModificationDateAndSave();
+		PublicProfile me = PublicProfile.GetMe();
+		me.bikeSkin.SetColor(false, null, null, privateProfile.hasGoldenFrameEquipped ? new Color32(252, 213, 78, 255) : new Color32(80, 80, 80, 255));
+		me.UpdateModificationDateAndSave();
+		UpdateItems();
+	}
+
+	/// <summary>The Red Bull helmet row's button: the rider wears the helmet, or the own head again.</summary>
+	private void OnClickEquipRedbullHelmet()
+	{
+		PrivateProfile privateProfile = MonoSingleton<PrivateProfile>.instance;
+		privateProfile.hasRedbullHelmetEquipped = !privateProfile.hasRedbullHelmetEquipped;
+		privateProfile.UpdateModificationDateAndSave();
+		PublicProfile me = PublicProfile.GetMe();
+		me.bikeSkin.ReplacePart(BikePart.Head, privateProfile.hasRedbullHelmetEquipped ? 1337 : 0, "rider");
+		me.UpdateModificationDateAndSave();
+		UpdateItems();
+	}
+
 	public void OnClickBuy(int bikeNumber)
 	{
 		if (!bikeItems[bikeNumber].isPurchaseAllowed)
