@@ -579,7 +579,7 @@ public class RaceResultVS : Menu
 
         lbl.text = formatedText;
 
-        tweetButton.functionName = "Tweet";
+        tweetButton.functionName = "OnClickTweet";
         tweetButton.SetArgument(0, text);
         this.tweetButton.SetArgument(0, text);
         tweetSpeechBubble.SetActive(won);
