@@ -40,4 +40,17 @@ public class OptionsMenu_Test : GameTestCase
 		Frames(3);
 		Assert.Equal("All purchases restored!", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
+
+	// OPT-13: the Back button Menu.Start adds to the options calls their OnClickBack: the settings are saved, the menu leaves.
+	[UnitTest]
+	public void TestBackButton()
+	{
+		MonoSingleton<MenuSystem>.instance.Push("MainMenu", "Options");
+		Frames(3);
+		PlayerPrefs.SetInt("invertControls", 1);
+		UICamera.Notify(GameObject.Find("MenuSystem/Options/Back/Button"), "OnClick", null);
+		FramesUntil(() => MonoSingleton<MenuSystem>.instance.Count == 1 && !MonoSingleton<MenuSystem>.instance.IsTransitioning());
+		Assert.Equal(1, MonoSingleton<MenuSystem>.instance.Count);
+		Assert.True(System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")).Contains("invertControls"));
+	}
 }
