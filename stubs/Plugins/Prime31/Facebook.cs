@@ -2,8 +2,10 @@
 // Facebook sign-in. Login succeeds as the account the setting FACEBOOK_ACCOUNT names (default "100001"),
 // or fails when it is "none"; like the native side, the answer reaches FacebookManager's events a frame later.
 // The session's access token is "fb-<account>", which the server stand-in's Graph API accepts.
+// As the device's plug-in does, the session outlives the run: its account is kept in a file of the player's folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace Prime31
@@ -19,7 +21,13 @@ namespace Prime31
 
 public static class FacebookAndroid
 {
-	static string sessionAccount;
+	static string sessionFile { get { return Path.Combine(Application.persistentDataPath, "FacebookAndroidSession.txt"); } }
+
+	static string sessionAccount
+	{
+		get { return File.Exists(sessionFile) ? File.ReadAllText(sessionFile) : null; }
+		set { if (value == null) File.Delete(sessionFile); else File.WriteAllText(sessionFile, value); }
+	}
 
 	public static void init(bool debugLoggingEnabled = false)
 	{
