@@ -57,15 +57,17 @@ namespace Drasania.Net
 
 			readonly long score;
 
-			/// <summary>The player's best score on this level (0 when none).</summary>
+			/// <summary>The player's best score on this level (0 when none): the server's, or a better one raced since.</summary>
 			public long GetScore ()
 			{
-				return score;
+				var localScores = TurboNet.instance.GetLocalScores ();
+				var local = localScores != null ? localScores.FindScore (boardId.id) : null;
+				return local != null && (score <= 0 || local.score < score) ? local.score : score;
 			}
 
 			public String GetScoreText ()
 			{
-				return RaceTimeUtil.FormatScore (score > 0 ? score : (long?)null, "-");
+				return RaceTimeUtil.FormatScore (GetScore () > 0 ? GetScore () : (long?)null, "-");
 			}
 
 			public TrackDescriptor CreateTrackDescriptor ()

@@ -221,7 +221,8 @@ public class GameSystem : MonoSingleton<GameSystem>
 		GoldenFrameUnlock.CheckAchievement(aced);
 	}
 
-	/// <summary>Hands the run's time to the leaderboards with its replay: a jam level's round board first, then its own.</summary>
+	/// <summary>Hands the run's time to the leaderboards with its replay; a jam level's to its boards in the player's division,
+	/// nation and region (the server makes the round's boards from its levels').</summary>
 	private void AddScore(float time)
 	{
 		LeaderboardManager leaderboards = MonoSingleton<TurboNet>.instance.leaderboardManager;
@@ -232,15 +233,11 @@ public class GameSystem : MonoSingleton<GameSystem>
 		PublicProfile me = PublicProfile.GetMe();
 		var boardIds = new List<string> { currentTrackDescriptor.boardId.id };
 		var boardNames = new List<string> { currentTrackDescriptor.name };
-		JamRound round = currentTrackDescriptor.jamLevel == null ? null : MonoSingleton<TurboNet>.instance.jamManager.cachedJamRound.Get();
-		if (round != null)
+		if (currentTrackDescriptor.jamLevel != null)
 		{
 			JamDivision division = MonoSingleton<TurboNet>.instance.jamManager.jamDivision;
-			string divisionName = "Division " + division.division;
-			boardIds = round.boardId.GetBoardIdList(me, division);
-			boardIds.AddRange(currentTrackDescriptor.boardId.GetBoardIdList(me, division));
-			boardNames = round.boardId.GetBoardNameList("Jam round " + round.roundNumber, me.nation, me.region, divisionName);
-			boardNames.AddRange(currentTrackDescriptor.boardId.GetBoardNameList(currentTrackDescriptor.name, me.nation, me.region, divisionName));
+			boardIds = currentTrackDescriptor.boardId.GetBoardIdList(me, division);
+			boardNames = currentTrackDescriptor.boardId.GetBoardNameList(currentTrackDescriptor.name, me.nation, me.region, "Division " + division.division);
 		}
 		var playedUserIds = new List<string>(Array.ConvertAll(opponents, opponent => opponent.profile.userId));
 		LeaderboardManager.ScoreTask task = leaderboards.AddScore(boardIds, boardNames, recordedReplayPath, RaceTimeUtil.TimeToScore(time).Value, null, playedUserIds);

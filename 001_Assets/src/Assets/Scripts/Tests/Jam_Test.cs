@@ -78,6 +78,34 @@ public class Jam_Test : GameTestCase
 		Assert.Equal("You've qualified for Division #1", GameObject.Find("PopupSystem/JamDivisionUpdate/descriptionLabel").GetComponent<UILabel>().text);
 	}
 
+	// JM-4: a raced level keeps its time, and a level raced after it keeps its own, slower or not.
+	[UnitTest]
+	public void TestEachLevelKeepsItsTime()
+	{
+		StartServer();
+		Game.Start();
+		Frames(5);
+		LogIn("g1");
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		JamRound round = MonoSingleton<TurboNet>.instance.jamManager.cachedJamRound.Get();
+		Config.instance.useAutoThrottle = false;
+		foreach (JamRound.Level level in new[] { round.levels[0], round.levels[1] })
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(level.filename));
+			File.Copy(Paths.Combine(Paths.AppContentDataPath, "Tracks", Path.GetFileName(level.trackUrl)), level.filename, true);
+			GameSystem.StartLevel(GameSystem.GameMode.Jam, level.CreateTrackDescriptor());
+			Frames(3);
+			EngineHost.SetButton("Joystick Button 0", true);
+			for (int i = 0; i < 2000 && !MonoSingleton<LogicSystem>.instance.levelFinished; i++)
+				EngineHost.RunFrame();
+			EngineHost.SetButton("Joystick Button 0", false);
+			FramesUntil(() => MonoSingleton<TurboNet>.instance.leaderboardManager.lastUploadedBoardId == level.boardId.id);
+		}
+		Assert.True(round.levels[0].GetScore() > 0);
+		Assert.True(round.levels[1].GetScore() > 0);
+	}
+
 	// JM-5: the leaderboard of a round of several levels is the round's combined board.
 	[UnitTest]
 	public void TestJamLeaderboardIsCombined()
