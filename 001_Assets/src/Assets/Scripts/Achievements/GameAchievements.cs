@@ -1,3 +1,4 @@
+using System;
 using Drasania.Net;
 
 /// <summary>
@@ -37,9 +38,33 @@ public static class GameAchievements
 		if (game.gameMode == GameSystem.GameMode.Jam)
 		{
 			Count("jam_attempts");
+			int today = (int)(DateTime.Now.Ticks / TimeSpan.TicksPerDay);
+			if (CountInRow("jam_races_consecutive_days", "jam_race_day", today) >= 3)
+			{
+				Unlock("jam_race_3_days_consecutively");
+			}
 			if (game.opponents.Length > 0)
 			{
 				Unlock("race_against_1_jam_players");
+			}
+			if (game.opponents.Length > 0 && game.didPlayerWin)
+			{
+				AchievementSystem achievements = MonoSingleton<AchievementSystem>.instance;
+				if (achievements.GetVariable<int>("jam_race_win_day", 0) != today)
+				{
+					achievements.SetVariable<int>("jam_race_wins_today", 0);
+					achievements.SetVariable<int>("jam_race_win_day", today);
+				}
+				if (Count("jam_race_wins_today") >= 3)
+				{
+					Unlock("jam_win_against_3_players_today");
+				}
+				JamManager jamManager = MonoSingleton<TurboNet>.instance.jamManager;
+				JamRound round = jamManager != null ? jamManager.cachedJamRound.Get() : null;
+				if (round != null && CountInRow("jam_races_won_consecutive_jam_rounds", "jam_race_win_round", (int)round.roundNumber) >= 3)
+				{
+					Unlock("jam_win_3_rounds_consecutively");
+				}
 			}
 		}
 		bool timeAttack = game.gameMode == GameSystem.GameMode.ReplayAttack || game.gameMode == GameSystem.GameMode.CAREER_RACE;
@@ -75,6 +100,20 @@ public static class GameAchievements
 		achievements.SetVariable<int>(variable, count);
 		achievements.MarkVariableAsPersisting(variable, Achievements.MergeOperator.Max);
 		return count;
+	}
+
+	/// <summary>Counts the days (or rounds) in a row: the first time in <paramref name="period"/> adds one to the count
+	/// when the last was the period before, else starts it again at one; the count.</summary>
+	static int CountInRow(string variable, string lastPeriodVariable, int period)
+	{
+		AchievementSystem achievements = MonoSingleton<AchievementSystem>.instance;
+		int last = achievements.GetVariable<int>(lastPeriodVariable, 0);
+		if (last != period)
+		{
+			achievements.SetVariable<int>(variable, last == period - 1 ? achievements.GetVariable<int>(variable, 0) + 1 : 1);
+			achievements.SetVariable<int>(lastPeriodVariable, period);
+		}
+		return achievements.GetVariable<int>(variable, 0);
 	}
 
 	static void Unlock(string id)

@@ -34,6 +34,25 @@ public class Unlocks_Test : GameTestCase
 		Assert.True(MonoSingleton<PrivateProfile>.instance.hasRedbullHelmetEquipped);
 	}
 
+	// PIT-1: jam races won against jam players count for the day; the third unlocks its achievement, a lost race adds none.
+	[UnitTest]
+	public void TestThreeJamWinsTodayUnlock()
+	{
+		GameSystem game = MonoSingleton<GameSystem>.instance;
+		game.gameMode = GameSystem.GameMode.Jam;
+		game.opponents = new[] { new OpponentDetails(new Profile { name = "Rival" }, "rival.replay") };
+		foreach (bool won in new[] { true, false, true })
+		{
+			game.didPlayerWin = won;
+			GameAchievements.RaceFinished(game);
+		}
+		AchievementSystem achievements = MonoSingleton<AchievementSystem>.instance;
+		Assert.False(achievements.GetAchievement("jam_win_against_3_players_today").unlocked);
+		GameAchievements.RaceFinished(game);
+		Assert.True(achievements.GetAchievement("jam_win_against_3_players_today").unlocked);
+		Assert.Equal(1, achievements.GetVariable<int>("jam_races_consecutive_days", 0));
+	}
+
 	// UD-1: the newly unlocked division notice closes on Accelerate.
 	[UnitTest]
 	public void TestUnlockedDivisionClosesOnAccelerate()
