@@ -6,6 +6,18 @@ using UnityEngine;
 
 public class Jam_Test : GameTestCase
 {
+	/// <summary>With the server stand-in started, the game started and a user logged in, Jam opens this week's round.</summary>
+	User OpenJamMain()
+	{
+		StartServer();
+		Game.Start();
+		Frames(5);
+		User user = LogIn("g1");
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		return user;
+	}
+
 	[UnitTest]
 	public void TestJamButtonWearsTheCachedEvent()
 	{
@@ -42,12 +54,7 @@ public class Jam_Test : GameTestCase
 	[UnitTest]
 	public void TestJamOpensTheServedRoundAndThePreviousWeek()
 	{
-		StartServer();
-		Game.Start();
-		Frames(5);
-		LogIn("g1");
-		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
-		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		OpenJamMain();
 		JamRound round = MonoSingleton<TurboNet>.instance.jamManager.cachedJamRound.Get();
 		Assert.Equal(round.roundNumber + Language.Get("VIP_JAM"), GameObject.Find("MenuSystem/JamMain/title").GetComponent<UILabel>().text);
 		Assert.Equal(3, GameObject.Find("MenuSystem/JamMain/leftBlock").GetComponentsInChildren<JamMainLevelButton>().Length);
@@ -60,12 +67,7 @@ public class Jam_Test : GameTestCase
 	[UnitTest]
 	public void TestWinningARoundMovesUpADivision()
 	{
-		StartServer();
-		Game.Start();
-		Frames(5);
-		User user = LogIn("g1");
-		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
-		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		User user = OpenJamMain();
 		JamManager jam = MonoSingleton<TurboNet>.instance.jamManager;
 		bool sent = false;
 		var requests = new TNRequestHandler("madskillsmotocross2", Game.version, "android", "0.6", user.userId, user.password);
@@ -82,14 +84,10 @@ public class Jam_Test : GameTestCase
 	[UnitTest]
 	public void TestEachLevelKeepsItsTime()
 	{
-		StartServer();
-		Game.Start();
-		Frames(5);
-		LogIn("g1");
-		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
-		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		OpenJamMain();
 		JamRound round = MonoSingleton<TurboNet>.instance.jamManager.cachedJamRound.Get();
 		Config.instance.useAutoThrottle = false;
+		Drasania.Input.ConfigureControls(Config.JoystickType.Unknown);
 		foreach (JamRound.Level level in new[] { round.levels[0], round.levels[1] })
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(level.filename));
@@ -110,12 +108,7 @@ public class Jam_Test : GameTestCase
 	[UnitTest]
 	public void TestJamLeaderboardIsCombined()
 	{
-		StartServer();
-		Game.Start();
-		Frames(5);
-		LogIn("g1");
-		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
-		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		OpenJamMain();
 		GameObject.Find("MenuSystem/JamMain").SendMessage("OnClickLeaderboard");
 		Frames(5);
 		Assert.Equal(LeaderboardPanel.Type.JamCombined, GameObject.Find("MenuSystem/TrackLeaderboard").GetComponentInChildren<LeaderboardPanel>().type);
