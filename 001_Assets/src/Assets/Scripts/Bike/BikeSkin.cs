@@ -14,7 +14,7 @@ public class BikeSkin {
 		get { return new Color32(80, 80, 80, 255); }
 	}
 
-	static readonly Color32 defaultFrameColor = new Color32(80, 80, 80, 255);
+	public static readonly Color32 defaultFrameColor = new Color32(80, 80, 80, 255);
 	static readonly Color32 defaultSecondaryRiderColor = new Color32(186, 186, 186, 255);
 
 	/// @brief	Primary colours of the skin variations (opponents' bikes); variation 0 is the default skin.

@@ -131,7 +131,7 @@ public class Pits : Menu
 		privateProfile.hasGoldenFrameEquipped = !privateProfile.hasGoldenFrameEquipped;
 		privateProfile.UpdateModificationDateAndSave();
 		PublicProfile me = PublicProfile.GetMe();
-		me.bikeSkin.SetColor(false, null, null, privateProfile.hasGoldenFrameEquipped ? new Color32(252, 213, 78, 255) : new Color32(80, 80, 80, 255));
+		me.bikeSkin.SetColor(false, null, null, privateProfile.hasGoldenFrameEquipped ? new Color32(252, 213, 78, 255) : BikeSkin.defaultFrameColor);
 		me.UpdateModificationDateAndSave();
 		UpdateItems();
 	}
