@@ -274,11 +274,17 @@ public class GameSystem : MonoSingleton<GameSystem>
 	}
 
 	/// <summary>
-	/// Once the player has left the result and the screens after it: a career race goes on to the next track, the
-	/// others back to the menus.
+	/// In a race, Back or the gamepad's Pause button pauses it until its question is answered; once the player has
+	/// left the result and the screens after it: a career race goes on to the next track, the others back to the menus.
 	/// </summary>
 	private void Update()
 	{
+		PopupSystem popups = MonoSingleton<PopupSystem>.instance;
+		isPaused = isPaused && !popups.IsEmpty();
+		if (isLevelLoaded && popups.IsEmpty() && !MonoSingleton<LogicSystem>.instance.levelFinished && (Input.GetKeyUp(KeyCode.Escape) || Drasania.Input.GetButtonUp("Pause")))
+		{
+			Pause();
+		}
 		MenuSystem menus = MonoSingleton<MenuSystem>.weakInstance;
 		if (isLevelLoaded && MonoSingleton<LogicSystem>.instance.levelFinished && !IsInvoking("LevelFinished") && menus != null && menus.IsEmpty()
 			&& !menus.IsTransitioning())
@@ -293,6 +299,28 @@ public class GameSystem : MonoSingleton<GameSystem>
 				RaceResults.ExitToMenu();
 			}
 		}
+	}
+
+	/// <summary>The race stands: a Gumbler race asks whether to forfeit, the others whether to resume, restart or leave to the menus.</summary>
+	private void Pause()
+	{
+		isPaused = true;
+		if (gameMode == GameMode.Gumbler)
+		{
+			MonoSingleton<GumblerHelper>.instance.WantsToPause();
+			return;
+		}
+		Alert.Show(null, Language.Get("Paused"), delegate(MessagePopup popup, string action)
+		{
+			if (action == "restart")
+			{
+				RaceResults.RestartTrack();
+			}
+			else if (action == "leave")
+			{
+				RaceResults.ExitToMenu();
+			}
+		}, false, "resume", new Alert.Button(Language.Get("Resume"), "resume"), new Alert.Button(Language.Get("Restart"), "restart"), new Alert.Button(Language.Get("Menu"), "leave"));
 	}
 
 	/// <summary>An error stops the race: back in the menus, the Bailout screen shows and reports it.</summary>

@@ -140,6 +140,29 @@ public class Race_Test : GameTestCase
 		Assert.True(MonoSingleton<MenuSystem>.instance.GetComponentInChildren<AcedCongrats>(true) != null);
 	}
 
+	// Back in a race pauses it until its Alert is answered, the clock standing; Restart starts the race again.
+	[UnitTest]
+	public void TestBackPausesThenRestarts()
+	{
+		GameSystem game = StartRace(0);
+		LogicSystem logic = MonoSingleton<LogicSystem>.instance;
+		EngineHost.SetButton("Joystick Button 0", true);
+		Frames(30);
+		EngineHost.SetButton("Joystick Button 0", false);
+		EngineHost.SetKey(KeyCode.Escape, true);
+		EngineHost.RunFrame();
+		EngineHost.SetKey(KeyCode.Escape, false);
+		EngineHost.RunFrame();
+		float time = logic.raceTime;
+		Frames(30);
+		Assert.True(game.isPaused);
+		Assert.Equal(time, logic.raceTime);
+		GameObject.Find("PopupSystem/MessagePopup/Restart").SendMessage("OnClick");
+		Frames(3);
+		Assert.False(game.isPaused);
+		Assert.Equal(0f, logic.raceTime);
+	}
+
 	// Holding the throttle rides the bike along the track's ground to the finish; its time comes from the ride.
 	[UnitTest]
 	public void TestThrottleRidesToFinish()
