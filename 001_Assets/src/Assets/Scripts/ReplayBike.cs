@@ -8,7 +8,7 @@ public class ReplayBike : MonoBehaviour {
 	public static ReplayBike Create(OpponentDetails opponent, Track track) {
 		ReplayBike bike = new GameObject("ReplayBike " + opponent.name).AddComponent<ReplayBike>();
 		track.transform.AddChild(bike.transform);
-		bike.replay = Replay.Load(opponent.replayFilePath);
+		bike.replay = opponent.replay ?? (opponent.replay = Replay.Load(opponent.replayFilePath));
 		return bike;
 	}
 

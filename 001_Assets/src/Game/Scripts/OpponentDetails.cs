@@ -2,6 +2,8 @@
 public class OpponentDetails {
     public Profile profile;
     public string replayFilePath;
+    /// @brief    The replay once a race loaded it; a restart races it again (its file may be gone by then).
+    public Replay replay;
 
     public string name {
         get { return profile.name; }

@@ -75,6 +75,26 @@ public class Race_Test : GameTestCase
 		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblTheirTime"));
 	}
 
+	// RR-7: beating one's own board time, then Restart, races the same run again, though the new best replaced its file.
+	[UnitTest]
+	public void TestRestartAfterBeatingOwnTime()
+	{
+		StartServer();
+		LogIn("restart-test");
+		TrackDescriptor track = Divisions.instance.divisions[0].tracks[0];
+		string path = Path.Combine(Paths.DocumentsPath, "mine.replay");
+		new Replay { opponentFinishTime = 90f }.Save(path);
+		MonoSingleton<TurboNet>.instance.leaderboardManager.AddScore(new[] { track.boardId.id }, new[] { track.name }, path, RaceTimeUtil.TimeToScore(90f).Value);
+		StartRace(0);
+		LeaderboardPanel.WatchOrPlay(null, track, track.boardId.id, new Profile { name = "Rider" }, LeaderboardItem.ItemType.MYSELF, RaceTimeUtil.TimeToScore(90f), new GameSystemSettings());
+		Frames(3);
+		RideToFinish();
+		Result().SendMessage("OnClickRestart");
+		Frames(3);
+		Assert.Null(Bailout.exception);
+		Assert.Equal(90f, MonoSingleton<GameSystem>.instance.replayBikes[0].replay.opponentFinishTime);
+	}
+
 	// Progress: finishing a division's last track opens the next division, whose notice waits under the result.
 	[UnitTest]
 	public void TestLastTrackUnlocksDivision()
