@@ -27,11 +27,13 @@ public class Track : MonoBehaviour
 	public float finishLinePosition;
 	/// <summary>The career ace's time on this track, seconds.</summary>
 	public float aceTime;
+	/// <summary>The career's standard opponent's time on this track (slower than the ace's), seconds.</summary>
+	public float standardAiTime;
 
 	/// <summary>
 	/// Reads the track's data from its zip: "track.json" holds the height map ("heights" in rows, "ysize") and
 	/// the layout ("scale", "driveAreaWidth", "startLapPosition", "lapLength", "lapPadding", "numLaps",
-	/// "finishLinePosition", in track units) and the ace's time ("aceTime").
+	/// "finishLinePosition", in track units), the ace's time ("aceTime") and the standard opponent's ("standardAiTime").
 	/// </summary>
 	public void Load(Stream zip)
 	{
@@ -54,6 +56,7 @@ public class Track : MonoBehaviour
 		numLaps = (int)data["numLaps"];
 		finishLinePosition = (float)data["finishLinePosition"];
 		aceTime = (float)data["aceTime"];
+		standardAiTime = (float)data["standardAiTime"];
 	}
 
 	/// <summary>Length of the whole ground, from its first column to its last.</summary>

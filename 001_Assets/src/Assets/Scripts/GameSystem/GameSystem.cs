@@ -124,7 +124,7 @@ public class GameSystem : MonoSingleton<GameSystem>
 	/// Sets the race up: the track from its data in the physics, with its walls, decor and signs; the player's bike
 	/// of the profile's class and skin, whose run is recorded for the track's board; then the HUD, after the auto
 	/// throttle choice of a first race or the intro of a race against several opponents. A career track already
-	/// completed is raced against its ace.
+	/// completed is raced against its ace, one not yet completed against its standard opponent.
 	/// </summary>
 	private void LoadLevel()
 	{
@@ -248,7 +248,7 @@ public class GameSystem : MonoSingleton<GameSystem>
 		}
 	}
 
-	/// <summary>The result screen: head to head against the opponent or the ace, or the ranking of several opponents.</summary>
+	/// <summary>The result screen: head to head against the opponent, the ace or the career's standard opponent, or the ranking of several opponents.</summary>
 	private RaceResultVS CreateResult(MenuSystem menus, LogicSystem logic)
 	{
 		RaceResultVS result = menus.CreateMenu<RaceResultVS>();
@@ -266,8 +266,8 @@ public class GameSystem : MonoSingleton<GameSystem>
 		}
 		else
 		{
-			float? theirTime = opponent != null ? replayBikes[0].replay.opponentFinishTime : isRacingAce ? track.aceTime : (float?)null;
-			string theirName = opponent != null ? opponent.name : isRacingAce ? Language.Get("Ace") : null;
+			float? theirTime = opponent != null ? replayBikes[0].replay.opponentFinishTime : logic.winTime;
+			string theirName = opponent != null ? opponent.name : isRacingAce ? Language.Get("Ace") : gameMode == GameMode.Career ? Language.Get("Rival") : null;
 			result.Init(me.name, RaceTimeUtil.FormatTime(logic.playerTime, "N/A"), theirName, RaceTimeUtil.FormatTime(theirTime, "N/A"), isPlayingAgainstMyself, didPlayerWin);
 		}
 		return result;

@@ -4,9 +4,9 @@ using UnityEngine;
 /// <summary>
 /// The race's rules, each physics step: the player's controls drive the bike in the physics; the clock runs from
 /// the first throttle, the run is recorded while it runs; a crashed bike is put back where it crashed; crossing the
-/// finish line ends the race with the player's time, won when no opponent's replay (nor the ace raced) finished
-/// faster, and the run's replay kept; what follows the finish comes once the bike has rolled out. The race waits
-/// while a popup is up.
+/// finish line ends the race with the player's time, won when no opponent's replay (nor a career race's ace or
+/// standard opponent) finished faster, and the run's replay kept; what follows the finish comes once the bike has
+/// rolled out. The race waits while a popup is up.
 /// </summary>
 public class LogicSystem : MonoSingleton<LogicSystem>
 {
@@ -22,7 +22,7 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 	/// <summary>The player's finish time in seconds, once finished.</summary>
 	public float? playerTime;
 
-	/// <summary>The time to beat: the fastest opponent's (or the ace's), once known.</summary>
+	/// <summary>The time to beat: the fastest opponent's (or the career's ace's or standard opponent's), once known.</summary>
 	public float? winTime;
 
 	/// <summary>The player's run since the clock started.</summary>
@@ -91,9 +91,9 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 		{
 			winTime = Mathf.Min(winTime ?? float.MaxValue, opponent.replay.opponentFinishTime);
 		}
-		if (game.isRacingAce)
+		if (game.gameMode == GameSystem.GameMode.Career)
 		{
-			winTime = Mathf.Min(winTime ?? float.MaxValue, game.track.aceTime);
+			winTime = Mathf.Min(winTime ?? float.MaxValue, game.isRacingAce ? game.track.aceTime : game.track.standardAiTime);
 		}
 		game.didPlayerWin = winTime == null || playerTime <= winTime;
 		Debug.Log("Finished " + game.currentTrackDescriptor.name + " in " + RaceTimeUtil.FormatTime(playerTime, "N/A") + (game.didPlayerWin ? ", won" : ", lost"));

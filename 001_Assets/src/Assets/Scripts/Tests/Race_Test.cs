@@ -95,6 +95,27 @@ public class Race_Test : GameTestCase
 		Assert.Equal(90f, MonoSingleton<GameSystem>.instance.replayBikes[0].replay.opponentFinishTime);
 	}
 
+	// RR-1, progress: a career race on a track not yet finished is against the standard opponent's time; slower, it is
+	// lost and the track stays unfinished.
+	[UnitTest]
+	public void TestSlowCareerRaceLosesToStandardOpponent()
+	{
+		TrackDescriptor track = Divisions.instance.divisions[0].tracks[0];
+		track.status = TrackDescriptor.Status.Unlocked;
+		GameSystem game = StartRace(0);
+		EngineHost.SetButton("Joystick Button 0", true);
+		for (int i = 0; i < 6; i++)
+		{
+			EngineHost.SetAxis("Horizontal", 1f - i % 2);
+			Frames(60);
+		}
+		RideToFinish();
+		RaceResultVS result = Result();
+		Assert.Equal("YOU LOST", Label(result, "lblResultText"));
+		Assert.Equal(RaceTimeUtil.FormatTime(game.track.standardAiTime, "N/A"), Label(result, "lblTheirTime"));
+		Assert.False(track.completed);
+	}
+
 	// Progress: finishing a division's last track opens the next division, whose notice waits under the result.
 	[UnitTest]
 	public void TestLastTrackUnlocksDivision()
