@@ -113,7 +113,7 @@ public class BikeSkin {
 		dict["parts"] = parts;
 		dict["decals"] = decals;
 		dict["bike class"] = bikeClass;
-		if (numberPlateText != null) {
+		if (numberPlateText != null && MonoSingleton<Purchases>.instance.IsCustomizeItemPurchased("bikenumbers")) {
 			dict["number plate"] = numberPlateText;
 		}
 		return dict;
