@@ -1,5 +1,6 @@
 using Array = System.Array;
 using Func = System.Func<bool>;
+using System.Collections.Generic;
 using System.IO;
 using Drasania.Net;
 using SharpUnit;
@@ -73,6 +74,34 @@ public class Race_Test : GameTestCase
 		RaceResultVS result = Result();
 		Assert.Equal("Rider", Label(result, "lblTheirName"));
 		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblTheirTime"));
+	}
+
+	// The country leaderboard achievement: a board row's opponent carries the nation of their public profile, so
+	// racing the run of a player of one's own nation unlocks it.
+	[UnitTest]
+	public void TestBoardRowOfOwnNationUnlocksCountryAchievement()
+	{
+		StartServer();
+		PublicProfile.DestroyMe();
+		PublicProfile.GetMe().nation = Nation.GetNation("SE");
+		User anna = LogIn("anna");
+		bool synced = false;
+		MonoSingleton<Synchronizer>.instance.ForceSynchronization(true, () => synced = true, null, new Synchronizable[] { PublicProfile.GetMe() });
+		FramesUntil(() => synced);
+		StartRace(0);
+		RideToFinish();
+		TrackDescriptor track = MonoSingleton<GameSystem>.instance.currentTrackDescriptor;
+		FramesUntil(() => MonoSingleton<TurboNet>.instance.leaderboardManager.lastUploadedBoardId == track.boardId.id);
+
+		LogIn("bert");
+		TrackLeaderboard menu = MonoSingleton<MenuSystem>.instance.CreateMenu<TrackLeaderboard>();
+		menu.Init(track, false, true);
+		MonoSingleton<MenuSystem>.instance.Push(menu);
+		menu.SendMessage("OnClickPlay", new MenuButton.ClickEvent(new List<string> { anna.userId, "", "Anna", "OTHER", "False" }));
+		FramesUntil(() => MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.CAREER_RACE);
+		RideToFinish();
+		Frames(60);
+		Assert.True(MonoSingleton<AchievementSystem>.instance.GetAchievement("race_against_1_country_leaderboard_players").unlocked);
 	}
 
 	// Progress: finishing a division's last track opens the next division, whose notice waits under the result.

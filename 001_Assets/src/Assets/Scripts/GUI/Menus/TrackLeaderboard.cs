@@ -29,6 +29,7 @@ public class TrackLeaderboard : JamMenu
     private bool hadTakenFirst;
     private LeaderboardManager.CachedLeaderboard leaderboard;
     private TurboNetLoginFlow login;
+    private AuthenticatedClient client;
 
     public void Init(TrackDescriptor track, bool hadTakenFirst, bool showPlayerScore, CachedEvent evnt = null)
     {
@@ -132,7 +133,11 @@ public class TrackLeaderboard : JamMenu
         var profile = new Profile { userId = e.arguments[0], name = e.arguments[2] };
         var type = (LeaderboardItem.ItemType)Enum.Parse(typeof(LeaderboardItem.ItemType), e.arguments[3]);
         long? score = bool.Parse(e.arguments[4]) ? long.Parse(e.arguments[5]) : (long?)null;
-        LeaderboardPanel.WatchOrPlay(replayDownloader, track, boardId, profile, type, score, new GameSystemSettings());
+        // The opponent carries the nation of their public profile (getuserdata), which the country achievement compares.
+        Action play = () => LeaderboardPanel.WatchOrPlay(replayDownloader, track, boardId, profile, type, score, new GameSystemSettings());
+        var publicProfile = new PublicProfile();
+        client = turboNet.InstantiateAuthenticatedClient();
+        client.GetUserData(profile.userId, synchronizables => { profile.nation = publicProfile.nation; play(); }, (status, message) => play(), publicProfile);
     }
 
     protected override void Update()
@@ -147,6 +152,10 @@ public class TrackLeaderboard : JamMenu
         if (login != null)
         {
             login.Poll();
+        }
+        if (client != null)
+        {
+            client.Poll();
         }
         if (leaderboard != null)
         {
