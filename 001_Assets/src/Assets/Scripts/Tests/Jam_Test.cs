@@ -130,6 +130,30 @@ public class Jam_Test : GameTestCase
 		Assert.Equal("Enter your email", GameObject.Find("MenuSystem/JamEventIntro/description").GetComponent<UILabel>().text);
 	}
 
+	// JM-0: an event that changes while Jam is open is applied again: Jam's logo opens the new event's link.
+	[UnitTest]
+	public void TestChangedEventIsAppliedAgain()
+	{
+		StartServer();
+		server.jamEvent = Path.Combine(Paths.DocumentsPath, "event.json");
+		Directory.CreateDirectory(Paths.DocumentsPath);
+		File.WriteAllBytes(Path.Combine(Paths.DocumentsPath, "atlas.png"), new byte[0]);
+		File.WriteAllText(server.jamEvent, "{\"id\":\"cup1\",\"texts\":{\"jam_url\":\"http://cup1.example\"},\"files\":{\"atlas\":\"atlas.png\"}}");
+		Game.Start();
+		FramesUntil(() => MonoSingleton<TurboNet>.instance.eventManager.hasCurrentEvent);
+		LogIn("g1");
+		GameObject.Find("MenuSystem/MainMenu").GetComponent<MainMenu>().OnClickJam();
+		FramesUntil(() => GameObject.Find("MenuSystem/JamEventIntro") != null);
+		GameObject.Find("MenuSystem/JamEventIntro").SendMessage("OnClickSkip");
+		FramesUntil(() => GameObject.Find("MenuSystem/JamMain") != null);
+		File.WriteAllText(server.jamEvent, "{\"id\":\"cup2\",\"texts\":{\"jam_url\":\"http://cup2.example\"},\"files\":{\"atlas\":\"atlas.png\"}}");
+		MonoSingleton<TurboNet>.instance.eventManager.cachedCurrentEvent.MarkOutOfDate();
+		FramesUntil(() => MonoSingleton<TurboNet>.instance.eventManager.cachedCurrentEvent.Get().id == "cup2");
+		Frames(2);
+		UICamera.Notify(GameObject.Find("MenuSystem/JamMain/eventNode").GetComponentInChildren<UIButton>().gameObject, "OnClick", null);
+		Assert.Equal("http://cup2.example", Application.openedURLs[Application.openedURLs.Count - 1]);
+	}
+
 	[UnitTest]
 	public void TestJamWithoutRoundCannotOpen()
 	{

@@ -14,6 +14,7 @@ public class EventMenuHelper
         private readonly Action onEventLoaded;
         private readonly Action onEventUnloaded;
         private bool wasPolled;
+        private Drasania.Net.Event polledEvent;
 
         /// <summary>Puts the event's art on the menu part, and the part's own art back.</summary>
         protected Action<EventManager, Drasania.Net.Event> apply;
@@ -40,12 +41,13 @@ public class EventMenuHelper
                 loaded = cachedEvent.manager.IsAllEventDataLoaded(evnt);
             }
 
-            if (wasPolled && loaded == hasLoadedEvent)
+            if (wasPolled && loaded == hasLoadedEvent && evnt == polledEvent)
             {
                 return;
             }
             wasPolled = true;
             hasLoadedEvent = loaded;
+            polledEvent = evnt;
 
             if (loaded)
             {
