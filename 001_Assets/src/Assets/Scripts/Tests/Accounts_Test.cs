@@ -27,11 +27,14 @@ public class Accounts_Test : GameTestCase
 		return www;
 	}
 
-	// ACC-7: logging out uploads the progress first, then wipes it from the device.
+	// ACC-7, J18: logging out uploads the progress first, then wipes it from the device, the follows of the account too.
 	[UnitTest]
 	public void TestSwapUserUploadsThenWipesProgress()
 	{
+		System.IO.Directory.CreateDirectory(Paths.Combine(Paths.DocumentsPath, "TurboNet"));
+		System.IO.File.WriteAllText(Paths.Combine(Paths.DocumentsPath, "TurboNet", "followed.json"), "{\"followed facebook users\":[],\"followed twitter users\":[\"200002\"]}");
 		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+		Assert.True(turboNet.followManager.IsFollowingTwitterUser("200002"));
 		turboNet.ConnectUser(new User("u1", "pw", "rider", "Rider", null));
 		MonoSingleton<Purchases>.instance.AddFreeRockets(5, "test");
 		MonoSingleton<MenuSystem>.instance.Push("AccountSettings");
@@ -43,6 +46,7 @@ public class Accounts_Test : GameTestCase
 		Answer("setuserdata", "{\"result\":\"SUCCESS\"}");
 		Assert.False(turboNet.IsAuthenticated());
 		Assert.Equal(0, MonoSingleton<Purchases>.instance.GetNumberOfFreeRockets());
+		Assert.False(turboNet.followManager.IsFollowingTwitterUser("200002"));
 		Assert.True(GameObject.Find("PopupSystem/ActivityPopup") == null);
 	}
 

@@ -266,12 +266,13 @@ public class TurboNet : MonoSingleton<TurboNet>
 		SetTwitterFriendManager(null, false);
 		SetGooglePlayFriendManager(null, false);
 		user = null;
-		followManager.user = null;
 		leaderboardManager = null;
 		followings = null;
 		jamManager = null;
 		challengeManager = null;
 		File.Delete(userPath);
+		File.Delete(Paths.Combine(Paths.DocumentsPath, "TurboNet", "followed.json"));
+		followManager = new FollowManager(Paths.Combine(Paths.DocumentsPath, "TurboNet", "followed.json"));
 		File.Delete(twitterFriendsPath);
 		File.Delete(facebookFriendsPath);
 		File.Delete(localScoresPath);
