@@ -60,6 +60,7 @@ namespace TurboNetServer
             public long seed;
             public bool accepted; // the opponent raced once
             public readonly Dictionary<string, float> times = new Dictionary<string, float>(); // the current round's, by userId
+            public readonly Dictionary<string, byte[]> runs = new Dictionary<string, byte[]>(); // the replays of the current round's races, by userId
             public readonly Dictionary<string, long> wins = new Dictionary<string, long>();
             public readonly Dictionary<string, string> rewards = new Dictionary<string, string>(); // uncollected, by userId
         }
@@ -90,6 +91,7 @@ namespace TurboNetServer
         readonly HashSet<string> usedGiftCodes = new HashSet<string>(); // userId + "\n" + code
         readonly List<ChallengeRecord> challenges = new List<ChallengeRecord>();
         readonly Dictionary<string, long> challengesModified = new Dictionary<string, long>(); // userId -> ms
+        readonly Dictionary<string, ChallengeRecord> runUploads = new Dictionary<string, ChallengeRecord>(); // token -> the challenge whose round's run it uploads
         readonly Dictionary<string, List<object>> tweets = new Dictionary<string, List<object>>(); // twitterId -> tweets, oldest first
         readonly Dictionary<string, List<string>> twitterFollows = new Dictionary<string, List<string>>(); // twitterId -> followed twitterIds
         long lastTweetId;
@@ -364,6 +366,12 @@ namespace TurboNetServer
                 return answer;
             }
             case "getreplay": {
+                // A challenge's id names the board of its current round's runs.
+                var round = challenges.Find(c => c.id == boardId && me != null && (c.challengerId == me.userId || c.opponentId == me.userId));
+                if (round != null && round.runs.ContainsKey(Str(data, "userId") ?? "")) {
+                    answer["replay"] = Convert.ToBase64String(round.runs[Str(data, "userId")]);
+                    return answer;
+                }
                 ScoreRecord score = null;
                 if (boardId == null || !boards.ContainsKey(boardId) || !boards[boardId].TryGetValue(Str(data, "userId") ?? "", out score) || score.blob == null)
                     throw new Refusal("FAILED", "No replay of " + Str(data, "userId") + " on board " + boardId);
@@ -419,6 +427,7 @@ namespace TurboNetServer
             }
             case "playchallenge": {
                 // The faster of the round's two times wins it; the winner gets a reward, and a new round starts on another track.
+                // The first race of a round uploads its run for the opponent to race against.
                 var challenge = FindChallenge(data, Need(me));
                 if (challenge.times.ContainsKey(me.userId)) throw new Refusal("FAILED", "Waiting for the opponent's race");
                 if (me.userId == challenge.opponentId) challenge.accepted = true;
@@ -428,7 +437,12 @@ namespace TurboNetServer
                     challenge.wins[winner] = challenge.wins.GetValueOrDefault(winner) + 1;
                     challenge.rewards[winner] = NewId();
                     challenge.times.Clear();
+                    challenge.runs.Clear();
                     challenge.seed = random.Next();
+                } else {
+                    var token = NewId();
+                    runUploads[token] = challenge;
+                    answer["uploadUrl"] = "upload/" + token;
                 }
                 TouchChallenge(challenge);
                 return answer;
@@ -450,6 +464,14 @@ namespace TurboNetServer
                 TouchChallenge(challenge);
                 return answer;
             }
+            }
+            if (servlet.StartsWith("upload/") && runUploads.ContainsKey(servlet.Substring(7))) {
+                var challenge = runUploads[servlet.Substring(7)];
+                runUploads.Remove(servlet.Substring(7));
+                byte[] run;
+                if (!form.TryGetValue("blob", out run)) throw new Refusal("WRONG_PARAMETERS", "Missing form field blob");
+                if (challenge.times.ContainsKey(Need(me).userId)) challenge.runs[me.userId] = run; // the round is still on
+                return answer;
             }
             if (servlet.StartsWith("upload/")) {
                 KeyValuePair<string, ScoreRecord[]> upload;
@@ -730,7 +752,7 @@ namespace TurboNetServer
             return new Dictionary<string, object> {
                 { "id", c.id }, { "status", status }, { "opponent", FollowedUser(users.Find(u => u.userId == opponentId)) },
                 { "rewardId", c.rewards.GetValueOrDefault(userId) }, { "wins", c.wins.GetValueOrDefault(userId) },
-                { "losses", c.wins.GetValueOrDefault(opponentId) }, { "seed", c.seed } };
+                { "losses", c.wins.GetValueOrDefault(opponentId) }, { "seed", c.seed }, { "opponentRaced", c.runs.ContainsKey(opponentId) } };
         }
 
         UserRecord ByProvider(string provider, string id)

@@ -1,7 +1,10 @@
 // Stand-in for the Gumbler SDK (real-money challenges run by the Gumbler app): the device has no Gumbler app;
 // the setting GUMBLER_MATCH ("id=7&seed=42&stake=5&currency=USD&pot=10&opponent=Bob") is a match the app opened
-// the game with, pending until the game listens for it. Results and app starts are logged.
+// the game with, pending until the game listens for it. Results and app starts are logged. Like the app, it keeps
+// the match reported ongoing in the player's folder (GumblerOngoingMatch.txt) until its result is reported, so a
+// game that ended mid-match finds the old match result at its next start.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -39,6 +42,11 @@ public class GumblerMatchResult
 {
 	long matchId;
 
+	internal GumblerMatchResult(long matchId)
+	{
+		this.matchId = matchId;
+	}
+
 	public long getMatchId() { return matchId; }
 }
 
@@ -52,6 +60,8 @@ public static class Gumbler
 	}
 
 	static GumblerMatch match;
+
+	static string ongoingFile { get { return Path.Combine(Application.persistentDataPath, "GumblerOngoingMatch.txt"); } }
 
 	public static void Create()
 	{
@@ -76,15 +86,20 @@ public static class Gumbler
 
 	public static void clearMatch() { match = null; }
 
-	public static bool hasOldMatchResult() { return false; }
+	// A match reported ongoing whose result was never reported.
+	public static bool hasOldMatchResult() { return File.Exists(ongoingFile); }
 
-	public static GumblerMatchResult getOldMatchResult() { return null; }
+	public static GumblerMatchResult getOldMatchResult() { return hasOldMatchResult() ? new GumblerMatchResult(long.Parse(File.ReadAllText(ongoingFile))) : null; }
 
-	public static void reportMatchResult(long score, string scoreString) { Report("result " + score + " (" + scoreString + ")"); }
+	public static void reportMatchResult(long score, string scoreString) { Report("result " + score + " (" + scoreString + ")"); File.Delete(ongoingFile); }
 
-	public static void reportMatchResultAutoLoss(string reason) { Report("auto loss: " + reason); }
+	public static void reportMatchResultAutoLoss(string reason) { Report("auto loss: " + reason); File.Delete(ongoingFile); }
 
-	public static void reportOngoingMatchResult(long score, string scoreString) { Report("ongoing " + score + " (" + scoreString + ")"); }
+	public static void reportOngoingMatchResult(long score, string scoreString)
+	{
+		Report("ongoing " + score + " (" + scoreString + ")");
+		if (match != null) File.WriteAllText(ongoingFile, match.getMatchId().ToString());
+	}
 
 	public static bool hasGumblerInstalled() { return false; }
 

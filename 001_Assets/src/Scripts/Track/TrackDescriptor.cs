@@ -54,6 +54,7 @@ public class TrackDescriptor
 		boardId = original.boardId;
 
 		isDownloadableTrack = original.isDownloadableTrack;
+		division = original.division;
 	}
 
 	public TrackDescriptor(string filename, MutableDictionary trackDesc, int trackNumber, DivisionDescriptor division)
@@ -140,7 +141,7 @@ public class TrackDescriptor
 		int d = i / 12;
 		int t = i % 12;
 		
-		TrackDescriptor td = Divisions.instance.divisions[d].tracks[t];
+		TrackDescriptor td = new TrackDescriptor(Divisions.instance.divisions[d].tracks[t]);
 		td.allowRockets = false;
 		
 		return td;

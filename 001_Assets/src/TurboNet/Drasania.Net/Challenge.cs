@@ -6,7 +6,7 @@ namespace Drasania.Net
 	/// <summary>
 	/// A race challenge between the player and one opponent as the servlet "getchallenges" sends it: whose turn
 	/// it is (the status seen by the player), the record of won and lost rounds, the reward of a won round not
-	/// yet collected, and the seed of the track of the current round.
+	/// yet collected, the seed of the track of the current round and whether the opponent has raced it.
 	/// </summary>
 	public class Challenge
 	{
@@ -41,6 +41,7 @@ namespace Drasania.Net
 			wins = data.GetValue<long> ("wins", 0);
 			losses = data.GetValue<long> ("losses", 0);
 			seed = data.GetRequiredValue<long> ("seed");
+			opponentRaced = data.GetValue<bool> ("opponentRaced", false);
 		}
 
 		public String id { get; private set; }
@@ -58,5 +59,8 @@ namespace Drasania.Net
 
 		/// <summary>Picks the track of the current round: both players race the same one.</summary>
 		public long seed { get; private set; }
+
+		/// <summary>True when the opponent has raced the current round: the player races the opponent's run.</summary>
+		public bool opponentRaced { get; private set; }
 	}
 }

@@ -41,11 +41,19 @@ namespace Drasania.Net
 			Send ("createchallenge", data, responseData => onSuccess (), onFailed);
 		}
 
-		/// <summary>Sends the player's time of the current round (servlet "playchallenge"); an invitation is accepted so.</summary>
-		public void PlayChallenge (String challengeId, float time, Action onSuccess, Action<ResponseStatus, String> onFailed)
+		/// <summary>Sends the player's time of the current round (servlet "playchallenge"), and its run (the replay) to the
+		/// "uploadUrl" the answer gives, as a highscore sends its run; an invitation is accepted so.</summary>
+		public void PlayChallenge (String challengeId, float time, byte[] run, Action onSuccess, Action<ResponseStatus, String> onFailed)
 		{
 			var data = new Dictionary<String, object> { { "challengeId", challengeId }, { "time", time } };
-			Send ("playchallenge", data, responseData => onSuccess (), onFailed);
+			Send ("playchallenge", data, delegate(IDictionary<String, object> responseData) {
+				var url = responseData.GetValue<String> ("uploadUrl", null);
+				if (url == null) {
+					onSuccess ();
+				} else {
+					Send (url, data, uploaded => onSuccess (), onFailed, run);
+				}
+			}, onFailed);
 		}
 
 		/// <summary>Collects the reward of the player's won round (servlet "collectchallengereward").</summary>
@@ -62,7 +70,7 @@ namespace Drasania.Net
 			Send ("deletechallenge", data, responseData => onSuccess (), onFailed);
 		}
 
-		void Send (String servlet, Dictionary<String, object> data, Action<IDictionary<String, object>> onSuccess, Action<ResponseStatus, String> onFailed)
+		void Send (String servlet, Dictionary<String, object> data, Action<IDictionary<String, object>> onSuccess, Action<ResponseStatus, String> onFailed, byte[] blob = null)
 		{
 			requestHandler.SendRequest (servlet, data, delegate(IDictionary<String, object> responseData, Boolean success, ResponseStatus status) {
 				if (success) {
@@ -70,7 +78,7 @@ namespace Drasania.Net
 				} else {
 					onFailed (status, responseData.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
 				}
-			});
+			}, blob == null ? null : "blob", blob);
 		}
 	}
 }

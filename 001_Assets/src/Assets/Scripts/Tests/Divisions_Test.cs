@@ -20,6 +20,16 @@ public class Divisions_Test : TestCase
 		division.LoadProgress();
 	}
 
+	// Slip 15: a random-track race (challenge, Gumbler) goes without rockets on the career track's data; the career's own track keeps them.
+	[UnitTest]
+	public void TestRandomTrackRaceLeavesTheCareerTrackItsRockets()
+	{
+		TrackDescriptor random = TrackDescriptor.GetRandomFactoryInstalledTrackDescriptor(0);
+		Assert.False(random.allowRockets);
+		Assert.True(random.hasTrackData);
+		Assert.True(Divisions.instance.divisions[0].tracks[0].allowRockets);
+	}
+
 	// Slip 14: the cached descriptions of a division are put beside the other divisions', not in place of them.
 	[UnitTest]
 	public void TestPackFileKeepsOtherFiles()

@@ -47,6 +47,19 @@ public class GameStart_Test : TestCase
 		Assert.Equal("Challenge", GameObject.Find("PopupSystem/MessagePopup/captionLabel").GetComponent<UILabel>().text);
 	}
 
+	// GUM-1: a match left racing (the game ended after "report ongoing") is lost at the next start.
+	[UnitTest]
+	public void TestUnfinishedGumblerMatchIsLostAtTheNextStart()
+	{
+		StartWith("GUMBLER_MATCH", "id=8&seed=42&stake=5&currency=USD&pot=10&opponent=Bob");
+		UICamera.Notify(GameObject.Find("PopupSystem/MessagePopup/Yes"), "OnClick", null);
+		EngineHost.Reset();
+		StartWith("GUMBLER_MATCH", "id=8&seed=42&stake=5&currency=USD&pot=10&opponent=Bob");
+		Assert.Equal("Lose", GameObject.Find("PopupSystem/MessagePopup/captionLabel").GetComponent<UILabel>().text);
+		UICamera.Notify(GameObject.Find("PopupSystem/MessagePopup/" + Language.Get("OK")), "OnClick", null);
+		Assert.False(Gumbler.hasOldMatchResult());
+	}
+
 	// SW-4: the button of a Swrve message reaches the game's listener: "rockets" opens the rocket shop.
 	[UnitTest]
 	public void TestSwrveMessageButton()

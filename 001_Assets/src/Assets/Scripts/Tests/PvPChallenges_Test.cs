@@ -86,18 +86,34 @@ public class PvPChallenges_Test : GameTestCase
 		Assert.Equal(0, ((List<object>)Request(anna, "getchallenges", new Dictionary<string, object>())["challenges"]).Count);
 	}
 
+	// A round's first race sends its time and run; the opponent races that run and, slower, loses; Next leads to PVPCollect, then PVPTrackSelect.
 	[UnitTest]
-	public void TestPlayChallengeSendsTheRaceTime()
+	public void TestRoundRacesTheOpponentsRun()
 	{
 		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
-		Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } });
-		GameObject menu = OpenChallenges(anna);
-		menu.SendMessage("OnClickPlay", new MenuButton.ClickEvent(new List<string> { "0" }));
-		WaitFor(() => MonoSingleton<GameSystem>.hasInstance && MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.Challenge);
-		MonoSingleton<LogicSystem>.instance.playerTime = 42f;
-		MonoSingleton<LogicSystem>.instance.levelFinished = true;
-		WaitFor(() => Status(anna) == "WaitingForOpponent");
-		Assert.Equal("Invited", Status(bert));
+		string id = (string)Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } })["challengeId"];
+		MonoSingleton<TurboNet>.instance.ConnectUser(anna);
+		string run = System.IO.Path.Combine(Paths.DocumentsPath, "anna.replay");
+		new Replay { opponentFinishTime = 20f }.Save(run);
+		bool sent = false;
+		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(id, 20f, System.IO.File.ReadAllBytes(run), () => sent = true, null);
+		WaitFor(() => sent);
+		MonoSingleton<TurboNet>.instance.ConnectUser(bert);
+		Config.instance.useAutoThrottle = true;
+		MonoSingleton<MenuSystem>.instance.Push("PVPTrackSelect");
+		WaitFor(() => MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Invited).Count == 1);
+		Frames(2);
+		UICamera.Notify(GameObject.Find("MenuSystem/PVPTrackSelect/Track0"), "OnClick", null);
+		WaitFor(() => MonoSingleton<GameSystem>.instance.opponent != null && MonoSingleton<GameSystem>.instance.isLevelLoaded);
+		for (int i = 0; i < 1500 && GameObject.Find("MenuSystem/RaceResultVS") == null; i++)
+			Frames(1);
+		Assert.Equal(Language.Get("YOULOST"), GameObject.Find("MenuSystem/RaceResultVS/lblResultText").GetComponent<UILabel>().text);
+		Assert.Equal("Anna", GameObject.Find("MenuSystem/RaceResultVS/lblTheirName").GetComponent<UILabel>().text);
+		WaitFor(() => GameObject.Find("MenuSystem/RaceResultVS/buttonAnimations/Next") != null);
+		UICamera.Notify(GameObject.Find("MenuSystem/RaceResultVS/buttonAnimations/Next"), "OnClick", null);
+		WaitFor(() => GameObject.Find("MenuSystem/PVPCollect") != null);
+		UICamera.Notify(GameObject.Find("MenuSystem/PVPCollect/Buttons/Continue"), "OnClick", null);
+		WaitFor(() => GameObject.Find("MenuSystem/PVPTrackSelect") != null);
 	}
 
 	// A race other than the challenge's (here a career race ridden to the finish) sends no time to the challenge.

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Drasania.Net;
 
 /// <summary>
 /// The player's race challenges for the PvP screens: keeps the list the server last sent, creates a challenge
-/// against a followed user, starts the race of a challenge and sends the player's time when it ends, and
-/// collects the reward of a won round.
+/// against a followed user, starts the race of a challenge (against the opponent's run when the opponent has raced
+/// the round) and sends the player's time and run when it ends, and collects the reward of a won round.
 /// </summary>
 public class ChallengeController : MonoSingleton<ChallengeController>
 {
@@ -15,6 +16,7 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	private Challenge playedChallenge;
 	private RequestMakerListener refreshListener;
 	private TurboNetLoginFlow login;
+	private ReplayDownloader replayDownloader;
 
 	protected override void Init()
 	{
@@ -88,11 +90,20 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 		RefreshChallenges(refreshListener);
 	}
 
-	/// <summary>Races the challenge's current round, on the track both players race.</summary>
+	/// <summary>Races the challenge's current round, on the track both players race, against the opponent's run once the opponent raced it.</summary>
 	public void PlayChallenge(Challenge challenge)
 	{
 		playedChallenge = challenge;
-		GameSystem.StartLevel(GameSystem.GameMode.Challenge, TrackDescriptor.GetRandomFactoryInstalledTrackDescriptor((int)challenge.seed));
+		TrackDescriptor track = TrackDescriptor.GetRandomFactoryInstalledTrackDescriptor((int)challenge.seed);
+		if (!challenge.opponentRaced)
+		{
+			GameSystem.StartLevel(GameSystem.GameMode.Challenge, track);
+			return;
+		}
+		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
+		replayDownloader = new ReplayDownloader(turboNet.game, turboNet.gameVersion, turboNet.platform, "0.6", turboNet.user);
+		var opponent = new Profile { userId = challenge.opponent.userId, name = challenge.opponent.username };
+		replayDownloader.DownloadAndPlayReplay(track, challenge.id, opponent, new GameSystemSettings(), GameSystem.GameMode.Challenge);
 	}
 
 	public void OpenCollect(Challenge challenge)
@@ -111,12 +122,16 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 		});
 	}
 
-	/// <summary>Sends the player's time once the race of the played challenge is finished.</summary>
+	/// <summary>Sends the player's time and run once the race of the played challenge is finished.</summary>
 	void Update()
 	{
 		if (login != null)
 		{
 			login.Poll();
+		}
+		if (replayDownloader != null)
+		{
+			replayDownloader.Poll();
 		}
 		LogicSystem logicSystem = MonoSingleton<LogicSystem>.weakInstance;
 		GameSystem gameSystem = MonoSingleton<GameSystem>.weakInstance;
@@ -125,17 +140,17 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 		{
 			string challengeId = playedChallenge.id;
 			playedChallenge = null;
-			SendTime(challengeId, logicSystem.playerTime.Value);
+			SendTime(challengeId, logicSystem.playerTime.Value, File.ReadAllBytes(gameSystem.recordedReplayPath));
 		}
 	}
 
-	void SendTime(string challengeId, float time)
+	void SendTime(string challengeId, float time, byte[] run)
 	{
-		if (!LoggedIn(() => SendTime(challengeId, time), null))
+		if (!LoggedIn(() => SendTime(challengeId, time, run), null))
 		{
 			return;
 		}
-		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(challengeId, time, () =>
+		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(challengeId, time, run, () =>
 		{
 			Debug.Log("Challenge " + challengeId + " played");
 		}, (status, errorMessage) =>
