@@ -94,9 +94,9 @@ public class PvPChallenges_Test : GameTestCase
 		string id = (string)Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } })["challengeId"];
 		MonoSingleton<TurboNet>.instance.ConnectUser(anna);
 		string run = System.IO.Path.Combine(Paths.DocumentsPath, "anna.replay");
-		new Replay { opponentFinishTime = 20f }.Save(run);
+		new Replay { opponentFinishTime = 5f }.Save(run);
 		bool sent = false;
-		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(id, 20f, System.IO.File.ReadAllBytes(run), () => sent = true, null);
+		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(id, 5f, System.IO.File.ReadAllBytes(run), () => sent = true, null);
 		WaitFor(() => sent);
 		MonoSingleton<TurboNet>.instance.ConnectUser(bert);
 		Config.instance.useAutoThrottle = true;
