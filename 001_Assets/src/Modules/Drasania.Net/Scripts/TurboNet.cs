@@ -62,6 +62,8 @@ public class TurboNet : MonoSingleton<TurboNet>
 
 	static string localScoresPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "local_scores.json"); } }
 
+	static string followedPath { get { return Paths.Combine(Paths.DocumentsPath, "TurboNet", "followed.json"); } }
+
 	protected override void Init()
 	{
 		UnityEngine.Object.DontDestroyOnLoad(gameObject);
@@ -70,7 +72,7 @@ public class TurboNet : MonoSingleton<TurboNet>
 		platform = Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android";
 		facebookAppId = Environment.GetEnvironmentVariable("FACEBOOK_APP_ID") ?? "123456789012345";
 		requestHandler = new TNRequestHandler(game, gameVersion, platform, protocolVersion, null, null);
-		followManager = new FollowManager(Paths.Combine(Paths.DocumentsPath, "TurboNet", "followed.json"));
+		followManager = new FollowManager(followedPath);
 		eventManager = new EventManager(requestHandler);
 		trackChecker = new TrackChecker();
 
@@ -271,8 +273,8 @@ public class TurboNet : MonoSingleton<TurboNet>
 		jamManager = null;
 		challengeManager = null;
 		File.Delete(userPath);
-		File.Delete(Paths.Combine(Paths.DocumentsPath, "TurboNet", "followed.json"));
-		followManager = new FollowManager(Paths.Combine(Paths.DocumentsPath, "TurboNet", "followed.json"));
+		File.Delete(followedPath);
+		followManager = new FollowManager(followedPath);
 		File.Delete(twitterFriendsPath);
 		File.Delete(facebookFriendsPath);
 		File.Delete(localScoresPath);
