@@ -426,14 +426,14 @@ namespace TurboNetServer
                 return answer;
             }
             case "playchallenge": {
-                // The faster of the round's two times wins it; the winner gets a reward, and a new round starts on another track.
+                // The faster of the round's two times wins it (a tie the second race's, as its result screen says); the winner gets a reward, and a new round starts on another track.
                 // The first race of a round uploads its run for the opponent to race against.
                 var challenge = FindChallenge(data, Need(me));
                 if (challenge.times.ContainsKey(me.userId)) throw new Refusal("FAILED", "Waiting for the opponent's race");
                 if (me.userId == challenge.opponentId) challenge.accepted = true;
                 challenge.times[me.userId] = (float)Convert.ToDouble(Get(data, "time") ?? throw new Refusal("WRONG_PARAMETERS", "Missing time"));
                 if (challenge.times.Count == 2) {
-                    var winner = challenge.times.OrderBy(t => t.Value).First().Key;
+                    var winner = challenge.times.OrderBy(t => t.Value).ThenBy(t => t.Key != me.userId).First().Key;
                     challenge.wins[winner] = challenge.wins.GetValueOrDefault(winner) + 1;
                     challenge.rewards[winner] = NewId();
                     challenge.times.Clear();

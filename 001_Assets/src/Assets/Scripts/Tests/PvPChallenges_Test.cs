@@ -86,7 +86,7 @@ public class PvPChallenges_Test : GameTestCase
 		Assert.Equal(0, ((List<object>)Request(anna, "getchallenges", new Dictionary<string, object>())["challenges"]).Count);
 	}
 
-	// A round's first race sends its time and run; the opponent races that run and, slower, loses; Next leads to PVPCollect, then PVPTrackSelect.
+	// A round's first race sends its time and run; the opponent races that run and, slower, loses; Next leads to PVPCollect, then PVPTrackSelect, whose Back returns to the result.
 	[UnitTest]
 	public void TestRoundRacesTheOpponentsRun()
 	{
@@ -113,7 +113,10 @@ public class PvPChallenges_Test : GameTestCase
 		UICamera.Notify(GameObject.Find("MenuSystem/RaceResultVS/buttonAnimations/Next"), "OnClick", null);
 		WaitFor(() => GameObject.Find("MenuSystem/PVPCollect") != null);
 		UICamera.Notify(GameObject.Find("MenuSystem/PVPCollect/Buttons/Continue"), "OnClick", null);
-		WaitFor(() => GameObject.Find("MenuSystem/PVPTrackSelect") != null);
+		WaitFor(() => GameObject.Find("MenuSystem/PVPTrackSelect") != null && !MonoSingleton<MenuSystem>.instance.IsTransitioning());
+		Frames(2);
+		UICamera.Notify(GameObject.Find("MenuSystem/PVPTrackSelect/Back/Button"), "OnClick", null);
+		WaitFor(() => GameObject.Find("MenuSystem/PVPTrackSelect") == null && GameObject.Find("MenuSystem/RaceResultVS") != null && !MonoSingleton<MenuSystem>.instance.IsTransitioning());
 	}
 
 	// A race other than the challenge's (here a career race ridden to the finish) sends no time to the challenge.

@@ -20,6 +20,9 @@ public class MenuStack : MonoBehaviour
 
 	private int runningAnimations;
 
+	/// <summary>The finish of each menu's running animation: a new play on that menu drops the earlier one's callback.</summary>
+	private readonly Dictionary<Menu, EventDelegate> animating = new Dictionary<Menu, EventDelegate>();
+
 	public int Count
 	{
 		get { return menus.Count; }
@@ -143,14 +146,28 @@ public class MenuStack : MonoBehaviour
 	private void Animate(Menu menu, MenuAnimation.Direction direction, float delay, Action onFinished)
 	{
 		runningAnimations++;
-		EventDelegate finished = new EventDelegate(delegate
+		EventDelegate earlier;
+		if (animating.TryGetValue(menu, out earlier))
 		{
+			// The menu is still animating: its earlier animation is cut short and ends now.
+			earlier.Execute();
+		}
+		EventDelegate finished = null;
+		finished = new EventDelegate(delegate
+		{
+			EventDelegate current;
+			if (!animating.TryGetValue(menu, out current) || current != finished)
+			{
+				return;
+			}
+			animating.Remove(menu);
 			if (onFinished != null)
 			{
 				onFinished();
 			}
 			AnimationFinished();
 		});
+		animating[menu] = finished;
 		if (menu.enableMenuAnimations && menu.GetComponentsInChildren<MenuAnimation>(true).Length > 0)
 		{
 			MenuAnimation.PlayAnimations(menu.gameObject, direction, delay, finished);
