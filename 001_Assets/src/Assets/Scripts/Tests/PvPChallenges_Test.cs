@@ -86,22 +86,25 @@ public class PvPChallenges_Test : GameTestCase
 		Assert.Equal(0, ((List<object>)Request(anna, "getchallenges", new Dictionary<string, object>())["challenges"]).Count);
 	}
 
-	// A round's first race sends its time and run; the opponent races that run and, slower, loses; Next leads to PVPCollect, then PVPTrackSelect, whose Back returns to the result.
+	// A round's first race sends its time and run; the opponent races that run and, slower, loses; Next leads to PVPCollect, then PVPTrackSelect, whose Back returns to the result;
+	// there a row races the next challenge's round against its run, and that race's time is sent when it finishes.
 	[UnitTest]
 	public void TestRoundRacesTheOpponentsRun()
 	{
 		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
 		string id = (string)Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } })["challengeId"];
+		string next = (string)Request(anna, "createchallenge", new Dictionary<string, object> { { "opponentUserId", bert.userId } })["challengeId"];
 		MonoSingleton<TurboNet>.instance.ConnectUser(anna);
 		string run = System.IO.Path.Combine(Paths.DocumentsPath, "anna.replay");
 		new Replay { opponentFinishTime = 5f }.Save(run);
-		bool sent = false;
-		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(id, 5f, System.IO.File.ReadAllBytes(run), () => sent = true, null);
-		WaitFor(() => sent);
+		int sent = 0;
+		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(id, 5f, System.IO.File.ReadAllBytes(run), () => sent++, null);
+		MonoSingleton<TurboNet>.instance.challengeManager.PlayChallenge(next, 5f, System.IO.File.ReadAllBytes(run), () => sent++, null);
+		WaitFor(() => sent == 2);
 		MonoSingleton<TurboNet>.instance.ConnectUser(bert);
 		Config.instance.useAutoThrottle = true;
 		MonoSingleton<MenuSystem>.instance.Push("PVPTrackSelect");
-		WaitFor(() => MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Invited).Count == 1);
+		WaitFor(() => MonoSingleton<ChallengeController>.instance.GetChallengeList(Challenge.Status.Invited).Count == 2);
 		Frames(2);
 		UICamera.Notify(GameObject.Find("MenuSystem/PVPTrackSelect/Track0"), "OnClick", null);
 		WaitFor(() => MonoSingleton<GameSystem>.instance.opponent != null && MonoSingleton<GameSystem>.instance.isLevelLoaded);
@@ -117,6 +120,25 @@ public class PvPChallenges_Test : GameTestCase
 		Frames(2);
 		UICamera.Notify(GameObject.Find("MenuSystem/PVPTrackSelect/Back/Button"), "OnClick", null);
 		WaitFor(() => GameObject.Find("MenuSystem/PVPTrackSelect") == null && GameObject.Find("MenuSystem/RaceResultVS") != null && !MonoSingleton<MenuSystem>.instance.IsTransitioning());
+		UICamera.Notify(GameObject.Find("MenuSystem/RaceResultVS/buttonAnimations/Next"), "OnClick", null);
+		WaitFor(() => GameObject.Find("MenuSystem/PVPCollect") != null);
+		UICamera.Notify(GameObject.Find("MenuSystem/PVPCollect/Buttons/Continue"), "OnClick", null);
+		// Its row is there once it listed the challenges anew (Find would make a blank part of the placeholder menu).
+		WaitFor(() => GameObject.Find("MenuSystem/PVPTrackSelect") != null && !MonoSingleton<MenuSystem>.instance.IsTransitioning()
+			&& Array.Exists(GameObject.Find("MenuSystem/PVPTrackSelect").GetComponentsInChildren<MenuButton>(), button => button.name == "Track0"));
+		Frames(2);
+		LogicSystem firstRace = MonoSingleton<LogicSystem>.instance;
+		UICamera.Notify(GameObject.Find("MenuSystem/PVPTrackSelect/Track0"), "OnClick", null);
+		// The game runs on at once, while the opponent's run downloads.
+		Frames(1);
+		WaitFor(() => MonoSingleton<LogicSystem>.weakInstance != firstRace && MonoSingleton<GameSystem>.instance.isLevelLoaded);
+		Frames(5);
+		Assert.Equal("Invited", Status(bert, 1));
+		for (int i = 0; i < 1500 && !MonoSingleton<LogicSystem>.instance.levelFinished; i++)
+			Frames(1);
+		WaitFor(() => Status(bert, 1) == "Active" && GameObject.Find("MenuSystem/RaceResultVS/buttonAnimations/Next") != null && !MonoSingleton<MenuSystem>.instance.IsTransitioning());
+		// The result's buttons end their animation.
+		Frames(1);
 	}
 
 	// A race other than the challenge's (here a career race ridden to the finish) sends no time to the challenge.
@@ -180,10 +202,10 @@ public class PvPChallenges_Test : GameTestCase
 		return menu;
 	}
 
-	string Status(User user)
+	string Status(User user, int index = 0)
 	{
 		List<object> challenges = (List<object>)Request(user, "getchallenges", new Dictionary<string, object>())["challenges"];
-		return (string)((IDictionary<string, object>)challenges[0])["status"];
+		return (string)((IDictionary<string, object>)challenges[index])["status"];
 	}
 
 	// A user made on the server by a Google Play login.

@@ -14,6 +14,8 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	private List<Challenge> challenges = new List<Challenge>();
 	private long challengeListModificationDate;
 	private Challenge playedChallenge;
+	/// <summary>The race still on when the played challenge started (PVPTrackSelect shows over a finished race): its time is not the challenge's.</summary>
+	private LogicSystem earlierRace;
 	private RequestMakerListener refreshListener;
 	private TurboNetLoginFlow login;
 	private ReplayDownloader replayDownloader;
@@ -94,6 +96,7 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 	public void PlayChallenge(Challenge challenge)
 	{
 		playedChallenge = challenge;
+		earlierRace = MonoSingleton<LogicSystem>.weakInstance;
 		TrackDescriptor track = TrackDescriptor.GetRandomFactoryInstalledTrackDescriptor((int)challenge.seed);
 		if (!challenge.opponentRaced)
 		{
@@ -135,7 +138,7 @@ public class ChallengeController : MonoSingleton<ChallengeController>
 		}
 		LogicSystem logicSystem = MonoSingleton<LogicSystem>.weakInstance;
 		GameSystem gameSystem = MonoSingleton<GameSystem>.weakInstance;
-		if (playedChallenge != null && logicSystem != null && logicSystem.levelFinished && logicSystem.playerTime.HasValue
+		if (playedChallenge != null && logicSystem != null && logicSystem != earlierRace && logicSystem.levelFinished && logicSystem.playerTime.HasValue
 			&& gameSystem != null && gameSystem.gameMode == GameSystem.GameMode.Challenge)
 		{
 			string challengeId = playedChallenge.id;
