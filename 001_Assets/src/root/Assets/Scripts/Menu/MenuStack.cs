@@ -20,7 +20,7 @@ public class MenuStack : MonoBehaviour
 
 	private int runningAnimations;
 
-	/// <summary>The finish of each menu's running animation: a new play on that menu drops the earlier one's callback.</summary>
+	/// <summary>The finish of each menu's running animation: a new play on that menu ends the earlier one at once.</summary>
 	private readonly Dictionary<Menu, EventDelegate> animating = new Dictionary<Menu, EventDelegate>();
 
 	public int Count
