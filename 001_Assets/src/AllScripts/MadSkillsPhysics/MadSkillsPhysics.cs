@@ -83,6 +83,8 @@ public class MadSkillsPhysics : MonoSingleton<MadSkillsPhysics>
 		bike.bikeNode.rocketEnabled = actualHasRocket;
 		bike.ResetBike();
 
+		float[] previousBikePositions = new float[testBikeIndices.Length];
+		MonoSingleton<MadSkillsPhysics>.instance.previousBikePositions[bike] = previousBikePositions;
 		for(int i=0; i<testBikeIndices.Length; ++i)
 		{
 			int index = testBikeIndices[i];
@@ -93,7 +95,7 @@ public class MadSkillsPhysics : MonoSingleton<MadSkillsPhysics>
 	
 	static readonly int[] testBikeIndices = new int[] { 92, 93, 94, 95 };
 	
-	static float[] previousBikePositions = new float[testBikeIndices.Length];
+	private Dictionary<PlayerBike, float[]> previousBikePositions = new Dictionary<PlayerBike, float[]>();
 	
 	private static readonly string[] profilerBikeNameLookupTable = { "Update Bike 0", "Update Bike 1", "Update Bike 2", "Update Bike 3", "Update Bike 4", "Update Bike 5", "Update Bike 6" };
 
@@ -140,6 +142,7 @@ public class MadSkillsPhysics : MonoSingleton<MadSkillsPhysics>
 							//whacks out by flying hundreds of meters out. This is the first reflex check to see if we can prevent that from happening outright.
 							bool arePositionsBroken = false;
 							bool haveBikeExploded = false;
+							float[] previousBikePositions = MonoSingleton<MadSkillsPhysics>.instance.previousBikePositions[bike];
 							for(int iParticle=0; iParticle<testBikeIndices.Length; ++iParticle)
 							{
 								int index = testBikeIndices[iParticle];

@@ -297,7 +297,8 @@ public class TurboNetLoginFlow : Pollable {
                     purchases.Save();
                     changedPrivateProfile = true;
                 }
-            } else if(user.IsLoggedIn<TwitterCredentials>()) {
+            }
+            if(user.IsLoggedIn<TwitterCredentials>()) {
                 if(!privateProfile.gotTwitterRockets) {
                     privateProfile.gotTwitterRockets = true;
                     privateProfile.UpdateModificationDateAndSave();
@@ -305,7 +306,8 @@ public class TurboNetLoginFlow : Pollable {
                     purchases.Save();
                     changedPrivateProfile = true;
                 }
-            } else if(user.IsLoggedIn<GameCenterCredentials>()) {
+            }
+            if(user.IsLoggedIn<GameCenterCredentials>()) {
                 if(!privateProfile.gotGameCenterRockets) {
                     privateProfile.gotGameCenterRockets = true;
                     privateProfile.UpdateModificationDateAndSave();
@@ -313,7 +315,8 @@ public class TurboNetLoginFlow : Pollable {
                     purchases.Save();
                     changedPrivateProfile = true;
                 }
-            } else if(user.IsLoggedIn<GooglePlayCredentials>()) {
+            }
+            if(user.IsLoggedIn<GooglePlayCredentials>()) {
                 if(!privateProfile.gotGooglePlayRockets) {
                     privateProfile.gotGooglePlayRockets = true;
                     privateProfile.UpdateModificationDateAndSave();

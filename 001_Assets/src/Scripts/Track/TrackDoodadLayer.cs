@@ -147,8 +147,15 @@ public class TrackDoodadLayer : MonoBehaviour
 				TrackDoodad src = doodads[numDoodads - endlessPattern];
 				TrackDoodad dest = doodads[numDoodads++];
 				
-				dest = src;
+				dest.sprite = src.sprite;
+				dest.pos = src.pos;
+				dest.color = src.color;
+				dest.scale = src.scale;
+				dest.type = src.type;
 				dest.pos.x += lapLength;
+				Transform copy = (Object.Instantiate(transform.GetChild(numDoodads - 1 - endlessPattern).gameObject) as GameObject).transform;
+				copy.parent = transform;
+				copy.position = dest.pos;
 
 				if ((numDoodads % endlessPattern) == 0)
 				{

@@ -31,4 +31,23 @@ public class MadSkillsPhysics_Test : TestCase
 			MadSkillsPhysics.UpdatePhysics(new Vector2(1f, 0f), false, false);
 		Assert.True(bike.hasCrashed);
 	}
+
+	// Two bikes far apart on one track: each is checked against its own last positions, so the race goes on.
+	[UnitTest]
+	public void TestBikesFarApartDoNotExplode()
+	{
+		Track track = new GameObject("Track").AddComponent<Track>();
+		track.hmap = new HeightMap { xsize = 200, ysize = 64, heightData = new int[200] };
+		MadSkillsPhysics.AddTrack(track);
+		PlayerBike first = new GameObject("First").AddComponent<PlayerBike>();
+		PlayerBike second = new GameObject("Second").AddComponent<PlayerBike>();
+		MadSkillsPhysics.AddBike(first);
+		MadSkillsPhysics.AddBike(second);
+		MadSkillsPhysics.ResetBike(first, 5f, 0f, true);
+		MadSkillsPhysics.ResetBike(second, 60f, 0f, false);
+
+		MadSkillsPhysics.UpdatePhysics(Vector2.zero, true, false);
+		Assert.False(SceneLoader.isLoading);
+		Assert.Equal(null, Object.FindObjectOfType<SceneLoader>());
+	}
 }

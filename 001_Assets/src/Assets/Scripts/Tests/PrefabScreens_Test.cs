@@ -106,4 +106,23 @@ public class PrefabScreens_Test : GameTestCase
 		Assert.Equal("AnnaG", Text("MenuSystem/AccountSettings/vendorSpecificMethod/label"));
 		Assert.Equal(null, GameObject.Find("MenuSystem/AccountSettings/vendorSpecificMethod/button"));
 	}
+
+	// ACC-4, G-15: a Twitter player who connects Google Play gets the rockets of each provider.
+	[UnitTest]
+	public void TestConnectingGooglePlayGivesItsRockets()
+	{
+		StartServer();
+		User user = null;
+		var login = new TwitterLogin("madskillsmotocross2", Game.version, "android", new TwitterCredentials("200001", "rider", "tw-200001", "s"), u => user = u, (status, message) => { });
+		FramesUntil(() => { login.Poll(); return user != null; });
+		MonoSingleton<TurboNet>.instance.ConnectUser(user);
+		PublicProfile.GetMe().nation = Nation.GetNation("SE");
+		Click("MenuSystem/MainMenu/accountSettings");
+		Click("MenuSystem/AccountSettings/vendorSpecificMethod/button");
+		FramesUntil(() => GameObject.Find("PopupSystem/MessagePopup/Yes") != null);
+		Click("PopupSystem/MessagePopup/Yes");
+		FramesUntil(() => PrivateProfile.instance.gotGooglePlayRockets);
+		Assert.True(PrivateProfile.instance.gotTwitterRockets);
+		Assert.True(PrivateProfile.instance.gotGooglePlayRockets);
+	}
 }

@@ -46,6 +46,33 @@ public class PvPChallenges_Test : GameTestCase
 		Assert.NotNull(GameObject.Find("MenuSystem/PvPChallenges/connectionFailedBox"));
 	}
 
+	// PVP-1: a list scrolled down and then refreshed scrolls on to its last rows again.
+	[UnitTest]
+	public void TestRefreshedListScrollsOn()
+	{
+		User anna = Login("g1", "Anna"), bert = Login("g2", "Bert");
+		for (int i = 0; i < 14; i++)
+			Request(bert, "createchallenge", new Dictionary<string, object> { { "opponentUserId", anna.userId } });
+		GameObject menu = OpenChallenges(anna);
+		InfiniteScroll list = menu.GetComponentInChildren<InfiniteScroll>();
+		ScrollDown(list);
+		Assert.Equal(4, list.firstIndex);
+		Request(bert, "createchallenge", new Dictionary<string, object> { { "opponentUserId", anna.userId } });
+		menu.SendMessage("OnClickRefresh");
+		WaitFor(() => list.totalNumberOfItems == 15);
+		Assert.Equal(0, list.firstIndex);
+		ScrollDown(list);
+		Assert.Equal(4, list.firstIndex);
+	}
+
+	// Scrolls two pages of rows down.
+	static void ScrollDown(InfiniteScroll list)
+	{
+		list.GetComponent<UIScrollView>().MoveRelative(new Vector3(0f, 720f, 0f));
+		list.GetComponent<UIScrollView>().currentMomentum = new Vector3(0f, 1f, 0f);
+		Frames(1);
+	}
+
 	// PVPI-1: the row of a lost round shows the wins and losses.
 	[UnitTest]
 	public void TestRecordShowsWinsAndLosses()

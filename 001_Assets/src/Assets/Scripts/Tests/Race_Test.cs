@@ -323,6 +323,16 @@ public class Race_Test : GameTestCase
 		Assert.Equal(Divisions.instance.divisions[3], Divisions.instance.currentDivision);
 		Assert.Equal(12, Directory.GetFiles(Paths.DownloadedTracksPath, "cliff-track-*.zip").Length);
 		Assert.True(Divisions.instance.divisions[3].tracks[0].hasTrackData);
+
+		// DTP-1 failed: a track that cannot be downloaded (the server is gone) closes the download with the error.
+		server.Stop();
+		File.Delete(Divisions.instance.divisions[3].tracks[0].dataPath);
+		MonoSingleton<MenuSystem>.instance.Pop();
+		FramesUntil(() => GameObject.Find("MenuSystem/TrackSelect") == null);
+		GameObject.Find("MenuSystem/DivisionSelect").SendMessage("OnClickDivision", new MenuButton.ClickEvent(new System.Collections.Generic.List<string> { "3" }));
+		FramesUntil(() => GameObject.Find("PopupSystem/DownloadTrackPopup") == null);
+		Assert.Equal(null, GameObject.Find("PopupSystem/DownloadTrackPopup"));
+		Assert.Equal(Language.Get("DownloadTrackFail"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
 
 	// J46: a track whose data is broken stops the race on the Bailout screen with the error.

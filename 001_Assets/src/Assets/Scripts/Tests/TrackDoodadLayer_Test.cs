@@ -8,6 +8,18 @@ public class TrackDoodadLayer_Test : TestCase
 		EngineHost.Reset();
 	}
 
+	// A layer of trees 10 wide and 20 high.
+	static TrackDoodadLayer.TrackDoodadLayerDescriptor Trees()
+	{
+		var desc = new TrackDoodadLayer.TrackDoodadLayerDescriptor();
+		desc.atlas = GameResources.LoadAtlas("Atlases/trees");
+		UISpriteData tree = desc.atlas.GetSprite("tree");
+		tree.width = 10;
+		tree.height = 20;
+		desc.doodadDescriptors = new TrackDoodadLayer.TrackDoodadDescriptor[] { new TrackDoodadLayer.TrackDoodadDescriptor(tree, 0f, 10f, Vector2.zero) };
+		return desc;
+	}
+
 	// J44: decorations are laid along the track only where its ground is within the layer's height limits.
 	[UnitTest]
 	public void TestDoodadsOnlyWithinHeightLimits()
@@ -17,12 +29,7 @@ public class TrackDoodadLayer_Test : TestCase
 			heights[i] = 20;
 		Track track = new GameObject("Track").AddComponent<Track>();
 		track.hmap = new HeightMap { xsize = 400, ysize = 64, heightData = heights };
-		var desc = new TrackDoodadLayer.TrackDoodadLayerDescriptor();
-		desc.atlas = GameResources.LoadAtlas("Atlases/trees");
-		UISpriteData tree = desc.atlas.GetSprite("tree");
-		tree.width = 10;
-		tree.height = 20;
-		desc.doodadDescriptors = new TrackDoodadLayer.TrackDoodadDescriptor[] { new TrackDoodadLayer.TrackDoodadDescriptor(tree, 0f, 10f, Vector2.zero) };
+		var desc = Trees();
 		desc.trackMaxHeight = 10f;
 
 		TrackDoodadLayer layer = new GameObject("Trees").AddComponent<TrackDoodadLayer>();
@@ -30,5 +37,24 @@ public class TrackDoodadLayer_Test : TestCase
 		Assert.True(layer.transform.childCount > 2);
 		foreach (Transform doodad in layer.transform)
 			Assert.True(doodad.position.x < 200f, "doodad on the high ground at " + doodad.position.x);
+	}
+
+	// Endless mode: the first lap's decorations are laid again one lap on.
+	[UnitTest]
+	public void TestEndlessModeRepeatsTheFirstLap()
+	{
+		Track track = new GameObject("Track").AddComponent<Track>();
+		track.hmap = new HeightMap { xsize = 400, ysize = 64, heightData = new int[400] };
+		track.lapLength = 100f;
+		track.numLaps = 2;
+
+		TrackDoodadLayer layer = new GameObject("Trees").AddComponent<TrackDoodadLayer>();
+		layer.SetupTrackDoodadLayer(Trees(), track, 7, true, GameRenderQueue.Highest, "Unlit/Transparent");
+		int firstLap = 0;
+		while (layer.transform.GetChild(firstLap).position.x <= 100f)
+			firstLap++;
+		Assert.True(firstLap > 2);
+		for (int i = 0; i < firstLap; i++)
+			Assert.Equal(layer.transform.GetChild(i).position.x + 100f, layer.transform.GetChild(firstLap + i).position.x);
 	}
 }

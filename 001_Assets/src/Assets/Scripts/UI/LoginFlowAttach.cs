@@ -236,7 +236,7 @@ void OnClickVendorSpecific()
                         save = true;
                     }
                 }
-                else if (user.IsLoggedIn<TwitterCredentials>())
+                if (user.IsLoggedIn<TwitterCredentials>())
                 {
                     if (!prf.gotTwitterRockets)
                     {
@@ -247,7 +247,7 @@ void OnClickVendorSpecific()
                         save = true;
                     }
                 }
-                else if (user.IsLoggedIn<GameCenterCredentials>())
+                if (user.IsLoggedIn<GameCenterCredentials>())
                 {
                     if (!prf.gotGameCenterRockets)
                     {
@@ -258,7 +258,7 @@ void OnClickVendorSpecific()
                         save = true;
                     }
                 }
-                else if (user.IsLoggedIn<GooglePlayCredentials>())
+                if (user.IsLoggedIn<GooglePlayCredentials>())
                 {
                     if (!prf.gotGooglePlayRockets)
                     {

@@ -78,6 +78,7 @@ public class InfiniteScroll : MonoBehaviour
     {
         firstIndex = 0;
         lastIndex = firstIndex + itemsPerPage * numberOfPages;
+        currentPage = 1;
         for (int i = 0; i < numberOfPages && populateItems != null; i++)
         {
             populateItems(itemsPerPage * i, itemsPerPage, pages[i]);
@@ -114,6 +115,10 @@ public class InfiniteScroll : MonoBehaviour
         if (arrangement == UIGrid.Arrangement.Vertical)
         {
             adjustment = panel.clipOffset.y;
+        }
+        else
+        {
+            adjustment = -panel.clipOffset.x;
         }
 
         AdjustScrollPosition(adjustment);

@@ -64,7 +64,8 @@ public class DownloadTrackPopup : Popup
 				}, msg =>
 				                              {
 					Debug.LogError(msg);
-					this.downloading = false;
+					DoBack();
+					Alert.ShowError(Language.Get("DownloadTrackFail"), "", Alert.Type.Ok);
 				});
 			}
 			
