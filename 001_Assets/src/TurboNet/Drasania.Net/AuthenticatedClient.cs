@@ -187,8 +187,8 @@ namespace Drasania.Net
 			IDictionary<String, object> fields;
 			{
 				fields = new Dictionary<String, object> ();
-				fields ["data"] = (object)data;
-				fields ["isPublic"] = (object)isPublic;
+				fields ["data"] = data;
+				fields ["isPublic"] = isPublic;
 			}
 
 			requestHandler.SendRequest ("setuserdata",
@@ -245,12 +245,12 @@ namespace Drasania.Net
 
 							foreach (var synchronizable in synchronizables) {
 								if (data.ContainsKey (synchronizable.identifier)) {
-									var s = data.GetRequiredValue<String> (synchronizable.identifier);
+									var json = data.GetRequiredValue<String> (synchronizable.identifier);
 
 									try {
-										synchronizable.FromDictionary (JSON.DeserializeString (s));
+										synchronizable.FromDictionary (JSON.DeserializeString (json));
 									} catch (Exception e) {
-										Debug.LogError ("Failed to read synchronizable " + synchronizable.identifier + " from JSON:\n" + s);
+										Debug.LogError ("Failed to read synchronizable " + synchronizable.identifier + " from JSON:\n" + json);
 										Debug.LogException (e);
 									}
 								}
@@ -270,7 +270,7 @@ namespace Drasania.Net
 			IDictionary<String, object> fields;
 			{
 				fields = new Dictionary<String, object> ();
-				fields ["keys"] = (object)keys;
+				fields ["keys"] = keys;
 			}
 
 			requestHandler.SendRequest ("getuserdata",
@@ -394,10 +394,9 @@ namespace Drasania.Net
 				if (properties != null) {
 					input ["properties"] = properties;
 				}
-				input ["uploaded"] = (Boolean?)false;
+				input ["uploaded"] = false;
 				input ["UUID"] = uuid;
-				var blobless = blobData == null;
-				input ["blobless"] = blobless;
+				input ["blobless"] = blobData == null;
 			}
 
 			requestHandler.SendRequest ("sethighscore",
@@ -430,27 +429,27 @@ namespace Drasania.Net
 								urls.Add (url);
 							}
 							if (urls.Count > 0) {							
-								input ["uploaded"] = (Boolean?)true;
+								input ["uploaded"] = true;
 								
 								if (urls.Count == 2) {
 									requestHandler.SendRequest (urls [0],
 										input,
-										delegate (IDictionary<String, object> responseData2,
-											Boolean success2,
-											ResponseStatus status2) {
-											if (!success2) {												
-												onFail (status2, responseData2.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
-												UnityEngine.Debug.LogError ("UpLoadErro = " + responseData2.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
+										delegate (IDictionary<String, object> uploadResponseData,
+											Boolean uploadSuccess,
+											ResponseStatus uploadStatus) {
+											if (!uploadSuccess) {												
+												onFail (uploadStatus, uploadResponseData.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
+												UnityEngine.Debug.LogError ("UpLoadErro = " + uploadResponseData.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
 											} else {
 												requestHandler.SendRequest (
 													urls [1],
 													input,
 													delegate(
-														IDictionary<String, object> responseData3,
-														Boolean success3,
-														ResponseStatus status3) {
-													if (!success3) {												
-														onFail (status3, responseData3.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
+														IDictionary<String, object> secondUploadResponseData,
+														Boolean secondUploadSuccess,
+														ResponseStatus secondUploadStatus) {
+													if (!secondUploadSuccess) {												
+														onFail (secondUploadStatus, secondUploadResponseData.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
 													} else {
 														onSuccess ();
 													}
@@ -464,11 +463,11 @@ namespace Drasania.Net
 								} else {
 									requestHandler.SendRequest (urls [0],
 										input,
-										delegate (IDictionary<String, object> responseData2,
-											Boolean success2,
-											ResponseStatus status2) {
-											if (!success2) {
-												onFail (status2, responseData2.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
+										delegate (IDictionary<String, object> uploadResponseData,
+											Boolean uploadSuccess,
+											ResponseStatus uploadStatus) {
+											if (!uploadSuccess) {
+												onFail (uploadStatus, uploadResponseData.GetValue<String> ("errorMessage", "MISSING ERROR MESSAGE!"));
 											} else {
 												onSuccess ();
 											}
