@@ -74,24 +74,24 @@ namespace Drasania.Net
                    }
                    else
                    {
-                       var highscore = responseData.GetRequiredValue<List<object>>("highscores");
+                       var records = responseData.GetRequiredValue<List<object>>("highscores");
 
-                       List<Highscore> res = new List<Highscore>();
-                       foreach (var rec in highscore)
+                       List<Highscore> highscores = new List<Highscore>();
+                       foreach (var record in records)
                        {
-                           var columns = (Dictionary<string, object>)rec;
-                           var hs = new Highscore
+                           var columns = (Dictionary<string, object>)record;
+                           var highscore = new Highscore
                               {
                                 boardId = columns.GetRequiredValue<string>("boardId"),
                                 score = columns.GetValue<long>("score", 0),
                                 secondaryScore = columns.GetValue<long?>("secondaryScore", null),
                                 attempts = columns.GetValue<long>("attempts", 0),
                               };
-                           cachedHighscores[hs.boardId] = hs;
-                           res.Add(hs);
+                           cachedHighscores[highscore.boardId] = highscore;
+                           highscores.Add(highscore);
                        }
 
-                       onSuccess(res);
+                       onSuccess(highscores);
                    }
                }));
 
