@@ -100,7 +100,7 @@ namespace Drasania.Net
 
 					var bestScores = new List<BestScoreGlobal> ();
 
-					var scores = (System.Collections.IList)(responseData.GetRequiredValue<System.Collections.IList> ("bestScores"));
+					var scores = responseData.GetRequiredValue<System.Collections.IList> ("bestScores");
 					for (int i = 0; i < scores.Count; i++) {
 						IDictionary<String, object> highscore = scores [i] as IDictionary<String, object>;
 
