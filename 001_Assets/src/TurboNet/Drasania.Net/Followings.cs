@@ -93,24 +93,24 @@ namespace Drasania.Net
 								Dictionary<string, object> columns = users[i] as Dictionary<string, object>;
 								
 								
-								FollowedUser user = new FollowedUser();
-								user.userId = columns.GetRequiredValue<string>("userId");
-								user.name = columns.GetValue<string>("name", null);
-								user.username = columns.GetValue<string>("username", null);
-								user.facebookId = columns.GetValue<string>("facebookId", null);
-								user.twitterId = columns.GetValue<string>("twitterId", null);
-								user.twitterHandle = columns.GetValue<string>("twitterHandle", null);
-								user.gender = columns.GetValue<string>("gender", null);
-								user.level = columns.GetRequiredValue<long>("level");
-								user.experienceProgress = columns.GetRequiredValue<double>("experienceProgress");
+								FollowedUser followedUser = new FollowedUser();
+								followedUser.userId = columns.GetRequiredValue<string>("userId");
+								followedUser.name = columns.GetValue<string>("name", null);
+								followedUser.username = columns.GetValue<string>("username", null);
+								followedUser.facebookId = columns.GetValue<string>("facebookId", null);
+								followedUser.twitterId = columns.GetValue<string>("twitterId", null);
+								followedUser.twitterHandle = columns.GetValue<string>("twitterHandle", null);
+								followedUser.gender = columns.GetValue<string>("gender", null);
+								followedUser.level = columns.GetRequiredValue<long>("level");
+								followedUser.experienceProgress = columns.GetRequiredValue<double>("experienceProgress");
 
-								if(user.username == null)
+								if(followedUser.username == null)
 								{
 									continue;
 								}
-								followManager.SetRealNameIfFriend(user.facebookId, user.twitterId, user.twitterHandle, ref user.name);
+								followManager.SetRealNameIfFriend(followedUser.facebookId, followedUser.twitterId, followedUser.twitterHandle, ref followedUser.name);
 
-								newFollowedUsers.Add(user);
+								newFollowedUsers.Add(followedUser);
 
 							}				
 
