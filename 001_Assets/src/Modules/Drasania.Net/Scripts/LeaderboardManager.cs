@@ -117,20 +117,20 @@ namespace Drasania.Net
 			FRIEND
 		}
 
-		public LeaderboardManager.CachedLeaderboard FetchFriendLeaderboard(string boardId) 
+		public CachedLeaderboard FetchFriendLeaderboard(string boardId) 
 		{
 			Leaderboard leaderboard = InsertLocalScore(GetCachedLeaderboard(boardId, LeaderboardType.FRIEND));
 
 			return new CachedFriendLeaderboard(leaderboard, this);
 		}
 
-		public LeaderboardManager.CachedLeaderboard FetchWorldLeaderboard(string boardId) {
+		public CachedLeaderboard FetchWorldLeaderboard(string boardId) {
 			Leaderboard leaderboard = InsertLocalScore(GetCachedLeaderboard(boardId, LeaderboardType.WORLD));
 
 			return new CachedWorldLeaderboard(leaderboard, this, null, true);
 		}
 
-		public LeaderboardManager.CachedLeaderboard FetchNextLeaderboard(Leaderboard leaderboard) {
+		public CachedLeaderboard FetchNextLeaderboard(Leaderboard leaderboard) {
 			return new CachedWorldLeaderboard(leaderboard, this, leaderboard.cursor, !leaderboard.didInsertLocalScore);
 		}
 
@@ -160,7 +160,7 @@ namespace Drasania.Net
 			}
 		}
 
-		public class CachedFriendLeaderboard : LeaderboardManager.CachedLeaderboard {
+		public class CachedFriendLeaderboard : CachedLeaderboard {
 
 			public CachedFriendLeaderboard(Leaderboard leaderboard, LeaderboardManager leaderboardManager) : base(leaderboard, leaderboardManager, null) {}
 
@@ -174,7 +174,7 @@ namespace Drasania.Net
 			}
 		}
 
-		public class CachedWorldLeaderboard : LeaderboardManager.CachedLeaderboard {
+		public class CachedWorldLeaderboard : CachedLeaderboard {
 			bool insertLocalScore;
 
 			public CachedWorldLeaderboard(Leaderboard leaderboard, LeaderboardManager leaderboardManager, string cursor,  bool insertLocalScore) : base(leaderboard, leaderboardManager, cursor) {
@@ -213,7 +213,7 @@ namespace Drasania.Net
 				IList<Leaderboard> leaderboardPair = null;
 				if (!leaderboards.ContainsKey(boardId)) {
 					leaderboardPair = new List<Leaderboard>();
-					for (int i = 0, n = Enum.GetValues(typeof(LeaderboardManager.LeaderboardType)).Length; i < n; i++) {
+					for (int i = 0, n = Enum.GetValues(typeof(LeaderboardType)).Length; i < n; i++) {
 						leaderboardPair.Add(new Leaderboard(newLeaderboard.boardId));
 					}
 				} else {
@@ -253,8 +253,7 @@ namespace Drasania.Net
 		}
 
 		private Leaderboard GetCachedLeaderboard(string boardId, LeaderboardType type) {
-			Leaderboard leaderboard = leaderboards.ContainsKey(boardId) ? leaderboards[boardId][(int) type] : new Leaderboard(boardId);
-			return leaderboard;
+			return leaderboards.ContainsKey(boardId) ? leaderboards[boardId][(int) type] : new Leaderboard(boardId);
 		}
 		
 		#endregion
