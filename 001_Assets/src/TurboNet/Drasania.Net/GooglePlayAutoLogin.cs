@@ -12,7 +12,7 @@ namespace Drasania.Net
             }
         }
 
-        protected override IdProviderLogin<GooglePlayCredentials> CreateLogin(string game, string gameVersion, string platform, GooglePlayCredentials credentials, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFinishedDelegate onFinish, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFailedDelegate onFail)
+        protected override IdProviderLogin<GooglePlayCredentials> CreateLogin(string game, string gameVersion, string platform, GooglePlayCredentials credentials, AbstractLogin<IdProviderCredentials, User>.LoginFinishedDelegate onFinish, AbstractLogin<IdProviderCredentials, User>.LoginFailedDelegate onFail)
         {
             return new IdProviderLogin<GooglePlayCredentials>("login/googleplay", game, gameVersion, platform, credentials, onFinish, onFail);
         }
@@ -26,7 +26,7 @@ namespace Drasania.Net
                 AuthenticationFinished(true);
             };
 
-            GameService.Manager.playerFailedToAuthenticate = (string str) =>
+            GameService.Manager.playerFailedToAuthenticate = (string errorMessage) =>
             {
                 GameService.Manager.playerAuthenticated = null;
                 GameService.Manager.playerFailedToAuthenticate = null;

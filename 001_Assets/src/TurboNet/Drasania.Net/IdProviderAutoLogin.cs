@@ -34,9 +34,9 @@ namespace Drasania.Net
         private IdProviderLogin<Credentials> login;
         private string friendsFile;
 
-        protected abstract IdProviderLogin<Credentials> CreateLogin(string game, string gameVersion, string platform, Credentials credentials, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFinishedDelegate onFinish, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFailedDelegate onFail);
+        protected abstract IdProviderLogin<Credentials> CreateLogin(string game, string gameVersion, string platform, Credentials credentials, AbstractLogin<IdProviderCredentials, User>.LoginFinishedDelegate onFinish, AbstractLogin<IdProviderCredentials, User>.LoginFailedDelegate onFail);
         protected abstract CredentialsVerification VerifyCredentials();
-        protected abstract void SetTurboNetFriendManager(TurboNet instance, string friendsFile);
+        protected abstract void SetTurboNetFriendManager(TurboNet turboNet, string friendsFile);
         protected abstract void AuthenticateWithProvider();
 
         protected IdProviderAutoLogin() { }
@@ -112,17 +112,17 @@ namespace Drasania.Net
 
         private void TurboNetLoginSuccessful(User user)
         {
-            TurboNet tn = TurboNet.instance;
+            TurboNet turboNet = TurboNet.instance;
             login = null;
-            string currentUserId = tn.user == null ? null : tn.user.userId;
+            string currentUserId = turboNet.user == null ? null : turboNet.user.userId;
             if (currentUserId != user.userId)
             {
                 Debug.LogWarning("User changed login from userId=" + currentUserId + " to userId=" + user.userId + " and will now be logged out.");
-                tn.LogOut<Credentials>();
+                turboNet.LogOut<Credentials>();
                 done = true;
                 return;
             }
-            tn.ConnectUser(user);
+            turboNet.ConnectUser(user);
 
             AutoLoginFinished();
         }
