@@ -10,10 +10,10 @@ namespace Drasania.Net
             get;
         }
 
-		public IdProviderCredentials(string playerId, string name)
+		public IdProviderCredentials(string playerId, string alias)
 		{
             this.playerId = playerId;
-            this.alias = name;
+            this.alias = alias;
 		}
 	}
 }
