@@ -92,7 +92,7 @@ public class RaceResultVS : Menu
 
     public void Init(string leftName, string leftScore, string rightName, string rightScore, bool playingAgainstSelf, bool won)
     {
-        LogicSystem ls = MonoSingleton<LogicSystem>.weakInstance;
+        LogicSystem logicSystem = MonoSingleton<LogicSystem>.weakInstance;
         Debug.Log("---------------------------------false-------");
 
         if (PlayerPrefs.GetInt("JamMode") == 0 && !won)
@@ -129,9 +129,9 @@ public class RaceResultVS : Menu
 
         SetupSmacktalk();
 
-        if (ls)
+        if (logicSystem)
         {
-            if (ls.playerTime != null)
+            if (logicSystem.playerTime != null)
             {
                 SetSpeechBubbleText();
             }
@@ -171,10 +171,9 @@ public class RaceResultVS : Menu
 
             if (i > 0)
             {
-                GameObject p = (GameObject)GameObject.Instantiate(scoreTemplate.gameObject);
-                GameObjectTools.AddChild(panelObject.transform, p.transform);
-                RaceResultVsScore vsScore = p.GetComponent<RaceResultVsScore>();
-                scoreTemplate = vsScore;
+                GameObject scoreObject = GameObject.Instantiate(scoreTemplate.gameObject);
+                GameObjectTools.AddChild(panelObject.transform, scoreObject.transform);
+                scoreTemplate = scoreObject.GetComponent<RaceResultVsScore>();
             }
 
             scoreTemplate.gameObject.SetActive(true);
@@ -374,10 +373,9 @@ public class RaceResultVS : Menu
             MutableDictionary config = new MutableDictionary(System.IO.Path.Combine(basePath, filename));
             template = config[key].WithDefault(template);
 
-            string tail = "tail";
             if (config.HasKey("tail"))
             {
-                template = template + " " + ((string)config[tail]);
+                template = template + " " + ((string)config["tail"]);
             }
         }
         catch (System.Exception e)
@@ -515,17 +513,17 @@ public class RaceResultVS : Menu
 
             float diff = Mathf.Abs(logicSystem.playerTime.Value - logicSystem.winTime.GetValueOrDefault());
 
-            string text = template;
-            text = text.Replace("[wonagainstnames]", aggregatedWonAgaintsNames);
-            text = text.Replace("[lostagainstnames]", aggregatedLostAgaintsNames);
-            string output = string.Format(text, "[009999]", "[-]", "#" + MakeTwitterFriendly(trackName), playerTime, diff, opponentName);
+            string bubbleTemplate = template;
+            bubbleTemplate = bubbleTemplate.Replace("[wonagainstnames]", aggregatedWonAgaintsNames);
+            bubbleTemplate = bubbleTemplate.Replace("[lostagainstnames]", aggregatedLostAgaintsNames);
+            string bubbleText = string.Format(bubbleTemplate, "[009999]", "[-]", "#" + MakeTwitterFriendly(trackName), playerTime, diff, opponentName);
 
-            string text2 = GetTweetTemplate(key);
-            text2 = text2.Replace("[wonagainstnames]", aggregatedWonAgaintsNamesNoColor);
-            text2 = text2.Replace("[lostagainstnames]", aggregatedLostAgaintsNamesNoColor);
-            string output2 = string.Format(text2, string.Empty, string.Empty, "#" + MakeTwitterFriendly(trackName), playerTime, diff, opponentName);
+            string tweetTemplate = GetTweetTemplate(key);
+            tweetTemplate = tweetTemplate.Replace("[wonagainstnames]", aggregatedWonAgaintsNamesNoColor);
+            tweetTemplate = tweetTemplate.Replace("[lostagainstnames]", aggregatedLostAgaintsNamesNoColor);
+            string tweetText = string.Format(tweetTemplate, string.Empty, string.Empty, "#" + MakeTwitterFriendly(trackName), playerTime, diff, opponentName);
 
-            SetSpeechBubbleText(output2, output, won);
+            SetSpeechBubbleText(tweetText, bubbleText, won);
         }
     }
 
@@ -691,7 +689,7 @@ public GameObject rockets;
     void OnClickNext()
     {
         GameSystem gameSystem = MonoSingleton<GameSystem>.weakInstance;
-        if ((bool)gameSystem && gameSystem.gameMode == GameSystem.GameMode.Jam)
+        if (gameSystem && gameSystem.gameMode == GameSystem.GameMode.Jam)
         {
             RaceResults.ExitToMenu();
             return;
@@ -705,7 +703,7 @@ public GameObject rockets;
                 SceneLoader.Load(Scenes.menuScene, delegate
                 {
                     MonoSingleton<MenuSystem>.instance.Push(new string[] { "MainMenu", "PvPChallenges"});
-                }, null, null);
+                });
             }
             else
             {
@@ -741,8 +739,8 @@ public static class RaceResults
                 {
                     Divisions divisions = Divisions.instance;
                     List<StashedMenu> history = MonoSingleton<MenuSystem>.instance.GetStashedMenus();
-                    int completed, inRow;
-                    divisions.CountCompletedTracks(out completed, out inRow);
+                    int completed, aced;
+                    divisions.CountCompletedTracks(out completed, out aced);
 
                     if (completed > 0)
                     {
@@ -775,9 +773,9 @@ public static class RaceResults
                 currentEventId = ev.id;
             }
             bool eventIntroSeen = PlayerPrefs.GetString("lastSeenJamEventIntro", string.Empty) == currentEventId;
-            bool isEventAtlasAvailable = eventManager.GetCurrentAtlas() == null;
+            bool isEventAtlasMissing = eventManager.GetCurrentAtlas() == null;
 
-            if (isEventAtlasAvailable || !JamEventIntro.IsMenuNeeded(ev) || eventIntroSeen)
+            if (isEventAtlasMissing || !JamEventIntro.IsMenuNeeded(ev) || eventIntroSeen)
             {
                 menuSystem.StashPop();
             }
@@ -810,7 +808,7 @@ public static class RaceResults
                 // Use the modified stash.
                 menuSystem.StashPop();
             }
-        }, null, null);
+        });
     }
 
     public static void RestartTrack()
@@ -873,8 +871,8 @@ public static class RaceResults
             SceneLoader.Load(Scenes.menuScene, delegate
             {
                 MonoSingleton<GameSoundManager>.instance.muteRaceSounds = true;
-                MonoSingleton<MenuSystem>.instance.Push(new string[3] { "MainMenu", "DivisionSelect", "TrackSelect" });
-            }, null, null);
+                MonoSingleton<MenuSystem>.instance.Push(new string[] { "MainMenu", "DivisionSelect", "TrackSelect" });
+            });
         }
         else
         {
