@@ -232,7 +232,7 @@ public class CustomizeCharacter : Menu {
     private void InstantiateCategories() {
         for (int i = 0; i < this.categories.Count; ++i) {
             var category = categories[i];
-            GameObject categoryButton = Instantiate(categoryButtonTemplate) as GameObject;
+            GameObject categoryButton = Instantiate(categoryButtonTemplate);
             categoryButton.name = category.name;
             Vector3 position = categoryButtonTemplate.transform.localPosition;
             position.y -= 150 * i;
@@ -312,7 +312,7 @@ public class CustomizeCharacter : Menu {
                 : null;
             Vector3 position = Vector3.zero;
             if (catItem is Category.ColorPack) {
-                button = Instantiate(colorPackButtonTemplate) as GameObject;
+                button = Instantiate(colorPackButtonTemplate);
                 position = colorPackButtonTemplate.transform.localPosition;
 
                 var colorPack = catItem as Category.ColorPack;
@@ -329,7 +329,7 @@ public class CustomizeCharacter : Menu {
                     if (button != null) {
                         Destroy(button);
                     }
-                    button = Instantiate(colorItemButtonTemplate) as GameObject;
+                    button = Instantiate(colorItemButtonTemplate);
                     colorItemInit = button.GetComponent<CustomizeCharacterColorItem>();
                 }
                 position = colorItemButtonTemplate.transform.localPosition;
@@ -450,7 +450,7 @@ public class CustomizeCharacter : Menu {
     private void OnClickColorAdjustItem(MenuButton.ClickEvent e) {
         int index;
         if (int.TryParse(e.arguments[0], out index)) {
-            Category.ColorItem colorItem = currentCategory.items[index] as Category.ColorItem; ;
+            Category.ColorItem colorItem = currentCategory.items[index] as Category.ColorItem;
             if (colorItem != null) {
                 PublicProfile me = PublicProfile.GetMe();
                 BikeSkin skin = me.bikeSkin;
@@ -540,10 +540,8 @@ public class CustomizeCharacter : Menu {
     private void OnClickPickerBackButton() {
         float end;
         if (currentPanel == null) currentPanel = pickerPanel;
-        MenuAnimation current = currentPanel;
-        ActiveAnimation activeAnimation = current.Play(MenuAnimation.Direction.PopOut, 0f, out end);
-        MenuAnimation category = categoryPanel;
-        category.Play(MenuAnimation.Direction.PopIn, 0, out end);
+        ActiveAnimation activeAnimation = currentPanel.Play(MenuAnimation.Direction.PopOut, 0f, out end);
+        categoryPanel.Play(MenuAnimation.Direction.PopIn, 0, out end);
         if (activeAnimation != null) {
             MonoSingleton<MenuSystem>.instance.inputEnabled = false;
             activeAnimation.onFinished.Add(new EventDelegate(delegate() {

@@ -8,8 +8,8 @@ public class CustomizeCharacterColorPack : MonoBehaviour {
 
     public void Init(CustomizeCharacter.Category.ColorPack pack) {
         for (int i = 0; i < pack.colors.Count; ++i) {
-            var color = (Color)pack.colors[i];
-            var colorButton = (GameObject)Instantiate(colorButtonTemplate);
+            var color = pack.colors[i];
+            var colorButton = Instantiate(colorButtonTemplate);
             var position = colorButtonTemplate.transform.localPosition;
             position.x += 60 * i;
             colorButton.transform.localPosition = position;
