@@ -429,7 +429,7 @@ public class CustomizeCharacter : Menu {
         var secondary = ColorUtil.HexToColor(click.arguments[1]);
         if (rider) {
             // it doesnt make sense to have a visible secondaryColor on rider, since it isn't shown
-            secondary = new Color32(186, 186, 186, 255);
+            secondary = BikeSkin.defaultSecondaryRiderColor;
         }
 
         var handlePurchaseSucceeded = new System.Action(() => {

@@ -9,7 +9,7 @@ public class RedbullHelmetUnlock : Popup
         MonoSingleton<PrivateProfile>.instance.UpdateModificationDateAndSave();
 
         PublicProfile profile = PublicProfile.GetMe();
-        profile.bikeSkin.ReplacePart(BikePart.Head, 1337, "rider");
+        profile.bikeSkin.ReplacePart(BikePart.Head, BikeSkin.redbullHelmetId, "rider");
         profile.UpdateModificationDateAndSave();
 
         MonoSingleton<PopupSystem>.instance.Pop(null);

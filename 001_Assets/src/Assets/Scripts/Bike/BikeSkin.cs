@@ -15,7 +15,7 @@ public class BikeSkin {
 	}
 
 	public static readonly Color32 defaultFrameColor = new Color32(80, 80, 80, 255);
-	static readonly Color32 defaultSecondaryRiderColor = new Color32(186, 186, 186, 255);
+	public static readonly Color32 defaultSecondaryRiderColor = new Color32(186, 186, 186, 255);
 
 	/// @brief	Primary colours of the skin variations (opponents' bikes); variation 0 is the default skin.
 	static readonly Color32[] variationColors = {
@@ -36,7 +36,7 @@ public class BikeSkin {
 		BikePart.FrontSuspensionCover, BikePart.RearWheel, BikePart.FrontWheel,
 	};
 
-	const int redbullHelmetId = 1337;
+	public const int redbullHelmetId = 1337;
 
 	public string numberPlateText;
 	public Dictionary<BikePart, BikeSkinPart> skinParts = new Dictionary<BikePart, BikeSkinPart>();
