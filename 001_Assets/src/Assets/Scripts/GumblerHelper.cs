@@ -65,8 +65,8 @@ public class GumblerHelper : MonoSingleton<GumblerHelper> {
         DontDestroyOnLoad(gameObject);
 
         Gumbler.Create();
-        Gumbler.openMatchEvent += (GumblerMatch obj) => {
-            StartCoroutine(PresentMatchCoroutine(obj));
+        Gumbler.openMatchEvent += (GumblerMatch match) => {
+            StartCoroutine(PresentMatchCoroutine(match));
         };
 	}
 

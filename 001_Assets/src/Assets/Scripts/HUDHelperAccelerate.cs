@@ -74,23 +74,23 @@ public class HUDHelperAccelerate : MonoBehaviour {
         Setup();
 
         var inputState = gs.controls.state;
-        var plyrBike = gs.playerBike;
+        var playerBike = gs.playerBike;
 
         bool showHint = !
             ((inputState.throttle || inputState.brake) ||
-            plyrBike && plyrBike.hasCrashed ||
+            playerBike && playerBike.hasCrashed ||
             MonoSingleton<LogicSystem>.instance.levelFinished ||
-            plyrBike.bikeNode.rocketEnabled);
+            playerBike.bikeNode.rocketEnabled);
 
-        float fadeInAfterTime_ = fadeInAfterTime;
+        float currentFadeInAfterTime = fadeInAfterTime;
         if (gs.isPaused) {
-            fadeInAfterTime_ = fadeInAfterTimeForced;
+            currentFadeInAfterTime = fadeInAfterTimeForced;
         }
         else {
-            fadeInAfterTime_ = fadeInAfterTime;
+            currentFadeInAfterTime = fadeInAfterTime;
         }
 
-        timer = Mathf.Min(timer, fadeInAfterTime_);
+        timer = Mathf.Min(timer, currentFadeInAfterTime);
 
         if (showHint && timer <= 0 && !helperIsActive) {
             helperIsActive = true;
@@ -99,7 +99,7 @@ public class HUDHelperAccelerate : MonoBehaviour {
             if(showHint) {
                 timer -= Time.deltaTime;
             } else {
-                timer = fadeInAfterTime_;
+                timer = currentFadeInAfterTime;
             }
         }
 

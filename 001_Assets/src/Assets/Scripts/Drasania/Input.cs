@@ -78,8 +78,8 @@ namespace Drasania {
 
         public static SenseInput AssignButton(string name, System.Action<string> action) {
             Init();
-            GameObject obj = new GameObject("SenseInput - " + name);
-            SenseInput senseInput = obj.AddComponent<SenseInput>();
+            GameObject senseInputObject = new GameObject("SenseInput - " + name);
+            SenseInput senseInput = senseInputObject.AddComponent<SenseInput>();
             senseInput.name = name;
             senseInput.targets = targets;
             senseInput.callback = action;

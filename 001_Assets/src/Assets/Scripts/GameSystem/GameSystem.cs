@@ -65,10 +65,10 @@ public class GameSystem : MonoSingleton<GameSystem>
 		{
 			if (m_hud == null)
 			{
-				GameObject o = Object.Instantiate(GameResources.LoadPrefab("HUD")) as GameObject;
-				o.name = "HUD";
-				transform.AddChild(o.transform);
-				m_hud = o.GetComponent<HUD>();
+				GameObject hudObject = Object.Instantiate(GameResources.LoadPrefab("HUD")) as GameObject;
+				hudObject.name = "HUD";
+				transform.AddChild(hudObject.transform);
+				m_hud = hudObject.GetComponent<HUD>();
 			}
 			return m_hud;
 		}

@@ -74,7 +74,7 @@ public class ProfilePictureDownloader : Pollable {
 			GetPictureSize(out pictureWidth, out pictureHeight);
 			request.DownloadPicture(FBGraphRequestHandler.graphUrl + request.facebookId + "/picture?width=" + pictureWidth + "&height=" + pictureHeight);
 		} else {
-			KeyValuePair<string, Texture2D> cachedPic = cachedPictures.Find(obj => obj.Key == pictureId);
+			KeyValuePair<string, Texture2D> cachedPic = cachedPictures.Find(cached => cached.Key == pictureId);
 			if (cachedPic.Equals(new KeyValuePair<string, Texture2D>()) == true) {
 				request.DownloadPicture("file://" + pictureLocalPath);
 			} else {
@@ -121,7 +121,7 @@ public class ProfilePictureDownloader : Pollable {
 				}
 			});
 		} else {
-			KeyValuePair<string, Texture2D> cachedPic = cachedPictures.Find(obj => obj.Key == pictureId);
+			KeyValuePair<string, Texture2D> cachedPic = cachedPictures.Find(cached => cached.Key == pictureId);
 			if (cachedPic.Equals(new KeyValuePair<string, Texture2D>()) == true) {
 				request.DownloadPicture("file://" + pictureLocalPath);
 			} else {
