@@ -16,13 +16,13 @@ public abstract class PvPChallengesItemPlayer : MonoBehaviour
 	protected virtual void Awake()
 	{
 		this.levelBadge = GameObjectTools.Instantiate<LevelBadge>(this.levelBadgePrefab);
-		LevelBadge instance = this.levelBadge;
-		if (instance)
+		LevelBadge badge = this.levelBadge;
+		if (badge)
 		{
-			Transform component = instance.transform;
-			GameObjectTools.AddChild(base.transform, component);
-			component.localScale = new Vector3(.45f, .45f, .45f);
-			component.localPosition = new Vector2(78, 20);
+			Transform badgeTransform = badge.transform;
+			GameObjectTools.AddChild(transform, badgeTransform);
+			badgeTransform.localScale = new Vector3(.45f, .45f, .45f);
+			badgeTransform.localPosition = new Vector2(78, 20);
 		}
 	}
 }
