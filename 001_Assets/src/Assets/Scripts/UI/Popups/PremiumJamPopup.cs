@@ -183,14 +183,14 @@ public class PremiumJamPopup : Popup
   {
     try
     {
-      float p1 = Convert.ToSingle(prices[0]);
-      float priceOnePerWeek = p1/premiumWeeks[0];
+      float basePrice = Convert.ToSingle(prices[0]);
+      float priceOnePerWeek = basePrice/premiumWeeks[0];
 
       for (int i = 1; i < premiumWeeks.Length; i++)
       {
-        float pn = Convert.ToSingle(prices[i]);
+        float price = Convert.ToSingle(prices[i]);
         float cost = priceOnePerWeek*premiumWeeks[i];
-        float discountPercentage = (pn - cost)/cost*100.0f;
+        float discountPercentage = (price - cost)/cost*100.0f;
 
         if (Single.IsNaN(discountPercentage) || Single.IsInfinity(discountPercentage))
           throw new Exception("There's no such thing as free premium");
