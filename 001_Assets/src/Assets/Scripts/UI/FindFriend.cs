@@ -274,14 +274,14 @@ public class FindFriend : Popup
         OnClickSearch();
     }
 
-    public static bool ValidateString(string s, string validChars)
+    public static bool ValidateString(string username, string validChars)
     {
-        if (s == null || s.Length < FindFriend.minLength || s.Length > FindFriend.maxLength)
+        if (username == null || username.Length < FindFriend.minLength || username.Length > FindFriend.maxLength)
             return false;
 
-        var ss = s.ToLower().TrimStart(validChars.ToCharArray());
+        var remainder = username.ToLower().TrimStart(validChars.ToCharArray());
 
-        if (string.IsNullOrEmpty(ss))
+        if (string.IsNullOrEmpty(remainder))
             return true;
         else
             return false;

@@ -101,11 +101,11 @@ public class LoginFlowUsername : Popup
         Invoke("CheckInput", 1.0f);
     }
 
-    public static bool ValidateString(string s, string validChars)
+    public static bool ValidateString(string username, string validChars)
     {
-        if (s == null || s.Length < minLength || s.Length > maxLength)
+        if (username == null || username.Length < minLength || username.Length > maxLength)
             return false;
-        return string.IsNullOrEmpty(s.ToLower().TrimStart(validChars.ToCharArray()));
+        return string.IsNullOrEmpty(username.ToLower().TrimStart(validChars.ToCharArray()));
     }
 
     bool isValid(string username)
@@ -136,10 +136,10 @@ public class LoginFlowUsername : Popup
 
 		if(mingan_support)
 		{
-            string getusername = inputField.label.text;
+            string labelText = inputField.label.text;
 		    for(int i =0;i<s.Length;i++)
 		     {
-				if( getusername.Contains(s[i].ToString())  && s[i]!= string.Empty)
+				if( labelText.Contains(s[i].ToString())  && s[i]!= string.Empty)
 				 {
 					   	statusLabel.text = Language.Get("MinGan");
 			            inputField.label.color = Color.red;

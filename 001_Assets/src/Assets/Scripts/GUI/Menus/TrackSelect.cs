@@ -180,8 +180,8 @@ public class TrackSelect : Menu
 		if (GameMode.chosenMode == GameSystem.GameMode.ReplayAttack)
 		{
 			int division = Divisions.instance.currentDivision.divisionNumber;
-			int bonusIndex = track.trackNumber;
-			string tdEventName = "TZ_Level_" + division + "_" + bonusIndex;
+			int trackNumber = track.trackNumber;
+			string tdEventName = "TZ_Level_" + division + "_" + trackNumber;
 			TalkingData.logEvent(tdEventName);
 
 			string trackName = track.ToTrackNumberName();

@@ -94,10 +94,10 @@ public class PvPChallengesMenu : Menu
 			this.challenges.AddRange(waitingChallenges);
 		}
 		
-		bool competeWithPlayer = this.challenges.Any();
-		this.emptyChallengesView.SetActive(!competeWithPlayer);
-		this.scrollView.gameObject.SetActive(competeWithPlayer);
-		if (competeWithPlayer && challengeListChanged)
+		bool hasChallenges = this.challenges.Any();
+		this.emptyChallengesView.SetActive(!hasChallenges);
+		this.scrollView.gameObject.SetActive(hasChallenges);
+		if (hasChallenges && challengeListChanged)
 		{
 			scrollView.totalNumberOfItems = challenges.Count;
 			scrollView.populateItems = (offset, numberOfItems, itemList) =>
