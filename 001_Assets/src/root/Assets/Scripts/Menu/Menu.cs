@@ -19,21 +19,21 @@ public class Menu : MonoBehaviour
 
 	protected virtual void Start()
 	{
-		if (addBackButton && base.transform.Find("Back") == null)
+		if (addBackButton && transform.Find("Back") == null)
 		{
-			Object original = GameResources.LoadPrefab("Back");
-			GameObject gameObject = Object.Instantiate(original) as GameObject;
-			gameObject.name = original.name;
-			GameObjectTools.AddChild(base.transform, gameObject.transform);
-			UIAnchor component = gameObject.GetComponent<UIAnchor>();
-			int num = 1 << gameObject.layer;
-			for (Transform transform = gameObject.transform; transform != null; transform = transform.parent)
+			Object prefab = GameResources.LoadPrefab("Back");
+			GameObject back = Object.Instantiate(prefab) as GameObject;
+			back.name = prefab.name;
+			GameObjectTools.AddChild(transform, back.transform);
+			UIAnchor anchor = back.GetComponent<UIAnchor>();
+			int layerMask = 1 << back.layer;
+			for (Transform transform = back.transform; transform != null; transform = transform.parent)
 			{
 				Debug.Log(transform.gameObject);
 				Camera camera = transform.camera;
-				if (camera != null && (camera.cullingMask & num) != 0)
+				if (camera != null && (camera.cullingMask & layerMask) != 0)
 				{
-					component.uiCamera = camera;
+					anchor.uiCamera = camera;
 					break;
 				}
 			}
