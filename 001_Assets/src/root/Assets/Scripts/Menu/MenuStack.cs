@@ -67,7 +67,7 @@ public class MenuStack : MonoBehaviour
 		}
 		foreach (Menu menu in newMenus)
 		{
-			GameObjectTools.AddChild(base.transform, menu.transform);
+			GameObjectTools.AddChild(transform, menu.transform);
 			menu.gameObject.SetActive(false);
 			menus.Add(menu);
 		}
@@ -110,7 +110,7 @@ public class MenuStack : MonoBehaviour
 	/// <summary>Puts a menu into the stack at index (0 = bottom) under the top one: it waits pushed out.</summary>
 	public void Insert(Menu menu, int index)
 	{
-		GameObjectTools.AddChild(base.transform, menu.transform);
+		GameObjectTools.AddChild(transform, menu.transform);
 		menu.gameObject.SetActive(false);
 		menus.Insert(index, menu);
 	}

@@ -6,13 +6,13 @@ public class MoveWithAccelerometer : MonoBehaviour
 
 	private void Start()
 	{
-		originalLocalPosition = base.transform.localPosition;
+		originalLocalPosition = transform.localPosition;
 	}
 
 	private void Update()
 	{
-		Vector3 vector = Input.acceleration * -10f;
-		vector.z = 0f;
-		base.transform.localPosition = originalLocalPosition + vector;
+		Vector3 offset = Input.acceleration * -10f;
+		offset.z = 0f;
+		transform.localPosition = originalLocalPosition + offset;
 	}
 }

@@ -13,7 +13,7 @@ public class OverlayAnimation : MonoBehaviour
 	private void Start()
 	{
 		animator = GetComponent<Animator>();
-		base.transform.localPosition = positionOffset;
+		transform.localPosition = positionOffset;
 		delayTimer = startDelay;
 		if (delayTimer == 0f)
 		{

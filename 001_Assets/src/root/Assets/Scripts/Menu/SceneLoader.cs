@@ -24,7 +24,7 @@ public class SceneLoader : MonoBehaviour
 	private void OnLevelWasLoaded(int level)
 	{
 		isLoading = false;
-		Object.Destroy(base.gameObject);
+		Object.Destroy(gameObject);
 		if (onDoneLoading != null)
 		{
 			onDoneLoading();
