@@ -31,18 +31,17 @@ public class OptionsMenu : Menu
 	protected override void Start()
 	{
 		base.Start();
-		accelerometerButton = base.transform.Find("Buttons/Bottom/Accelerometer").GetComponent<MenuButton>();
-		autoThrottleButton = base.transform.Find("Buttons/Bottom/AutoThrottle").GetComponent<MenuButton>();
-		soundButton = base.transform.Find("Buttons/Center/Sound").GetComponent<MenuButton>();
-		rocketsButton = base.transform.Find("Buttons/Center/Rockets").GetComponent<MenuButton>();
-		gamepadButton = base.transform.Find("Buttons/Center/Gamepad").GetComponent<MenuButton>();
+		accelerometerButton = transform.Find("Buttons/Bottom/Accelerometer").GetComponent<MenuButton>();
+		autoThrottleButton = transform.Find("Buttons/Bottom/AutoThrottle").GetComponent<MenuButton>();
+		soundButton = transform.Find("Buttons/Center/Sound").GetComponent<MenuButton>();
+		rocketsButton = transform.Find("Buttons/Center/Rockets").GetComponent<MenuButton>();
+		gamepadButton = transform.Find("Buttons/Center/Gamepad").GetComponent<MenuButton>();
 		bool isJoystickConnected = Config.instance.isJoystickConnected;
 		gamepadButton.collider.enabled = isJoystickConnected;
 		gamepadButton.GetComponent<UIButton>().enabled = isJoystickConnected;
-		UISprite[] componentsInChildren = gamepadButton.GetComponentsInChildren<UISprite>();
-		foreach (UISprite uISprite in componentsInChildren)
+		foreach (UISprite sprite in gamepadButton.GetComponentsInChildren<UISprite>())
 		{
-			uISprite.alpha = (isJoystickConnected ? 1f : 0.5f);
+			sprite.alpha = (isJoystickConnected ? 1f : 0.5f);
 		}
 		EasterEggManager.State("OptionsMenu");
 		UpdateGraphics();
@@ -50,12 +49,12 @@ public class OptionsMenu : Menu
 
 	private void OnClickFlipControls()
 	{
-		Config instance = Config.instance;
-		instance.invertControls = !instance.invertControls;
+		Config config = Config.instance;
+		config.invertControls = !config.invertControls;
 		if (MonoSingleton<GameSystem>.hasInstance)
 		{
 			HUD hud = MonoSingleton<GameSystem>.instance.hud;
-			hud.InvertControls(instance.invertControls);
+			hud.InvertControls(config.invertControls);
 		}
 		UpdateGraphics();
 		EasterEggManager.State("FlipControls");
@@ -124,57 +123,57 @@ public class OptionsMenu : Menu
 
 	public void UpdateGraphics()
 	{
-		Config instance = Config.instance;
-		Vector3 localPosition = brake.transform.localPosition;
-		if ((instance.invertControls && localPosition.x < 0f) || (!instance.invertControls && localPosition.x > 0f))
+		Config config = Config.instance;
+		Vector3 brakePosition = brake.transform.localPosition;
+		if ((config.invertControls && brakePosition.x < 0f) || (!config.invertControls && brakePosition.x > 0f))
 		{
 			Swap(brake.transform, lean1.transform);
 			Swap(throttle.transform, lean2.transform);
 			Swap(accelerometerButton.transform, autoThrottleButton.transform);
-			Vector3 localPosition2 = go.transform.localPosition;
-			localPosition2.x = (instance.invertControls ? Mathf.Abs(localPosition2.x) : (0f - Mathf.Abs(localPosition2.x)));
-			go.transform.localPosition = localPosition2;
+			Vector3 goPosition = go.transform.localPosition;
+			goPosition.x = (config.invertControls ? Mathf.Abs(goPosition.x) : (0f - Mathf.Abs(goPosition.x)));
+			go.transform.localPosition = goPosition;
 		}
-		lean1.SetActive(!instance.useAccelerometer);
-		lean2.SetActive(!instance.useAccelerometer);
-		go.SetActive(instance.useAutoThrottle);
-		throttle.SetActive(!instance.useAutoThrottle);
-		brake.SetActive(!instance.useAutoThrottle);
-		throttle.GetComponent<UISprite>().spriteName = ((!instance.useAutoThrottle) ? "throttle" : "idle");
-		UpdateButton(accelerometerButton, instance.useAccelerometer, "icon_accel_on", "icon_accel_off");
-		UpdateButtonLabel(autoThrottleButton, instance.useAutoThrottle, Language.Get("AUTO"), Language.Get("REGULAR"));
-		UpdateButton(soundButton, instance.enableSound, "icon_volume_on", "icon_volume_off");
-		UpdateButton(rocketsButton, instance.enableRockets, "icon_rockets_on", "icon_rockets_off");
+		lean1.SetActive(!config.useAccelerometer);
+		lean2.SetActive(!config.useAccelerometer);
+		go.SetActive(config.useAutoThrottle);
+		throttle.SetActive(!config.useAutoThrottle);
+		brake.SetActive(!config.useAutoThrottle);
+		throttle.GetComponent<UISprite>().spriteName = ((!config.useAutoThrottle) ? "throttle" : "idle");
+		UpdateButton(accelerometerButton, config.useAccelerometer, "icon_accel_on", "icon_accel_off");
+		UpdateButtonLabel(autoThrottleButton, config.useAutoThrottle, Language.Get("AUTO"), Language.Get("REGULAR"));
+		UpdateButton(soundButton, config.enableSound, "icon_volume_on", "icon_volume_off");
+		UpdateButton(rocketsButton, config.enableRockets, "icon_rockets_on", "icon_rockets_off");
 		brake.transform.localRotation = new Quaternion(0f, 0f, 0f, brake.transform.localRotation.w);
 		throttle.transform.localRotation = new Quaternion(0f, 0f, 0f, throttle.transform.localRotation.w);
-		lean1.transform.localEulerAngles = ((!instance.invertControls) ? new Vector3(0f, 0f, 45f) : new Vector3(0f, 0f, 135f));
-		lean2.transform.localEulerAngles = ((!instance.invertControls) ? new Vector3(0f, 0f, -135f) : new Vector3(0f, 0f, -45f));
+		lean1.transform.localEulerAngles = ((!config.invertControls) ? new Vector3(0f, 0f, 45f) : new Vector3(0f, 0f, 135f));
+		lean2.transform.localEulerAngles = ((!config.invertControls) ? new Vector3(0f, 0f, -135f) : new Vector3(0f, 0f, -45f));
 	}
 
 	private void UpdateButtonLabel(MenuButton menuButton, bool enabled, string on, string off)
 	{
-		if (!(menuButton == null))
+		if (menuButton != null)
 		{
-			UILabel component = menuButton.transform.Find("Label").GetComponent<UILabel>();
-			component.text = (enabled ? on : off);
+			UILabel label = menuButton.transform.Find("Label").GetComponent<UILabel>();
+			label.text = (enabled ? on : off);
 		}
 	}
 
 	private void UpdateButton(MenuButton menuButton, bool enabled, string on, string off)
 	{
-		if (!(menuButton == null))
+		if (menuButton != null)
 		{
-			UISprite component = menuButton.transform.Find("Icon").GetComponent<UISprite>();
-			component.spriteName = (enabled ? on : off);
+			UISprite icon = menuButton.transform.Find("Icon").GetComponent<UISprite>();
+			icon.spriteName = (enabled ? on : off);
 		}
 	}
 
 	private void OnClickBuyRockets()
 	{
 		BuyRocketsPopup buyRocketsPopup = MonoSingleton<PopupSystem>.instance.CreatePopup<BuyRocketsPopup>("BuyRockets");
-		bool quitWhenBought = true;
-		string parent_menu = (!MonoSingleton<GameSystem>.hasInstance) ? "options_menu" : "options_race";
-		buyRocketsPopup.Init(quitWhenBought, parent_menu);
+		bool showRefillDescription = true;
+		string openedFromMenu = (!MonoSingleton<GameSystem>.hasInstance) ? "options_menu" : "options_race";
+		buyRocketsPopup.Init(showRefillDescription, openedFromMenu);
 		MonoSingleton<PopupSystem>.instance.Push(buyRocketsPopup);
 	}
 
@@ -216,7 +215,7 @@ public class OptionsMenu : Menu
 
 	public void OnClickGamepadSettings()
 	{
-		List<string> list = new List<string>
+		List<string> buttonNames = new List<string>
 		{
 			"Accelerate",
 			"Brake",
@@ -226,28 +225,28 @@ public class OptionsMenu : Menu
 		switch (Config.instance.joystickType)
 		{
 		case Config.JoystickType.MFi:
-			list.Add("Pause");
-			list.Add("Lean Left");
-			list.Add("Lean Right");
+			buttonNames.Add("Pause");
+			buttonNames.Add("Lean Left");
+			buttonNames.Add("Lean Right");
 			break;
 		}
-		BindRequest(list, 0);
+		BindRequest(buttonNames, 0);
 	}
 
-	private void MyBack()
+	private void SavePrefs()
 	{
 		PlayerPrefs.Save();
 	}
 
 	protected override void DoBack()
 	{
-		MyBack();
+		SavePrefs();
 		base.DoBack();
 	}
 
 	protected override void OnClickBack()
 	{
-		MyBack();
+		SavePrefs();
 		base.OnClickBack();
 	}
 }
