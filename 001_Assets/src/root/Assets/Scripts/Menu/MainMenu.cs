@@ -67,17 +67,17 @@ public class MainMenu : Menu
 
 	private void Awake()
 	{
-		int num = 0;
+		int gift = 0;
 		if (!PlayerPrefs.HasKey("gift"))
 		{
 			PlayerPrefs.SetInt("gift", 0);
-			num = 0;
+			gift = 0;
 		}
 		else
 		{
-			num = PlayerPrefs.GetInt("gift");
+			gift = PlayerPrefs.GetInt("gift");
 		}
-		if (num > 0)
+		if (gift > 0)
 		{
 			BuyGiftButton.SetActive(false);
 		}
@@ -129,20 +129,20 @@ public class MainMenu : Menu
 	public override void OnEnter()
 	{
 		base.OnEnter();
-		PrivateProfile instance = MonoSingleton<PrivateProfile>.instance;
-		Config instance2 = Config.instance;
+		PrivateProfile profile = MonoSingleton<PrivateProfile>.instance;
+		Config config = Config.instance;
 		bool hasReachAchievementVersionRatedDisplay = MonoSingleton<AchievementSystem>.instance.GetVariable<int>("jam_attempts", 0) >= GameABTests.rateUsJamAttemptsRequirement;
-		bool hasSeenCurrentVersionRatedDisplay = 16973824 <= instance.versionRated;
-		bool isButtonToPresentAtMain = !hasSeenCurrentVersionRatedDisplay && hasReachAchievementVersionRatedDisplay && !(instance.rateUsShownNumberOfTimes >= GameABTests.rateUsShownNumberOfTimes);
+		bool hasSeenCurrentVersionRatedDisplay = 16973824 <= profile.versionRated;
+		bool isButtonToPresentAtMain = !hasSeenCurrentVersionRatedDisplay && hasReachAchievementVersionRatedDisplay && !(profile.rateUsShownNumberOfTimes >= GameABTests.rateUsShownNumberOfTimes);
 		rateUsButton.gameObject.SetActive(isButtonToPresentAtMain);
 		if (isButtonToPresentAtMain)
 		{
-			instance.IncreaseTimesRateButtonHasBeenShown();
+			profile.IncreaseTimesRateButtonHasBeenShown();
 		}
-		UILabel componentInChildren = rateUsButton.GetComponentInChildren<UILabel>();
-		if (instance.versionRated != 0 && componentInChildren)
+		UILabel label = rateUsButton.GetComponentInChildren<UILabel>();
+		if (profile.versionRated != 0 && label)
 		{
-			componentInChildren.text = "Rate version " + Game.version;
+			label.text = "Rate version " + Game.version;
 		}
 		timeLastEasterEgg = Time.time;
 		UpdateJamRoundBadge();
@@ -159,10 +159,10 @@ public class MainMenu : Menu
 		{
 			jamMultiplayerLabel.SetActive(true);
 			jamLabel.SetActive(true);
-			Animation component = jamButton.GetComponent<Animation>();
-			if ((bool)component)
+			Animation buttonAnimation = jamButton.GetComponent<Animation>();
+			if (buttonAnimation)
 			{
-				component.Stop();
+				buttonAnimation.Stop();
 			}
 		});
 		jamButtonEvent.Poll();
@@ -176,10 +176,10 @@ public class MainMenu : Menu
 		{
 			jamMultiplayerLabel.SetActive(false);
 			jamLabel.SetActive(false);
-			Animation component = jamButton.GetComponent<Animation>();
-			if ((bool)component)
+			Animation buttonAnimation = jamButton.GetComponent<Animation>();
+			if (buttonAnimation)
 			{
-				component.Play();
+				buttonAnimation.Play();
 			}
 		}
 	}
@@ -190,11 +190,11 @@ public class MainMenu : Menu
 		{
 			return;
 		}
-		TurboNet instance = MonoSingleton<TurboNet>.instance;
+		TurboNet turboNet = MonoSingleton<TurboNet>.instance;
 		jamNotificationBadge.SetActive(false);
-		if (instance.IsAuthenticationIntact())
+		if (turboNet.IsAuthenticationIntact())
 		{
-			CachedJamRound cachedJamRound = instance.jamManager.cachedJamRound;
+			CachedJamRound cachedJamRound = turboNet.jamManager.cachedJamRound;
 			JamRound jamRound = cachedJamRound.Get();
 			if (jamRound == null || jamRound.isClosed)
 			{
@@ -229,7 +229,7 @@ public class MainMenu : Menu
 
 	private void HideOrShowAchievementsButton(string playerId = null)
 	{
-		bool flag = GameService.Binding.isPlayerAuthenticated;
+		bool isPlayerAuthenticated = GameService.Binding.isPlayerAuthenticated;
 	}
 
 	public override void OnExit()
@@ -244,10 +244,10 @@ public class MainMenu : Menu
 
 	private void OnClickPlay()
 	{
-		int num = 0;
-		int num2 = 0;
-		Divisions.instance.CountCompletedTracks(out num, out num2);
-		if (num < 1 && !DebugSettings.instance.unlockAllTracks)
+		int completed = 0;
+		int aced = 0;
+		Divisions.instance.CountCompletedTracks(out completed, out aced);
+		if (completed < 1 && !DebugSettings.instance.unlockAllTracks)
 		{
 			PlayerPrefs.SetInt("JamMode", 0);
 			GameMode.chosenMode = GameSystem.GameMode.Career;
@@ -267,12 +267,12 @@ public class MainMenu : Menu
 		{
 			JamTryConnection();
 		}
-		else if (!MonoSingleton<PrivateProfile>.instance.HasSeen("PreJamTutorial"))
+		else if (!MonoSingleton<PrivateProfile>.instance.HasSeen(preJamTutorial))
 		{
-			MultiMessagePopup.Show("PreJamTutorial", delegate(MultiMessagePopup popup, string action)
+			MultiMessagePopup.Show(preJamTutorial, delegate(MultiMessagePopup popup, string action)
 			{
 				MonoSingleton<PopupSystem>.instance.Pop();
-				MonoSingleton<PrivateProfile>.instance.DidSee("PreJamTutorial");
+				MonoSingleton<PrivateProfile>.instance.DidSee(preJamTutorial);
 				Invoke("JamTryConnection", 0.01f);
 			});
 		}
@@ -291,17 +291,17 @@ public class MainMenu : Menu
 	{
 		if (!MonoSingleton<TurboNet>.instance.IsAuthenticationIntact())
 		{
-			login = new TurboNetLoginFlow(base.gameObject, "jam", delegate
+			login = new TurboNetLoginFlow(gameObject, "jam", delegate
 			{
 				JamTryConnection();
 			}, delegate
 			{
 			}, delegate
 			{
-				if (!MonoSingleton<PrivateProfile>.instance.HasSeen("CancelJamTutorial"))
+				if (!MonoSingleton<PrivateProfile>.instance.HasSeen(cancelJamTutorial))
 				{
-					MonoSingleton<PrivateProfile>.instance.DidSee("CancelJamTutorial");
-					MultiMessagePopup.Show("CancelJamTutorial", null);
+					MonoSingleton<PrivateProfile>.instance.DidSee(cancelJamTutorial);
+					MultiMessagePopup.Show(cancelJamTutorial, null);
 				}
 			});
 			if (MainMenu.removeUI)
@@ -359,12 +359,12 @@ public class MainMenu : Menu
 		GameMode.chosenMode = GameSystem.GameMode.Jam;
 		Action openJamMenu = delegate
 		{
-			MenuSystem instance = MonoSingleton<MenuSystem>.instance;
-			JamMain jamMain = instance.CreateMenu<JamMain>();
+			MenuSystem menuSystem = MonoSingleton<MenuSystem>.instance;
+			JamMain jamMain = menuSystem.CreateMenu<JamMain>();
 			jamMain.InitWithCurrentRound();
-			instance.Push(delegate
+			menuSystem.Push(delegate
 			{
-				instance.Remove<JamEventIntro>();
+				menuSystem.Remove<JamEventIntro>();
 			}, jamMain);
 		};
 		EventManager eventManager = MonoSingleton<TurboNet>.instance.eventManager;
@@ -389,20 +389,18 @@ public class MainMenu : Menu
 	private void OnClickBuyRockets()
 	{
 		BuyRocketsPopup buyRocketsPopup = MonoSingleton<PopupSystem>.instance.CreatePopup<BuyRocketsPopup>("BuyRockets");
-		string parent_menu = "main_menu";
-		buyRocketsPopup.Init(false, parent_menu);
+		buyRocketsPopup.Init(false, "main_menu");
 		MonoSingleton<PopupSystem>.instance.Push(buyRocketsPopup);
 	}
 
 	private void OnClickRateUs()
 	{
-		string url = string.Empty;
-		url = "market://details?id=" + Game.storeId;
-		string message = "Rate Mad Skills Motocross 2";
-		string text = "\nWould you like to rate ";
-		text = ((MonoSingleton<PrivateProfile>.instance.versionRated == 0) ? (text + "this game") : (text + "version " + Game.version));
-		text += "?\nIt'd be very much appreciated and it'll only take a few seconds of your time.";
-		Alert.Show(message, text, Alert.Type.YesNo, delegate(MessagePopup popup, string action)
+		string url = "market://details?id=" + Game.storeId;
+		string caption = "Rate Mad Skills Motocross 2";
+		string message = "\nWould you like to rate ";
+		message = ((MonoSingleton<PrivateProfile>.instance.versionRated == 0) ? (message + "this game") : (message + "version " + Game.version));
+		message += "?\nIt'd be very much appreciated and it'll only take a few seconds of your time.";
+		Alert.Show(caption, message, Alert.Type.YesNo, delegate(MessagePopup popup, string action)
 		{
 			if (action == "是")
 			{
@@ -517,10 +515,10 @@ public class MainMenu : Menu
 	{
 		if (easterEggs != null && easterEggs.Length > 0)
 		{
-			int num = UnityEngine.Random.Range(0, easterEggs.Length);
-			GameObject gameObject = UnityEngine.Object.Instantiate(easterEggs[num]) as GameObject;
-			activeEggs.Add(gameObject);
-			GameObjectTools.AddChild(base.transform, gameObject.transform);
+			int index = UnityEngine.Random.Range(0, easterEggs.Length);
+			GameObject egg = UnityEngine.Object.Instantiate(easterEggs[index]);
+			activeEggs.Add(egg);
+			GameObjectTools.AddChild(transform, egg.transform);
 			EasterEggManager.State("SpawnEasterEgg");
 		}
 	}
