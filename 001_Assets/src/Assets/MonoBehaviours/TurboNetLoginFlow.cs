@@ -88,9 +88,9 @@ public class TurboNetLoginFlow : Pollable {
     public void LoginTwitter() {
         TrackLoginStage("twitter");
         TwitterLoginFlow.Login(attachee, activityPopup,
-            (User user, TwitterFriendManager fbFriendManager) => {
+            (User user, TwitterFriendManager twFriendManager) => {
                 this.user = user;
-                this.twFriendManager = fbFriendManager;
+                this.twFriendManager = twFriendManager;
                 LoginMethodFinished();
             },
             LoginFailed,
@@ -100,9 +100,9 @@ public class TurboNetLoginFlow : Pollable {
     public void LoginGooglePlay() {
         TrackLoginStage("googleplay");
         GooglePlayLoginFlow.Login(attachee, activityPopup,
-            (User user, DummyFriendManager fbFriendManager) => {
+            (User user, DummyFriendManager gpFriendManager) => {
                 this.user = user;
-                this.gpFriendManager = fbFriendManager;
+                this.gpFriendManager = gpFriendManager;
                 LoginMethodFinished();
             },
             LoginFailed,
@@ -283,8 +283,8 @@ public class TurboNetLoginFlow : Pollable {
         TurboNet.instance.EnsureJamManagerExists();
         Purchases.EnsureExistance();
 
-        bool synchonizeTurboCloud = true;
-        forcedSync = Synchronizer.instance.ForceSynchronization(synchonizeTurboCloud, () => {
+        bool synchronizeTurboCloud = true;
+        forcedSync = Synchronizer.instance.ForceSynchronization(synchronizeTurboCloud, () => {
             // Did login give a reward?
             PrivateProfile privateProfile = PrivateProfile.instance;
             Purchases purchases = Purchases.instance;
