@@ -236,7 +236,7 @@ public class FacebookLoginFlow : MonoBehaviour
 			delegate(FacebookCredentials credentials) {
 				AttachFacebookSuccessful(credentials);
 			},
-			delegate(ResponseStatus satus, string errorMessage) {
+			delegate(ResponseStatus status, string errorMessage) {
 				LoginFailed("Your Facebook user couldn't be moved to your current account. Please try again.", errorMessage);
 			}
 		);

@@ -11,7 +11,7 @@ public class GameCenterLoginFlow : IdProviderLoginFlow<GameCenterCredentials>
 
     protected override IdProviderLogin<GameCenterCredentials> CreateLogin(string game, string gameVersion, string platform, GameCenterCredentials credentials, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFinishedDelegate onFinish, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFailedDelegate onFail)
     {
-        return new IdProviderLogin<GameCenterCredentials>("login/gamecenter", game, gameVersion, platform, credentials, onFinish, onFail); ;
+        return new IdProviderLogin<GameCenterCredentials>("login/gamecenter", game, gameVersion, platform, credentials, onFinish, onFail);
     }
 
     protected override string GetProviderName()

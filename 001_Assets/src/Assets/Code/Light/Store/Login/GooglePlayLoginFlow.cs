@@ -13,7 +13,7 @@ public class GooglePlayLoginFlow : IdProviderLoginFlow<GooglePlayCredentials>
 
     protected override IdProviderLogin<GooglePlayCredentials> CreateLogin(string game, string gameVersion, string platform, GooglePlayCredentials credentials, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFinishedDelegate onFinish, Drasania.Net.AbstractLogin<IdProviderCredentials, User>.LoginFailedDelegate onFail)
     {
-        return new IdProviderLogin<GooglePlayCredentials>("login/googleplay", game, gameVersion, platform, credentials, onFinish, onFail); ;
+        return new IdProviderLogin<GooglePlayCredentials>("login/googleplay", game, gameVersion, platform, credentials, onFinish, onFail);
     }
 
     protected override string GetProviderName()
