@@ -29,13 +29,13 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
                 {
                     if (nextActions != null)
                     {
-                        AnalyticsMessageButtonListener.HandleActions(nextActions, messageName);
+                        HandleActions(nextActions, messageName);
                     }
                 });
             }
             else if (nextActions != null)
             {
-                AnalyticsMessageButtonListener.HandleActions(nextActions, messageName);
+                HandleActions(nextActions, messageName);
             }
         }
     }
@@ -48,67 +48,67 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 	public void OnAction(string actionString)
 	{
 		string messageName = messageListener.currentMessageName;
-		AnalyticsMessageButtonListener.HandleActions(actionString, messageName);
+		HandleActions(actionString, messageName);
 	}
 
 	public static void HandleActions(string actionString, string messageName)
 	{
-		string text = null;
+		string action = null;
 		string overrideNextActions = null;
-		int num = actionString.IndexOf('|');
-		if (num >= 0)
+		int nextActionsStart = actionString.IndexOf('|');
+		if (nextActionsStart >= 0)
 		{
-			text = actionString.Substring(0, num);
-			if (num + 1 < actionString.Length)
+			action = actionString.Substring(0, nextActionsStart);
+			if (nextActionsStart + 1 < actionString.Length)
 			{
-				overrideNextActions = actionString.Substring(num + 1, actionString.Length - (num + 1));
+				overrideNextActions = actionString.Substring(nextActionsStart + 1, actionString.Length - (nextActionsStart + 1));
 			}
 		}
 		else
 		{
-			text = actionString;
+			action = actionString;
 		}
-		string text2 = null;
+		string actionName = null;
 		string queryString = null;
-		int num2 = text.IndexOf('?');
-		if (num2 >= 0)
+		int queryStart = action.IndexOf('?');
+		if (queryStart >= 0)
 		{
-			text2 = text.Substring(0, num2);
-			if (num2 + 1 < text.Length)
+			actionName = action.Substring(0, queryStart);
+			if (queryStart + 1 < action.Length)
 			{
-				queryString = text.Substring(num2 + 1, text.Length - (num2 + 1));
+				queryString = action.Substring(queryStart + 1, action.Length - (queryStart + 1));
 			}
 		}
 		else
 		{
-			text2 = text;
+			actionName = action;
 		}
-		Dictionary<string, string> dictionary = HTTPUtil.ParseQueryString(queryString);
-		switch (text2)
+		Dictionary<string, string> parameters = HTTPUtil.ParseQueryString(queryString);
+		switch (actionName)
 		{
 		case "buy":
-			AnalyticsMessageButtonListener.OpenBuy(dictionary, messageName, overrideNextActions);
+			OpenBuy(parameters, messageName, overrideNextActions);
 			break;
 		case "shop":
-			AnalyticsMessageButtonListener.OpenShop(dictionary);
+			OpenShop(parameters);
 			break;
 		case "jam":
-			AnalyticsMessageButtonListener.OpenJam(dictionary);
+			OpenJam(parameters);
 			break;
 		case "rockets":
-			AnalyticsMessageButtonListener.OpenRockets(dictionary, messageName);
+			OpenRockets(parameters, messageName);
 			break;
 		case "premium":
-			AnalyticsMessageButtonListener.OpenPremium(dictionary, messageName);
+			OpenPremium(parameters, messageName);
 			break;
 		case "career":
-			AnalyticsMessageButtonListener.OpenCareer(dictionary);
+			OpenCareer(parameters);
 			break;
 		case "customize":
-			AnalyticsMessageButtonListener.OpenCustomize(dictionary);
+			OpenCustomize(parameters);
 			break;
 		case "gift":
-			AnalyticsMessageButtonListener.Gift(dictionary, messageName, overrideNextActions);
+			Gift(parameters, messageName, overrideNextActions);
 			break;
 		default:
 			break;
@@ -117,19 +117,19 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 
 	private static void OpenBuy(Dictionary<string, string> parameters, string messageName, string overrideNextActions)
 	{
-		string text = null;
+		string purchaseId = null;
 		int numPremium = 0;
-		AnalyticsMessageButtonListener.NextActions nextActions = new AnalyticsMessageButtonListener.NextActions();
+		NextActions nextActions = new NextActions();
 		nextActions.messageName = messageName;
 		try
 		{
-			parameters.TryGetValue("id", out text);
-			if (string.IsNullOrEmpty(text))
+			parameters.TryGetValue("id", out purchaseId);
+			if (string.IsNullOrEmpty(purchaseId))
 			{
 				return;
 			}
-			text = PurchaseId.AddPrefix(text);
-			PurchasableItem purchasableItem = MonoSingleton<Purchases>.instance.GetPurchasableItem(text);
+			purchaseId = PurchaseId.AddPrefix(purchaseId);
+			PurchasableItem purchasableItem = MonoSingleton<Purchases>.instance.GetPurchasableItem(purchaseId);
 			if (purchasableItem == null)
 			{
 				return;
@@ -137,7 +137,7 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 			if (parameters.ContainsKey("rockets"))
 			{
 				int rocketPurchaseCount = int.Parse(parameters["rockets"]);
-				MonoSingleton<Purchases>.instance.SetRocketPurchaseCount(text, rocketPurchaseCount);
+				MonoSingleton<Purchases>.instance.SetRocketPurchaseCount(purchaseId, rocketPurchaseCount);
 				nextActions.showRocketCount = true;
 			}
 			if (parameters.ContainsKey("premium"))
@@ -147,7 +147,7 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 					return;
 				}
 				numPremium = int.Parse(parameters["premium"]);
-				MonoSingleton<Purchases>.instance.SetPremiumPurchaseCount(text, numPremium);
+				MonoSingleton<Purchases>.instance.SetPremiumPurchaseCount(purchaseId, numPremium);
 			}
 		}
 		catch (Exception exception)
@@ -158,16 +158,16 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 		{
 			nextActions.nextActions = overrideNextActions;
 		}
-		AnalyticsMessageButtonListener.Buy(text, numPremium, nextActions);
+		Buy(purchaseId, numPremium, nextActions);
 	}
 
-	private static void Buy(string purchaseId, int numPremium, AnalyticsMessageButtonListener.NextActions actions)
+	private static void Buy(string purchaseId, int numPremium, NextActions actions)
 	{
 		MonoSingleton<Purchases>.instance.InitiatePurchase(purchaseId, delegate(PurchasableItem item)
 		{
 			if (numPremium > 0)
 			{
-				AnalyticsMessageButtonListener.HandlePremiumPurchase(item, numPremium, actions);
+				HandlePremiumPurchase(item, numPremium, actions);
 			}
 			else
 			{
@@ -180,20 +180,20 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 		}
 		, delegate(PurchasableItem item)
 		{
-			string text = "The purchase failed. Please verify you're logged in to the " + MonoSingleton<Purchases>.instance.storeName + ". Would you like to try again?";
+			string message = "The purchase failed. Please verify you're logged in to the " + MonoSingleton<Purchases>.instance.storeName + ". Would you like to try again?";
 			string purchaseErrors = MonoSingleton<Purchases>.instance.GetPurchaseErrors();
-			Alert.ShowError(text, purchaseErrors, Alert.Type.YesNo, delegate(MessagePopup popup, string action)
+			Alert.ShowError(message, purchaseErrors, Alert.Type.YesNo, delegate(MessagePopup popup, string action)
 			{
-				if (action == "是")
+				if (action == Alert.yesAction)
 				{
-					AnalyticsMessageButtonListener.Buy(purchaseId, numPremium, actions);
+					Buy(purchaseId, numPremium, actions);
 				}
 			});
 		}
 		);
 	}
 
-	private static void HandlePremiumPurchase(PurchasableItem item, int numRounds, AnalyticsMessageButtonListener.NextActions actions)
+	private static void HandlePremiumPurchase(PurchasableItem item, int numRounds, NextActions actions)
 	{
 		PurchaseReceipt lastReceipt = MonoSingleton<Purchases>.instance.GetLastReceipt(item);
 		if (lastReceipt == null)
@@ -202,13 +202,13 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 		}
 		else
 		{
-			AnalyticsMessageButtonListener.AddPremiumRounds(numRounds, lastReceipt, null, actions);
+			AddPremiumRounds(numRounds, lastReceipt, null, actions);
 		}
 	}
 
 	private static void OpenShop(Dictionary<string, string> parameters)
 	{
-		AnalyticsMessageButtonListener.LoadMenuScene(delegate
+		LoadMenuScene(delegate
 		{
 			MainMenu menu = MonoSingleton<MenuSystem>.instance.CreateMenu<MainMenu>("MainMenu", null);
 			Pits pits = MonoSingleton<MenuSystem>.instance.CreateMenu<Pits>();
@@ -217,29 +217,22 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 				string shopItemToScrollTo = parameters["item"];
 				pits.ScrollToItem(shopItemToScrollTo);
 			}
-			MonoSingleton<MenuSystem>.instance.Push(new Menu[]
-			{
-				menu,
-				pits
-			});
+			MonoSingleton<MenuSystem>.instance.Push(menu, pits);
 		});
 	}
 
 	private static void OpenJam(Dictionary<string, string> parameters)
 	{
-		string text = "yes";
-		parameters.TryGetValue("tutorial", out text);
-		if (text == "no" && !MonoSingleton<PrivateProfile>.instance.HasSeen("PreJamTutorial"))
+		string tutorial = "yes";
+		parameters.TryGetValue("tutorial", out tutorial);
+		if (tutorial == "no" && !MonoSingleton<PrivateProfile>.instance.HasSeen("PreJamTutorial"))
 		{
 			MonoSingleton<PrivateProfile>.instance.DidSee("PreJamTutorial");
 		}
-		AnalyticsMessageButtonListener.LoadMenuScene(delegate
+		LoadMenuScene(delegate
 		{
 			MainMenu menu = MonoSingleton<MenuSystem>.instance.CreateMenu<MainMenu>("MainMenu", null);
-			MonoSingleton<MenuSystem>.instance.Push(new Menu[]
-			{
-				menu
-			});
+			MonoSingleton<MenuSystem>.instance.Push(menu);
 			menu.OnClickJam();
 		});
 	}
@@ -250,10 +243,7 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 		popupParams["message"] = messageName;
 		BuyRocketsPopup buyRocketsPopup = MonoSingleton<PopupSystem>.instance.CreatePopup<BuyRocketsPopup>("BuyRockets");
 		buyRocketsPopup.Init(false, "message", popupParams);
-		MonoSingleton<PopupSystem>.instance.Push(new Popup[]
-		{
-			buyRocketsPopup
-		});
+		MonoSingleton<PopupSystem>.instance.Push(buyRocketsPopup);
 	}
 
 	private static void OpenPremium(Dictionary<string, string> parameters, string messageName)
@@ -262,17 +252,14 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 		popupParams["message"] = messageName;
 		PremiumJamPopup premiumJamPopup = MonoSingleton<PopupSystem>.instance.CreatePopup<PremiumJamPopup>("PremiumJamPopup");
 		premiumJamPopup.Init("message", popupParams);
-		MonoSingleton<PopupSystem>.instance.Push(new Popup[]
-		{
-			premiumJamPopup
-		});
+		MonoSingleton<PopupSystem>.instance.Push(premiumJamPopup);
 	}
 
 	private static void OpenCareer(Dictionary<string, string> parameters)
 	{
 		string divisionName = null;
 		parameters.TryGetValue("division", out divisionName);
-		AnalyticsMessageButtonListener.LoadMenuScene(delegate
+		LoadMenuScene(delegate
 		{
 			GameMode.chosenMode = GameSystem.GameMode.Career;
 			MainMenu mainMenu = MonoSingleton<MenuSystem>.instance.CreateMenu<MainMenu>("MainMenu", null);
@@ -291,29 +278,18 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 			}
 			if (trackSelect == null)
 			{
-				MonoSingleton<MenuSystem>.instance.Push(new Menu[]
-				{
-					mainMenu,
-					gameMode,
-					divisionSelect
-				});
+				MonoSingleton<MenuSystem>.instance.Push(mainMenu, gameMode, divisionSelect);
 			}
 			else
 			{
-				MonoSingleton<MenuSystem>.instance.Push(new Menu[]
-				{
-					mainMenu,
-					gameMode,
-					divisionSelect,
-					trackSelect
-				});
+				MonoSingleton<MenuSystem>.instance.Push(mainMenu, gameMode, divisionSelect, trackSelect);
 			}
 		});
 	}
 
 	private static void OpenCustomize(Dictionary<string, string> parameters)
 	{
-		AnalyticsMessageButtonListener.LoadMenuScene(delegate
+		LoadMenuScene(delegate
 		{
 			MainMenu menu = MonoSingleton<MenuSystem>.instance.CreateMenu<MainMenu>();
 			Pits pits = MonoSingleton<MenuSystem>.instance.CreateMenu<Pits>();
@@ -321,33 +297,28 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 			customizeCharacter.Init();
 			if (parameters.ContainsKey("item"))
 			{
-				string category = AnalyticsMessageButtonListener.DecodeCustomizeKey(parameters["item"]);
+				string category = DecodeCustomizeKey(parameters["item"]);
 				customizeCharacter.OpenCategory(category, false);
 			}
-			MonoSingleton<MenuSystem>.instance.Push(new Menu[]
-			{
-				menu,
-				pits,
-				customizeCharacter
-			});
+			MonoSingleton<MenuSystem>.instance.Push(menu, pits, customizeCharacter);
 		});
 	}
 
 	private static void Gift(Dictionary<string, string> parameters, string messageName, string overrideNextActions)
 	{
-		AnalyticsMessageButtonListener.NextActions nextActions = new AnalyticsMessageButtonListener.NextActions();
+		NextActions nextActions = new NextActions();
 		nextActions.messageName = messageName;
 		int numPremium = 0;
 		string giftCode = null;
-		bool flag = false;
-		bool flag2 = false;
+		bool purchasesChanged = false;
+		bool achievementsChanged = false;
 		try
 		{
 			if (parameters.ContainsKey("rockets"))
 			{
-				int num = int.Parse(parameters["rockets"]);
-				MonoSingleton<Purchases>.instance.AddFreeRockets(num, "message");
-				flag = true;
+				int rockets = int.Parse(parameters["rockets"]);
+				MonoSingleton<Purchases>.instance.AddFreeRockets(rockets, "message");
+				purchasesChanged = true;
 				nextActions.showRocketCount = true;
 			}
 			if (parameters.ContainsKey("premium"))
@@ -357,20 +328,20 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 			}
 			if (parameters.ContainsKey("customize"))
 			{
-				string text = parameters["customize"];
-				string item = AnalyticsMessageButtonListener.DecodeCustomizeKey(text);
+				string customizeKey = parameters["customize"];
+				string item = DecodeCustomizeKey(customizeKey);
 				MonoSingleton<Purchases>.instance.PurchaseCustomizeItem(item);
-				flag = true;
-				nextActions.nextActions = "customize?item=" + text;
+				purchasesChanged = true;
+				nextActions.nextActions = "customize?item=" + customizeKey;
 			}
-			string[] array = new string[]
+			string[] giftAchievements = new string[]
 			{
 				"redbull_helmet",
 				"golden_bike_frame"
 			};
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < giftAchievements.Length; i++)
 			{
-				string key = array[i];
+				string key = giftAchievements[i];
 				if (parameters.ContainsKey(key))
 				{
 					Achievements.Achievement achievement = MonoSingleton<AchievementSystem>.instance.GetAchievement(key);
@@ -380,26 +351,26 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 			}
 			if (parameters.ContainsKey("bike"))
 			{
-				int num2 = int.Parse(parameters["bike"]);
-				string key2 = "bike" + num2;
-				Achievements.Achievement achievement2 = MonoSingleton<AchievementSystem>.instance.GetAchievement(key2);
-				if (achievement2 != null)
+				int bikeNumber = int.Parse(parameters["bike"]);
+				string bikeKey = "bike" + bikeNumber;
+				Achievements.Achievement bikeAchievement = MonoSingleton<AchievementSystem>.instance.GetAchievement(bikeKey);
+				if (bikeAchievement != null)
 				{
-					achievement2.Unlock(Achievements.DisplayMode.None);
+					bikeAchievement.Unlock(Achievements.DisplayMode.None);
 				}
-				flag2 = true;
-				nextActions.nextActions = "shop?item=" + key2;
+				achievementsChanged = true;
+				nextActions.nextActions = "shop?item=" + bikeKey;
 			}
 		}
 		catch (Exception exception)
 		{
 			Debug.LogException(exception);
 		}
-		if (flag)
+		if (purchasesChanged)
 		{
 			MonoSingleton<Purchases>.instance.Save();
 		}
-		if (flag2)
+		if (achievementsChanged)
 		{
 			MonoSingleton<AchievementSystem>.instance.Save();
 		}
@@ -409,7 +380,7 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 		}
 		if (numPremium > 0 && MonoSingleton<TurboNet>.instance.IsAuthenticated())
 		{
-			AnalyticsMessageButtonListener.AddPremiumRounds(numPremium, null, giftCode, nextActions);
+			AddPremiumRounds(numPremium, null, giftCode, nextActions);
 		}
 		else
 		{
@@ -417,7 +388,7 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 		}
 	}
 
-	private static void AddPremiumRounds(int numRounds, PurchaseReceipt receipt, string giftCode, AnalyticsMessageButtonListener.NextActions actions)
+	private static void AddPremiumRounds(int numRounds, PurchaseReceipt receipt, string giftCode, NextActions actions)
 	{
 		Drasania.Net.PremiumJam premiumJam = MonoSingleton<TurboNet>.instance.jamManager.premiumJam;
 		Drasania.Net.PremiumJam.PurchaseListener listener = premiumJam.SavePurchase(numRounds, receipt, giftCode);
