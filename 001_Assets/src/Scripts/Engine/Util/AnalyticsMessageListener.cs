@@ -6,14 +6,14 @@ public class AnalyticsMessageListener : ISwrveMessageListener
 {
 	private const string UnknownMessageName = "unknown";
 
-	public string currentMessageName = "unknown";
+	public string currentMessageName = UnknownMessageName;
 
 	public void OnShow(SwrveMessageFormat format)
 	{
 		MasterInput.EnablePopupBlocksAllInput();
 		if (format != null && format.Message != null)
 		{
-			this.currentMessageName = (format.Message.Name ?? "unknown");
+			this.currentMessageName = (format.Message.Name ?? UnknownMessageName);
 		}
 	}
 
@@ -23,7 +23,7 @@ public class AnalyticsMessageListener : ISwrveMessageListener
 
 	public void OnDismiss(SwrveMessageFormat format)
 	{
-		this.currentMessageName = "unknown";
+		this.currentMessageName = UnknownMessageName;
 		MasterInput.DisablePopupBlocksAllInputNextFrame();
 	}
 }
