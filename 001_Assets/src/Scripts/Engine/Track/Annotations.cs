@@ -24,16 +24,16 @@ public class Annotations : MonoBehaviour
 
 		public Vector3 position { get; private set; }
 
-		public static Annotations.TrackAnnotation Create(MutableDictionary dict)
+		public static TrackAnnotation Create(MutableDictionary dict)
 		{
-			AnnotationType signType = (AnnotationType)((int)Enum.Parse(typeof(AnnotationType), (string)dict["signType"]));
+			AnnotationType signType = (AnnotationType)Enum.Parse(typeof(AnnotationType), (string)dict["signType"]);
 			float x = (float)dict["x"];
 			float y = (float)dict["y"];
 			Vector3 position = new Vector3(x, y);
-			return new Annotations.TrackAnnotation(signType, position);
+			return new TrackAnnotation(signType, position);
 		}
 
-		public static explicit operator MutableDictionary(Annotations.TrackAnnotation annotation)
+		public static explicit operator MutableDictionary(TrackAnnotation annotation)
 		{
 			MutableDictionary mutableDictionary = new MutableDictionary();
 			mutableDictionary["signType"] = annotation.signType.ToString();
@@ -46,15 +46,15 @@ public class Annotations : MonoBehaviour
 	[SerializeField]
 	private UIAtlas signAtlas;
 
-	private List<Annotations.TrackAnnotation> annotations = new List<Annotations.TrackAnnotation>();
+	private List<TrackAnnotation> annotations = new List<TrackAnnotation>();
 
 	private string pathSaveDirectory
 	{
 		get
 		{
-			string text = Path.Combine(Paths.DocumentsPath, "Annotations");
-			Directory.CreateDirectory(text);
-			return text;
+			string directory = Path.Combine(Paths.DocumentsPath, "Annotations");
+			Directory.CreateDirectory(directory);
+			return directory;
 		}
 	}
 
@@ -63,22 +63,22 @@ public class Annotations : MonoBehaviour
 		if (MonoSingleton<GameSystem>.hasInstance)
 		{
 			this.LoadAnnotations(MonoSingleton<GameSystem>.instance.currentTrackDescriptor, null);
-			UIPanel component = base.GetComponent<UIPanel>();
-			if (component != null)
+			UIPanel panel = GetComponent<UIPanel>();
+			if (panel != null)
 			{
-				component.widgetsAreStatic = true;
+				panel.widgetsAreStatic = true;
 			}
 		}
 	}
 
 	public GameObject AddAnnotation(AnnotationType signType, Vector3 position, Func<AnnotationSign, bool> onPress = null, Func<AnnotationSign, bool> onClick = null)
 	{
-		return this.AddAnnotation(new Annotations.TrackAnnotation(signType, position), onPress, onClick);
+		return this.AddAnnotation(new TrackAnnotation(signType, position), onPress, onClick);
 	}
 
-	private GameObject AddAnnotation(Annotations.TrackAnnotation annotation, Func<AnnotationSign, bool> onPress = null, Func<AnnotationSign, bool> onClick = null)
+	private GameObject AddAnnotation(TrackAnnotation annotation, Func<AnnotationSign, bool> onPress = null, Func<AnnotationSign, bool> onClick = null)
 	{
-		GameObject gameObject = null;
+		GameObject sign = null;
 		string spriteName = null;
 		switch (annotation.signType)
 		{
@@ -94,16 +94,16 @@ public class Annotations : MonoBehaviour
 		}
 		if (spriteName != null)
 		{
-			UISprite uISprite = NGUITools.AddSprite(base.gameObject, this.signAtlas, spriteName);
-			gameObject = uISprite.gameObject;
-			GameObjectTools.AddChild(base.transform, gameObject.transform);
-			gameObject.transform.position = annotation.position;
+			UISprite sprite = NGUITools.AddSprite(gameObject, this.signAtlas, spriteName);
+			sign = sprite.gameObject;
+			GameObjectTools.AddChild(transform, sign.transform);
+			sign.transform.position = annotation.position;
 		}
 		this.annotations.Add(annotation);
 		if (onPress != null || onClick != null)
 		{
-			NGUITools.AddWidgetCollider(gameObject);
-			AnnotationSign annotationSign = gameObject.AddComponent<AnnotationSign>();
+			NGUITools.AddWidgetCollider(sign);
+			AnnotationSign annotationSign = sign.AddComponent<AnnotationSign>();
 			if (onPress != null)
 			{
 				annotationSign.onPress += delegate(AnnotationSign o)
@@ -125,14 +125,14 @@ public class Annotations : MonoBehaviour
 				};
 			}
 		}
-		return gameObject;
+		return sign;
 	}
 
-	private void AddAnnotations(List<Annotations.TrackAnnotation> annotations, Func<AnnotationSign, bool> onPress)
+	private void AddAnnotations(List<TrackAnnotation> annotations, Func<AnnotationSign, bool> onPress)
 	{
-		foreach (Annotations.TrackAnnotation current in annotations)
+		foreach (TrackAnnotation annotation in annotations)
 		{
-			this.AddAnnotation(current, onPress, null);
+			this.AddAnnotation(annotation, onPress, null);
 		}
 	}
 
@@ -147,7 +147,7 @@ public class Annotations : MonoBehaviour
 
 	public void LoadAnnotations(TrackDescriptor trackDesc, Func<AnnotationSign, bool> onPress = null)
 	{
-		List<Annotations.TrackAnnotation> list = new List<Annotations.TrackAnnotation>();
+		List<TrackAnnotation> loaded = new List<TrackAnnotation>();
 		if (trackDesc.boardId.id == null)
 		{
 			return;
@@ -166,7 +166,7 @@ public class Annotations : MonoBehaviour
 				try
 				{
 					MutableDictionary dict = (MutableDictionary)array[i];
-					list.Add(Annotations.TrackAnnotation.Create(dict));
+					loaded.Add(TrackAnnotation.Create(dict));
 				}
 				catch (Exception exception)
 				{
@@ -174,17 +174,17 @@ public class Annotations : MonoBehaviour
 				}
 			}
 		}
-		catch (Exception exception2)
+		catch (Exception exception)
 		{
-			Debug.LogException(exception2);
+			Debug.LogException(exception);
 		}
-		if (list.Count > 0)
+		if (loaded.Count > 0)
 		{
-			this.AddAnnotations(list, onPress);
+			this.AddAnnotations(loaded, onPress);
 		}
 		else
 		{
-			UnityEngine.Object.Destroy(base.gameObject);
+			UnityEngine.Object.Destroy(gameObject);
 		}
 	}
 
@@ -195,9 +195,9 @@ public class Annotations : MonoBehaviour
 			string filename = this.GetFilename(trackDesc);
 			MutableDictionary mutableDictionary = new MutableDictionary();
 			MutableDictionary.Array array = new MutableDictionary.Array();
-			foreach (Annotations.TrackAnnotation current in this.annotations)
+			foreach (TrackAnnotation annotation in this.annotations)
 			{
-				array.Add((MutableDictionary)current);
+				array.Add((MutableDictionary)annotation);
 			}
 			mutableDictionary["annotations"] = array;
 			mutableDictionary.SaveToFile(filename);
