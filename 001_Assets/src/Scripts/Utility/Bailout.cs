@@ -7,43 +7,41 @@ public class Bailout : MonoBehaviour
 
 	private void Start()
 	{
-		if (Bailout.exception != null)
+		if (exception != null)
 		{
-			UILabel component = base.GetComponent<UILabel>();
-			if (component != null)
+			UILabel label = GetComponent<UILabel>();
+			if (label != null)
 			{
-				string text = component.text;
-				string[] array = Bailout.exception.StackTrace.Split(new char[]
+				string text = label.text;
+				string[] stackLines = exception.StackTrace.Split(new char[]
 				{
 					'\n'
 				}, StringSplitOptions.RemoveEmptyEntries);
-				string str = string.Empty;
-				int num = 8;
-				for (int i = 0; i < num; i++)
+				string stackTop = string.Empty;
+				for (int i = 0; i < 8; i++)
 				{
-					if (i >= array.Length)
+					if (i >= stackLines.Length)
 					{
 						break;
 					}
 					if (i != 0)
 					{
-						str += "\n";
+						stackTop += "\n";
 					}
-					str += array[i];
+					stackTop += stackLines[i];
 				}
-				text = string.Concat(new object[]
-				{
+				text = string.Concat(
 					text,
 					"\n\n",
-					Bailout.exception.GetType(),
+					exception.GetType(),
 					": ",
-					Bailout.exception.Message,
+					exception.Message,
 					"\n",
-					str
-				});
-                component.text = text;
+					stackTop
+				);
+                label.text = text;
 			}
-            BugReportUtil.SendReport("Bailout", Bailout.exception.Message, Bailout.exception, null);
+            BugReportUtil.SendReport("Bailout", exception.Message, exception, null);
 		}
 	}
 }
