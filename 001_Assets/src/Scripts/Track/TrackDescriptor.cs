@@ -109,9 +109,7 @@ public class TrackDescriptor
 
 	public TrackDescriptor GetNextUnlockedTrackInDivision()
 	{
-		int index = trackNumber;
-		
-		for (int i = index + 1; i < division.tracks.Count; i++)
+		for (int i = trackNumber + 1; i < division.tracks.Count; i++)
 		{
 			if (division.tracks[i].unlocked)
 				return division.tracks[i];

@@ -28,9 +28,9 @@ public class SharedActivityPopup
         popup = null;
         if (onCancel != null)
         {
-            Action a = onCancel;
+            Action cancel = onCancel;
             onCancel = null;
-            a();
+            cancel();
         }
     }
 
