@@ -41,14 +41,14 @@ public class DivisionSelect : Menu {
         for (var i = 0; i < divisions.Count; i++) {
             var button = Instantiate(divisionButtonPrefab) as DivisionButton;
 
-            var divisionButton = button.button;
-            var t = divisionButton.transform;
+            var menuButton = button.button;
+            var t = menuButton.transform;
             var p = t.localPosition;
             p.x = Math.CenteredList(i, divisions.Count, divisionSpacingX);
             t.localPosition = p;
 
-            divisionButton.clickTarget = this;
-            divisionButton.arguments.Add( i.ToString() );
+            menuButton.clickTarget = this;
+            menuButton.arguments.Add( i.ToString() );
             GameObjectTools.AddChild(divisionsPanel, button.transform);
 
             var panel = divisionsPanel.GetComponent<UIPanel>();
@@ -60,8 +60,8 @@ public class DivisionSelect : Menu {
             divisionButtons.Add(button);
 
             if (i == 0 && helpArrow != null) {
-                GameObjectTools.AddChild(divisionButton.transform, helpArrow.transform);
-                helpArrow.SetTargetButton(divisionButton);
+                GameObjectTools.AddChild(menuButton.transform, helpArrow.transform);
+                helpArrow.SetTargetButton(menuButton);
             }
 
             button.gameObject.SetActive(true);
@@ -69,8 +69,8 @@ public class DivisionSelect : Menu {
     }
 
     void OnEnable() {
-        int flags = 0;
-        int price = 0;
+        int collected = 0;
+        int collectable = 0;
         var div = Divisions.instance;
         for (var i = 0; i < divisionButtons.Count; i++) {
             var d = div.divisions[i];
@@ -78,13 +78,13 @@ public class DivisionSelect : Menu {
             div.CheckDivisionUnlocked(null, false, false, false, false, d);
             int numFlags, numAces;
             d.CountCompletedTracks(out numFlags, out numAces);
-            flags += numFlags;
-            flags += numAces;
+            collected += numFlags;
+            collected += numAces;
             button.UpdateStatus(d, numFlags, numAces);
-            price += d.tracks.Count*2;
+            collectable += d.tracks.Count*2;
         }
 
-        progress = (float)flags / (float)price;
+        progress = (float)collected / (float)collectable;
         progressFill.fillAmount = 0;
         progressLabel.text = "0%";
         animationProgress = 0.1f;
