@@ -149,12 +149,12 @@ public class JamEventIntro : Menu {
         emailOk.gameObject.SetActive(emailIsValid);
         emailNotOk.gameObject.SetActive(!emailIsValid);
 
-        var hasExistingOptIn = hasEmail && !hasOptIn;
-        enterButton.SetActive(hasExistingOptIn);
-        emailInputField.SetActive(!hasExistingOptIn);
+        var canJoinWithSavedEmail = hasEmail && !hasOptIn;
+        enterButton.SetActive(canJoinWithSavedEmail);
+        emailInputField.SetActive(!canJoinWithSavedEmail);
 
-        skipButton.SetActive(!emailIsValid || hasExistingOptIn);
-        continueButton.SetActive(emailIsValid && !hasExistingOptIn);
+        skipButton.SetActive(!emailIsValid || canJoinWithSavedEmail);
+        continueButton.SetActive(emailIsValid && !canJoinWithSavedEmail);
     }
 
     void OnClickSkip() {
@@ -239,12 +239,12 @@ public class JamEventIntro : Menu {
 
         var email = emailInputFieldLabel.text;
         if (!string.IsNullOrEmpty(email)) {
-            var emailDelimiter = email.Split('@');
+            var emailParts = email.Split('@');
 
-            if (emailDelimiter.Length == 2 && !string.IsNullOrEmpty(emailDelimiter.First())) {
-                var discoDelimiter = emailDelimiter.Last().Split('.');
+            if (emailParts.Length == 2 && !string.IsNullOrEmpty(emailParts.First())) {
+                var domainParts = emailParts.Last().Split('.');
 
-                emailIsValid = discoDelimiter.Length >= 2 && !string.IsNullOrEmpty(discoDelimiter.First()) && !string.IsNullOrEmpty(discoDelimiter.Last());
+                emailIsValid = domainParts.Length >= 2 && !string.IsNullOrEmpty(domainParts.First()) && !string.IsNullOrEmpty(domainParts.Last());
             }
         }
     }
