@@ -18,9 +18,9 @@ public class EquipAchievementItem : PitsItem {
     [SerializeField] string unequipButtonText;
     [SerializeField] string achievementKey;
 
-    public void UpdateItem(bool status) {
-        equipLabel.text = status ? unequipButtonText : equipButtonText;
-        graphics.color = status ? Color.white : Color.gray;
+    public void UpdateItem(bool equipped) {
+        equipLabel.text = equipped ? unequipButtonText : equipButtonText;
+        graphics.color = equipped ? Color.white : Color.gray;
         requirements.SetActive( true );
 
         var achievement = MonoSingleton<AchievementSystem>.instance.GetAchievement( this.achievementKey );

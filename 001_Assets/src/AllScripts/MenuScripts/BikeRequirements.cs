@@ -39,16 +39,16 @@ public class BikeRequirements : MonoBehaviour
 			var req = achievement.requirements[i];
 			if (req is Achievements.UnlockedAchievementRequirement)
 			{
-				var request = req as Achievements.UnlockedAchievementRequirement;
-				var a = MonoSingleton<AchievementSystem>.instance.GetAchievement(request.achievementId);
-				if (!a.unlocked)
+				var unlockedRequirement = req as Achievements.UnlockedAchievementRequirement;
+				var requiredAchievement = MonoSingleton<AchievementSystem>.instance.GetAchievement(unlockedRequirement.achievementId);
+				if (!requiredAchievement.unlocked)
 				{
 					if (txt != string.Empty)
 					{
 						txt += "\n";
 					}
 					
-					txt += a.description;
+					txt += requiredAchievement.description;
 				}
 			}
 		}
