@@ -85,8 +85,8 @@ public class MenuAnimation : MonoBehaviour
 
 		for (var i = 0; i < objectsToAnimate.Length; ++i)
 		{
-			var obj = objectsToAnimate[i];
-			var anim = obj.GetComponent<MenuAnimation>();
+			var objectToAnimate = objectsToAnimate[i];
+			var anim = objectToAnimate.GetComponent<MenuAnimation>();
 			if (anim != null && anim.enabled)
 			{
 				float animLength;
@@ -98,7 +98,7 @@ public class MenuAnimation : MonoBehaviour
 				}
 			}
 
-			var tr = obj.transform;
+			var tr = objectToAnimate.transform;
 			for (var j = 0; j < tr.childCount; ++j)
 			{
 				if (!tr.GetChild(j).gameObject.activeSelf)

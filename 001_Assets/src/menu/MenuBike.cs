@@ -18,19 +18,19 @@ public class MenuBike : MonoBehaviour
 
 		var go = new GameObject();
 		go.name = "Bike";
-		var mbg = go.AddComponent<MenuBike>();
+		var menuBike = go.AddComponent<MenuBike>();
 
-		mbg.skin = skin;
+		menuBike.skin = skin;
 
-		mbg.showRider = showRider;
-		mbg.isSilhouette = isSilhouette;
-		mbg.ResetBikeNode();
+		menuBike.showRider = showRider;
+		menuBike.isSilhouette = isSilhouette;
+		menuBike.ResetBikeNode();
 
 		go.transform.localScale = scale * Vector3.one;
 
 		go.layer = GameObjectLayers.Menu;
 
-		return mbg;
+		return menuBike;
 	}
 
 	public void ResetBikeNode()

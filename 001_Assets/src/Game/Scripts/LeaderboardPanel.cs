@@ -278,7 +278,7 @@ public class LeaderboardPanel : MonoBehaviour {
             for (int j = 0; j < block.items.Count; j++) {
                 Block.Item item = block.items[j];
                 if (item.item != null) {
-                    (item.item).gameObject.SetActive(false);
+                    item.item.gameObject.SetActive(false);
                     unusedGameObjects.Push(item.item.gameObject);
                     item.item = null;
                 }
