@@ -27,7 +27,7 @@ public class Accounts_Test : GameTestCase
 		return www;
 	}
 
-	// ACC-7, J18: logging out uploads the progress first, then wipes it from the device, the follows of the account too.
+	// Logging out uploads the progress first, then wipes it from the device, the follows of the account too.
 	[UnitTest]
 	public void TestSwapUserUploadsThenWipesProgress()
 	{
@@ -50,7 +50,7 @@ public class Accounts_Test : GameTestCase
 		Assert.True(GameObject.Find("PopupSystem/ActivityPopup") == null);
 	}
 
-	// J27/J20: at a restart the saved Twitter user logs in again and fetches its friends with its own token.
+	// At a restart the saved Twitter user logs in again and fetches its friends with its own token.
 	[UnitTest]
 	public void TestRestartFetchesTwitterFriendsWithToken()
 	{
@@ -64,7 +64,7 @@ public class Accounts_Test : GameTestCase
 		Assert.Equal("pal", turboNet.followManager.GetTwitterHandle("200002"));
 	}
 
-	// TS-3: a time-attack track tapped while logged out asks for a login instead of opening a board it has not.
+	// A time-attack track tapped while logged out asks for a login instead of opening a board it has not.
 	[UnitTest]
 	public void TestLoggedOutLeaderboardAsksForLogin()
 	{

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class CustomizeCharacterPlateNumber_Test : GameTestCase
 {
-	// CC-6: the number plate takes up to three digits, nothing else.
+	// The number plate takes up to three digits, nothing else.
 	[UnitTest]
 	public void TestPlateTakesDigitsOnly()
 	{
@@ -18,7 +18,7 @@ public class CustomizeCharacterPlateNumber_Test : GameTestCase
 		Assert.Equal("123", plate.input.value);
 	}
 
-	// CC-6: a plate typed while the plate numbers are unbought is not kept by a colour tap's save; once bought it is.
+	// A plate typed while the plate numbers are unbought is not kept by a colour tap's save; once bought it is.
 	[UnitTest]
 	public void TestPlateKeptOnlyWhenBought()
 	{

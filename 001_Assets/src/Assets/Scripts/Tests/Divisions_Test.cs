@@ -1,6 +1,6 @@
 using SharpUnit;
 
-// DIV-2/TS-2: completing a career track unlocks the next one; a bonus track waits for its three tracks to be aced.
+// Completing a career track unlocks the next one; a bonus track waits for its three tracks to be aced.
 public class Divisions_Test : TestCase
 {
 	[UnitTest]
@@ -20,7 +20,7 @@ public class Divisions_Test : TestCase
 		division.LoadProgress();
 	}
 
-	// Slip 15: a random-track race (challenge, Gumbler) goes without rockets on the career track's data; the career's own track keeps them.
+	// A random-track race (challenge, Gumbler) goes without rockets on the career track's data; the career's own track keeps them.
 	[UnitTest]
 	public void TestRandomTrackRaceLeavesTheCareerTrackItsRockets()
 	{
@@ -30,7 +30,7 @@ public class Divisions_Test : TestCase
 		Assert.True(Divisions.instance.divisions[0].tracks[0].allowRockets);
 	}
 
-	// Slip 14: the cached descriptions of a division are put beside the other divisions', not in place of them.
+	// The cached descriptions of a division are put beside the other divisions', not in place of them.
 	[UnitTest]
 	public void TestPackFileKeepsOtherFiles()
 	{

@@ -39,7 +39,7 @@ public class GameStart_Test : TestCase
 		Environment.SetEnvironmentVariable(setting, null);
 	}
 
-	// GUM-1: a match the Gumbler app opened the game with is offered at once.
+	// A match the Gumbler app opened the game with is offered at once.
 	[UnitTest]
 	public void TestGumblerMatchIsOffered()
 	{
@@ -47,7 +47,7 @@ public class GameStart_Test : TestCase
 		Assert.Equal("Challenge", GameObject.Find("PopupSystem/MessagePopup/captionLabel").GetComponent<UILabel>().text);
 	}
 
-	// GUM-1: a match left racing (the game ended after "report ongoing") is lost at the next start.
+	// A match left racing (the game ended after "report ongoing") is lost at the next start.
 	[UnitTest]
 	public void TestUnfinishedGumblerMatchIsLostAtTheNextStart()
 	{
@@ -60,7 +60,7 @@ public class GameStart_Test : TestCase
 		Assert.False(Gumbler.hasOldMatchResult());
 	}
 
-	// SW-4: the button of a Swrve message reaches the game's listener: "rockets" opens the rocket shop.
+	// The button of a Swrve message reaches the game's listener: "rockets" opens the rocket shop.
 	[UnitTest]
 	public void TestSwrveMessageButton()
 	{

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class HUDHelperAccelerate_Test : GameTestCase
 {
-	// HUD-1: in a race the HUD's "press accelerate" hint comes after five seconds idle and goes on throttle.
+	// In a race the HUD's "press accelerate" hint comes after five seconds idle and goes on throttle.
 	[UnitTest]
 	public void TestHintShownWhenIdleAndHiddenOnThrottle()
 	{

@@ -50,7 +50,7 @@ public class Jam_Test : GameTestCase
 		Assert.Equal("7" + Language.Get("VIP_JAM"), GameObject.Find("MenuSystem/JamMain/title").GetComponent<UILabel>().text);
 	}
 
-	// MM-2, JM-1, JM-10: Jam opens this week's round with its levels; previous week opens the last round.
+	// Jam opens this week's round with its levels; previous week opens the last round.
 	[UnitTest]
 	public void TestJamOpensTheServedRoundAndThePreviousWeek()
 	{
@@ -63,7 +63,7 @@ public class Jam_Test : GameTestCase
 		Assert.Equal(round.roundNumber - 1 + Language.Get("VIP_JAM"), GameObject.Find("MenuSystem/JamMain/title").GetComponent<UILabel>().text);
 	}
 
-	// JM-3, JDU-1: the first place on last week's round moves a new player up from the lowest division.
+	// The first place on last week's round moves a new player up from the lowest division.
 	[UnitTest]
 	public void TestWinningARoundMovesUpADivision()
 	{
@@ -80,7 +80,7 @@ public class Jam_Test : GameTestCase
 		Assert.Equal("You've qualified for Division #1", GameObject.Find("PopupSystem/JamDivisionUpdate/descriptionLabel").GetComponent<UILabel>().text);
 	}
 
-	// JM-4: a raced level keeps its time, and a level raced after it keeps its own, slower or not.
+	// A raced level keeps its time, and a level raced after it keeps its own, slower or not.
 	[UnitTest]
 	public void TestEachLevelKeepsItsTime()
 	{
@@ -104,7 +104,7 @@ public class Jam_Test : GameTestCase
 		Assert.True(round.levels[1].GetScore() > 0);
 	}
 
-	// JM-5: the leaderboard of a round of several levels is the round's combined board.
+	// The leaderboard of a round of several levels is the round's combined board.
 	[UnitTest]
 	public void TestJamLeaderboardIsCombined()
 	{
@@ -114,7 +114,7 @@ public class Jam_Test : GameTestCase
 		Assert.Equal(LeaderboardPanel.Type.JamCombined, GameObject.Find("MenuSystem/TrackLeaderboard").GetComponentInChildren<LeaderboardPanel>().type);
 	}
 
-	// MM-2, JEI-1: with an event set up on the server, Jam first shows the event's intro with its texts.
+	// With an event set up on the server, Jam first shows the event's intro with its texts.
 	[UnitTest]
 	public void TestJamShowsTheEventIntro()
 	{
@@ -130,7 +130,7 @@ public class Jam_Test : GameTestCase
 		Assert.Equal("Enter your email", GameObject.Find("MenuSystem/JamEventIntro/description").GetComponent<UILabel>().text);
 	}
 
-	// JM-0: an event that changes while Jam is open is applied again: Jam's logo opens the new event's link.
+	// An event that changes while Jam is open is applied again: Jam's logo opens the new event's link.
 	[UnitTest]
 	public void TestChangedEventIsAppliedAgain()
 	{

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class LoginFlowUsername_Test : GameTestCase
 {
-	// LFU-1: the name typed on the keyboard stays once the keyboard closes, and is checked.
+	// The name typed on the keyboard stays once the keyboard closes, and is checked.
 	[UnitTest]
 	public void TestTypedNameIsKept()
 	{

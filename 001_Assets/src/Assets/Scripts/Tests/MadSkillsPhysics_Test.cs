@@ -8,7 +8,7 @@ public class MadSkillsPhysics_Test : TestCase
 		EngineHost.Reset();
 	}
 
-	// J33: the native physics drives the bike along the track under throttle; a bike dropped leaning hard crashes.
+	// The native physics drives the bike along the track under throttle; a bike dropped leaning hard crashes.
 	[UnitTest]
 	public void TestBikeDrivesAlongTrackAndCrashes()
 	{

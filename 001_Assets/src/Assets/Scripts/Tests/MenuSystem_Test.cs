@@ -46,7 +46,7 @@ public class MenuSystem_Test : GameTestCase
 		Assert.False(second);
 	}
 
-	// CORE-4, J36: menus take no taps while one comes in or a popup is open, popups none while one comes in or input is blocked.
+	// Menus take no taps while one comes in or a popup is open, popups none while one comes in or input is blocked.
 	[UnitTest]
 	public void TestInputBlocking()
 	{

@@ -17,7 +17,7 @@ public class OptionsMenu_Test : GameTestCase
 		EngineHost.Reset();
 	}
 
-	// OPT-1: flipping the controls during a race puts the race's throttle and brake on the other side.
+	// Flipping the controls during a race puts the race's throttle and brake on the other side.
 	[UnitTest]
 	public void TestFlipControlsInRace()
 	{
@@ -30,7 +30,7 @@ public class OptionsMenu_Test : GameTestCase
 		Assert.Equal(invertControls ? -100f : 100f, throttle.localPosition.x);
 	}
 
-	// OPT-7: restoring the purchases; the store stand-in has nothing to give back, and says it is done.
+	// Restoring the purchases; the store stand-in has nothing to give back, and says it is done.
 	[UnitTest]
 	public void TestRestorePurchases()
 	{
@@ -41,7 +41,7 @@ public class OptionsMenu_Test : GameTestCase
 		Assert.Equal("All purchases restored!", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
 
-	// OPT-13: the Back button Menu.Start adds to the options calls their OnClickBack: the settings are saved, the menu leaves.
+	// The Back button Menu.Start adds to the options calls their OnClickBack: the settings are saved, the menu leaves.
 	[UnitTest]
 	public void TestBackButton()
 	{

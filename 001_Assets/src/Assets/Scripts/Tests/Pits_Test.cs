@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class Pits_Test : GameTestCase
 {
-	// PIT-1/PIT-2: meeting a bike's requirements unlocks it, so the pits offer it; equipping it makes it the player's bike.
+	// Meeting a bike's requirements unlocks it, so the pits offer it; equipping it makes it the player's bike.
 	[UnitTest]
 	public void TestEquipUnlockedBike()
 	{
@@ -27,7 +27,7 @@ public class Pits_Test : GameTestCase
 		Assert.False(grid.Find("Bike0/equipped").gameObject.activeSelf);
 	}
 
-	// PIT-3: buying the next locked bike goes to the store, which never takes payment: the purchase fails.
+	// Buying the next locked bike goes to the store, which never takes payment: the purchase fails.
 	[UnitTest]
 	public void TestBuyBikeFails()
 	{
@@ -40,7 +40,7 @@ public class Pits_Test : GameTestCase
 		Assert.False(MonoSingleton<Purchases>.instance.IsBikePurchased(1));
 	}
 
-	// PIT-1 and CC-3: back from customising a colour, the pits show the bikes in it, and the cups as they are now.
+	// Back from customising a colour, the pits show the bikes in it, and the cups as they are now.
 	[UnitTest]
 	public void TestPitsRefreshOnReturn()
 	{

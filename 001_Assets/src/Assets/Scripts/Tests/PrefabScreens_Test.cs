@@ -24,7 +24,7 @@ public class PrefabScreens_Test : GameTestCase
 		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
-	// MM-6/BRP-1: the rocket shop shows its three packs.
+	// The rocket shop shows its three packs.
 	[UnitTest]
 	public void TestRocketShopShowsThreePacks()
 	{
@@ -33,7 +33,7 @@ public class PrefabScreens_Test : GameTestCase
 		Assert.Equal("x" + GameABTests.rocketPackLarge.numRockets, Text("PopupSystem/BuyRockets/packageNumRockets/2"));
 	}
 
-	// MMP-1: the tutorial pages through its messages; the last page's button closes it.
+	// The tutorial pages through its messages; the last page's button closes it.
 	[UnitTest]
 	public void TestTutorialPages()
 	{
@@ -47,7 +47,7 @@ public class PrefabScreens_Test : GameTestCase
 		Assert.Equal(null, GameObject.Find("PopupSystem/CancelJamTutorial"));
 	}
 
-	// MM-5/EAI-1/CC-1: the pits show the golden frame's requirement and lead to the customise screen.
+	// The pits show the golden frame's requirement and lead to the customise screen.
 	[UnitTest]
 	public void TestPitsPrizeRowAndCustomize()
 	{
@@ -59,7 +59,7 @@ public class PrefabScreens_Test : GameTestCase
 		Assert.Equal(null, GameObject.Find("MenuSystem/Pits"));
 	}
 
-	// JM-1/JM-4/JM-6: the jam round shows a button per level, which opens the level; Info pages through the tutorial.
+	// The jam round shows a button per level, which opens the level; Info pages through the tutorial.
 	[UnitTest]
 	public void TestJamRoundLevelsAndTutorial()
 	{
@@ -81,7 +81,7 @@ public class PrefabScreens_Test : GameTestCase
 		Assert.NotNull(GameObject.Find("MenuSystem/JamTrack"));
 	}
 
-	// JDU-1: a promotion shows the old and new divisions.
+	// A promotion shows the old and new divisions.
 	[UnitTest]
 	public void TestDivisionUpdate()
 	{
@@ -96,7 +96,7 @@ public class PrefabScreens_Test : GameTestCase
 		Assert.Equal(null, GameObject.Find("PopupSystem/JamDivisionUpdate"));
 	}
 
-	// ACC-6: the account screen shows the linked Google Play account.
+	// The account screen shows the linked Google Play account.
 	[UnitTest]
 	public void TestAccountShowsLinkedAccount()
 	{
@@ -107,7 +107,7 @@ public class PrefabScreens_Test : GameTestCase
 		Assert.Equal(null, GameObject.Find("MenuSystem/AccountSettings/vendorSpecificMethod/button"));
 	}
 
-	// ACC-4, G-15: a Twitter player who connects Google Play gets the rockets of each provider.
+	// A Twitter player who connects Google Play gets the rockets of each provider.
 	[UnitTest]
 	public void TestConnectingGooglePlayGivesItsRockets()
 	{

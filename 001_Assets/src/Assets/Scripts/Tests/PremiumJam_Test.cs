@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class PremiumJam_Test : GameTestCase
 {
-	// PJP-2: buying premium weeks goes to the store, which never takes payment: the purchase fails.
+	// Buying premium weeks goes to the store, which never takes payment: the purchase fails.
 	[UnitTest]
 	public void TestBuyPremiumIsNotPaid()
 	{
@@ -17,7 +17,7 @@ public class PremiumJam_Test : GameTestCase
 		Assert.Equal(Language.Get("PurchaseFailed"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
 
-	// SW-8: a message's premium gift is saved on the server, which grants it only for a gift code it issued.
+	// A message's premium gift is saved on the server, which grants it only for a gift code it issued.
 	[UnitTest]
 	public void TestGiftPremiumNeedsIssuedCode()
 	{
@@ -28,7 +28,7 @@ public class PremiumJam_Test : GameTestCase
 		Assert.Equal("Your premium weeks could not be applied: Unknown gift code", GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
 
-	// J40: an issued gift code gives its premium weeks, which the refreshed jam round tells.
+	// An issued gift code gives its premium weeks, which the refreshed jam round tells.
 	[UnitTest]
 	public void TestGiftPremiumWithIssuedCode()
 	{

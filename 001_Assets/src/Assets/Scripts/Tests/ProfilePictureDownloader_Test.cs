@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class ProfilePictureDownloader_Test : GameTestCase
 {
-	// J21: a downloaded picture is shown in place of the placeholder sprite; none brings the sprite back.
+	// A downloaded picture is shown in place of the placeholder sprite; none brings the sprite back.
 	[UnitTest]
 	public void TestSetPicture()
 	{

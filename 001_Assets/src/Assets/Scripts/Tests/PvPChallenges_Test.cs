@@ -35,7 +35,7 @@ public class PvPChallenges_Test : GameTestCase
 		Assert.Equal("Bert", item.play.userName.text);
 	}
 
-	// PVP-1 logged out: the challenges ask for the login; cancelled, they tell the list failed.
+	// Logged out: the challenges ask for the login; cancelled, they tell the list failed.
 	[UnitTest]
 	public void TestLoggedOutAsksForLogin()
 	{
@@ -46,7 +46,7 @@ public class PvPChallenges_Test : GameTestCase
 		Assert.NotNull(GameObject.Find("MenuSystem/PvPChallenges/connectionFailedBox"));
 	}
 
-	// PVP-1: a list scrolled down and then refreshed scrolls on to its last rows again.
+	// A list scrolled down and then refreshed scrolls on to its last rows again.
 	[UnitTest]
 	public void TestRefreshedListScrollsOn()
 	{
@@ -73,7 +73,7 @@ public class PvPChallenges_Test : GameTestCase
 		Frames(1);
 	}
 
-	// PVPI-1: the row of a lost round shows the wins and losses.
+	// The row of a lost round shows the wins and losses.
 	[UnitTest]
 	public void TestRecordShowsWinsAndLosses()
 	{

@@ -49,7 +49,7 @@ public class Race_Test : GameTestCase
 		}
 	}
 
-	// J08, J16, time attack: a logged-in player's run goes to the server with its replay; in a time attack that replay
+	// Time attack: a logged-in player's run goes to the server with its replay; in a time attack that replay
 	// is the opponent, and the result is head to head.
 	[UnitTest]
 	public void TestScoreUploadedThenRacedInTimeAttack()
@@ -76,7 +76,7 @@ public class Race_Test : GameTestCase
 		Assert.Equal(RaceTimeUtil.FormatTime(time, "N/A"), Label(result, "lblTheirTime"));
 	}
 
-	// RR-7: beating one's own board time, then Restart, races the same run again, though the new best replaced its file.
+	// Beating one's own board time, then Restart, races the same run again, though the new best replaced its file.
 	[UnitTest]
 	public void TestRestartAfterBeatingOwnTime()
 	{
@@ -96,7 +96,7 @@ public class Race_Test : GameTestCase
 		Assert.Equal(90f, MonoSingleton<GameSystem>.instance.replayBikes[0].replay.opponentFinishTime);
 	}
 
-	// RR-1, progress: a career race on a track not yet finished is against the standard opponent's time; slower, it is
+	// Progress: a career race on a track not yet finished is against the standard opponent's time; slower, it is
 	// lost and the track stays unfinished.
 	[UnitTest]
 	public void TestSlowCareerRaceLosesToStandardOpponent()
@@ -161,7 +161,7 @@ public class Race_Test : GameTestCase
 		Assert.True(MonoSingleton<AchievementSystem>.instance.GetAchievement("career_beat_9_tracks").unlocked);
 	}
 
-	// MOI-1, RR-2: a race against several opponents first shows their intro; the result ranks everyone by time.
+	// A race against several opponents first shows their intro; the result ranks everyone by time.
 	[UnitTest]
 	public void TestSeveralOpponentsRanked()
 	{
@@ -183,7 +183,7 @@ public class Race_Test : GameTestCase
 		Assert.Equal("Rival1", Array.Find(rows, row => row.rank.text == "3").name.text);
 	}
 
-	// RR-1, RR-7, progress: a won career race shows its time, completes the track; restarted, the race is against the
+	// Progress: a won career race shows its time, completes the track; restarted, the race is against the
 	// ace, and beating the ace's time aces the track with the congratulations under the result.
 	[UnitTest]
 	public void TestCareerResultCompletesThenAces()
@@ -306,7 +306,7 @@ public class Race_Test : GameTestCase
 		Assert.True(MonoSingleton<LogicSystem>.instance.raceTime > 1f);
 	}
 
-	// DIV-3, J43, DTP-1: division 4's descriptions and tracks download from the server, then its tracks show.
+	// Division 4's descriptions and tracks download from the server, then its tracks show.
 	[UnitTest]
 	public void TestDivisionFourDownloads()
 	{
@@ -324,7 +324,7 @@ public class Race_Test : GameTestCase
 		Assert.Equal(12, Directory.GetFiles(Paths.DownloadedTracksPath, "cliff-track-*.zip").Length);
 		Assert.True(Divisions.instance.divisions[3].tracks[0].hasTrackData);
 
-		// DTP-1 failed: a track that cannot be downloaded (the server is gone) closes the download with the error.
+		// A track that cannot be downloaded (the server is gone) closes the download with the error.
 		server.Stop();
 		File.Delete(Divisions.instance.divisions[3].tracks[0].dataPath);
 		MonoSingleton<MenuSystem>.instance.Pop();
@@ -335,7 +335,7 @@ public class Race_Test : GameTestCase
 		Assert.Equal(Language.Get("DownloadTrackFail"), GameObject.Find("PopupSystem/MessagePopup/messageLabel").GetComponent<UILabel>().text);
 	}
 
-	// J46: a track whose data is broken stops the race on the Bailout screen with the error.
+	// A track whose data is broken stops the race on the Bailout screen with the error.
 	[UnitTest]
 	public void TestBrokenTrackShowsBailout()
 	{

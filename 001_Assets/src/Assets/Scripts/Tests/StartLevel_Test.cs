@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using SharpUnit;
 using UnityEngine;
 
-// TS-3: picking a career track starts its race: the menus are kept aside and the race scene loads with the track.
+// Picking a career track starts its race: the menus are kept aside and the race scene loads with the track.
 public class StartLevel_Test : GameTestCase
 {
 	public override void SetUp()

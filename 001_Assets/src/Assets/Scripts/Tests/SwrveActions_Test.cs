@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class SwrveActions_Test : GameTestCase
 {
-	// SW-8 then SW-2: a message gives rockets and a bike, tells the rockets owned, then opens the pits at that bike.
+	// A message gives rockets and a bike, tells the rockets owned, then opens the pits at that bike.
 	[UnitTest]
 	public void TestGiftRocketsAndBikeThenShop()
 	{

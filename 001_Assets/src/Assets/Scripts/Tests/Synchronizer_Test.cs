@@ -3,7 +3,7 @@ using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
-// J25 step 7: a forced synchronization takes in the server's copies (getuserdata) and sends back (setuserdata)
+// A forced synchronization takes in the server's copies (getuserdata) and sends back (setuserdata)
 // what the server lacks; here purchases: the server's bike is added, the local free rockets are uploaded.
 public class Synchronizer_Test : TestCase
 {

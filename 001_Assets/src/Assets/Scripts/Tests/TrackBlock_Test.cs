@@ -8,7 +8,7 @@ public class TrackBlock_Test : TestCase
 		EngineHost.Reset();
 	}
 
-	// J45: stadium walls and rings stand along the flat ground, none on a slope steeper than 60 degrees.
+	// Stadium walls and rings stand along the flat ground, none on a slope steeper than 60 degrees.
 	[UnitTest]
 	public void TestBlocksOnlyWhereSlopeAllows()
 	{

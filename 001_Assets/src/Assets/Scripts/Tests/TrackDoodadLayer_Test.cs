@@ -20,7 +20,7 @@ public class TrackDoodadLayer_Test : TestCase
 		return desc;
 	}
 
-	// J44: decorations are laid along the track only where its ground is within the layer's height limits.
+	// Decorations are laid along the track only where its ground is within the layer's height limits.
 	[UnitTest]
 	public void TestDoodadsOnlyWithinHeightLimits()
 	{

@@ -2,7 +2,7 @@ using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
-// J17: when Twitter refuses the token the player is logged out of Twitter but stays connected, so the game
+// When Twitter refuses the token the player is logged out of Twitter but stays connected, so the game
 // retries and asks for a login to mend it.
 public class TurboNet_Test : TestCase
 {

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class Unlocks_Test : GameTestCase
 {
-	// GF-1/GF-2: after an ace the unlocked golden frame is offered once; equipping it gilds the bike's frame.
+	// After an ace the unlocked golden frame is offered once; equipping it gilds the bike's frame.
 	[UnitTest]
 	public void TestGoldenFrameOfferedOnceAndEquipped()
 	{
@@ -22,7 +22,7 @@ public class Unlocks_Test : GameTestCase
 		Assert.True(MonoSingleton<PopupSystem>.instance.IsEmpty());
 	}
 
-	// RBH-1: the equipped Red Bull helmet is kept in the private profile, so it is still equipped after a restart.
+	// The equipped Red Bull helmet is kept in the private profile, so it is still equipped after a restart.
 	[UnitTest]
 	public void TestRedbullHelmetEquippedAfterRestart()
 	{
@@ -34,7 +34,7 @@ public class Unlocks_Test : GameTestCase
 		Assert.True(MonoSingleton<PrivateProfile>.instance.hasRedbullHelmetEquipped);
 	}
 
-	// PIT-1: jam races won against jam players count for the day; the third unlocks its achievement, a lost race adds none.
+	// Jam races won against jam players count for the day; the third unlocks its achievement, a lost race adds none.
 	[UnitTest]
 	public void TestThreeJamWinsTodayUnlock()
 	{
@@ -53,7 +53,7 @@ public class Unlocks_Test : GameTestCase
 		Assert.Equal(1, achievements.GetVariable<int>("jam_races_consecutive_days", 0));
 	}
 
-	// UD-1: the newly unlocked division notice closes on Accelerate.
+	// The newly unlocked division notice closes on Accelerate.
 	[UnitTest]
 	public void TestUnlockedDivisionClosesOnAccelerate()
 	{
@@ -70,7 +70,7 @@ public class Unlocks_Test : GameTestCase
 		Assert.True(GameObject.Find("MenuSystem/UnlockedDivision") == null);
 	}
 
-	// UB-1/UB-2: the newly unlocked bike is shown with its number and equipped.
+	// The newly unlocked bike is shown with its number and equipped.
 	[UnitTest]
 	public void TestEquipUnlockedBike()
 	{
@@ -101,7 +101,7 @@ public class Unlocks_Test : GameTestCase
 		}
 	}
 
-	// BCI-2: a customize item goes to the store, which never takes payment: the item stays locked.
+	// A customize item goes to the store, which never takes payment: the item stays locked.
 	[UnitTest]
 	public void TestBuyCustomizeItemIsNotPaid()
 	{
@@ -138,7 +138,7 @@ public class Unlocks_Test : GameTestCase
 		Assert.True(File.ReadAllText(reports[0]).Contains("boom"));
 	}
 
-	// LB-1: the level badge shows the level and experience, on the layer it is drawn in.
+	// The level badge shows the level and experience, on the layer it is drawn in.
 	[UnitTest]
 	public void TestLevelBadgeSet()
 	{

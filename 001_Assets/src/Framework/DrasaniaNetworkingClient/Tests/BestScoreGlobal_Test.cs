@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Drasania.Net;
 using SharpUnit;
 
-// J10: the best score of several boards.
+// The best score of several boards.
 public class BestScoreGlobal_Test : TestingWWWTestCase
 {
     [UnitTest]

@@ -3,7 +3,7 @@ using System.IO;
 using Drasania.Net;
 using SharpUnit;
 
-// J18: the player's Facebook friends are followed on TurboNet, and the follows are saved.
+// The player's Facebook friends are followed on TurboNet, and the follows are saved.
 public class FollowManager_Test : TestingWWWTestCase
 {
     [UnitTest]

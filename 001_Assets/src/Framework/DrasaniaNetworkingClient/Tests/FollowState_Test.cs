@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Drasania.Net;
 using SharpUnit;
 
-// J01-J03: whom the player follows, through AuthenticatedClient.
+// Whom the player follows, through AuthenticatedClient.
 public class FollowState_Test : TestingWWWTestCase
 {
     private AuthenticatedClient client;

@@ -3,7 +3,7 @@ using System.IO;
 using Drasania.Net;
 using SharpUnit;
 
-// J19: the users the player follows, fetched page by page.
+// The users the player follows, fetched page by page.
 public class Followings_Test : TestingWWWTestCase
 {
     [UnitTest]

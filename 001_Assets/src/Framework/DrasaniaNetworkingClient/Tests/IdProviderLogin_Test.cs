@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Drasania.Net;
 using SharpUnit;
 
-// J22: logging in to TurboNet with a Google Play player id.
+// Logging in to TurboNet with a Google Play player id.
 public class IdProviderLogin_Test : TestingWWWTestCase
 {
     [UnitTest]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Drasania.Net;
 using SharpUnit;
 
-// J15, J16: a new local score is checked against the friends' board, uploaded with the friends it passed,
+// A new local score is checked against the friends' board, uploaded with the friends it passed,
 // and merged into the cached board the manager hands out.
 public class LeaderboardManager_Test : TestingWWWTestCase
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Drasania.Net;
 using SharpUnit;
 
-// J12: the player's own highscores on several boards, kept for the next call.
+// The player's own highscores on several boards, kept for the next call.
 public class OwnHighscores_Test : TestingWWWTestCase
 {
     [UnitTest]

@@ -6,7 +6,7 @@ using Drasania.Net;
 using SharpUnit;
 using UnityEngine;
 
-// J22, J04/J05, J08/J07, J02/J19, getreplay: the first commit's client against the server stand-in on a free loopback port.
+// The client's Google Play login, user data, highscores, follows and replays against the server stand-in on a free loopback port.
 public class TurboNetServer_Test : TestCase
 {
     TurboNetServer.Server server;

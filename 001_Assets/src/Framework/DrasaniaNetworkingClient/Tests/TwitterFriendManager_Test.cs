@@ -1,7 +1,7 @@
 using Drasania.Net;
 using SharpUnit;
 
-// J20: the player's Twitter friends, fetched page by page from the Twitter API.
+// The player's Twitter friends, fetched page by page from the Twitter API.
 public class TwitterFriendManager_Test : TestingWWWTestCase
 {
     private void Answer(TwitterFriendManager manager, string expectedUrlPart, string json)
