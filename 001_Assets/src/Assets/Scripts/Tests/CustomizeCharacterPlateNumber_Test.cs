@@ -8,9 +8,9 @@ public class CustomizeCharacterPlateNumber_Test : GameTestCase
 	[UnitTest]
 	public void TestPlateTakesDigitsOnly()
 	{
-		GameObject o = new GameObject("platePicker");
-		CustomizeCharacterPlateNumber plate = o.AddComponent<CustomizeCharacterPlateNumber>();
-		plate.input = o.AddComponent<UIInput>();
+		GameObject platePicker = new GameObject("platePicker");
+		CustomizeCharacterPlateNumber plate = platePicker.AddComponent<CustomizeCharacterPlateNumber>();
+		plate.input = platePicker.AddComponent<UIInput>();
 		Frames(1);
 		plate.input.value = "AB";
 		Assert.Equal("", plate.input.value);

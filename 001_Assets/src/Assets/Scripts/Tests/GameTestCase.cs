@@ -11,7 +11,7 @@ using UnityEngine;
 public abstract class GameTestCase : TestCase
 {
 	protected TurboNetServer.Server server;
-	string turbonetUrl;
+	string savedTurbonetUrl;
 
 	public override void SetUp()
 	{
@@ -25,7 +25,7 @@ public abstract class GameTestCase : TestCase
 		EngineHost.Reset();
 		if (server != null)
 		{
-			Environment.SetEnvironmentVariable("TURBONET_URL", turbonetUrl);
+			Environment.SetEnvironmentVariable("TURBONET_URL", savedTurbonetUrl);
 			server.Stop();
 		}
 		Directory.Delete(Paths.DocumentsPath, true);
@@ -36,7 +36,7 @@ public abstract class GameTestCase : TestCase
 	{
 		server = new TurboNetServer.Server();
 		server.Start(0);
-		turbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
+		savedTurbonetUrl = Environment.GetEnvironmentVariable("TURBONET_URL");
 		Environment.SetEnvironmentVariable("TURBONET_URL", "http://127.0.0.1:" + server.port + "/turbonet");
 	}
 

@@ -9,11 +9,11 @@ using UnityEngine;
 // The race: the track's data in the physics, the controls, the clock, crashes and the finish.
 public class Race_Test : GameTestCase
 {
-	GameSystem StartRace(int track, GameSystem.GameMode mode = GameSystem.GameMode.Career, params OpponentDetails[] opponents)
+	GameSystem StartRace(int trackIndex, GameSystem.GameMode mode = GameSystem.GameMode.Career, params OpponentDetails[] opponents)
 	{
 		Config.instance.useAutoThrottle = false;
 		Drasania.Input.ConfigureControls(Config.JoystickType.Unknown);
-		GameSystem.StartLevel(mode, Divisions.instance.divisions[0].tracks[track], null, opponents);
+		GameSystem.StartLevel(mode, Divisions.instance.divisions[0].tracks[trackIndex], null, opponents);
 		Frames(3);
 		return MonoSingleton<GameSystem>.instance;
 	}

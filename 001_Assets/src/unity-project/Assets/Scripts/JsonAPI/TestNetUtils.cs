@@ -96,9 +96,9 @@ public static class TestUtils
                 else if (expectedParameter.Value is int)
                 {
                     Assert.Equal(typeof(Int64), data[expectedParameter.Key].GetType(), "Expected '" + expectedParameter.Key + "' to be type 'Int64', but it was '" + data[expectedParameter.Key].GetType() + "'");
-                    int a = (int)expectedParameter.Value;
-                    long d = (Int64)data[expectedParameter.Key];
-                    Assert.True(a == d, "Expected value " + expectedParameter.Value + ", got " + data[expectedParameter.Key]);
+                    int expectedValue = (int)expectedParameter.Value;
+                    long actualValue = (Int64)data[expectedParameter.Key];
+                    Assert.True(expectedValue == actualValue, "Expected value " + expectedParameter.Value + ", got " + data[expectedParameter.Key]);
                 }
             }
             else
