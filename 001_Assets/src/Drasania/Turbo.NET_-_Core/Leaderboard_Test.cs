@@ -11,11 +11,11 @@ public class Leaderboard_Test : TestCase {
 	}
 	
 	public override void SetUp() {
-		this.@this = new Leaderboard("-boardId-");
+		@this = new Leaderboard("-boardId-");
 	}
 	
 	public override void TearDown() {
-		this.@this = null;
+		@this = null;
 	}
 
     [UnitTest]
@@ -51,15 +51,15 @@ public class Leaderboard_Test : TestCase {
 	
 	[UnitTest]
 	public void TestSortedEnumerate() {
-			@this.AddScore(new Highscore("-userId1-", null, null, null, null, null, (long)10000, null));
-			@this.AddScore(new Highscore("-userId2-", null, null, null, null, null, (long)7000, null));
-			@this.AddScore(new Highscore("-userId3-", null, null, null, null, null, (long)1000, null));
-			@this.AddScore(new Highscore("-userId4-", null, null, null, null, null, (long)2000, null));
-			@this.AddScore(new Highscore("-userId5-", null, null, null, null, null, (long)3000, null));
-			@this.AddScore(new Highscore("-userId6-", null, null, null, null, null, (long)3000, null));
-			@this.AddScore(new Highscore("-userId7-", null, null, null, null, null, (long)4000, null));
+			@this.AddScore(new Highscore("-userId1-", null, null, null, null, null, 10000, null));
+			@this.AddScore(new Highscore("-userId2-", null, null, null, null, null, 7000, null));
+			@this.AddScore(new Highscore("-userId3-", null, null, null, null, null, 1000, null));
+			@this.AddScore(new Highscore("-userId4-", null, null, null, null, null, 2000, null));
+			@this.AddScore(new Highscore("-userId5-", null, null, null, null, null, 3000, null));
+			@this.AddScore(new Highscore("-userId6-", null, null, null, null, null, 3000, null));
+			@this.AddScore(new Highscore("-userId7-", null, null, null, null, null, 4000, null));
 			
-			Highscore prev = new Highscore("-userId100-", null, null, null, null, null, (long)1, null);
+			Highscore prev = new Highscore("-userId100-", null, null, null, null, null, 1, null);
 			int countIdenticalPairs = 0;
 			
 			foreach(Highscore curr in @this) {
@@ -99,15 +99,15 @@ public class Leaderboard_Test : TestCase {
 	
 	[UnitTest]
 	public void TestComparator() {
-		Highscore high = new Highscore("-userId-", null, null, null, null, null, (long)(3000), null);
-		Highscore low = new Highscore("-userId-", null, null, null, null, null, (long)(2000), null);
+		Highscore high = new Highscore("-userId-", null, null, null, null, null, 3000, null);
+		Highscore low = new Highscore("-userId-", null, null, null, null, null, 2000, null);
 		
 		Assert.True(low.CompareTo(high) < 0);
 		Assert.False(low.CompareTo(high) > 0);
 		Assert.False(low.CompareTo(high) == 0);
 		
-		high = new Highscore("-userId-", null, null, null, null, null, (long)(2000), null);
-		low = new Highscore("-userId-", null, null, null, null, null, (long)(2000), null);
+		high = new Highscore("-userId-", null, null, null, null, null, 2000, null);
+		low = new Highscore("-userId-", null, null, null, null, null, 2000, null);
 		
 		Assert.False(low.CompareTo(high) < 0);
 		Assert.False(low.CompareTo(high) > 0);

@@ -42,7 +42,7 @@ public class Divisions_Test : TestCase
 		ZipUtil.UnpackFile("division1.json", zip, division1);
 		var division4 = new System.IO.MemoryStream();
 		ZipUtil.UnpackFile("division4.json", zip, division4);
-		Assert.Equal(1, (int)division1.ToArray()[0]);
-		Assert.Equal(5, (int)division4.ToArray()[0]);
+		Assert.Equal(1, division1.ToArray()[0]);
+		Assert.Equal(5, division4.ToArray()[0]);
 	}
 }

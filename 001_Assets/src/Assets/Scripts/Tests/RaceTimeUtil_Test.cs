@@ -56,8 +56,7 @@ public class RaceTimeUtil_Test : TestCase
 
             var timeStringFromTime = RaceTimeUtil.FormatTime(time, "N/A");
 
-            var result = "N/A";
-            Assert.Equal(result, timeStringFromTime);
+            Assert.Equal("N/A", timeStringFromTime);
         }
     }
     

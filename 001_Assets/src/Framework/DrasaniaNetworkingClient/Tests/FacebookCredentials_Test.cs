@@ -12,12 +12,12 @@ public class FacebookCredentials_Test : TestCase
 	public override void SetUp ()
     {
         HTTPRequestHandler.SetWWWType(typeof(TestingWWW));
-         this.@this = new FacebookCredentials("-accessToken-");
+         @this = new FacebookCredentials("-accessToken-");
     }
     
     public override void TearDown ()
     {
-        this.@this = null;
+        @this = null;
         HTTPRequestHandler.SetWWWType(typeof(RealWWW));
     }
     
