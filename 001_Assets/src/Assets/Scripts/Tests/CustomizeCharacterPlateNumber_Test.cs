@@ -4,13 +4,13 @@ using UnityEngine;
 
 public class CustomizeCharacterPlateNumber_Test : GameTestCase
 {
-	// CC-6: the number plate takes up to three digits, nothing else.
+	// The number plate takes up to three digits, nothing else.
 	[UnitTest]
 	public void TestPlateTakesDigitsOnly()
 	{
-		GameObject o = new GameObject("platePicker");
-		CustomizeCharacterPlateNumber plate = o.AddComponent<CustomizeCharacterPlateNumber>();
-		plate.input = o.AddComponent<UIInput>();
+		GameObject platePicker = new GameObject("platePicker");
+		CustomizeCharacterPlateNumber plate = platePicker.AddComponent<CustomizeCharacterPlateNumber>();
+		plate.input = platePicker.AddComponent<UIInput>();
 		Frames(1);
 		plate.input.value = "AB";
 		Assert.Equal("", plate.input.value);
@@ -18,7 +18,7 @@ public class CustomizeCharacterPlateNumber_Test : GameTestCase
 		Assert.Equal("123", plate.input.value);
 	}
 
-	// CC-6: a plate typed while the plate numbers are unbought is not kept by a colour tap's save; once bought it is.
+	// A plate typed while the plate numbers are unbought is not kept by a colour tap's save; once bought it is.
 	[UnitTest]
 	public void TestPlateKeptOnlyWhenBought()
 	{
