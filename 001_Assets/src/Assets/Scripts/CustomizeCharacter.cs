@@ -232,7 +232,7 @@ public class CustomizeCharacter : Menu {
     private void InstantiateCategories() {
         for (int i = 0; i < this.categories.Count; ++i) {
             var category = categories[i];
-            GameObject categoryButton = Instantiate(categoryButtonTemplate);
+            GameObject categoryButton = Instantiate(categoryButtonTemplate) as GameObject;
             categoryButton.name = category.name;
             Vector3 position = categoryButtonTemplate.transform.localPosition;
             position.y -= 150 * i;
@@ -312,7 +312,7 @@ public class CustomizeCharacter : Menu {
                 : null;
             Vector3 position = Vector3.zero;
             if (catItem is Category.ColorPack) {
-                button = Instantiate(colorPackButtonTemplate);
+                button = Instantiate(colorPackButtonTemplate) as GameObject;
                 position = colorPackButtonTemplate.transform.localPosition;
 
                 var colorPack = catItem as Category.ColorPack;
@@ -329,7 +329,7 @@ public class CustomizeCharacter : Menu {
                     if (button != null) {
                         Destroy(button);
                     }
-                    button = Instantiate(colorItemButtonTemplate);
+                    button = Instantiate(colorItemButtonTemplate) as GameObject;
                     colorItemInit = button.GetComponent<CustomizeCharacterColorItem>();
                 }
                 position = colorItemButtonTemplate.transform.localPosition;

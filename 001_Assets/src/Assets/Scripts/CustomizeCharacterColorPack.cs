@@ -9,7 +9,7 @@ public class CustomizeCharacterColorPack : MonoBehaviour {
     public void Init(CustomizeCharacter.Category.ColorPack pack) {
         for (int i = 0; i < pack.colors.Count; ++i) {
             var color = pack.colors[i];
-            var colorButton = Instantiate(colorButtonTemplate);
+            var colorButton = (GameObject)Instantiate(colorButtonTemplate);
             var position = colorButtonTemplate.transform.localPosition;
             position.x += 60 * i;
             colorButton.transform.localPosition = position;

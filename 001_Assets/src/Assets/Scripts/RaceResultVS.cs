@@ -171,7 +171,7 @@ public class RaceResultVS : Menu
 
             if (i > 0)
             {
-                GameObject scoreObject = GameObject.Instantiate(scoreTemplate.gameObject);
+                GameObject scoreObject = (GameObject)GameObject.Instantiate(scoreTemplate.gameObject);
                 GameObjectTools.AddChild(panelObject.transform, scoreObject.transform);
                 scoreTemplate = scoreObject.GetComponent<RaceResultVsScore>();
             }

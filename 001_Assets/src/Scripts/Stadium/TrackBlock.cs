@@ -93,9 +93,9 @@ public class TrackBlock : MonoBehaviour
 		// Load default meshes		
 		Mesh mesh = GameResources.LoadMesh("Stadium/TrackBlockMesh");
 		Mesh meshCylinder = GameResources.LoadMesh("Stadium/TrackCylinderMesh");
-		Mesh meshWall = GameObject.Instantiate(mesh);
-		Mesh meshWallRed = GameObject.Instantiate(mesh);
-		Mesh meshRing = GameObject.Instantiate(meshCylinder);
+		Mesh meshWall = GameObject.Instantiate(mesh) as Mesh;
+		Mesh meshWallRed = GameObject.Instantiate(mesh) as Mesh;
+		Mesh meshRing = GameObject.Instantiate(meshCylinder) as Mesh;
 
 		SetAtlasTexCoords(meshWall, "box_blue", atlas);
 		SetAtlasTexCoords(meshWallRed, "box_red", atlas);
@@ -118,14 +118,14 @@ public class TrackBlock : MonoBehaviour
 		{
 			if (maxWallSponsorCount > 0)
 			{
-				Mesh sponsorMesh = GameObject.Instantiate(mesh);
+				Mesh sponsorMesh = GameObject.Instantiate(mesh) as Mesh;
 				int index = 1 + Random.Range(0, maxWallSponsorCount);
 				SetAtlasTexCoords(sponsorMesh, sponsor + "_box_v" + index, atlas);
 				doodads[1].AddMesh(track, sponsorMesh, 0.7f, true);
 			}
 			if (maxRingSponsorCount > 0)
 			{
-				Mesh sponsorMesh = GameObject.Instantiate(meshCylinder);
+				Mesh sponsorMesh = GameObject.Instantiate(meshCylinder) as Mesh;
 				int index = 1 + Random.Range(0, maxRingSponsorCount);
 				SetAtlasTexCoords(sponsorMesh, sponsor + "_cylinder_v" + index, atlas);
 				doodads[0].AddMesh(track, sponsorMesh, 0.8f, true);

@@ -153,7 +153,7 @@ public class TrackDoodadLayer : MonoBehaviour
 				dest.scale = src.scale;
 				dest.type = src.type;
 				dest.pos.x += lapLength;
-				Transform copy = Object.Instantiate(transform.GetChild(numDoodads - 1 - endlessPattern).gameObject).transform;
+				Transform copy = (Object.Instantiate(transform.GetChild(numDoodads - 1 - endlessPattern).gameObject) as GameObject).transform;
 				copy.parent = transform;
 				copy.position = dest.pos;
 

@@ -15,7 +15,7 @@ public static class GameObjectTools
 	/// <summary>A copy of the prefab (made a sibling of it when the prefab is in the scene); its component T.</summary>
 	public static T Instantiate<T>(GameObject prefab) where T : Component
 	{
-		GameObject copy = Object.Instantiate(prefab);
+		GameObject copy = Object.Instantiate(prefab) as GameObject;
 		copy.transform.parent = prefab.transform.parent;
 		return copy.GetComponent<T>();
 	}

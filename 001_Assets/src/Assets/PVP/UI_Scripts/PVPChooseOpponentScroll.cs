@@ -49,7 +49,7 @@ public class PVPChooseOpponentScroll : MonoBehaviour
 
 		foreach (Followings.FollowedUser user in users)
 		{
-			GameObject item = Instantiate(itemTemplate);
+			GameObject item = Instantiate(itemTemplate) as GameObject;
 			GameObjectTools.AddChild(grid.transform, item.transform);
 			item.name = user.userId;
 			item.SetActive(true);

@@ -31,7 +31,7 @@ public class DropDownList : MonoBehaviour
 
 		for (int i = 0; i < items.Count; i++)
 		{
-			var row = Instantiate(itemTemplate.gameObject);
+			var row = Instantiate(itemTemplate.gameObject) as GameObject;
 			row.name = items[i];
 			GameObjectTools.AddChild(list.transform, row.transform);
 			Vector3 position = itemTemplate.transform.localPosition;

@@ -29,7 +29,7 @@ public class PVPTrackSelect : Menu
 		challenges.AddRange(controller.GetChallengeList(Challenge.Status.Active).FindAll(challenge => challenge.rewardId == null));
 		for (int i = 0; i < challenges.Count; i++)
 		{
-			GameObject row = Instantiate(trackButtonTemplate.gameObject);
+			GameObject row = Instantiate(trackButtonTemplate.gameObject) as GameObject;
 			row.name = "Track" + i;
 			GameObjectTools.AddChild(trackButtonTemplate.transform.parent, row.transform);
 			row.SetActive(true);

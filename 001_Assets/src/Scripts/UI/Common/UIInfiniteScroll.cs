@@ -254,7 +254,7 @@ public class InfiniteScroll : MonoBehaviour
     
     GameObject CreateItem()
     {
-        var child = Instantiate(itemTemplate);
+        var child = Instantiate(itemTemplate) as GameObject;
         GameObjectTools.AddChild(grid.transform, child.transform);
 
         UIDragScrollView dragScrollView = child.GetComponent<UIDragScrollView>() ?? child.AddComponent<UIDragScrollView>();

@@ -31,7 +31,7 @@ public class MessagePopup : Popup
 		buttonTemplate.gameObject.SetActive(false);
 		foreach (Alert.Button button in buttons)
 		{
-			GameObject o = UnityEngine.Object.Instantiate(buttonTemplate.gameObject);
+			GameObject o = UnityEngine.Object.Instantiate(buttonTemplate.gameObject) as GameObject;
 			o.name = button.text;
 			GameObjectTools.AddChild(buttonTemplate.transform.parent, o.transform);
 			o.SetActive(true);

@@ -46,7 +46,7 @@ public class TrackSelect : Menu
 				continue;
 			}
 
-			GameObject buttonInstance = Instantiate(buttonResource);
+			GameObject buttonInstance = Instantiate(buttonResource) as GameObject;
 			buttonInstance.name = buttonResource.name;
 			Transform buttonInstanceTransform = buttonInstance.transform;
 

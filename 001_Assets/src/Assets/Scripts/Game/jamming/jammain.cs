@@ -197,7 +197,7 @@ public class JamMain : JamMenu
         {
             JamRound.Level level = jamRound.levels[i];
 
-            GameObject levelButtonGO = Instantiate(templateLevelButton);
+            GameObject levelButtonGO = Instantiate(templateLevelButton) as GameObject;
             JamMainLevelButton levelButtonComponents = levelButtonGO.GetComponent<JamMainLevelButton>();
 
             levelButtonGO.SetActive(true);

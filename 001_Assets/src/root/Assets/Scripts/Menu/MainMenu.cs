@@ -516,7 +516,7 @@ public class MainMenu : Menu
 		if (easterEggs != null && easterEggs.Length > 0)
 		{
 			int index = UnityEngine.Random.Range(0, easterEggs.Length);
-			GameObject egg = UnityEngine.Object.Instantiate(easterEggs[index]);
+			GameObject egg = UnityEngine.Object.Instantiate(easterEggs[index]) as GameObject;
 			activeEggs.Add(egg);
 			GameObjectTools.AddChild(transform, egg.transform);
 			EasterEggManager.State("SpawnEasterEgg");
