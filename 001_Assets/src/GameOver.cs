@@ -5,7 +5,7 @@ public class GameOver : Menu {
     void OnClickAce() {
         SceneLoader.Load (Scenes.menuScene, delegate() {
             MonoSingleton<MenuSystem>.instance.Push("MainMenu", "DivisionSelect");
-        }, null, null);
+        });
     }
 
     void OnClickJam() {
@@ -13,6 +13,6 @@ public class GameOver : Menu {
             var mainMenu = MonoSingleton<MenuSystem>.instance.CreateMenu<MainMenu>();
             MonoSingleton<MenuSystem>.instance.Push(mainMenu);
             mainMenu.OnClickJam();
-        }, null, null);
+        });
     }
 }

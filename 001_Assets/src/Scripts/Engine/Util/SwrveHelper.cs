@@ -184,7 +184,7 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 			string purchaseErrors = MonoSingleton<Purchases>.instance.GetPurchaseErrors();
 			Alert.ShowError(message, purchaseErrors, Alert.Type.YesNo, delegate(MessagePopup popup, string action)
 			{
-				if (action == Alert.yesAction)
+				if (action == "是")
 				{
 					Buy(purchaseId, numPremium, actions);
 				}
@@ -398,7 +398,7 @@ public class AnalyticsMessageButtonListener : ISwrveCustomButtonListener
 	private static void LoadMenuScene(SceneLoader.OnDoneLoadingDelegate onDoneLoading)
 	{
 		MonoSingleton<GameSoundManager>.instance.muteRaceSounds = true;
-		SceneLoader.Load(Scenes.menuScene, onDoneLoading, null, null);
+		SceneLoader.Load(Scenes.menuScene, onDoneLoading);
 	}
 
 	private static string DecodeCustomizeKey(string key)

@@ -11,8 +11,7 @@ public class SceneLoader : MonoBehaviour
 
 	private OnDoneLoadingDelegate onDoneLoading;
 
-	/// <summary>Callers pass null for the last two arguments; their meaning is lost.</summary>
-	public static void Load(string scene, OnDoneLoadingDelegate onDoneLoading, object unknown3 = null, object unknown4 = null)
+	public static void Load(string scene, OnDoneLoadingDelegate onDoneLoading)
 	{
 		isLoading = true;
 		GameObject o = new GameObject("SceneLoader");
