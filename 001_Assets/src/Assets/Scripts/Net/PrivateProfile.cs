@@ -10,7 +10,7 @@ using Drasania.Net;
 public class PrivateProfile : SynchronizedSingleton<PrivateProfile>, Synchronizable
 {
 	/// <summary>The game version this build counts as rated when the player rates it (1.3.0).</summary>
-	private const int currentVersion = 16973824;
+	public const int currentVersion = 16973824;
 
 	public int versionRated;
 

@@ -143,7 +143,7 @@ public class Pits : Menu
 		privateProfile.hasRedbullHelmetEquipped = !privateProfile.hasRedbullHelmetEquipped;
 		privateProfile.UpdateModificationDateAndSave();
 		PublicProfile me = PublicProfile.GetMe();
-		me.bikeSkin.ReplacePart(BikePart.Head, privateProfile.hasRedbullHelmetEquipped ? 1337 : 0, "rider");
+		me.bikeSkin.ReplacePart(BikePart.Head, privateProfile.hasRedbullHelmetEquipped ? BikeSkin.redbullHelmetId : 0, "rider");
 		me.UpdateModificationDateAndSave();
 		UpdateItems();
 	}

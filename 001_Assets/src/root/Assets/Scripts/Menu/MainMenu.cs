@@ -132,7 +132,7 @@ public class MainMenu : Menu
 		PrivateProfile profile = MonoSingleton<PrivateProfile>.instance;
 		Config config = Config.instance;
 		bool hasReachAchievementVersionRatedDisplay = MonoSingleton<AchievementSystem>.instance.GetVariable<int>("jam_attempts", 0) >= GameABTests.rateUsJamAttemptsRequirement;
-		bool hasSeenCurrentVersionRatedDisplay = 16973824 <= profile.versionRated;
+		bool hasSeenCurrentVersionRatedDisplay = PrivateProfile.currentVersion <= profile.versionRated;
 		bool isButtonToPresentAtMain = !hasSeenCurrentVersionRatedDisplay && hasReachAchievementVersionRatedDisplay && !(profile.rateUsShownNumberOfTimes >= GameABTests.rateUsShownNumberOfTimes);
 		rateUsButton.gameObject.SetActive(isButtonToPresentAtMain);
 		if (isButtonToPresentAtMain)

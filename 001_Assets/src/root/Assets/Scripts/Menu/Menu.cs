@@ -19,12 +19,12 @@ public class Menu : MonoBehaviour
 
 	protected virtual void Start()
 	{
-		if (addBackButton && transform.Find("Back") == null)
+		if (addBackButton && base.transform.Find("Back") == null)
 		{
 			Object prefab = GameResources.LoadPrefab("Back");
 			GameObject back = Object.Instantiate(prefab) as GameObject;
 			back.name = prefab.name;
-			GameObjectTools.AddChild(transform, back.transform);
+			GameObjectTools.AddChild(base.transform, back.transform);
 			UIAnchor anchor = back.GetComponent<UIAnchor>();
 			int layerMask = 1 << back.layer;
 			for (Transform transform = back.transform; transform != null; transform = transform.parent)
