@@ -383,6 +383,9 @@ public class TurboNetLoginFlow : Pollable {
         }
         nation = null;
         region = null;
+        fbFriendManager = null;
+        twFriendManager = null;
+        gpFriendManager = null;
     }
 
     public void Poll() {

@@ -225,7 +225,7 @@ public class TrackDoodadLayer : MonoBehaviour
 
 				xLast += (desc.xSpacing + xOffset) * Platform.device.doodadSpacingMultiplier;
 
-				if (endlessMode && replayCount == 0 && xLast > endThreshold)
+				if (endlessMode && replayCount == 0 && xLast > endThreshold && numDoodads > 0)
 				{
 					replayed = true;
 					endlessPattern = numDoodads;

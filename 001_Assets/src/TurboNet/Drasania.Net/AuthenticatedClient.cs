@@ -409,7 +409,7 @@ namespace Drasania.Net
 					} else {
 						var invalid = responseData.GetRequiredValue<Boolean> ("invalid");
 						if (invalid) {							
-							Debug.LogWarning ("This highscore has been invalidated, probably deleted by server admins. BoardIds=" + boardIds);
+							Debug.LogWarning ("This highscore has been invalidated, probably deleted by server admins. BoardIds=" + ArrayUtil.ToString (boardIds));
 							if (onInvalidated != null) {
 								onInvalidated ();
 							} else {

@@ -87,7 +87,7 @@ namespace Drasania.Net
                                 secondaryScore = columns.GetValue<long?>("secondaryScore", null),
                                 attempts = columns.GetValue<long>("attempts", 0),
                               };
-                           cachedHighscores[highscore.boardId] = highscore;
+                           cachedHighscores[userId + "/" + highscore.boardId] = highscore;
                            highscores.Add(highscore);
                        }
 
@@ -98,9 +98,9 @@ namespace Drasania.Net
             List<Highscore> cached = new List<Highscore>();
             foreach (var id in boardIds)
             {
-                if (cachedHighscores.ContainsKey(id))
+                if (cachedHighscores.ContainsKey(userId + "/" + id))
                 {
-                    cached.Add(cachedHighscores[id]);
+                    cached.Add(cachedHighscores[userId + "/" + id]);
                 }
             }
             return cached;

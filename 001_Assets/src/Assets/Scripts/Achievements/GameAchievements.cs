@@ -55,7 +55,9 @@ public static class GameAchievements
 					achievements.SetVariable<int>("jam_race_wins_today", 0);
 					achievements.SetVariable<int>("jam_race_win_day", today);
 				}
-				if (Count("jam_race_wins_today") >= 3)
+				int winsToday = achievements.GetVariable<int>("jam_race_wins_today", 0) + 1;
+				achievements.SetVariable<int>("jam_race_wins_today", winsToday);
+				if (winsToday >= 3)
 				{
 					Unlock("jam_win_against_3_players_today");
 				}

@@ -197,6 +197,7 @@ public class ProfilePictureDownloader : Pollable {
 		}
 		
 		// Cache the picture
+		cachedPictures.RemoveAll(cached => cached.Key == request.GetId());
 		cachedPictures.Add(new KeyValuePair<string, Texture2D>(request.GetId(), texture));
 		if (cachedPictures.Count > maxCachedPics) {
 			cachedPictures.RemoveAt(0);

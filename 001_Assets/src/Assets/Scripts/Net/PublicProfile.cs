@@ -231,9 +231,9 @@ public class PublicProfile : Profile, Synchronizable {
 	}
 	
 	public void Wipe() {
-		try {
+		if (File.Exists(GetSaveFilePath())) {
 			File.Delete(GetSaveFilePath());
-			Load();
-		} catch { }
+		}
+		Load();
 	}
 }

@@ -112,6 +112,11 @@ public class Jam_Test : GameTestCase
 		GameObject.Find("MenuSystem/JamMain").SendMessage("OnClickLeaderboard");
 		Frames(5);
 		Assert.Equal(LeaderboardPanel.Type.JamCombined, GameObject.Find("MenuSystem/TrackLeaderboard").GetComponentInChildren<LeaderboardPanel>().type);
+		// A row whose picture is loading shows the spinner, not the picture.
+		LeaderboardItem row = GameObject.Find("MenuSystem/TrackLeaderboard").GetComponentInChildren<LeaderboardItem>();
+		row.SetPicture(null);
+		Frames(2);
+		Assert.False(row.picture.activeSelf);
 	}
 
 	// With an event set up on the server, Jam first shows the event's intro with its texts.

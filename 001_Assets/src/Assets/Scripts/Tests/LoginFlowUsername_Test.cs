@@ -19,4 +19,15 @@ public class LoginFlowUsername_Test : GameTestCase
 		Assert.Equal("ab", input.value);
 		Assert.Equal(Language.Get("TooShort"), popup.transform.Find("statusLabel").GetComponent<UILabel>().text);
 	}
+
+	// A name set as the default stays in the field while no keyboard is shown.
+	[UnitTest]
+	public void TestDefaultNameIsKept()
+	{
+		LoginFlowUsername popup = MonoSingleton<PopupSystem>.instance.CreatePopup<LoginFlowUsername>("LoginFlowUsername");
+		MonoSingleton<PopupSystem>.instance.Push(popup);
+		popup.SetDefaultText("rider");
+		Frames(3);
+		Assert.Equal("rider", popup.transform.Find("inputField").GetComponent<UIInput>().value);
+	}
 }

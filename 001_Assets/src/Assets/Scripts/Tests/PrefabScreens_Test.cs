@@ -24,11 +24,13 @@ public class PrefabScreens_Test : GameTestCase
 		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
-	// The rocket shop shows its three packs.
+	// The rocket shop shows its three packs and the rockets owned.
 	[UnitTest]
 	public void TestRocketShopShowsThreePacks()
 	{
+		MonoSingleton<Purchases>.instance.AddFreeRockets(2, "test");
 		Click("MenuSystem/MainMenu/Buttons/BuyRockets");
+		Assert.Equal("你有 " + MonoSingleton<Purchases>.instance.GetNumberOfAvailableRockets() + " 火箭", Text("PopupSystem/BuyRockets/numRockets"));
 		Assert.Equal("x" + GameABTests.rocketPackSmall.numRockets, Text("PopupSystem/BuyRockets/packageNumRockets/0"));
 		Assert.Equal("x" + GameABTests.rocketPackLarge.numRockets, Text("PopupSystem/BuyRockets/packageNumRockets/2"));
 	}
@@ -124,5 +126,20 @@ public class PrefabScreens_Test : GameTestCase
 		FramesUntil(() => PrivateProfile.instance.gotGooglePlayRockets);
 		Assert.True(PrivateProfile.instance.gotTwitterRockets);
 		Assert.True(PrivateProfile.instance.gotGooglePlayRockets);
+	}
+
+	// A login left after Facebook's step and then made with Twitter brings no Facebook friends.
+	[UnitTest]
+	public void TestLoginLeftAfterFacebookThenTwitterHasNoFacebookFriends()
+	{
+		StartServer();
+		PublicProfile.GetMe().nation = Nation.GetNation("SE");
+		Click("MenuSystem/MainMenu/accountSettings");
+		Click("PopupSystem/LoginFlowFirst/Buttons/Facebook");
+		FramesUntil(() => GameObject.Find("PopupSystem/LoginFlowUsername") != null);
+		Click("PopupSystem/LoginFlowUsername/Buttons/Cancel");
+		Click("PopupSystem/LoginFlowFirst/Buttons/Twitter");
+		FramesUntil(() => MonoSingleton<TurboNet>.instance.IsLoggedIn<TwitterCredentials>());
+		Assert.Equal(null, MonoSingleton<TurboNet>.instance.facebookFriendManager);
 	}
 }

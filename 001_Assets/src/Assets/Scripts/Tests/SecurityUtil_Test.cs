@@ -30,7 +30,7 @@ public class SecurityUtil_Test : TestCase
         MemoryStream toStream = new MemoryStream(bytes.Length + 3);
         SecurityUtil.FastEncrypt(fromStream, toStream);
 
-        byte[] secureBytes = toStream.GetBuffer();
+        byte[] secureBytes = toStream.ToArray();
         Assert.Equal(bytes.Length + 3, secureBytes.Length);
 
         //free resources
@@ -50,7 +50,7 @@ public class SecurityUtil_Test : TestCase
         MemoryStream toStream = new MemoryStream(bytes.Length + 3);
         SecurityUtil.FastEncrypt(fromStream, toStream);
         
-        byte[] secureBytes = toStream.GetBuffer();
+        byte[] secureBytes = toStream.ToArray();
         Assert.Equal(bytes.Length + 3, secureBytes.Length);
 
         for(int i=0; i<bytes.Length; i++)
@@ -80,7 +80,7 @@ public class SecurityUtil_Test : TestCase
         secureStream.Seek(0, SeekOrigin.Begin);
         SecurityUtil.FastDecrypt(secureStream, decodedStream);
         
-        byte[] decodedBytes = decodedStream.GetBuffer();
+        byte[] decodedBytes = decodedStream.ToArray();
         Assert.Equal(bytes.Length, decodedBytes.Length);
 
         for(int i=0; i<bytes.Length; i++)

@@ -57,4 +57,24 @@ public class TrackDoodadLayer_Test : TestCase
 		for (int i = 0; i < firstLap; i++)
 			Assert.Equal(layer.transform.GetChild(i).position.x + 100f, layer.transform.GetChild(firstLap + i).position.x);
 	}
+
+	// Endless mode where the first lap's ground is all too high: the layer is laid from the first fitting ground on.
+	[UnitTest]
+	public void TestEndlessModeWithBareFirstLap()
+	{
+		int[] heights = new int[400];
+		for (int i = 0; i < 150; i++)
+			heights[i] = 20;
+		Track track = new GameObject("Track").AddComponent<Track>();
+		track.hmap = new HeightMap { xsize = 400, ysize = 64, heightData = heights };
+		track.lapLength = 100f;
+		track.numLaps = 2;
+		var desc = Trees();
+		desc.trackMaxHeight = 10f;
+
+		TrackDoodadLayer layer = new GameObject("Trees").AddComponent<TrackDoodadLayer>();
+		layer.SetupTrackDoodadLayer(desc, track, 7, true, GameRenderQueue.Highest, "Unlit/Transparent");
+		Assert.True(layer.transform.childCount > 2);
+		Assert.True(layer.transform.GetChild(0).position.x >= 150f);
+	}
 }

@@ -48,6 +48,10 @@ public class Unlocks_Test : GameTestCase
 		}
 		AchievementSystem achievements = MonoSingleton<AchievementSystem>.instance;
 		Assert.False(achievements.GetAchievement("jam_win_against_3_players_today").unlocked);
+		// A higher count of an earlier day, kept in the cloud, does not come back with a sync.
+		var cloudVariables = new Dictionary<string, object> { { "jam_race_wins_today", 5L } };
+		achievements.Merge(new Dictionary<string, object> { { "variables", cloudVariables } });
+		Assert.Equal(2, achievements.GetVariable<int>("jam_race_wins_today", 0));
 		GameAchievements.RaceFinished(game);
 		Assert.True(achievements.GetAchievement("jam_win_against_3_players_today").unlocked);
 		Assert.Equal(1, achievements.GetVariable<int>("jam_races_consecutive_days", 0));

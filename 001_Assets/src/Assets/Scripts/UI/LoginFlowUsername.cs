@@ -79,7 +79,7 @@ public class LoginFlowUsername : Popup
 
     public void OnChanged()
     {
-        if (!string.IsNullOrEmpty(inputField.value) && TouchScreenKeyboard.visible)
+        if (!string.IsNullOrEmpty(inputField.value))
         {
             storedUsername = inputField.value;
         }

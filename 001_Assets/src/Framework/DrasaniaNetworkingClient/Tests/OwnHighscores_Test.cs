@@ -21,5 +21,7 @@ public class OwnHighscores_Test : TestingWWWTestCase
         var cached = Highscore.GetHighscores(client, boardIds, r => {});
         Assert.Equal(1, cached.Count);
         Assert.Equal(61000, cached[0].score);
+        // Another user's scores on the same boards are not the cached ones.
+        Assert.Equal(0, Highscore.GetHighscores(client, boardIds, "-other-", r => {}, null).Count);
     }
 }

@@ -67,9 +67,9 @@ public class TNRequestHandler_Test : SharpUnit.TestCase
         
         Assert.True((dataJSON["-key2-"] as Dictionary<string, object>).ContainsKey("-key12-"));
         
-        object.Equals((dataJSON["-key2-"] as Dictionary<string, object>)["-key12-"], "-value12-");
+        Assert.True(object.Equals((dataJSON["-key2-"] as Dictionary<string, object>)["-key12-"], "-value12-"));
         
-        object.Equals(dataJSON["-key1-"], "-value1-");
+        Assert.True(object.Equals(dataJSON["-key1-"], "-value1-"));
         
         www.text = friendLeaderboardResponse;
         
@@ -106,7 +106,7 @@ public class TNRequestHandler_Test : SharpUnit.TestCase
         
         Assert.True(parameters.ContainsKey("-blobName-"));
 
-        object.Equals(typeof(byte[]), parameters["-blobName-"].GetType());
+        Assert.True(object.Equals(typeof(byte[]), parameters["-blobName-"].GetType()));
 
         Assert.Equal(12000, (parameters["-blobName-"] as byte[]).Length);
         
@@ -130,9 +130,9 @@ public class TNRequestHandler_Test : SharpUnit.TestCase
         
         Assert.True((dataJSON["-key2-"] as Dictionary<string, object>).ContainsKey("-key12-"));
         
-        object.Equals((dataJSON["-key2-"] as Dictionary<string, object>)["-key12-"], "-value12-");
+        Assert.True(object.Equals((dataJSON["-key2-"] as Dictionary<string, object>)["-key12-"], "-value12-"));
         
-        object.Equals(dataJSON["-key1-"], "-value1-");
+        Assert.True(object.Equals(dataJSON["-key1-"], "-value1-"));
         
         www.text = friendLeaderboardResponse;
         

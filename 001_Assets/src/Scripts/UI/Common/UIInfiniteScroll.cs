@@ -247,7 +247,7 @@ public class InfiniteScroll : MonoBehaviour
             float currPosInPx = firstIndex * cellSize.y - panel.clipOffset.y;
 
             scrollBar.alpha = 1.0f;
-            scrollBar.value = (currPosInPx/maxSizeInPx);
+            scrollBar.value = maxSizeInPx > 0 ? (currPosInPx/maxSizeInPx) : 0f;
         }
 
     }

@@ -329,7 +329,7 @@ public class LeaderboardItem : MonoBehaviour
 
     void LateUpdate()
     {
-        if (!picture.activeSelf)
+        if (!picture.activeSelf && !pictureSpinner.activeSelf)
             picture.SetActive(true);
     }
 

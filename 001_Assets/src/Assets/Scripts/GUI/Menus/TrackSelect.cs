@@ -251,7 +251,7 @@ public class TrackSelect : Menu
 			}
 			else
 			{
-				ClickTrack(Random.Range(0, tracks.Count - 1));
+				ClickTrack(Random.Range(0, tracks.Count));
 			}
 		}
 	}

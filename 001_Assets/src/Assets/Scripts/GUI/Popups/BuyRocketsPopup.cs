@@ -233,7 +233,7 @@ public class BuyRocketsPopup : Popup
 		}
 
 		StringBuilder sb = new StringBuilder();
-		sb.AppendFormat("你有+ {0} + 火箭",numberOfRockets);
+		sb.AppendFormat("你有 {0} 火箭",numberOfRockets);
 		return sb.ToString();
 	}
 

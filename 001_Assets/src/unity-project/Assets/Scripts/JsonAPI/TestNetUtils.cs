@@ -70,8 +70,9 @@ public static class TestUtils
 
                     for (int i = 0; i < expectedList.Count; i++)
                     {
-                        Assert.True(actualList.Contains(expectedList[i]), "Expected element '" + expectedList[i] + "' to exist in list '" + expectedParameter.Key + "', but it didn't (or we expected 2 but found only 1)");
-                        actualList.Remove(expectedList[i]);
+                        object expected = expectedList[i] is int ? (Int64)(int)expectedList[i] : expectedList[i];
+                        Assert.True(actualList.Contains(expected), "Expected element '" + expectedList[i] + "' to exist in list '" + expectedParameter.Key + "', but it didn't (or we expected 2 but found only 1)");
+                        actualList.Remove(expected);
                     }
                 }
                 else if (expectedParameter.Value is IDictionary<string, object>)
@@ -84,7 +85,8 @@ public static class TestUtils
                     foreach (var key in expectedDict.Keys)
                     {
                         Assert.True(actualDict.ContainsKey(key), "Expected key '" + key + "' to exist in dictionary '" + expectedParameter.Key + "', but it didn't (or we expected 2 but found only 1)");
-                        Assert.Equal(expectedDict[key], actualDict[key], "Expected key '" + key + "' of dictionary '" + expectedParameter.Key + "' to have value '" + expectedDict[key] + "' but it is '" + actualDict[key] + "'");
+                        object expected = expectedDict[key] is int ? (Int64)(int)expectedDict[key] : expectedDict[key];
+                        Assert.Equal(expected, actualDict[key], "Expected key '" + key + "' of dictionary '" + expectedParameter.Key + "' to have value '" + expectedDict[key] + "' but it is '" + actualDict[key] + "'");
                         actualDict.Remove(key);
                     }
                 }
@@ -99,6 +101,11 @@ public static class TestUtils
                     int expectedValue = (int)expectedParameter.Value;
                     long actualValue = (Int64)data[expectedParameter.Key];
                     Assert.True(expectedValue == actualValue, "Expected value " + expectedParameter.Value + ", got " + data[expectedParameter.Key]);
+                }
+                else
+                {
+                    Assert.Equal(expectedParameter.Value.GetType(), data[expectedParameter.Key].GetType(), "Expected '" + expectedParameter.Key + "' to be type '" + expectedParameter.Value.GetType() + "', but it was '" + data[expectedParameter.Key].GetType() + "'");
+                    Assert.Equal(expectedParameter.Value, data[expectedParameter.Key], "Expected value " + expectedParameter.Value + ", got " + data[expectedParameter.Key]);
                 }
             }
             else
