@@ -70,7 +70,7 @@ public static class TestUtils
 
                     for (int i = 0; i < expectedList.Count; i++)
                     {
-                        object expected = expectedList[i] is int ? (Int64)(int)expectedList[i] : expectedList[i];
+                        object expected = AsJsonValue(expectedList[i]);
                         Assert.True(actualList.Contains(expected), "Expected element '" + expectedList[i] + "' to exist in list '" + expectedParameter.Key + "', but it didn't (or we expected 2 but found only 1)");
                         actualList.Remove(expected);
                     }
@@ -85,7 +85,7 @@ public static class TestUtils
                     foreach (var key in expectedDict.Keys)
                     {
                         Assert.True(actualDict.ContainsKey(key), "Expected key '" + key + "' to exist in dictionary '" + expectedParameter.Key + "', but it didn't (or we expected 2 but found only 1)");
-                        object expected = expectedDict[key] is int ? (Int64)(int)expectedDict[key] : expectedDict[key];
+                        object expected = AsJsonValue(expectedDict[key]);
                         Assert.Equal(expected, actualDict[key], "Expected key '" + key + "' of dictionary '" + expectedParameter.Key + "' to have value '" + expectedDict[key] + "' but it is '" + actualDict[key] + "'");
                         actualDict.Remove(key);
                     }
@@ -114,4 +114,10 @@ public static class TestUtils
             }
         }
     } // ValidateTurboNetRequest
+
+    /// <summary>The value as the deserialized json holds it: an int as Int64.</summary>
+    static object AsJsonValue(object value)
+    {
+        return value is int ? (Int64)(int)value : value;
+    }
 }
